@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using DALSAFEN.Shared.Mobile.Framework.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.Services;
+
+namespace DALSAFEN.Mobile.InTheField.Business.Models
+{
+    internal class SendLogsConfig : ISendLogsConfig
+    {
+        /// <summary>
+        /// Each of these maps needs an entry for every environment, because the matching property
+        /// reads it on every access and throws on an unknown key.
+        /// </summary>
+        private static readonly Dictionary<DalsafenEnvironment, string> SendToAddressEnvironmentMap = new Dictionary<DalsafenEnvironment, string>
+        {
+            { DalsafenEnvironment.Develop, "InTheFieldLogs-Dev@fleetsuite.example" },
+            { DalsafenEnvironment.QA, "InTheFieldLogs-QA@fleetsuite.example" },
+            { DalsafenEnvironment.Staging, "InTheFieldLogs@fleetsuite.example" },
+            { DalsafenEnvironment.Release, "InTheFieldLogs@fleetsuite.example" }
+        };
+        private static readonly Dictionary<DalsafenEnvironment, string> SendToNameEnvironmentMap = new Dictionary<DalsafenEnvironment, string>
+        {
+            { DalsafenEnvironment.Develop, "DEV In The Field Logs" },
+            { DalsafenEnvironment.QA, "QA In The Field Logs" },
+            { DalsafenEnvironment.Staging, "Staging In The Field Logs" },
+            { DalsafenEnvironment.Release, "Help Desk" },
+        };
+        private static readonly Dictionary<DalsafenEnvironment, string> SubjectEnvironmentMap = new Dictionary<DalsafenEnvironment, string>
+        {
+            { DalsafenEnvironment.Develop, "User sent InTheField DEV logs"},
+            { DalsafenEnvironment.QA, "User sent InTheField QA logs"},
+            { DalsafenEnvironment.Staging, "User sent InTheField Staging logs"},
+            { DalsafenEnvironment.Release, "User sent InTheField logs"},
+        };
+        private readonly IDalsafenEnvironmentManager _dalsafenEnvironmentManager;
+
+        /// <summary>
+        /// The sender, server, port and credentials are the same for every environment; only the
+        /// recipient and subject change with it.
+        /// </summary>
+        public string SMTP_SenderAddress { get; private set; } = "postmaster@mailhost.example";
+        public string SMTP_DefaultToName => SendToNameEnvironmentMap[_dalsafenEnvironmentManager.CurrentEnvironment];
+        public string SMTP_DefaultToAddress => SendToAddressEnvironmentMap[_dalsafenEnvironmentManager.CurrentEnvironment];
+        public string SMTP_DefaultSubject => SubjectEnvironmentMap[_dalsafenEnvironmentManager.CurrentEnvironment];
+        public string SMTP_Server { get; private set; } = "smtp.mailgun.org";
+        /// <summary>
+        /// 465 is the SMTP port for implicit TLS, so the connection has to open with TLS rather
+        /// than upgrade through STARTTLS.
+        /// </summary>
+        public int SMTP_Port { get; private set; } = 465;
+        public string SMTP_UserName { get; private set; } = "postmaster@mailhost.example";
+        public string SMTP_Password { get; private set; } = "YOUR_SMTP_PASSWORD";
+
+        public SendLogsConfig(IDalsafenEnvironmentManager dalsafenEnvironmentManager)
+        {
+            _dalsafenEnvironmentManager = dalsafenEnvironmentManager;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using DALSAFEN.Mobile.InTheField.Business.Config.AuthConfig;
+using DALSAFEN.Mobile.InTheField.Business.Services;
+using DALSAFEN.Mobile.InTheField.Common.Config;
+using DALSAFEN.Mobile.InTheField.Common.Services;
+using DALSAFEN.Shared.Mobile.Framework.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.Services;
+
+namespace DALSAFEN.Mobile.InTheField.Business.Services
+{
+    class AuthConfigService : IAuthConfigService
+    {
+        private readonly IDalsafenEnvironmentManager _dalsafenEnvironmentManager;
+
+        public AuthConfigService(IDalsafenEnvironmentManager dalsafenEnvironmentManager)
+        {
+            _dalsafenEnvironmentManager = dalsafenEnvironmentManager;
+        }
+
+        public IAuthConfig GetCurrentConfig()
+        {
+            // Any environment other than DEV or QA falls through to the live settings, so a new or
+            // unknown environment value gets Prod.
+            if (_dalsafenEnvironmentManager.CurrentEnvironment == DalsafenEnvironment.DEV)
+                return new Dev();
+            else if (_dalsafenEnvironmentManager.CurrentEnvironment == DalsafenEnvironment.QA)
+                return new QA();
+            else 
+                return new Prod();
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using DALSAFEN.Shared.Mobile.Framework.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.Services;
+
+namespace DALSAFEN.Mobile.InTheField.Business.Services
+{
+    internal class ServiceUriProvider : IServiceUriProvider
+    {
+        /// <summary>
+        /// The Develop and QA entries hold a {0} placeholder that AuthServer fills with
+        /// ApiInstance, so each of those stages can address numbered instances; Staging and Release
+        /// have none, so ApiInstance has no effect there.
+        /// </summary>
+        private static readonly Dictionary<DalsafenEnvironment, string> AuthServerMap = new Dictionary<DalsafenEnvironment, string>
+        {
+            { DalsafenEnvironment.Develop, "https://auth{0}.dev.fleetsuite.example" },
+            { DalsafenEnvironment.QA, "https://auth{0}.qa.fleetsuite.example" },
+            { DalsafenEnvironment.Staging, "https://auth-staging.fleetsuite.example" },
+            { DalsafenEnvironment.Release, "https://auth.fleetsuite.example" },
+        };
+        private static readonly Dictionary<DalsafenEnvironment, string> ApiServerMap = new Dictionary<DalsafenEnvironment, string>
+        {
+            { DalsafenEnvironment.Develop, "https://api{0}.dev.fleetsuite.example" },
+            { DalsafenEnvironment.QA, "https://api{0}.qa.fleetsuite.example" },
+            { DalsafenEnvironment.Staging, "https://api-staging.fleetsuite.example" },
+            { DalsafenEnvironment.Release, "https://api.fleetsuite.example" },
+        };
+        private static readonly Dictionary<DalsafenEnvironment, string> ImageServerMap = new Dictionary<DalsafenEnvironment, string>
+        {
+            { DalsafenEnvironment.Develop, "https://cdn.dev.fleetsuite.example" },
+            { DalsafenEnvironment.QA, "https://cdn.qa.fleetsuite.example" },
+            { DalsafenEnvironment.Staging, "https://cdn.fleetsuite.example" },
+            { DalsafenEnvironment.Release, "https://cdn.fleetsuite.example" },
+        };
+        private readonly IDalsafenEnvironmentManager _environmentManager;
+
+        /// <summary>
+        /// Every map must carry a key for each environment in use: a missing CurrentEnvironment
+        /// throws KeyNotFoundException on each read, not at construction.
+        /// </summary>
+        public string AuthServer => string.Format(AuthServerMap[_environmentManager.CurrentEnvironment], _environmentManager.ApiInstance);
+
+        public string ApiServer => string.Format(ApiServerMap[_environmentManager.CurrentEnvironment], _environmentManager.ApiInstance);
+
+        /// <summary>
+        /// The image host has no placeholder, and Staging shares the Release host.
+        /// </summary>
+        public string ImageServer => ImageServerMap[_environmentManager.CurrentEnvironment];
+
+        /// <summary>
+        /// This host is the same for every environment and uses plain http.
+        /// </summary>
+        public string LocationApiServer => "http://tracker.trackhost.example";
+
+        public ServiceUriProvider(IDalsafenEnvironmentManager environmentManager)
+        {
+            _environmentManager = environmentManager;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using DALSAFEN.Shared.XamarinForms.Effects;
+
+using DALSAFEN.Mobile.Modules.HoursOfService.App.Controls;
+
+namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AddEditOperatorLogEntryView : BottomDrawerPopup
+    {
+    }
+}

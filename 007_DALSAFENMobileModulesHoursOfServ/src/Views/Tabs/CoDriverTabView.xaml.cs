@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using DALSAFEN.Shared.Mobile.Framework.Models;
+
+namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Views.Tabs
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CoDriverTabView : TabContentView
+    {
+        public CoDriverTabView()
+        {
+            // Builds the XAML layout; named elements stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}

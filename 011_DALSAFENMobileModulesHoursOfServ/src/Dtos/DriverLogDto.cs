@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+using DALSAFEN.Shared.Mobile.Framework.Equality;
+using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
+
+namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.Dtos
+{
+    class DriverLogDto
+    {
+        public int? Id{ get; set; }
+    }
+}

@@ -1,0 +1,59 @@
+using SQLite;
+using System;
+using DALSAFEN.Shared.HoursOfService.Common.Enums;
+using DALSAFEN.Shared.HoursOfService.Common.Models;
+
+namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.TableModels
+{
+    /// <summary>
+    /// Copy of a log entry held under a parent record. Id is the key, so the same EntryId can
+    /// appear in several rows.
+    /// </summary>
+    class AssignmentEntryRecord : IDriverLogEntry
+    {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+        public int ParentId { get; set; }
+        public bool IsDeleted { get; set; }
+        public Guid EntryId { get; set; }
+        public int SequenceId { get; set; }
+        /// <summary>
+        /// Enums are stored as their integer values, so renumbering HosRecordStatus or
+        /// HosRecordOrigin changes what existing rows mean.
+        /// </summary>
+        public HosRecordStatus RecordStatus { get; set; }
+        public HosRecordOrigin RecordOrigin { get; set; }
+        public int? MotorCarrierId { get; set; }
+        public int? AssetId { get; set; }
+        public string AssetName { get; set; }
+        public int? TrailerId { get; set; }
+        public string TrailerName { get; set; }
+        /// <summary>
+        /// SQLite-net stores decimal columns as floating point, so these values round-trip through
+        /// double precision.
+        /// </summary>
+        public decimal? EngineOdometer { get; set; }
+        public decimal? DerivedOdometer { get; set; }
+        public decimal? TotalEngineHours { get; set; }
+        public decimal? Longitude { get; set; }
+        public decimal? Latitude { get; set; }
+        public string LocationDescription { get; set; }
+        public HosLocationDescriptionSource? LocationDescriptionSource { get; set; }
+        public int DistanceSinceLastCoordinate { get; set; }
+        public bool ELDMalfunctionIndicator { get; set; }
+        public string ELDMalfunctionCode { get; set; }
+        public bool DataDiagnosticEventIndicator { get; set; }
+        public string DataDiagnosticEventCode { get; set; }
+        public string Annotation { get; set; }
+        public int? EditRequestedBy { get; set; }
+        public int? CoOperatorId { get; set; }
+        public Guid? OriginalEntryUniqueId { get; set; }
+        public string ELDInstallationId { get; set; }
+        public DateTimeOffset? CertifiedDriverLogStart { get; set; }
+        public int OperatorId { get; set; }
+        public HosEventType EventType { get; set; }
+        public int EventCode { get; set; }
+        public DateTimeOffset EventOccurredOn { get; set; }
+        public int? CertifiedDriverLogId { get; set; }
+    }
+}

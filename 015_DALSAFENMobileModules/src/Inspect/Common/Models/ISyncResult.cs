@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace DALSAFEN.Mobile.Modules.Inspect.Common.Models
+{
+	/// <summary>
+	/// Result of a sync: ids of removed assets and the new asset records.
+	/// </summary>
+	public interface ISyncResult<T>
+	{
+		IEnumerable<int> RemovedAssets { get; set; }
+		IEnumerable<T> NewAssets { get; set; }
+	}
+}

@@ -1,0 +1,24 @@
+using System;
+
+using DALSAFEN.Mobile.Modules.Inspect.Common.Models.Inspections;
+
+namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.DomainModels
+{
+    /// <summary>
+    /// Plain data holder for one activity entry on an issue.
+    /// </summary>
+    internal class DomainIssueActivity : IIssueActivity
+    {
+        public string Text { get; set; }
+
+        public DateTimeOffset CreatedOn { get; set; }
+
+        public string CreatedBy { get; set; }
+
+        public string AvatarUrl { get; set; }
+
+        public string ImageUrl { get; set; }
+
+        public bool IsAction { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Net;
+
+namespace DALSAFEN.Shared.Mobile.Framework.Common.RestClient
+{
+    /// <summary>
+    /// HttpStatusCode is null when there was no response, for example offline.
+    /// </summary>
+    public interface IRestResult
+    {
+        bool IsOffine { get; }
+        bool IsSuccessful { get; }
+        HttpStatusCode? HttpStatusCode { get; }
+    }
+}
