@@ -10,6 +10,22 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
     /// </summary>
     internal class DomainDriverLogCycle : IDriverLogCycle
     {
+        private DateTimeOffset? _currentTimestamp;
+        /// <summary>
+        /// Same rule as the shift clock: unset means the live UTC clock, and MinValue is ignored.
+        /// </summary>
+        internal DateTimeOffset CurrentTime
+        {
+            get { return _currentTimestamp ?? DateTimeOffset.UtcNow; }
+            set
+            {
+                if (value > DateTimeOffset.MinValue)
+                {
+                    _currentTimestamp = value;
+                }
+            }
+        }
+
         public List<IDriverLogShift> ShiftList { get; set; } = new List<IDriverLogShift>();
 
         public IEnumerable<IDriverLogShift> Shifts => ShiftList;
@@ -21,7 +37,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
         public DateTimeOffset? Start => Shifts?.FirstOrDefault()?.Start;
 
         /// <summary>
-        /// Sums every DRIVING and ON_DUTY entry across all shifts. Each entry lasts until the next
+        /// Sums every Driving and OnDuty entry across all shifts. Each entry lasts until the next
         /// entry in the cycle, whatever shift that entry belongs to. Example: on duty at 06:00 and
         /// driving at 07:00, with the next entry at 12:00, gives 6 hours.
         /// </summary>
@@ -35,8 +51,8 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
             {
                 var currentEntry = AllEntries.ElementAt(i);
 
-                if (currentEntry.Status == Common.Enums.HosOperatorDutyStatus.DRIVING
-                    || currentEntry.Status == Common.Enums.HosOperatorDutyStatus.ON_DUTY)
+                if (currentEntry.Status == Common.Enums.HosOperatorDutyStatus.Driving
+                    || currentEntry.Status == Common.Enums.HosOperatorDutyStatus.OnDuty)
                 {
 
                     // Entries are taken as already in time order. A later entry with an earlier
@@ -47,9 +63,8 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
                     }
                     else
                     {
-                        // The last entry is still open, so it runs to the real clock. The result
-                        // grows each time this is called.
-                        cycleTime += DateTimeOffset.UtcNow - currentEntry.EventOccurredOn;
+                        // The last entry is still open, so it runs to CurrentTime.
+                        cycleTime += CurrentTime - currentEntry.EventOccurredOn;
                     }
                 }
             }

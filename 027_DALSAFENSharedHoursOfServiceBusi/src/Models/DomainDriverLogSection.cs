@@ -34,7 +34,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
         /// A section ends where the next section begins. The last section with entries is open and
         /// ends at CurrentTime. An empty section has no end.
         /// </summary>
-        public DateTimeOffset? End => NextSection?.FirstOrDefault()?.EventOccurredOn ?? ((Any()) ? CurrentTime : (DateTimeOffset?)null);
+        public DateTimeOffset? End => NextSection?.FirstOrDefault()?.EventOccurredOn ?? ((this.Any()) ? CurrentTime : (DateTimeOffset?)null);
 
         public IDriverLogSection NextSection { get; set; }
 

@@ -54,21 +54,21 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
         public HosLoggingExemption LoggingExemption { get; set; }
 
         /// <summary>
-        /// Counts only DRIVING entries inside DRIVING sections. Each entry still runs until the
+        /// Counts only Driving entries inside ActiveDutyPeriod sections. Each entry still runs until the
         /// next entry anywhere in the shift, or the next shift's first entry.
         /// </summary>
         public TimeSpan? GetTotalDrivingTime()
         {
-            var drivingSections = Sections?.Where(section => section.SectionType == HosDriverLogSectionType.DRIVING);
+            var drivingSections = Sections?.Where(section => section.SectionType == HosDriverLogSectionType.ActiveDutyPeriod);
 
             return GetTimeSpentInStatus(
                 (drivingSections != null) ? drivingSections.SelectMany<IDriverLogSection, IOperatorDutyStatusEvent>(section => section) : null,
-                HosOperatorDutyStatus.DRIVING);
+                HosOperatorDutyStatus.Driving);
         }
 
         public TimeSpan GetTotalOnDutyTime()
         {
-            return GetTimeSpentInStatus(AllEntries, HosOperatorDutyStatus.ON_DUTY);
+            return GetTimeSpentInStatus(AllEntries, HosOperatorDutyStatus.OnDuty);
         }
 
         public TimeSpan? GetShiftTime()
@@ -76,7 +76,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
             TimeSpan shiftTime = TimeSpan.Zero;
 
             var shiftSeconds = Sections
-                .Where(section => section.SectionType == HosDriverLogSectionType.DRIVING)
+                .Where(section => section.SectionType == HosDriverLogSectionType.ActiveDutyPeriod)
                 .Sum(section => (section.Duration ?? TimeSpan.Zero).TotalSeconds);
 
 
@@ -85,7 +85,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
             if (LoggingExemption == HosLoggingExemption.None)
             {
                 var restSeconds = Sections
-                    .Where(section => section.SectionType == HosDriverLogSectionType.RESTING)
+                    .Where(section => section.SectionType == HosDriverLogSectionType.RestPeriod)
                     .Sum(section => (section.Duration ?? TimeSpan.Zero).TotalSeconds);
 
                 var excludedResting = GetExcludedSleeperBerthPeriods();
@@ -104,8 +104,8 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
 
         public DateTimeOffset? GetFirstDrivingTimeAfter(DateTimeOffset start)
         {
-            return Sections?.Where(section => section.SectionType == HosDriverLogSectionType.DRIVING)
-                .SelectMany(section => section)?.FirstOrDefault(entry => entry.Status == HosOperatorDutyStatus.DRIVING
+            return Sections?.Where(section => section.SectionType == HosDriverLogSectionType.ActiveDutyPeriod)
+                .SelectMany(section => section)?.FirstOrDefault(entry => entry.Status == HosOperatorDutyStatus.Driving
                      && entry.EventOccurredOn > start)?.EventOccurredOn;
         }
 
@@ -128,7 +128,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
 
         private TimeSpan GetExcludedSleeperBerthPeriods()
         {
-            var sleeperBerthSections = Sections.Where(section => section.SectionType == HosDriverLogSectionType.RESTING);
+            var sleeperBerthSections = Sections.Where(section => section.SectionType == HosDriverLogSectionType.RestPeriod);
 
             var excludedResting = TimeSpan.Zero;
 
@@ -136,7 +136,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
 
             foreach (var section in sleeperBerthSections)
             {
-                var sleeperEntries = section.Where(log => log.Status == HosOperatorDutyStatus.SLEEPER_BERTH);
+                var sleeperEntries = section.Where(log => log.Status == HosOperatorDutyStatus.SleeperBerth);
 
                 foreach (var sleeperBerthEntry in sleeperEntries)
                 {

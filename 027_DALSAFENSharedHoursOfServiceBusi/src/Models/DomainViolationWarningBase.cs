@@ -40,24 +40,24 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
                 // including from a warning.
                 switch (ViolationType)
                 {
-                    case HosViolationType.MaxDutyHoursBeforeRest:
-                        // MaxDutyHoursBeforeRest and MandatoryBreakMinutes are nullable and read
-                        // with .Value, so a null throws here.
+                    case HosViolationType.Rest:
+                        // MaxDutyHoursBeforeRest and MandatoryBreakMinutes are nullable; a null
+                        // reads as zero.
                         return $"Driver drove {TimeSpanToString(Duration)} beyond " +
-                               $"{TimeSpanToString(TimeSpan.FromHours((double)HosCalculationRules.MaxDutyHoursBeforeRest.Value))} " +
-                               $"driving following {TimeSpanToString(TimeSpan.FromMinutes((double)HosCalculationRules.MandatoryBreakMinutes.Value))} " +
+                               $"{TimeSpanToString(TimeSpan.FromHours((double)HosCalculationRules.MaxDutyHoursBeforeRest.GetValueOrDefault()))} " +
+                               $"driving following {TimeSpanToString(TimeSpan.FromMinutes((double)HosCalculationRules.MandatoryBreakMinutes.GetValueOrDefault()))} " +
                                $"{AllowedRestStatuses}.";
-                    case HosViolationType.MaxDutyHoursPerShift:
+                    case HosViolationType.Shift:
                         return $"Driver drove {TimeSpanToString(Duration)} beyond " +
                                $"{TimeSpanToString(TimeSpan.FromHours((double)HosCalculationRules.MaxDutyHoursPerShift))} " +
                                $"after coming on-duty following {TimeSpanToString(TimeSpan.FromHours((double)HosCalculationRules.MinShiftResetHours))} " +
                                $"off duty.";
-                    case HosViolationType.MaxDrivingHoursPerShift:
+                    case HosViolationType.Driving:
                         return $"Driver drove {TimeSpanToString(Duration)} beyond " +
                                $"{TimeSpanToString(TimeSpan.FromHours((double)HosCalculationRules.MaxDrivingHoursPerShift))} " +
                                $"following {TimeSpanToString(TimeSpan.FromHours((double)HosCalculationRules.MinShiftResetHours))} " +
                                $"off duty.";
-                    case HosViolationType.MaxOnDutyHoursPerCycle:
+                    case HosViolationType.Cycle:
                         return CycleViolationDescription;
                     default:
                         throw new System.NotImplementedException();

@@ -99,8 +99,8 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 }
 
                 // Entries that are not duty status changes are set aside and added back unchanged.
-                var entriesToIgnore = logEntries.Where((entry) => entry.EventType != HosEventType.DutyStatusChange);
-                var dutyStatusEntries = logEntries?.Where((entry) => entry.EventType == HosEventType.DutyStatusChange)?.OrderBy((entry) => entry.EventOccurredOn);
+                var entriesToIgnore = logEntries.Where((entry) => entry.EventType != HosEventType.OperatorDutyStatusChange);
+                IEnumerable<IDriverLogEntry> dutyStatusEntries = logEntries?.Where((entry) => entry.EventType == HosEventType.OperatorDutyStatusChange)?.OrderBy((entry) => entry.EventOccurredOn);
 
                 var validateOverwrite = false;
                 foreach (var group in groupedRecords)
@@ -204,7 +204,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 LocationDescription = autoRecordedEvent.StartingLocationDescription,
                 LocationDescriptionSource = autoRecordedEvent.StartingLocationDescriptionSource,
                 OperatorId = autoRecordedEvent.OperatorId,
-                RecordOrigin = HosRecordOrigin.Automatic,
+                RecordOrigin = HosRecordOrigin.AutomaticallyRecorded,
                 RecordStatus = HosRecordStatus.Active
             };
 
@@ -277,8 +277,8 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             DateTimeOffset? editEnd = lastAutoRecordedEvent?.EventEndedOn;
 
             // Find the entries in effect at the start and at the end of the edit
-            IDriverLogEntry entryToModify = logEntries?.LastOrDefault(entry => entry.EventOccurredOn <= editStart && entry.EventType == HosEventType.DutyStatusChange);
-            IDriverLogEntry extraEntry = logEntries?.LastOrDefault(entry => entry.EventOccurredOn <= editEnd && entry.EventType == HosEventType.DutyStatusChange);
+            IDriverLogEntry entryToModify = logEntries?.LastOrDefault(entry => entry.EventOccurredOn <= editStart && entry.EventType == HosEventType.OperatorDutyStatusChange);
+            IDriverLogEntry extraEntry = logEntries?.LastOrDefault(entry => entry.EventOccurredOn <= editEnd && entry.EventType == HosEventType.OperatorDutyStatusChange);
 
             Guid? originalEntryGuid = extraEntry?.EntryId;
 
@@ -292,7 +292,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             
             // Clear the overwritten log entries first so the insertion of the new entries can be performed after.
             // Entries that are being cleared are the duty status changes within the range.
-            var entriesToWipe = logEntries.Where((entry) => entry.EventOccurredOn >= editStart && entry.EventOccurredOn <= editEnd && entry.EventType == HosEventType.DutyStatusChange);
+            var entriesToWipe = logEntries.Where((entry) => entry.EventOccurredOn >= editStart && entry.EventOccurredOn <= editEnd && entry.EventType == HosEventType.OperatorDutyStatusChange);
             logEntries = logEntries.Except(entriesToWipe);
 
             logEntries = logEntries.Concat(autoRecordedEvents?.Select<IAutoRecordedEvent, IDriverLogEntry>(record => ConvertToEntry(record)));
@@ -344,9 +344,9 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
         {
             // Only an automatic duty status change with event code 3 counts. Null entries return
             // false.
-            if (entry?.EventType == HosEventType.DutyStatusChange && entry?.EventCode == 3)
+            if (entry?.EventType == HosEventType.OperatorDutyStatusChange && entry?.EventCode == 3)
             {
-                return entry?.RecordOrigin == HosRecordOrigin.Automatic;
+                return entry?.RecordOrigin == HosRecordOrigin.AutomaticallyRecorded;
             }
 
             return false;

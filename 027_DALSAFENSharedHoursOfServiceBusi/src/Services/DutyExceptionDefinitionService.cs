@@ -18,7 +18,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
     /// Both the drive limit and the shift limit go up by two hours. A driver claiming this must
     /// give a comment.
     /// </summary>
-    internal static readonly DomainExceptionMode AdverseDrivingConditions = new DomainExceptionMode(HosDutyException.AdverseCondition)
+    internal static readonly DomainExceptionMode AdverseDrivingConditions = new DomainExceptionMode(HosDutyException.AdverseDrivingConditions)
     {
       DisplayName = "Adverse Driving Conditions",
       ClaimCommentRequired = true,
@@ -31,7 +31,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
     /// Only the shift limit is extended here. The drive limit stays as it is, and a claim comment
     /// is required.
     /// </summary>
-    internal static readonly DomainExceptionMode ShortHaul_16Hour = new DomainExceptionMode(HosDutyException.Haul16Hour)
+    internal static readonly DomainExceptionMode ShortHaul_16Hour = new DomainExceptionMode(HosDutyException.SixteenHourShortHaul)
     {
       DisplayName = "16-Hour Short Haul Exception",
       ClaimCommentRequired = true,
@@ -49,7 +49,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
       BypassShiftRestBreak = true
     };
 
-    internal static readonly DomainExceptionMode Local_150_AirMile_Exemption = new DomainExceptionMode(HosDutyException.Local150Exempt)
+    internal static readonly DomainExceptionMode Local_150_AirMile_Exemption = new DomainExceptionMode(HosDutyException.Local_150_AirMile_Exemption_Reference)
     {
       DisplayName = "150 Air Mile Exemption",
       BypassShiftRestBreak = true,
@@ -87,7 +87,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
     /// Personal conveyance is omitted from both drive time and on-duty time, unlike a yard move,
     /// which still counts as on-duty.
     /// </summary>
-    internal static readonly DomainDutyExemptionMode PersonalConveyance = new DomainDutyExemptionMode(HosDutyExemption.PC)
+    internal static readonly DomainDutyExemptionMode PersonalConveyance = new DomainDutyExemptionMode(HosDutyExemption.PersonalConveyance)
     {
       DisplayName = "Personal Conveyance",
       ClaimCommentRequired = true,

@@ -113,7 +113,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                     {
                         // Only the open on-duty section since the last qualifying break is
                         // counted, so a qualifying break resets this timer.
-                        if (lastSection is { SectionType: HosDriverLogSectionType.OnDuty })
+                        if (lastSection is { SectionType: HosDriverLogSectionType.ActiveDutyPeriod })
                         {
                             var dutyDuration = TimeSpan.Zero;
 
@@ -144,7 +144,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                             status.RestRequiredTimer.UsedTime = dutyDuration;
                         }
 
-                        var hasDutySection = currentShift?.Sections?.Any(section => section.SectionType == HosDriverLogSectionType.OnDuty) ?? false;
+                        var hasDutySection = currentShift?.Sections?.Any(section => section.SectionType == HosDriverLogSectionType.ActiveDutyPeriod) ?? false;
                         // A claimed exception or logging exemption that bypasses the rest break
                         // keeps the rest-required timer at zero, but only once an on-duty section
                         // exists.
@@ -193,8 +193,8 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             }
 
             // Apply exception amounts to status
-            status.DrivingTimer.MaxTime += GetExceptionOffset(currentShift, HosViolationType.DriveTimeLimit);
-            status.ShiftTimer.MaxTime += GetExceptionOffset(currentShift, HosViolationType.ShiftTimeLimit);
+            status.DrivingTimer.MaxTime += GetExceptionOffset(currentShift, HosViolationType.Driving);
+            status.ShiftTimer.MaxTime += GetExceptionOffset(currentShift, HosViolationType.Shift);
 
             // This is an exemption on the latest shift with no end, that is, one still in effect.
             status.ActiveDutyExemption = cycle?.Shifts?.LastOrDefault()?.DutyExemptions?.FirstOrDefault(ex => !ex.EndTimestampUtc.HasValue);
@@ -220,7 +220,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 return Enumerable.Empty<IViolationWarningBase>();
             }
 
-            violationsAsOf ??= DateTimeOffset.UtcNow;
+            violationsAsOf ??= CurrentTime;
 
             var results = new List<IViolationWarningBase>();
 
@@ -229,7 +229,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             // Cycle time counts all work sections, including those of earlier shifts. Reset,
             // shift-break and trailing-rest sections are left out, so rest never adds to cycle
             // hours.
-            result = GetFirstViolationOrWarning(cycle.Shifts.SelectMany(shift => shift.Sections).Where(section => section.SectionType != HosDriverLogSectionType.CycleReset && section.SectionType != HosDriverLogSectionType.ShiftBreak && !(section.SectionType == HosDriverLogSectionType.TrailingRestBreak)).SelectMany(section => section), cycle.AllEntries, TimeSpan.FromHours(rules.MaxOnDutyHoursPerCycle), HosViolationType.CyclicTimeLimit, violationsAsOf.Value, rules, warningPercentage, cycle.Shifts);
+            result = GetFirstViolationOrWarning(cycle.Shifts.SelectMany(shift => shift.Sections).Where(section => section.SectionType != HosDriverLogSectionType.CycleReset && section.SectionType != HosDriverLogSectionType.ShiftReset && !(section.SectionType == HosDriverLogSectionType.SplitSleeperBerthProvision)).SelectMany(section => section), cycle.AllEntries, TimeSpan.FromHours(rules.MaxOnDutyHoursPerCycle), HosViolationType.Cycle, violationsAsOf.Value, rules, warningPercentage, cycle.Shifts);
             if (result != null)
             {
                 ValidateAndAddToViolationWarnings(results, result, cycle, requireNextEntryForViolation);
@@ -239,14 +239,14 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             {
                 var shiftEntries = shift.AllEntries;
                 var isLastShift = shift == cycle.Shifts.LastOrDefault();
-                var exceptionShiftTimeOffset = GetExceptionOffset(shift, HosViolationType.ShiftTimeLimit);
-                var exceptionDriveTimeOffset = GetExceptionOffset(shift, HosViolationType.DriveTimeLimit);
+                var exceptionShiftTimeOffset = GetExceptionOffset(shift, HosViolationType.Shift);
+                var exceptionDriveTimeOffset = GetExceptionOffset(shift, HosViolationType.Driving);
 
                 var shiftIgnoresRestBreak = shift.ClaimedExceptions?.Any(ex => ex.Exception?.BypassShiftRestBreak ?? false) ?? false;
                 var requiresRestBreak = rules.MandatoryBreakMinutes.HasValue && rules.MaxDutyHoursBeforeRest.HasValue;
 
                 // Handle shift (max hours in a shift)
-                result = GetFirstViolationOrWarning(shift.Sections?.Where(section => section.SectionType != HosDriverLogSectionType.CycleReset && section.SectionType != HosDriverLogSectionType.ShiftBreak && !(section.SectionType == HosDriverLogSectionType.TrailingRestBreak)).SelectMany(section => section), shiftEntries, TimeSpan.FromHours(rules.MaxDutyHoursPerShift) + exceptionShiftTimeOffset, HosViolationType.ShiftTimeLimit, violationsAsOf.Value, rules, warningPercentage, new[] { shift });
+                result = GetFirstViolationOrWarning(shift.Sections?.Where(section => section.SectionType != HosDriverLogSectionType.CycleReset && section.SectionType != HosDriverLogSectionType.ShiftReset && !(section.SectionType == HosDriverLogSectionType.SplitSleeperBerthProvision)).SelectMany(section => section), shiftEntries, TimeSpan.FromHours(rules.MaxDutyHoursPerShift) + exceptionShiftTimeOffset, HosViolationType.Shift, violationsAsOf.Value, rules, warningPercentage, new[] { shift });
                 // Warnings from earlier, finished shifts are dropped. Only the last shift can
                 // carry a warning, while violations are kept for every shift.
                 if (result != null && (!result.IsWarning || isLastShift))
@@ -259,7 +259,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 if (shift.LoggingExemption == HosLoggingExemption.None)
                 {
                     // Handle shift drive time (max hours in a shift)
-                    result = GetFirstViolationOrWarning(shiftEntries?.Where(entry => entry.Status == HosOperatorDutyStatus.Driving), shiftEntries, TimeSpan.FromHours(rules.MaxDrivingHoursPerShift) + exceptionDriveTimeOffset, HosViolationType.DriveTimeLimit, violationsAsOf.Value, rules, warningPercentage, new[] { shift });
+                    result = GetFirstViolationOrWarning(shiftEntries?.Where(entry => entry.Status == HosOperatorDutyStatus.Driving), shiftEntries, TimeSpan.FromHours(rules.MaxDrivingHoursPerShift) + exceptionDriveTimeOffset, HosViolationType.Driving, violationsAsOf.Value, rules, warningPercentage, new[] { shift });
                     if (result != null && (!result.IsWarning || isLastShift))
                     {
                         ValidateAndAddToViolationWarnings(results, result, cycle, requireNextEntryForViolation);
@@ -270,12 +270,12 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                     {
                         // Each on-duty section is measured on its own, because a qualifying break
                         // starts a new section and resets the count.
-                        foreach (var restOnlySection in shift.Sections.Where(section => section.SectionType == HosDriverLogSectionType.OnDuty))
+                        foreach (var restOnlySection in shift.Sections.Where(section => section.SectionType == HosDriverLogSectionType.ActiveDutyPeriod))
                         {
                             // The reference time is held to the section's end, so driving is not
                             // extended past the break that closed the section. An open section
                             // uses the caller's time.
-                            result = GetFirstViolationOrWarning(restOnlySection?.Where(entry => entry.Status == HosOperatorDutyStatus.Driving), shiftEntries, TimeSpan.FromHours(rules.MaxDutyHoursBeforeRest.GetValueOrDefault()), HosViolationType.RestBreakTimeLimit, violationsAsOf < restOnlySection.End ? violationsAsOf.Value : restOnlySection.End ?? CurrentTime, rules, warningPercentage, new[] { shift });
+                            result = GetFirstViolationOrWarning(restOnlySection?.Where(entry => entry.Status == HosOperatorDutyStatus.Driving), shiftEntries, TimeSpan.FromHours(rules.MaxDutyHoursBeforeRest.GetValueOrDefault()), HosViolationType.Rest, violationsAsOf < restOnlySection.End ? violationsAsOf.Value : restOnlySection.End ?? CurrentTime, rules, warningPercentage, new[] { shift });
                             // A rest-break warning is kept only for the last section of the last
                             // shift, that is, the break that is still pending.
                             if (result != null && (!result.IsWarning || (isLastShift && restOnlySection == shift.Sections?.LastOrDefault())))
@@ -337,7 +337,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             }
             var calculatedCycles = ParseEntries(logEntries, hosRules);
 
-            if (logEntries != null && logEntries.Any(entry => entry.EventType == HosEventType.DutyExemption))
+            if (logEntries != null && logEntries.Any(entry => entry.EventType == HosEventType.DutyExemptionChange))
             {
                 var exemptions = GetDutyExemptions(logEntries, definedDutyExemptions);
                 foreach (var shift in calculatedCycles.SelectMany(cycle => cycle.Shifts))
@@ -378,16 +378,16 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 }
             }
 
-            var exemptionEntriesQuery = logEntries?.Where(entry => entry.EventType == HosEventType.LoggingExemption);
+            var exemptionEntriesQuery = logEntries?.Where(entry => entry.EventType == HosEventType.LoggingExemptionChange);
             var exemptionEntries = exemptionEntriesQuery?.ToList();
 
             if (pendingExemption != null)
             {
                 exemptionEntries.Add(new DomainStatusEvent
                 {
-                    EventType = HosEventType.LoggingExemption,
+                    EventType = HosEventType.LoggingExemptionChange,
                     EventCode = (int)pendingExemption.Value,
-                    EventOccurredOn = DateTimeOffset.Now,
+                    EventOccurredOn = CurrentTime,
                 });
             }
 
@@ -402,7 +402,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                     {
                         // When several exemption events fall inside a shift, the latest one
                         // decides the shift's exemption. No event means None (code 0).
-                        var exemptionAt = exemptionEntries.LastOrDefault(entry => entry.EventOccurredOn >= shift.Start && entry.EventOccurredOn < (shift.End ?? DateTimeOffset.Now));
+                        var exemptionAt = exemptionEntries.LastOrDefault(entry => entry.EventOccurredOn >= shift.Start && entry.EventOccurredOn < (shift.End ?? CurrentTime));
                         exemptionLogShift.LoggingExemption = (HosLoggingExemption)(exemptionAt?.EventCode ?? 0);
 
                         if (exemptionLogShift.LoggingExemption != HosLoggingExemption.None && hosRules.OnDutyCountsForRest)
@@ -432,10 +432,10 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                             }
                         }
 
-                        if (exemptionLogShift.LoggingExemption != HosLoggingExemption.OneHour24Hour)
+                        if (exemptionLogShift.LoggingExemption != HosLoggingExemption.AirMile150)
                         {
                             // Claimed exceptions with type id 4 are kept only on shifts using the
-                            // OneHour24Hour exemption.
+                            // AirMile150 exemption.
                             var excludedExceptions = exemptionLogShift.ClaimedExceptions?.Where(ex => ex.Exception?.ExceptionTypeId == 4);
                             if (excludedExceptions != null && excludedExceptions.Any())
                             {
@@ -462,11 +462,11 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
         internal List<IDriverLogCycle> ParseEntries(IEnumerable<IStatusEvent> logEntries, IHosCalculationRules hosRules, bool excludeOnDutyFromBreakStatuses = false, int? overrideBreakMinutes = null)
         {
             var resultCycles = new List<IDriverLogCycle>();
-            var currentCycle = new DomainDriverLogCycle();
+            var currentCycle = new DomainDriverLogCycle { CurrentTime = CurrentTime };
             var currentShift = new DomainDriverLogShift { CurrentTime = CurrentTime };
-            var currentSection = new DomainDriverLogSection(HosDriverLogSectionType.OnDuty) { CurrentTime = CurrentTime };
+            var currentSection = new DomainDriverLogSection(HosDriverLogSectionType.ActiveDutyPeriod) { CurrentTime = CurrentTime };
             var allResettingStatuses = hosRules.RestBreakStatuses.Concat(hosRules.ShiftResetStatuses).Concat(hosRules.CycleResetStatuses).Distinct();
-            var resetWeekEntry = new DomainOperatorDutyStatusEvent { EventType = HosEventType.DutyStatusChange, EventCode = (int)HosOperatorDutyStatus.OffDuty, Annotation = "This is a temp record only used for calculations - it should never be seen" };
+            var resetWeekEntry = new DomainOperatorDutyStatusEvent { EventType = HosEventType.OperatorDutyStatusChange, EventCode = (int)HosOperatorDutyStatus.OffDuty, Annotation = "This is a temp record only used for calculations - it should never be seen" };
 
             if (excludeOnDutyFromBreakStatuses)
             {
@@ -543,7 +543,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
 
                 currentShift.SectionList.Add(sectionReset);
 
-                currentSection = new DomainDriverLogSection(HosDriverLogSectionType.OnDuty) { CurrentTime = CurrentTime };
+                currentSection = new DomainDriverLogSection(HosDriverLogSectionType.ActiveDutyPeriod) { CurrentTime = CurrentTime };
 
                 // The last reset block in the log gets no successor, so the chain ends on it and
                 // not on an empty section.
@@ -554,7 +554,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
 
                 // A shift break or cycle reset closes the shift, and the reset block stays as the
                 // last section of the closed shift. A cycle reset also closes the cycle.
-                if (sectionReset.SectionType == HosDriverLogSectionType.ShiftBreak || sectionReset.SectionType == HosDriverLogSectionType.CycleReset)
+                if (sectionReset.SectionType == HosDriverLogSectionType.ShiftReset || sectionReset.SectionType == HosDriverLogSectionType.CycleReset)
                 {
                     currentCycle.ShiftList.Add(currentShift);
                     currentShift = new DomainDriverLogShift { CurrentTime = CurrentTime };
@@ -573,7 +573,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                         }
                     }
                     resultCycles.Add(currentCycle);
-                    currentCycle = new DomainDriverLogCycle();
+                    currentCycle = new DomainDriverLogCycle { CurrentTime = CurrentTime };
                 }
             }
 
@@ -592,13 +592,13 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
 
         internal IEnumerable<IShiftDutyExemption> GetDutyExemptions(IEnumerable<IStatusEvent> cycleLogEvents, IEnumerable<IHosDutyExemption> knownDutyExemptionTypes)
         {
-            var exemptionStartEvents = cycleLogEvents?.Where(logEvent => logEvent.EventType == HosEventType.DutyExemption && logEvent.EventCode != (int)HosLoggingExemption.None);
+            var exemptionStartEvents = cycleLogEvents?.Where(logEvent => logEvent.EventType == HosEventType.DutyExemptionChange && logEvent.EventCode != (int)HosLoggingExemption.None);
             var exemptions = new List<IShiftDutyExemption>();
             if (exemptionStartEvents != null && exemptionStartEvents.Any())
             {
                 // Cancellations are sorted by time, so each start is closed by the first
                 // cancellation at or after it. Several starts can share one cancellation.
-                var exemptionCancellationEvents = cycleLogEvents?.Where(logEvent => logEvent.EventType == HosEventType.DutyExemption && logEvent.EventCode == (int)HosLoggingExemption.None)?.OrderBy(logEvent => logEvent.EventOccurredOn);
+                var exemptionCancellationEvents = cycleLogEvents?.Where(logEvent => logEvent.EventType == HosEventType.DutyExemptionChange && logEvent.EventCode == (int)HosLoggingExemption.None)?.OrderBy(logEvent => logEvent.EventOccurredOn);
                 foreach (var exemptionStart in exemptionStartEvents)
                 {
                     var exemption = new DomainShiftDutyExemption
@@ -671,7 +671,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                             // minimum. For example, 10 h − 7 h = 3 h.
                             bool IsQualifyingOtherSection(IDriverLogSection section)
                             {
-                                return (section.SectionType == HosDriverLogSectionType.OffDuty || section.SectionType == HosDriverLogSectionType.TrailingRestBreak) && !sleeperBreaks.Contains(section) && section.All(entry => hosRules.ShiftResetStatuses.Contains(entry.Status)) && section.Duration >= minOtherBreakDuration;
+                                return (section.SectionType == HosDriverLogSectionType.RestPeriod || section.SectionType == HosDriverLogSectionType.SplitSleeperBerthProvision) && !sleeperBreaks.Contains(section) && section.All(entry => hosRules.ShiftResetStatuses.Contains(entry.Status)) && section.Duration >= minOtherBreakDuration;
                             }
 
                             if (cycle is DomainDriverLogCycle baseCycle && shift is DomainDriverLogShift baseShift)
@@ -685,7 +685,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                                 // Sleeper candidates are read from the original shift object. A
                                 // sleeper half needs a rest-type section of only sleeper entries
                                 // that lasts at least the sleeper minimum.
-                                sleeperBreaks = shift.Sections?.Where((section) => (section.SectionType == HosDriverLogSectionType.OffDuty || section.SectionType == HosDriverLogSectionType.TrailingRestBreak) && section.Duration >= sleeperMin && section.All(entry => entry.Status == HosOperatorDutyStatus.SleeperBerth));
+                                sleeperBreaks = shift.Sections?.Where((section) => (section.SectionType == HosDriverLogSectionType.RestPeriod || section.SectionType == HosDriverLogSectionType.SplitSleeperBerthProvision) && section.Duration >= sleeperMin && section.All(entry => entry.Status == HosOperatorDutyStatus.SleeperBerth));
                             }
 
                             List<IDriverLogSection> allExistingQualifyingBreaks = null;
@@ -726,7 +726,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                             {
                                 foreach (var leftover in leftovers)
                                 {
-                                    leftover.SectionType = HosDriverLogSectionType.OffDuty;
+                                    leftover.SectionType = HosDriverLogSectionType.RestPeriod;
                                 }
                             }
                         }
@@ -739,7 +739,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
 
         internal List<IDriverLogCycle> ApplyIntermediateEvents(List<IDriverLogCycle> cycles, IEnumerable<IStatusEvent> allEvents)
         {
-            var intermediateEvents = allEvents?.Where(entry => entry.EventType == HosEventType.Intermediate);
+            var intermediateEvents = allEvents?.Where(entry => entry.EventType == HosEventType.IntermediateLog);
             if (intermediateEvents != null && intermediateEvents.Any())
             {
                 foreach (var intermediateEntry in intermediateEvents)
@@ -765,7 +765,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             var pairedBreakMinDuration = TimeSpan.FromHours(hosRules.MinCombinedOffDutyTimeForProvision.GetValueOrDefault() - hosRules.MinConsecutiveSleeperBerthTimeForProvision.GetValueOrDefault());
             // Only mixed off-duty sections are split. They must contain some shift-reset entries
             // but not only those, and they must last at least the paired minimum.
-            var minSplitBreakSections = originalShift?.Sections?.Where(section => section.SectionType == HosDriverLogSectionType.OffDuty
+            var minSplitBreakSections = originalShift?.Sections?.Where(section => section.SectionType == HosDriverLogSectionType.RestPeriod
                                                                 && section.Duration >= pairedBreakMinDuration
                                                                 && section.Any(entry => hosRules.ShiftResetStatuses.Contains(entry.Status)) // Make sure there's at least one "rest" entry
                                                                 && !section.All(entry => hosRules.ShiftResetStatuses.Contains(entry.Status)))?.ToArray();
@@ -786,7 +786,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                     {
                         // Searches the whole candidate from its start. Later searches begin after
                         // the previous block.
-                        var resetBlock = GetResetBlock(originalShiftEntries, hosRules.ShiftResetStatuses, pairedBreakMinDuration, HosDriverLogSectionType.TrailingRestBreak, candidateEventCount, candidateStartIndex);
+                        var resetBlock = GetResetBlock(originalShiftEntries, hosRules.ShiftResetStatuses, pairedBreakMinDuration, HosDriverLogSectionType.SplitSleeperBerthProvision, candidateEventCount, candidateStartIndex);
                         if (resetBlock == null)
                         {
                             i++;
@@ -799,7 +799,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                             var expectedBeginningSectionLength = originalShiftEntries.IndexOf(resetBlock.FirstOrDefault()) - candidateStartIndex - i;
                             if (expectedBeginningSectionLength > 0)
                             {
-                                var offDutySection = new DomainDriverLogSection(HosDriverLogSectionType.OffDuty);
+                                var offDutySection = new DomainDriverLogSection(HosDriverLogSectionType.RestPeriod) { CurrentTime = CurrentTime };
                                 offDutySection.AddRange(originalShiftEntries.GetRange(candidateStartIndex + i, expectedBeginningSectionLength));
                                 candidateGroups.Add(offDutySection);
                                 i += expectedBeginningSectionLength;
@@ -808,14 +808,14 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                             shiftResetGroups.Add(resetBlock);
 
                             i += resetBlock.Count;
-                            resetBlock = GetResetBlock(originalShiftEntries, hosRules.ShiftResetStatuses, pairedBreakMinDuration, HosDriverLogSectionType.TrailingRestBreak, candidateEventCount - i, candidateStartIndex + i);
+                            resetBlock = GetResetBlock(originalShiftEntries, hosRules.ShiftResetStatuses, pairedBreakMinDuration, HosDriverLogSectionType.SplitSleeperBerthProvision, candidateEventCount - i, candidateStartIndex + i);
 
                             // The entries left after the last reset block become a closing
                             // off-duty section, and the position moves to the end so the outer
                             // loop finishes.
                             if (resetBlock == null && i < candidateEventCount)
                             {
-                                var beginningSection = new DomainDriverLogSection(HosDriverLogSectionType.OffDuty);
+                                var beginningSection = new DomainDriverLogSection(HosDriverLogSectionType.RestPeriod) { CurrentTime = CurrentTime };
                                 beginningSection.AddRange(originalShiftEntries.GetRange(candidateStartIndex + i, candidateEventCount - i));
                                 candidateGroups.Add(beginningSection);
                                 i = candidateEventCount;
@@ -858,8 +858,8 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             var shift = cycle.Shifts?.FirstOrDefault(s => s.Sections.Contains(section1) && s.Sections.Contains(section2));
             if (cycle != null && shift != null && section1 != null && section2 != null)
             {
-                section1.SectionType = HosDriverLogSectionType.ShiftBreak;
-                section2.SectionType = HosDriverLogSectionType.TrailingRestBreak;
+                section1.SectionType = HosDriverLogSectionType.ShiftReset;
+                section2.SectionType = HosDriverLogSectionType.SplitSleeperBerthProvision;
 
                 var firstShift = new DomainDriverLogShift { CurrentTime = CurrentTime };
                 // Sections up to and including the first half's start go to the first shift, and
@@ -933,7 +933,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 {
                     // For the cycle limit, off duty and sleeper berth are never counted. Other
                     // limits count every entry passed in.
-                    if (queryEntry.Status != HosOperatorDutyStatus.OffDuty && queryEntry.Status != HosOperatorDutyStatus.SleeperBerth || hosViolationType != HosViolationType.CyclicTimeLimit)
+                    if (queryEntry.Status != HosOperatorDutyStatus.OffDuty && queryEntry.Status != HosOperatorDutyStatus.SleeperBerth || hosViolationType != HosViolationType.Cycle)
                     {
                         totalTime += timeDelta;
                         var resetStatuses = rules.ShiftResetStatuses;
@@ -999,7 +999,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             else if (totalTime > maxTimeLimit)
             {
                 var exceededLimit = true;
-                if (hosViolationType == HosViolationType.ShiftTimeLimit || hosViolationType == HosViolationType.CyclicTimeLimit)
+                if (hosViolationType == HosViolationType.Shift || hosViolationType == HosViolationType.Cycle)
                 {
                     if (secondaryLimitTime > TimeSpan.Zero)
                     {
@@ -1152,7 +1152,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 }
             }
 
-            var resetShiftSection = GetResetBlock(sortedDutyLogEntries, rules.ShiftResetStatuses, TimeSpan.FromHours(rules.MinShiftResetHours), HosDriverLogSectionType.ShiftBreak, length, index);
+            var resetShiftSection = GetResetBlock(sortedDutyLogEntries, rules.ShiftResetStatuses, TimeSpan.FromHours(rules.MinShiftResetHours), HosDriverLogSectionType.ShiftReset, length, index);
             if (resetShiftSection?.FirstOrDefault() == sortedDutyLogEntries[index])
             {
                 return resetShiftSection;
@@ -1166,11 +1166,11 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 }
             }
 
-            // The sleeper-only block is typed OffDuty here. It is recognised as a split-sleeper
+            // The sleeper-only block is typed RestPeriod here. It is recognised as a split-sleeper
             // candidate later, by duration and by having only sleeper entries.
             if (rules.MinCombinedOffDutyTimeForProvision > 0 && rules.MinConsecutiveSleeperBerthTimeForProvision > 0 && sortedDutyLogEntries[index].Status == HosOperatorDutyStatus.SleeperBerth)
             {
-                var splitShiftSection = GetResetBlock(sortedDutyLogEntries, new[] { HosOperatorDutyStatus.SleeperBerth }, TimeSpan.FromHours(rules.MinConsecutiveSleeperBerthTimeForProvision.Value), HosDriverLogSectionType.OffDuty, length, index);
+                var splitShiftSection = GetResetBlock(sortedDutyLogEntries, new[] { HosOperatorDutyStatus.SleeperBerth }, TimeSpan.FromHours(rules.MinConsecutiveSleeperBerthTimeForProvision.Value), HosDriverLogSectionType.RestPeriod, length, index);
                 if (splitShiftSection != null)
                 {
                     return splitShiftSection;
@@ -1179,9 +1179,9 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
 
             if ((overrideBreakMinutes ?? rules.MandatoryBreakMinutes) != null)
             {
-                // An override of 0 minutes makes any break status run qualify as an OffDuty
+                // An override of 0 minutes makes any break status run qualify as a RestPeriod
                 // section.
-                return GetResetBlock(sortedDutyLogEntries, allBreakStatuses, TimeSpan.FromMinutes(overrideBreakMinutes ?? rules.MandatoryBreakMinutes.Value), HosDriverLogSectionType.OffDuty, length, index);
+                return GetResetBlock(sortedDutyLogEntries, allBreakStatuses, TimeSpan.FromMinutes(overrideBreakMinutes ?? rules.MandatoryBreakMinutes.Value), HosDriverLogSectionType.RestPeriod, length, index);
             }
 
             return null;
@@ -1201,12 +1201,12 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
 
         private static TimeSpan GetClaimedExceptionOffset(IClaimedShiftDutyException claimedException, HosViolationType offsetType)
         {
-            if (offsetType == HosViolationType.ShiftTimeLimit)
+            if (offsetType == HosViolationType.Shift)
             {
                 return claimedException?.Exception?.ShiftTimeLimitOffset ?? TimeSpan.Zero;
             }
 
-            if (offsetType == HosViolationType.DriveTimeLimit)
+            if (offsetType == HosViolationType.Driving)
             {
                 return claimedException?.Exception?.DriveTimeLimitOffset ?? TimeSpan.Zero;
             }
@@ -1225,7 +1225,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 if (orderedEntries.FirstOrDefault(entry => entry.EventOccurredOn > violationWarning.Timestamp) == null)
                 {
                     var lastEntry = orderedEntries?.LastOrDefault();
-                    var isOngoing = lastEntry?.EventOccurredOn == violationWarning.Timestamp && lastEntry != null && lastEntry.EventType == HosEventType.DutyStatusChange && lastEntry?.Status == HosOperatorDutyStatus.Driving;
+                    var isOngoing = lastEntry?.EventOccurredOn == violationWarning.Timestamp && lastEntry != null && lastEntry.EventType == HosEventType.OperatorDutyStatusChange && lastEntry?.Status == HosOperatorDutyStatus.Driving;
 
                     var hasIntermediateEntry = cycle?.Shifts?.SelectMany(shift => shift.IntermediateLogEvents).FirstOrDefault(entry => entry.EventOccurredOn > violationWarning.Timestamp) != null;
                     if (!hasIntermediateEntry && !isOngoing)
