@@ -1,6 +1,5 @@
 using DALSAFEN.Mobile.Modules.Locate.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Commands;
-using DALSAFEN.Shared.Mobile.Framework.Common.Time;
 
 namespace DALSAFEN.Mobile.Modules.Locate.Common.Commands
 {

@@ -1,7 +1,6 @@
 using System;
 using DALSAFEN.Shared.Mobile.Framework.Common.Commands;
 using DALSAFEN.Shared.Mobile.Framework.Common.Mqtt;
-using DALSAFEN.Shared.Mobile.Framework.Common.Time;
 
 namespace DALSAFEN.Mobile.Modules.Locate.Common.Commands
 {
