@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DALSAFEN.Shared.XamarinForms.Views
+{
+    /// <summary>
+    /// Base of the module pages shown from the app menu.
+    /// </summary>
+    public class DynamicMenuItemsPage : ContentPage
+    {
+    }
+}
