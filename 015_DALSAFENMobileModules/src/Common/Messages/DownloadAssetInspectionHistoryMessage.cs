@@ -9,6 +9,7 @@ namespace DALSAFEN.Mobile.Modules.Common.Messages
     public class DownloadAssetInspectionHistoryMessage : BaseMessage
     {
         public const string ACTION = "DALSAFEN.Mobile.Modules.Common.Messages.DownloadAssetInspectionHistoryMessage";
+        public const string ActionName = ACTION;
         const string CORE_ASSET_ID = "CORE_ASSET_ID";
         const string MAX_HISTORY_DATETIME = "MAX_HISTORY_DATETIME";
 

@@ -9,8 +9,10 @@ namespace DALSAFEN.Mobile.Modules.Common.Messages
     public class DownloadInspectionTemplateRequestMessage : BaseMessage
     {
         public const string ACTION = "DALSAFEN.Mobile.Modules.Common.Messages.DownloadInspectionTemplateRequestMessage";
+        public const string ActionName = ACTION;
         const string TEMPLATE_ID = "TEMPLATE_ID";
 
+        public DownloadInspectionTemplateRequestMessage() : base(null) { }
         public DownloadInspectionTemplateRequestMessage(IMessage message) : base(message) { }
         public override string Action => ACTION;
 

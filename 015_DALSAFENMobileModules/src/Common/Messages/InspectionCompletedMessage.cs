@@ -16,6 +16,7 @@ namespace DALSAFEN.Mobile.Modules.Common.Messages
         const string INSPECTION_COMPLETED_TIMESTAMP = "INSPECTION_COMPLETED_TIMESTAMP";
         const string OPERATOR_ID = "OPERATOR_ID";
         const string INSPECTION_ID = "INSPECTION_ID";
+        public InspectionCompletedMessage() : base(null) { }
         public InspectionCompletedMessage(IMessage message) : base (message){}
         public override string Action => ACTION;
 

@@ -10,6 +10,7 @@ namespace DALSAFEN.Mobile.Modules.Common.Messages
     public class InspectionRequestMessage : BaseMessage
     {
         public const string ACTION = "DALSAFEN.Mobile.Modules.Common.InspectionRequestMessage";
+        public const string ActionName = ACTION;
         const string CORE_ASSET_ID = "CORE_ASSET_ID";
         const string ASSET_NAME = "ASSET_NAME";
         const string TEMPLATE_ID = "TEMPLATE_ID";
