@@ -34,6 +34,16 @@ namespace DALSAFEN.Shared.Mobile.Framework.GraphQL
             return _client.CreateSubscriptionStream<TResponse>(request, exceptionHandler);
         }
 
+        public Task<GraphQLResponse<TResponse>> SendQueryAsync<TResponse>(GraphQLRequest request, CancellationToken cancellationToken = default)
+        {
+            return SendRequestAsync(request, _client.SendQueryAsync<TResponse>, cancellationToken);
+        }
+
+        public Task<GraphQLResponse<TResponse>> SendMutationAsync<TResponse>(GraphQLRequest request, CancellationToken cancellationToken = default)
+        {
+            return SendRequestAsync(request, _client.SendMutationAsync<TResponse>, cancellationToken);
+        }
+
         /// <summary>
         /// On 401 or 403 it refreshes once and retries once; a second failure propagates to the
         /// caller.

@@ -76,7 +76,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Logging
                     if (Regex.IsMatch(filename, _oldLogSearchRegex)
                         && String.Compare(filename, monthAgoPrefix) < 0) {
                         File.Delete(filepath);
-                        Emit(LogEvent.Create("Deleted log file: " + Path.GetFileName(filepath), LogEventLevel.Info));
+                        Emit(LogEvent.Create("Deleted log file: " + Path.GetFileName(filepath), LogEventLevel.Information));
                     }
                 }
                 catch (Exception ex) {

@@ -40,7 +40,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.QueryHandlers
             // The version is checked again on a later call when connected.
             if (response.IsOffine)
             {
-                return Common.Queries.OnlineResult<AppVersionStatus>.Success(AppVersionStatus.GoodStanding);
+                return Common.Queries.OnlineResult<AppVersionStatus>.Success(AppVersionStatus.Supported);
             }
 
             if (response.IsSuccessful)
@@ -48,11 +48,11 @@ namespace DALSAFEN.Shared.Mobile.Framework.QueryHandlers
                 switch (response.Result.Level)
                 {
                     case 1: // LevelGreen
-                        return OnlineResult<AppVersionStatus>.Success(AppVersionStatus.GoodStanding);
+                        return OnlineResult<AppVersionStatus>.Success(AppVersionStatus.Supported);
                     case 2: // LevelYellow
-                        return OnlineResult<AppVersionStatus>.Success(AppVersionStatus.ShowWarning);
+                        return OnlineResult<AppVersionStatus>.Success(AppVersionStatus.OutOfDate);
                     case 3: // LevelRed
-                        return OnlineResult<AppVersionStatus>.Success(AppVersionStatus.PreventUseAndVersion);
+                        return OnlineResult<AppVersionStatus>.Success(AppVersionStatus.NotSupported);
                     // An unknown level falls through to the end, where it is treated as blocked.
                     default:
                         break;
@@ -67,7 +67,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.QueryHandlers
 
             // This is reached only for a successful reply with an unrecognised level, and such a
             // version is blocked.
-            return Common.Queries.OnlineResult<AppVersionStatus>.Success(AppVersionStatus.PreventUseAndVersion);
+            return Common.Queries.OnlineResult<AppVersionStatus>.Success(AppVersionStatus.NotSupported);
         }
 
         public class GetCheckVersionApiRequest

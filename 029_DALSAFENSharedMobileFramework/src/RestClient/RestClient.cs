@@ -175,7 +175,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.RestClient
                 Record(call);
             }
 
-            return RestResult<int>.Failed();
+            return RestResult<int>.Failed(null);
         }
 
         /// <inheritdoc/>

@@ -42,7 +42,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
             // the app.
             if (NetworkAccess.Internet != _networkAccessAccessor.NetworkAccess)
             {
-                return AppVersionStatus.CurrentlyAvailable;
+                return AppVersionStatus.Supported;
             }
             var query = new AppVersionStatusQuery
             {
@@ -63,7 +63,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
             // next call asks the server again.
             if (response.IsOffine || !response.IsSuccessful)
             {
-                return AppVersionStatus.CurrentlyAvailable;
+                return AppVersionStatus.Supported;
             }
 
             _lastRequest = query;

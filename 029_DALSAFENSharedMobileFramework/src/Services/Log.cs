@@ -51,7 +51,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
                     // effect; Initialize then reads the level back from Preferences, which is why
                     // the value is saved first.
                     Initialize(RegisteredSinks);
-                    Serilog.Log.Logger.Write(value, $"Log level is now {value}");
+                    Serilog.Log.Logger.Write((Serilog.Events.LogEventLevel)value, $"Log level is now {value}");
                 }
             }
         }
@@ -75,7 +75,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
                     // it to every sink.
                     Preferences.Set(LOG_SIZE_KEY, _logSize);
                     Initialize(RegisteredSinks);
-                    Serilog.Log.Logger.Write((Serilog.Events.LogEventLevel)(int)value, $"Max log file size is now {value}");
+                    Serilog.Log.Logger.Write((Serilog.Events.LogEventLevel)_logLevel, $"Max log file size is now {value}");
                 }
             }
         }
@@ -129,7 +129,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
             _logLevel = (LogEventLevel)Preferences.Get(LOG_LEVEL_KEY, (int)DefaultLogLevel);
             _logSize = Preferences.Get(LOG_SIZE_KEY, DefaultLogSize);
 
-            var loggerConfig = new LoggerConfiguration().MinimumLevel.Is(LogLevel);
+            var loggerConfig = new LoggerConfiguration().MinimumLevel.Is((Serilog.Events.LogEventLevel)LogLevel);
             RegisteredSinks = sinks;
             foreach(var sink in sinks)
             {
@@ -147,7 +147,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
         /// </summary>
         private static LogEvent ToLogEvent(Serilog.Events.LogEvent sLogEvent)
         {
-            return new LogEvent(sLogEvent.Timestamp, sLogEvent.Level, sLogEvent.Exception, sLogEvent.RenderMessage());
+            return new LogEvent(sLogEvent.Timestamp, (LogEventLevel)sLogEvent.Level, sLogEvent.Exception, sLogEvent.RenderMessage());
         }
     }
 }
