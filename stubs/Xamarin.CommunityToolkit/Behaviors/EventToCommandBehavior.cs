@@ -1,0 +1,73 @@
+// Stand-in for Xamarin.CommunityToolkit.Behaviors.EventToCommandBehavior (Xamarin.CommunityToolkit package): runs Command (with CommandParameter) when the view raises the event named EventName.
+using System;
+using System.Reflection;
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace Xamarin.CommunityToolkit.Behaviors
+{
+    public class EventToCommandBehavior : Behavior<VisualElement>
+    {
+        public static readonly BindableProperty EventNameProperty =
+            BindableProperty.Create(nameof(EventName), typeof(string), typeof(EventToCommandBehavior));
+
+        public static readonly BindableProperty CommandProperty =
+            BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehavior));
+
+        public static readonly BindableProperty CommandParameterProperty =
+            BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(EventToCommandBehavior));
+
+        private static readonly MethodInfo _onEventMethod = typeof(EventToCommandBehavior).GetMethod(nameof(OnEvent), BindingFlags.Instance | BindingFlags.NonPublic);
+
+        private VisualElement _view;
+        private EventInfo _eventInfo;
+        private Delegate _handler;
+
+        public string EventName
+        {
+            get => (string)GetValue(EventNameProperty);
+            set => SetValue(EventNameProperty, value);
+        }
+
+        public ICommand Command
+        {
+            get => (ICommand)GetValue(CommandProperty);
+            set => SetValue(CommandProperty, value);
+        }
+
+        public object CommandParameter
+        {
+            get => GetValue(CommandParameterProperty);
+            set => SetValue(CommandParameterProperty, value);
+        }
+
+        protected override void OnAttachedTo(VisualElement bindable)
+        {
+            base.OnAttachedTo(bindable);
+            _view = bindable;
+            BindingContext = bindable.BindingContext;
+            bindable.BindingContextChanged += OnViewBindingContextChanged;
+
+            _eventInfo = bindable.GetType().GetRuntimeEvent(EventName)
+                ?? throw new ArgumentException($"{nameof(EventToCommandBehavior)}: Couldn't resolve the event.", nameof(EventName));
+            _handler = _onEventMethod.CreateDelegate(_eventInfo.EventHandlerType, this);
+            _eventInfo.AddEventHandler(bindable, _handler);
+        }
+
+        protected override void OnDetachingFrom(VisualElement bindable)
+        {
+            _eventInfo?.RemoveEventHandler(bindable, _handler);
+            bindable.BindingContextChanged -= OnViewBindingContextChanged;
+            _view = null;
+            base.OnDetachingFrom(bindable);
+        }
+
+        private void OnViewBindingContextChanged(object sender, EventArgs e) => BindingContext = _view?.BindingContext;
+
+        private void OnEvent(object sender, EventArgs eventArgs)
+        {
+            if (Command?.CanExecute(CommandParameter) == true)
+                Command.Execute(CommandParameter);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for Xamarin.CommunityToolkit.Converters.NotEqualConverter (Xamarin.CommunityToolkit package): true when the value differs from ConverterParameter.
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace Xamarin.CommunityToolkit.Converters
+{
+    public class NotEqualConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => !Equals(value, parameter);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotImplementedException();
+    }
+}
