@@ -48,11 +48,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App
                     // ignored members held. Each mapped entry gets a new EntryId, so mapping the
                     // same assignment twice gives two distinct identifiers.
                     destination.EntryId = Guid.NewGuid();
-                    destination.RecordOrigin = HosRecordOrigin.SelfReported_EditingNotRequired;
+                    destination.RecordOrigin = HosRecordOrigin.EnteredByOperator;
                     destination.RecordStatus = HosRecordStatus.Active;
                     // The location description source is always set to Speed for entries built
                     // from assignments.
-                    destination.LocationDescriptionSource = HosLocationDescriptionSource.Speed;
+                    destination.LocationDescriptionSource = HosLocationDescriptionSource.GenerateFromLatLon;
                 });
 
             CreateMap<IDriverLogEntry, DriverLogEntryDisplay>()

@@ -414,7 +414,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
 
             // entries in the current day
             var currentDayEntries = Entries?
-                .Where(x => x.EventType == HosEventType.DutyStatusChange)
+                .Where(x => x.EventType == HosEventType.OperatorDutyStatusChange)
                 .Where(x =>
                 {
                     var convertedTime = TryConvertTime(x.EventOccurredOn, ruleSetTimezone);
@@ -424,7 +424,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
                 }).OrderBy(x => x.EventOccurredOn).ToList() ?? new List<IDriverLogEntry>();
 
             var currentDayOriginalEntries = OriginalEntries?
-                .Where(x => x.EventType == HosEventType.DutyStatusChange)
+                .Where(x => x.EventType == HosEventType.OperatorDutyStatusChange)
                 .Where(x =>
                 {
                     var convertedTime = TryConvertTime(x.EventOccurredOn, ruleSetTimezone);
@@ -433,7 +433,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
 
             // gets the last entry before/on the start of the current day
             var lastEntryPriorToCurrentDay = Entries?
-                .Where(x => x.EventType == HosEventType.DutyStatusChange)
+                .Where(x => x.EventType == HosEventType.OperatorDutyStatusChange)
                 .Where(x => TryConvertTime(x.EventOccurredOn, ruleSetTimezone) < currentDayStartDateTimeOffset)
                 .OrderByDescending(x => x.EventOccurredOn)
                 .FirstOrDefault();
@@ -550,7 +550,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
                     var verticalPositions = GetStatusVerticalPositions(height);
                     // Only the two crossing modes are drawn. Any other mode, or null, draws
                     // nothing.
-                    if (exemption.ExemptionMode.GetValueOrDefault() == HosDutyExemption.OnDutyCrossing)
+                    if (exemption.ExemptionMode.GetValueOrDefault() == HosDutyExemption.YardMove)
                     {
                         DrawStripedRectangle(
                             canvas,
@@ -560,7 +560,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
                             BAR_HEIGHT,
                             isActive);
                     }
-                    else if (exemption.ExemptionMode.GetValueOrDefault() == HosDutyExemption.OffDutyCrossing)
+                    else if (exemption.ExemptionMode.GetValueOrDefault() == HosDutyExemption.PersonalConveyance)
                     {
                         DrawStripedRectangle(
                             canvas,
@@ -684,7 +684,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
 
                     // finds the entry that occurred at/precedes the time of the violation
                     var correspondingEntry = Entries?
-                        .Where(entry => entry.EventType == HosEventType.DutyStatusChange)
+                        .Where(entry => entry.EventType == HosEventType.OperatorDutyStatusChange)
                         .OrderBy(entry => entry.EventOccurredOn)
                         .LastOrDefault(entry => (DateTimeOffset)entry.EventOccurredOn <= violation.Timestamp);
 
@@ -786,8 +786,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
             {
                 { default(HosOperatorDutyStatus), 1 * barVerticalSpacing },
                 { HosOperatorDutyStatus.OffDuty, 1 * barVerticalSpacing },
-                { HosOperatorDutyStatus.SleeperBerthStatus, 2 * barVerticalSpacing },
-                { HosOperatorDutyStatus.DrivingStatus, 3 * barVerticalSpacing },
+                { HosOperatorDutyStatus.SleeperBerth, 2 * barVerticalSpacing },
+                { HosOperatorDutyStatus.Driving, 3 * barVerticalSpacing },
                 { HosOperatorDutyStatus.OnDuty, 4 * barVerticalSpacing }
             };
         }

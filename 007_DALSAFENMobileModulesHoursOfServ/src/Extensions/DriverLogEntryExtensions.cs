@@ -13,7 +13,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Extensions
         public static bool CanEdit(this IDriverLogEntry entry, bool isComplianceEnforced)
         {
             if (!isComplianceEnforced)
-                return entry.EventType == HosEventType.DutyStatus;
+                return entry.EventType == HosEventType.OperatorDutyStatusChange;
 
             // Under enforcement, local and display entries are editable only when their own
             // CanEdit is true; other entry types skip this check.
@@ -28,10 +28,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Extensions
             // Besides that, the entry must be duty status, and a driving entry is rejected only
             // when its origin is EldAutomated.
             return !canEdit
-                && entry.EventType == HosEventType.DutyStatus
+                && entry.EventType == HosEventType.OperatorDutyStatusChange
                 && (entry.EventCode != (int)HosOperatorDutyStatus.Driving
                     || (entry.EventCode == (int)HosOperatorDutyStatus.Driving
-                        && entry.RecordOrigin != HosRecordOrigin.EldAutomated));
+                        && entry.RecordOrigin != HosRecordOrigin.AutomaticallyRecorded));
         }
     }
 }

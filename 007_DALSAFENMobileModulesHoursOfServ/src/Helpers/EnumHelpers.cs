@@ -11,13 +11,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Helpers
         {
             switch (violationType)
             {
-                case HosViolationType.RestBreakViolation:
+                case HosViolationType.Rest:
                     return Strings.HosViolationType_Rest;
-                case HosViolationType.ShiftHoursViolation:
+                case HosViolationType.Shift:
                     return Strings.HosViolationType_Shift;
-                case HosViolationType.CycleHoursViolation:
+                case HosViolationType.Cycle:
                     return Strings.HosViolationType_Cycle;
-                case HosViolationType.DriveHoursViolation:
+                case HosViolationType.Driving:
                     return Strings.HosViolationType_Driving;
                 // Any other value, including newly added violation types, shows the fixed text
                 // "Unknown", which is not taken from Strings.

@@ -11,7 +11,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Models
     /// </summary>
     public class CreatedDriverLogEntry : IDriverLogEntry, IStatusEvent
     {
-        public HosEventType EventType => HosEventType.DutyStatus;
+        public HosEventType EventType => HosEventType.OperatorDutyStatusChange;
         public HosOperatorDutyStatus Status { get; set; }
         public int OperatorId { get; set; }
         public DateTimeOffset EventOccurredOn { get; set; }
@@ -30,7 +30,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Models
         /// Callers that leave this unset get EditedDriver, which CanEdit treats as editable even
         /// for driving entries.
         /// </summary>
-        public HosRecordOrigin RecordOrigin { get; set; } = HosRecordOrigin.EditedDriver;
+        public HosRecordOrigin RecordOrigin { get; set; } = HosRecordOrigin.EnteredByOperator;
         public int? MotorCarrierId { get; set; }
         public int? AssetId { get; set; }
         public string AssetName { get; set; }
@@ -53,7 +53,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Models
         /// <summary>
         /// Nullable, yet defaults to DriverLogApp; assign null explicitly to clear it.
         /// </summary>
-        public HosLocationDescriptionSource? LocationDescriptionSource { get; set; } = HosLocationDescriptionSource.DriverLogApp;
+        public HosLocationDescriptionSource? LocationDescriptionSource { get; set; } = HosLocationDescriptionSource.UserEntered;
         public DateTimeOffset? CertifiedDriverLogStart { get; set; }
         public int? CertifiedDriverLogId { get; set; }
     }

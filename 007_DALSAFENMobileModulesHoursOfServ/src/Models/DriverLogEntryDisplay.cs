@@ -54,7 +54,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Models
         {
             get
             {
-                if (EventType == HosEventType.DutyStatusChange)
+                if (EventType == HosEventType.OperatorDutyStatusChange)
                 {
                     return (HosOperatorDutyStatus)EventCode;
                 }
@@ -62,7 +62,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Models
                 {
                     // Every other event type reports Off, so do not read it as the driver's actual
                     // status.
-                    return HosOperatorDutyStatus.Off;
+                    return HosOperatorDutyStatus.OffDuty;
                 }
             }
         }

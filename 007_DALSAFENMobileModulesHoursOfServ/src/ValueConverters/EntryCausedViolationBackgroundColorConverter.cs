@@ -16,7 +16,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ValueConverters
             // The parameter must be a BindableObject whose BindingContext is the history tab view
             // model. Any other input, or an empty violation list, leaves the row transparent.
             if (value is IDriverLogEntry driverLogEntry
-                && ((IStatusEvent)driverLogEntry)?.EventType == HosEventType.StatusChange
+                && ((IStatusEvent)driverLogEntry)?.EventType == HosEventType.OperatorDutyStatusChange
                 && parameter is BindableObject bindableObject
                 && bindableObject.BindingContext is BaseHistoryTabViewModel baseHistoryTabViewModel
                 && baseHistoryTabViewModel?.Violations?.Any() == true)
@@ -25,7 +25,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ValueConverters
                 var statusEvent = (IStatusEvent)driverLogEntry;
                 // This relies on Entries being in ascending time order. Otherwise the first later
                 // entry found may not be the nearest one.
-                var nextEntry = baseHistoryTabViewModel.Entries.FirstOrDefault(entry => entry != null && entry.EventType == HosEventType.StatusChange && entry.EventOccurredOn > statusEvent.EventOccurredOn);
+                var nextEntry = baseHistoryTabViewModel.Entries.FirstOrDefault(entry => entry != null && entry.EventType == HosEventType.OperatorDutyStatusChange && entry.EventOccurredOn > statusEvent.EventOccurredOn);
                 // A violation belongs to this entry if it falls from its start up to, but not
                 // including, the next entry's start. Example: entry 08:00, next 10:00. A violation
                 // at 09:30 tints this row; one at 10:00 goes to the next. With no later entry, any

@@ -19,16 +19,16 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ValueConverters
             {
                 switch (origin)
                 {
-                    case HosRecordOrigin.AutomaticallyRecordedByElectronicLoggingDevice:
+                    case HosRecordOrigin.AutomaticallyRecorded:
                         return Strings.RecordOrigin_AutomaticallyRecorded;
 
-                    case HosRecordOrigin.EditRequestByDriver:
+                    case HosRecordOrigin.EditRequested:
                         return Strings.RecordOrigin_EditRequested;
 
-                    case HosRecordOrigin.EnteredByDriver:
+                    case HosRecordOrigin.EnteredByOperator:
                         return Strings.RecordOrigin_EnteredByDriver ;
 
-                    case HosRecordOrigin.AutomaticallyRecordedAsUnidentifiedDriver:
+                    case HosRecordOrigin.FromUnidentifiedOperator:
                         return Strings.RecordOrigin_FromUnidentifiedDriver;
                 }
             }

@@ -29,7 +29,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             get => GetValue<bool>();
             // Changing the toggle also raises change notices for the button text and merged list
             // so the bound views refresh.
-            set => SetValue(value, onChangedActions: new[] { nameof(ToolbarButtonText), nameof(CombinedEntries) });
+            set => SetValue(value, additionalPropertyInvalidations: new[] { nameof(ToolbarButtonText), nameof(CombinedEntries) });
         }
 
         public string ToolbarButtonText => IsOriginalVisible ? Strings.EditRequestItem_Preview : Strings.EditRequestItem_Original;

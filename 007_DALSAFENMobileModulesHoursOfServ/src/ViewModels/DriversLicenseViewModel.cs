@@ -54,7 +54,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                 // NumberIsTooShort is computed from this value, so it is named here to be notified
                 // too.
                 SetValue(value,
-                    nameof(NumberIsTooShort));
+                    additionalPropertyInvalidations: nameof(NumberIsTooShort));
             }
         }
 
@@ -65,7 +65,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                 // DriverLicenseExpired is computed from this value, so it is named here to be
                 // notified too.
                 SetValue(value,
-                    nameof(DriverLicenseExpired));
+                    additionalPropertyInvalidations: nameof(DriverLicenseExpired));
             }
         }
 

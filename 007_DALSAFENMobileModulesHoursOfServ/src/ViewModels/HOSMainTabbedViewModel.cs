@@ -91,6 +91,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             _stateMachine = stateMachine;
             _viewModelFactory = viewModelFactory;
             _viewFactory = viewFactory;
+            TabTappedCommand = new Command<TabContentView>(tab => SelectedTabIndex = Tabs.IndexOf(tab));
 
             AddTab<StatusTabViewModel>();
             AddTab<LogsTabViewModel>();

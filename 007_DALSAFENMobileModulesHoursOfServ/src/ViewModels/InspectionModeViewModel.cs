@@ -304,12 +304,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                 var exemption = HosLoggingExemption.None;
                 var logEntries = await _driverLogService.GetDriverLogEntries(startTime, stopTime);
                 if (logEntries != null
-                    && logEntries.Any(entry => entry.EventType == HosEventType.Exempt))
+                    && logEntries.Any(entry => entry.EventType == HosEventType.LoggingExemptionChange))
                 {
                     // The most recent Exempt entry of the day decides the exemption, by casting
                     // its EventCode. A null code becomes the default enum value.
                     exemption = (HosLoggingExemption)(logEntries
-                        .Where(entry => entry.EventType == HosEventType.Exempt)
+                        .Where(entry => entry.EventType == HosEventType.LoggingExemptionChange)
                         .OrderBy(entry => entry.EventOccurredOn)
                         .LastOrDefault()?.EventCode).GetValueOrDefault();
                 }

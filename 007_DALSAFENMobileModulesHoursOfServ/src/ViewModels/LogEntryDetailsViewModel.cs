@@ -28,6 +28,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
         private readonly IDutyExceptionDefinitionService _dutyExceptionDefinitionService;
         private readonly IViolationsService _violationsService;
         private readonly IHosRulesService _hosRulesService;
+        private IBaseDriverLogService _userDriverLogService;
         public IDriverLogEntry Entry
         {
             get => GetValue<IDriverLogEntry>(nameof(Entry));
@@ -64,7 +65,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
         /// <summary>
         /// Only driver events and duty exemption authorizations carry a duration.
         /// </summary>
-        public bool ShouldDisplayDuration => Entry is IStatusEvent { EventType: HosEventType.DriverEvent or HosEventType.DutyExemptionAuth };
+        public bool ShouldDisplayDuration => Entry is IStatusEvent { EventType: HosEventType.OperatorDutyStatusChange or HosEventType.DutyExemptionChange };
         /// <summary>
         /// Null and empty annotations count as equal, so clearing an absent note is not reported as
         /// a change.
@@ -107,6 +108,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             {
                 userDriverLogService = _driverLogService;
             }
+            _userDriverLogService = userDriverLogService;
 
 
             //used to display the certified version of the log edited if original log was changed with its edit
@@ -130,7 +132,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                 selectedCycle?.Start ?? DateTimeOffset.MinValue,
                 DateTimeOffset.MaxValue);
 
-            if (entry.EventType == HosEventType.DriverEvent)
+            if (entry.EventType == HosEventType.OperatorDutyStatusChange)
             {
                 // The next driver event bounds this entry's duration; an edit whose original is
                 // this same entry is skipped so the entry is not measured against its own
@@ -139,10 +141,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                     .Where(log => log.EventOccurredOn > entry.EventOccurredOn &&
                                  (log is not DriverLogEntryWithOriginal withOriginal ||
                                  withOriginal.Original != entry) &&
-                                 log.EventType == HosEventType.DriverEvent)
+                                 log.EventType == HosEventType.OperatorDutyStatusChange)
                     .FirstOrDefault();
             }
-            else if (entry.EventType == HosEventType.DutyExemptionAuth)
+            else if (entry.EventType == HosEventType.DutyExemptionChange)
             {
                 // A nonzero code starts an exemption and is closed by the next code-0 entry; a
                 // code-0 entry ends one, so its start is searched for backwards instead.
@@ -151,7 +153,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
 
                     NextEntry = allEntries
                         .Where(log => log.EventOccurredOn > entry.EventOccurredOn &&
-                                      log.EventType == HosEventType.DutyExemptionAuth &&
+                                      log.EventType == HosEventType.DutyExemptionChange &&
                                       log.EventCode == 0)
                         ?.FirstOrDefault();
 
@@ -162,7 +164,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                     DateTimeOffset.MinValue,
                     entry.EventOccurredOn);
                     OriginEntry = allEntriesOrigin
-                      .LastOrDefault(log => log.EventType == HosEventType.DutyExemptionAuth &&
+                      .LastOrDefault(log => log.EventType == HosEventType.DutyExemptionChange &&
                                   log.EventCode != 0);
                 }
             }
@@ -206,8 +208,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                 // violations, only those from the entry's shift onward are kept.
                 Violations = _violationsService.GetViolations(selectedCycle, violationsAsOf)
                     ?.Where(vio => !vio.IsWarning && vio.Source?.Timestamp <= violationsAsOf)
-                    ?.Where(vio => vio.Source?.ViolationType == HosViolationType.OnDutyTimeLimit ||
-                                   (vio.Source?.Timestamp >= selectedShift.Start))
+                    ?.Where(vio => vio.Source?.ViolationType == HosViolationType.Shift ||
+                                   (vio.Source?.Timestamp >= selectedShift?.Start))
                     ?.OrderBy(vio => vio.Source?.Timestamp);
 
             }
@@ -222,11 +224,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             OnPropertyChanged(nameof(DurationOver24Hours));
             // For an exemption end, the type is read from the opening entry's code because the
             // closing entry carries code 0.
-            if (Entry is IStatusEvent { EventType: HosEventType.DutyExemptionAuth })
+            if (Entry is IStatusEvent { EventType: HosEventType.DutyExemptionChange })
             {
                 var types = _dutyExceptionDefinitionService.GetAllDefinedDutyExemptionTypes();
 
-                if (OriginEntry != null && OriginEntry.EventType == HosEventType.DutyExemptionAuth)
+                if (OriginEntry != null && OriginEntry.EventType == HosEventType.DutyExemptionChange)
                 {
 
                     DutyExemptionType = types?.FirstOrDefault(ex => (int)ex.ExemptionType == OriginEntry.EventCode);
@@ -264,9 +266,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             // The annotation is only copied onto the entry when saved, so backing out leaves the
             // entry unchanged.
             Entry.Annotation = Annotation;
-            // Saves through the driver's own log service even when the screen was opened for a
-            // co-driver entry.
-            await _driverLogService.UpdateLogEntry(Entry);
+            // Saves through the log service of the operator the entry was opened for.
+            await (_userDriverLogService ?? _driverLogService).UpdateLogEntry(Entry);
             await Navigator.PopAsync(this);
         }
     }

@@ -68,7 +68,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             {
                 Log.Warning("Failed to load motor carriers, retrying");
                 await Task.Delay(1000);
-                _knownCarriers = await _motorCarrierListService.GetAvailableMotorCarriersAsync(forceRefresh: true);
+                _knownCarriers = await _motorCarrierListService.GetAvailableMotorCarriersAsync(refreshFromRemote: true);
             }
             var carrierList = _knownCarriers?
                 .OrderBy(carrier => carrier.Name)

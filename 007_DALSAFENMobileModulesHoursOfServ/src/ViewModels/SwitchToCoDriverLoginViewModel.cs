@@ -109,9 +109,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             // the session prompt is declined.
             _driverContextService.IsSwitchingDriverAndCoDriver = true;
 
-            // resetLoginRequest is false so the current login setup is kept for the co-driver's
-            // login.
-            if (await _loginService.LogoutAsync(resetLoginRequest: false))   // logout the previous driver
+            // The logout checks run; they let a driver/co-driver swap through.
+            if (await _loginService.LogoutAsync())   // logout the previous driver
             {
                 // The mobile group and the original motor carrier are put back after logout, so
                 // the co-driver logs in under the same group and carrier.

@@ -214,9 +214,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                     EntryId = Guid.NewGuid(),
                     EventOccurredOn = entry.EventOccurredOn,
                     Status = entry.OperatorDutyStatus,
-                    RecordOrigin = HosRecordOrigin.UnassignedDriveTime,
+                    RecordOrigin = HosRecordOrigin.FromUnidentifiedOperator,
                     LocationDescription = entry.LocationDescription,
-                    LocationDescriptionSource = HosLocationDescriptionSource.NameAutomatic,
+                    LocationDescriptionSource = HosLocationDescriptionSource.GenerateFromLatLon,
                     EngineOdometer = entry.EngineOdometer,
                     DerivedOdometer = entry.DerivedOdometer,
                     Source = entry
@@ -311,7 +311,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
 
                             var offDutyBeforeDay =
                                 result?.Results.Where(entry => entry.EventOccurredOn < CurrentDateStartTime
-                                    && entry.EventType == HosEventType.Status)?.LastOrDefault();
+                                    && entry.EventType == HosEventType.OperatorDutyStatusChange)?.LastOrDefault();
 
                             // Only a status produced by the merge is copied; one that already
                             // exists in the log is left as it is.

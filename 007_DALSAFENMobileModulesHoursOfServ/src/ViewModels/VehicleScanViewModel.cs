@@ -9,7 +9,6 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 
-using DALSAFEN.Mobile.Modules.HoursOfService.App.Resources;
 using DALSAFEN.Mobile.Modules.HoursOfService.App.Views;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
@@ -89,7 +88,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             get => GetValue<string>();
             // The filtered list is computed in its getter, so changing the text has to announce it
             // as changed too.
-            set => SetValue(value, otherChanges: "FilteredKnownVehicles");
+            set => SetValue(value, additionalPropertyInvalidations: "FilteredKnownVehicles");
         }
 
         public bool DisplayHeader
@@ -133,34 +132,34 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             DiscoveredVehicles.CollectionChanged += (s, e) => OnPropertyChanged(nameof(VehicleIsSelected));
 
             RescanCommand = new LoggingCommand(
-                action: RescanAsync,
+                execute: RescanAsync,
                 message: "User hit BT rescan button",
-                thisArg: this);
+                sender: this);
 
             NextCommand = new LoggingCommand(
-                action: NextAsync, 
+                execute: NextAsync, 
                 message: "User tapped next",
-                thisArg: this);
+                sender: this);
 
             SkipCommand = new LoggingCommand(
-                action: Skip,
+                execute: Skip,
                 message: "User skipped BLE connection",
-                thisArg: this);
+                sender: this);
 
             SelectVehicleCommand = new LoggingCommand<SelectableMotorCarrierVehicle>(
-                action: SelectVehicle,
+                execute: SelectVehicle,
                 message: "User attempting to connect to vehicle",
-                thisArg: this);
+                sender: this);
 
             FilterFocusedCommand = new LoggingCommand(
-                action: () => DisplayHeader = false,
+                execute: () => DisplayHeader = false,
                 message: "User focused on text entry",
-                thisArg: this);
+                sender: this);
 
             FilterUnfocusedCommand = new LoggingCommand(
-                action: () => DisplayHeader = true,
+                execute: () => DisplayHeader = true,
                 message: "User unfocused text entry",
-                thisArg: this);
+                sender: this);
 
             IsLoading = true;
             DisplayHeader = true;
@@ -289,7 +288,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                         _vehicleContextService.CurrentTrailer.CoreAssetId != Guid.Empty)
                         _vehicleContextService.SetCurrentVehicleAsync(null);
                     else
-                        _vehicleContextService.SetCurrentVehicleAndTrailerAsync(null, null);
+                        _vehicleContextService.SetCurrentVehicleAndTrailerAsync(null, (string)null);
 
                     SkippedAssetSelectionCallback?.Invoke();
                 }
@@ -403,7 +402,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                         title: Strings.DiscoverAssets_ConnectionFailed_Popup_Title,
                         message: string.Format(format: Strings.DiscoverAssets_ConnectionFailed_Popup_Message_Format, 
                                                arg0: selectedVehicle?.Primary),
-                        button: Strings.DiscoverAssets_Button_Confirm);
+                        cancel: Strings.DiscoverAssets_Button_Confirm);
                 }
 
                 // Reset after the alert or the navigation has been awaited, so further taps stay

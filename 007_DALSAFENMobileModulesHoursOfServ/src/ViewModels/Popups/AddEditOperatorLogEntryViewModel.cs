@@ -355,7 +355,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Popups
 
             // Edits start from a mapped copy of the existing entry so the original object is left
             // untouched unless CreateNewEntryForEdits is false.
-            var editedEntry = ExistingEntry != null 
+            IDriverLogEntry editedEntry = ExistingEntry != null 
                 ? _mapper.Map<IDriverLogEntry, CreatedDriverLogEntry>(ExistingEntry) 
                 : new CreatedDriverLogEntry();
 
@@ -395,7 +395,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Popups
             // same minute-of-hour; the entry being edited is excluded by its id so it cannot
             // conflict with itself.
             var vm = _existingEntries?.FirstOrDefault(history =>
-                history.EventType == HosEventType.DutyChange && history.EntryId != ExistingEntry?.EntryId && 
+                history.EventType == HosEventType.OperatorDutyStatusChange && history.EntryId != ExistingEntry?.EntryId && 
                 Math.Abs((editedEntry.EventOccurredOn - history.EventOccurredOn).TotalMinutes) < 1 && history.EventOccurredOn.Minute == editedEntry.EventOccurredOn.Minute);
 
             if (vm != null)

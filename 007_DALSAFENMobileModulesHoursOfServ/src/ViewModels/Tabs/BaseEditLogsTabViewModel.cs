@@ -293,8 +293,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         {
             var limitationEventTypes = new[]
             {
-                HosEventType.DutyStatusChange,
-                HosEventType.LimitationsChange,
+                HosEventType.OperatorDutyStatusChange,
+                HosEventType.DutyExemptionChange,
             };
 
             var associatedExemptionClaim = GetAssociatedExemptionClaim(entry);
@@ -352,7 +352,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                 }
                 
                 x.RequestDeleteEntry = async () => await DeleteEntryAsync(entry, associatedExemptionClaim);
-            }, animated: true);
+            }, animate: true);
 
             if (editedLogEntry is { })
             {
@@ -394,10 +394,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                 // Determine previous and subsequent Limitation and off duty Entries for Exemption Claims
 
                 var prevEvent = GraphEntries.LastOrDefault(record => record.EventOccurredOn < entry.EventOccurredOn
-                                                                     && record.EventType == HosEventType.DutyStatusChange);
+                                                                     && record.EventType == HosEventType.OperatorDutyStatusChange);
                 // An exemption clear is a limitation change with code zero; the latest one before
                 // the old time is removed.
-                var nextOffDutyEvent = GraphEntries.LastOrDefault(record => record.EventType == HosEventType.LimitationsChange
+                var nextOffDutyEvent = GraphEntries.LastOrDefault(record => record.EventType == HosEventType.DutyExemptionChange
                                                                             && record.EventCode == 0
                                                                             && record.EventOccurredOn < entry.EventOccurredOn);
 
@@ -435,7 +435,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                     Strings.EditedLog_DeletePopup_Body,
                     Strings.Delete,
                     Strings.Cancel,
-                    Strings.EditedLog_DeletePopup_Placeholder);
+                    Strings.EditedLog_DeletePopup_Placeholder,
+                    -1);
 
                 if (!string.IsNullOrWhiteSpace(reason))
                 {
@@ -457,10 +458,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                         // With no claim given, a status change looks for a non-zero limitation
                         // change from 15 seconds before it up to the next status change.
                         if (associatedExemptionClaim is null
-                            && entry.EventType == HosEventType.DutyStatusChange)
+                            && entry.EventType == HosEventType.OperatorDutyStatusChange)
                         {
                             var nextStatusEvent = GraphEntries?.FirstOrDefault(record => record.EventOccurredOn > entry.EventOccurredOn
-                                && record.EventType == HosEventType.DutyStatusChange);
+                                && record.EventType == HosEventType.OperatorDutyStatusChange);
                             var searchEntries = GraphEntries;
                             if (nextStatusEvent is { })
                             {
@@ -468,7 +469,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                             }
                             associatedExemptionClaim = searchEntries?.FirstOrDefault(record =>
                                             record.EventOccurredOn > entry.EventOccurredOn.AddSeconds(-15)
-                                            && record.EventType == HosEventType.LimitationsChange
+                                            && record.EventType == HosEventType.DutyExemptionChange
                                             && record.EventCode != 0);
                         }
 
@@ -785,7 +786,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
             // A claim is a non-zero limitation change within 15 seconds of the entry, e.g.
             // 10:00:05 matches a status at 10:00:00 but 10:00:15 does not.
             var possibleClaims = Entries.Where(
-                record => record.EventType == HosEventType.LimitationsChange
+                record => record.EventType == HosEventType.DutyExemptionChange
                 && record.EventCode != 0
                 && Math.Abs((entry.EventOccurredOn - record.EventOccurredOn).TotalSeconds) < 15);
             IDriverLogEntry associatedExemptionClaim = possibleClaims?.FirstOrDefault();
@@ -802,7 +803,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
             {
                 // Pending exemption claims haven't been saved yet, search added entries
                 possibleClaims = AddedEntries.Where(
-                    record => record.EventType == HosEventType.LimitationsChange
+                    record => record.EventType == HosEventType.DutyExemptionChange
                     && record.EventCode != 0
                     && Math.Abs((entry.EventOccurredOn - record.EventOccurredOn).TotalSeconds) < 15);
                 associatedExemptionClaim = possibleClaims?.FirstOrDefault();
@@ -815,7 +816,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         {
             // The first clear after the claim is taken, in the order Entries holds.
             var possibleClaims = Entries.Where(
-                record => record.EventType == HosEventType.LimitationsChange
+                record => record.EventType == HosEventType.DutyExemptionChange
                           && record.EventCode == 0
                           && record.EventOccurredOn > entry.EventOccurredOn);
             IDriverLogEntry associatedExemptionClaim = possibleClaims?.FirstOrDefault();

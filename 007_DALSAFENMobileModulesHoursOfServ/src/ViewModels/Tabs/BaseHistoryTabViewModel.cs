@@ -54,7 +54,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         public IEnumerable<DailyShiftTimeRecord> OnDutyTimes
         {
             get => GetValue<IEnumerable<DailyShiftTimeRecord>>();
-            set => SetValue(value, nextPropertiesToRaise: $"{nameof(OnDutyTimesTotal)}");
+            set => SetValue(value, additionalPropertyInvalidations: $"{nameof(OnDutyTimesTotal)}");
         }
 
         /// <summary>
@@ -266,7 +266,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
 
             // Get extra exemptions from AOBRD
             var claimed = (await _exemptionService.GetClaimedExemptionsAsync(start.AddDays(-(ruleSet?.WeekDurationDays ?? 8)), end));
-            ClaimedExemptions = claimed;
+            // A background load of another day only fills the cache; the visible day keeps its own
+            // exemptions, violations and entries.
+            var isVisibleDay = retrievalDate.Date == CurrentDate.Date;
+            if (isVisibleDay) ClaimedExemptions = claimed;
 
             var violations = new List<IViolationWarningBase>();
             
@@ -283,7 +286,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
 
             // Violations is only assigned when some exist, so a day without violations keeps the
             // value set for the previously loaded date.
-            if (violations != null && violations.Any())
+            if (isVisibleDay && violations != null && violations.Any())
             {
                 Violations = violations
                     .Where(violation => violation.Timestamp >= start &&
@@ -292,7 +295,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
 
             // Keeps claims starting inside the day; since such a claim always starts before end,
             // the end timestamp test never changes the result.
-            var claimedToday = ClaimedExemptions?.Where(claim =>
+            var claimedToday = claimed?.Where(claim =>
                 claim.StartTimestampUtc >= start &&
                 (claim.StartTimestampUtc <= end ||
                 (claim.EndTimestampUtc <= end))
@@ -300,7 +303,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
 
             await CompileEntriesAsync(claimedToday, retrievalDate);
 
-            IsActiveShift = await _driverLogService.ContainsMostRecentStatus(Entries);
+            if (isVisibleDay) IsActiveShift = await _driverLogService.ContainsMostRecentStatus(Entries);
             IsLoading = false;
         }
 
@@ -347,12 +350,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         /// Derived tabs may override this to add entries not returned for the date; the base adds
         /// none.
         /// </summary>
-        protected virtual Task<IEnumerable<IDriverLogEntry>> GetExtraEntriesAsync() => Task.FromResult(Enumerable.Empty<IDriverLogEntry>());
+        protected virtual Task<IEnumerable<IDriverLogEntry>> GetExtraEntriesAsync(DateTime date) => Task.FromResult(Enumerable.Empty<IDriverLogEntry>());
 
         public async Task CompileEntriesAsync(IEnumerable<IShiftDutyExemption> claimedExemptions, DateTime date)
         {
             var entriesForDate = await _driverLogService.GetDriverLogEntriesForDate(date);
-            var extraEntries = await GetExtraEntriesAsync();
+            var extraEntries = await GetExtraEntriesAsync(date);
             if (extraEntries != null && extraEntries.Any())
             {
                 // Extra entries are merged in and the combined list is reordered by event time,
@@ -360,7 +363,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                 entriesForDate = entriesForDate?.Concat(extraEntries)?.OrderBy(entry => entry.EventOccurredOn);
             }
             var appointmentEntries = entriesForDate.Where(
-                entry => entry.EventType == HosEventType.OtherWork);
+                entry => entry.EventType == HosEventType.LoggingExemptionChange);
             // Other-work events are not shown as rows of their own; they only produce 150 air-mile
             // messages on nearby rows.
             entriesForDate = entriesForDate.Except(appointmentEntries);
@@ -375,7 +378,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                 var existing = output.FirstOrDefault(entry => 
                     Math.Abs((entry.EventOccurredOn - timestamp).TotalSeconds) < 2 &&
                     (
-                        (isLoggingExemption || entry.EventType == HosEventType.YardMove) &&
+                        (isLoggingExemption || entry.EventType == HosEventType.DutyExemptionChange) &&
                         (entry.ExemptionMessage == null)
                     )
                 );
@@ -419,7 +422,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                 {
                     foreach (var exemption in exemptions)
                     {
-                        if (exemption.ExemptionMode == HosDutyExemption.PC)
+                        if (exemption.ExemptionMode == HosDutyExemption.PersonalConveyance)
                         {
                             appendExemptionMessage(exemption.StartTimestampUtc, false, Strings.Event_PersonalConveyance_Start, true);
                             if (exemption.EndTimestampUtc.HasValue)
@@ -427,7 +430,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                                 appendExemptionMessage(exemption.EndTimestampUtc.Value, false, Strings.Event_PersonalConveyance_End, false);
                             }
                         }
-                        else if (exemption.ExemptionMode == HosDutyExemption.YM)
+                        else if (exemption.ExemptionMode == HosDutyExemption.YardMove)
                         {
                             appendExemptionMessage(exemption.StartTimestampUtc, false,Strings.Event_YardMove_Start, true);
                             if (exemption.EndTimestampUtc.HasValue)
@@ -447,7 +450,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
             // CurrentDate, so both must keep using the same DateTime formatting. TryAdd keeps the
             // first list stored for a date, and only ResetCacheData clears it.
             CachedEntries.TryAdd(date.ToString(), output);
-            Entries = output;
+            if (date.Date == CurrentDate.Date) Entries = output;
         }
 
         

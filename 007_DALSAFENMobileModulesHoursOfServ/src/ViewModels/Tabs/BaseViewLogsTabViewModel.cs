@@ -11,7 +11,7 @@ using System.Linq;
 using AutoMapper;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Strings = DALSAFEN.Mobile.Modules.HoursOfService.App.Resources.Strings;
+using Strings = DALSAFEN.Mobile.Modules.HoursOfService.App.Strings;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
 {
@@ -27,8 +27,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         /// </summary>
         protected HosEventType[] DisplayedEvents = new[]
         {
-            HosEventType.Exemption,
-            HosEventType.StatusChange, 
+            HosEventType.DutyExemptionChange,
+            HosEventType.OperatorDutyStatusChange, 
         };
         
         /// <summary>
@@ -174,7 +174,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         protected void PostMapConvert(object source, DriverLogEntryDisplay destination)
         {
             var isExemptionInProgress = false;
-            if (source is IDriverLogEntry entry && entry.EventType == HosEventType.StatusChange)
+            if (source is IDriverLogEntry entry && entry.EventType == HosEventType.OperatorDutyStatusChange)
             {
                 // This event is a status change, but does it fall within a claimed exemption?
                 IShiftDutyExemption exemptionAtEntry = ClaimedExemptions
@@ -198,7 +198,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
             // Exemption events carry their kind in EventCode. End events are labelled by looking
             // back to the nearest earlier exemption event in Entries. If there is none, or it is
             // not a recognised start, the message is left unset.
-            if (destination.EventType == HosEventType.Exemption)
+            if (destination.EventType == HosEventType.DutyExemptionChange)
             {
                 if (destination.EventCode == (int) ExemptionEventTypes.StartYardMove)
                 {
@@ -214,7 +214,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                 {
                     // this is an "END" event - check what we are ending
                     var lastExemptionEvent = Entries?.LastOrDefault(record =>
-                        record.EventType == HosEventType.Exemption && record.EventOccurredOn < destination.EventOccurredOn);
+                        record.EventType == HosEventType.DutyExemptionChange && record.EventOccurredOn < destination.EventOccurredOn);
                     if (lastExemptionEvent?.EventCode == (int) ExemptionEventTypes.StartYardMove)
                     {
                         destination.ExemptionMessage = Strings.Event_YardMove_End;

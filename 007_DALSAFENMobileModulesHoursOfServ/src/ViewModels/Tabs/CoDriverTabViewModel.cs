@@ -16,7 +16,7 @@ using DALSAFEN.Shared.Mobile.Framework.Logging;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 using DALSAFEN.Shared.Mobile.Framework.Services.Interfaces;
 using DALSAFEN.Shared.Mobile.Framework.ViewModels;
-using Strings = DALSAFEN.Mobile.Modules.HoursOfService.App.Resources.Strings;
+using Strings = DALSAFEN.Mobile.Modules.HoursOfService.App.Strings;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
 {
@@ -166,7 +166,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                                                .GetDriverLogEntries(DateTime.Now.AddDays(-14), DateTime.Now);
 
                 DutyStatusUpdateTimeUtc = codriverLogEntries
-                    .Where(n => n.EventType == HosEventType.StatusChange)
+                    .Where(n => n.EventType == HosEventType.OperatorDutyStatusChange)
                     .OrderByDescending(n => n.EventOccurredOn)
                     .FirstOrDefault()?
                     .EventOccurredOn;
@@ -217,7 +217,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
 
         private async void RequestChangeDutyStatus(HosOperatorDutyStatus newStatus)
         {
-            await _coDriverLogService.RecordDutyStatusChange(newStatus, HosRecordOrigin.Manual);
+            await _coDriverLogService.RecordDutyStatusChange(newStatus, HosRecordOrigin.EnteredByOperator);
             CurrentDutyStatus = await _coDriverLogService.GetOperatorDutyStatusAsync();
             // Only today's log can contain the new event. RefreshAsync then reloads anyway.
             if (CurrentDate.Date == DateTimeOffset.Now.Date)

@@ -65,11 +65,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         }
 
         /// <summary>
-        /// Certification entries for the current date are added to the base entries.
+        /// Certification entries for the loaded date are added to the base entries.
         /// </summary>
-        protected override Task<IEnumerable<IDriverLogEntry>> GetExtraEntriesAsync()
+        protected override Task<IEnumerable<IDriverLogEntry>> GetExtraEntriesAsync(DateTime date)
         {
-            return _driverLogService.GetCertificationEntriesForDate(CurrentDate);
+            return _driverLogService.GetCertificationEntriesForDate(date);
         }
 
         public void TabAdded()

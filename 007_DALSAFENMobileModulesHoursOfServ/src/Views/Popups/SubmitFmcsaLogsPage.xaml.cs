@@ -1,5 +1,4 @@
 using DALSAFEN.Mobile.Modules.HoursOfService.App.Controls;
-using DALSAFEN.Shared.HoursOfService.Common.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -29,14 +29,14 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Views.Tabs {
             landscapeTrigger.SetValue(OrientationStateTrigger.OrientationProperty, DeviceOrientation.Landscape);
             var landscapeState = new VisualState { Name = "Landscape" };
             landscapeState.StateTriggers.Add(landscapeTrigger);
-            landscapeState.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(20.0, 0.0) });
+            landscapeState.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(20.0, 0.0) });
             orientationStates.States.Add(landscapeState);
 
             var portraitTrigger = new OrientationStateTrigger();
             portraitTrigger.SetValue(OrientationStateTrigger.OrientationProperty, DeviceOrientation.Portrait);
             var portraitState = new VisualState { Name = "Portrait" };
             portraitState.StateTriggers.Add(portraitTrigger);
-            portraitState.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0.0) });
+            portraitState.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0.0) });
             orientationStates.States.Add(portraitState);
 
             VisualStateManager.GetVisualStateGroups(headerGrid).Add(orientationStates);
