@@ -1,0 +1,10 @@
+// Stand-in for SignaturePad.Forms.SignatureImageFormat (SignaturePad.Forms package).
+namespace SignaturePad.Forms
+{
+    public enum SignatureImageFormat
+    {
+        None,
+        Png,
+        Jpeg
+    }
+}
