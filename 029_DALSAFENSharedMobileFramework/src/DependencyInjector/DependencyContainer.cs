@@ -1,5 +1,6 @@
 using SimpleInjector;
 using SimpleInjector.Diagnostics;
+using SimpleInjector.Lifestyles;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -27,6 +28,8 @@ namespace DALSAFEN.Shared.Mobile.Framework.DependencyInjector
             // Lets concrete types be resolved without explicit registration, which the module Init
             // loop below relies on.
             _container.Options.ResolveUnregisteredConcreteTypes = true;
+            // Lifestyle.Scoped registrations need a default scoped lifestyle.
+            _container.Options.DefaultScopedLifestyle = new AsyncOrContainerScopedLifestyle(_container);
             RegisterDependencies();
             // Verify runs after all registrations, including those made by module Init and
             // RegisterDependencies hooks.
@@ -35,8 +38,8 @@ namespace DALSAFEN.Shared.Mobile.Framework.DependencyInjector
 
 		private void RegisterDependencies()
 		{
-			// Any failure during scanning is logged and swallowed, so later registrations in the
-			// block are skipped and Verify may then fail.
+			// Any failure during scanning is logged and rethrown, so the app does not start with
+			// a partial container.
 			try
 			{
 				_container.Register<IDependencyContainer>(() => { return this; }, SimpleInjector.Lifestyle.Singleton);
@@ -94,6 +97,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.DependencyInjector
 			{
 				Console.WriteLine(e);
                 Log.Error(e);
+                throw;
 			}
 		}
 
@@ -238,6 +242,31 @@ namespace DALSAFEN.Shared.Mobile.Framework.DependencyInjector
 
             var @params = new object[] { this };
             method.Invoke(null, @params);
+        }
+
+        /// <summary>
+        /// The async scope when one was begun (AsyncScopedLifestyle.BeginScope); outside of any
+        /// scope, one scope that lives as long as the container, as the app begins no scopes.
+        /// </summary>
+        private class AsyncOrContainerScopedLifestyle : ScopedLifestyle
+        {
+            private readonly AsyncScopedLifestyle _asyncScopedLifestyle = new AsyncScopedLifestyle();
+            private readonly Scope _containerScope;
+
+            public AsyncOrContainerScopedLifestyle(Container container) : base("Async Scoped")
+            {
+                _containerScope = new Scope(container);
+            }
+
+            protected override Func<Scope> CreateCurrentScopeProvider(Container container)
+            {
+                return () => GetCurrentScopeCore(container);
+            }
+
+            protected override Scope GetCurrentScopeCore(Container container)
+            {
+                return _asyncScopedLifestyle.GetCurrentScope(container) ?? _containerScope;
+            }
         }
 
         private class DependencyContextImpl : IDependencyRegistrationContext

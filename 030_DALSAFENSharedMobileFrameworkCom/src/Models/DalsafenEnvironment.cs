@@ -8,6 +8,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Common.Models
         Development,
         QA,
         Staging,
-        Production
+        Production,
+        Local
     }
 }
