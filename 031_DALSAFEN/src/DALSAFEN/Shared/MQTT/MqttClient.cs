@@ -1,9 +1,5 @@
 using MQTTnet;
 using MQTTnet.Adapter;
-using MQTTnet.Client;
-using MQTTnet.Client.Connecting;
-using MQTTnet.Client.Options;
-using MQTTnet.Client.Publishing;
 using MQTTnet.Protocol;
 using System;
 using System.Collections.Generic;
@@ -21,7 +17,7 @@ namespace DALSAFEN.Shared.MQTT
 
     public class MqttClient : DALSAFEN.Shared.Mobile.Framework.Common.Mqtt.IMqttClient
     {
-        public MQTTnet.Client.IMqttClient Client { get; set; }
+        public MQTTnet.IMqttClient Client { get; set; }
         public IMqttConfig Configuration { get; set; }
         public IMqttCredentialsManager CredentialsManager { get; set; }
         public IMqttMessageBuilder MessageBuilder { get; set; }
@@ -74,14 +70,6 @@ namespace DALSAFEN.Shared.MQTT
             {
                 Log.Warning(ex);
                 result.ErrorMessage = ex.ToString();
-                // A failed connect can arrive as this exception instead of a result code, so the
-                // same credential check is repeated here.
-                if (RefreshCredentialsErrorCodes.Contains(ex.ResultCode))
-                {
-                    //Clear local credentials, server banned the client or removed credentials or bad auth 
-                    //Will prompt refresh next time
-                    await CredentialsManager.ClearLocalCredentials();
-                }
             }
             catch (InvalidOperationException)
             {
@@ -115,21 +103,16 @@ namespace DALSAFEN.Shared.MQTT
         {
             if (!Client.IsConnected)
             {
-                var mqttTlsOptions = new MqttClientOptionsBuilderTlsParameters()
-                {
-                    UseTls = Configuration.UseTls
-                };
-
                 var mqttCredentials = await CredentialsManager.GetMqttCredentials();
 
                 var clientOptions = new MqttClientOptionsBuilder()
-                    .WithTls(mqttTlsOptions)
+                    .WithTlsOptions(tls => tls.UseTls(Configuration.UseTls))
                     .WithTcpServer(Configuration.Server, Configuration.Port)
                     .WithCredentials(mqttCredentials?.Username, mqttCredentials?.Password)
                     .WithCleanSession(true)
                     .Build();
                 
-                MqttClientAuthenticateResult result;
+                MqttClientConnectResult result;
                 if (Configuration.ConnectTimeout != null)
                 {
                     // ConnectTimeout is a TimeSpan; for example 5 seconds cancels the connect if

@@ -1,6 +1,4 @@
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Disconnecting;
 using System.Threading.Tasks;
 using DALSAFEN.Shared.Mobile.Framework.Common.Mqtt;
 using DALSAFEN.Shared.Mobile.Framework.Common.RestClient;
@@ -58,7 +56,7 @@ namespace DALSAFEN.Shared.MQTT
         /// PublishTimeout or QualityOfService are not compared, so a cached client keeps serving
         /// configs that differ only in those.
         /// </summary>
-        internal MQTTnet.Client.IMqttClient GetOrCreateClient(IMqttConfig config)
+        internal MQTTnet.IMqttClient GetOrCreateClient(IMqttConfig config)
         {
             if (ExistingConfiguredClient != null && ExistingConfiguredClient.Config.ConnectTimeout == config.ConnectTimeout && ExistingConfiguredClient.Config.Port == config.Port && ExistingConfiguredClient.Config.Server == config.Server && ExistingConfiguredClient.Config.UseTls == config.UseTls)
             {
@@ -67,15 +65,15 @@ namespace DALSAFEN.Shared.MQTT
 
             // The replaced client is not disconnected or disposed here; it is only dropped from
             // the cache.
-            MQTTnet.Client.IMqttClient client = new MqttFactory().CreateMqttClient();
+            MQTTnet.IMqttClient client = new MQTTnet.MqttClientFactory().CreateMqttClient();
             ExistingConfiguredClient = new ConfiguredClient(config, client);
             // Only logs the reason; no reconnect is attempted, the next publish reconnects through
             // ConnectAsync.
-            client.DisconnectedHandler = new DisconnectedHandler();
+            client.DisconnectedAsync += new DisconnectedHandler().HandleDisconnectedAsync;
             return client;
         }
 
-        private class DisconnectedHandler : IMqttClientDisconnectedHandler
+        private class DisconnectedHandler
         {
             public Task HandleDisconnectedAsync(MqttClientDisconnectedEventArgs eventArgs)
             {
@@ -91,9 +89,9 @@ namespace DALSAFEN.Shared.MQTT
         internal class ConfiguredClient
         {
             public IMqttConfig Config { get; private set; }
-            public MQTTnet.Client.IMqttClient Client { get; private set; }
+            public MQTTnet.IMqttClient Client { get; private set; }
 
-            public ConfiguredClient(IMqttConfig config, MQTTnet.Client.IMqttClient client)
+            public ConfiguredClient(IMqttConfig config, MQTTnet.IMqttClient client)
             {
                 Config = config;
                 Client = client;
