@@ -319,6 +319,15 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Approvals.
+        /// </summary>
+        public static string ApprovalsTab_Title {
+            get {
+                return ResourceManager.GetString("ApprovalsTab_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Back.
         /// </summary>
         public static string Back {
@@ -522,6 +531,15 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App {
         public static string CoDriverTab_RemovePopup_Title {
             get {
                 return ResourceManager.GetString("CoDriverTab_RemovePopup_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Co-Driver.
+        /// </summary>
+        public static string CoDriverTab_Title {
+            get {
+                return ResourceManager.GetString("CoDriverTab_Title", resourceCulture);
             }
         }
         
@@ -1354,6 +1372,123 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Send logs by e-mail.
+        /// </summary>
+        public static string InspectionMode_Button_SubmitEmail {
+            get {
+                return ResourceManager.GetString("InspectionMode_Button_SubmitEmail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Send logs by web service.
+        /// </summary>
+        public static string InspectionMode_Button_SubmitWebService {
+            get {
+                return ResourceManager.GetString("InspectionMode_Button_SubmitWebService", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Vehicle inspections.
+        /// </summary>
+        public static string InspectionMode_Button_ViewInspections {
+            get {
+                return ResourceManager.GetString("InspectionMode_Button_ViewInspections", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Carrier.
+        /// </summary>
+        public static string InspectionMode_Label_Carrier {
+            get {
+                return ResourceManager.GetString("InspectionMode_Label_Carrier", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Co-driver.
+        /// </summary>
+        public static string InspectionMode_Label_CoDriver {
+            get {
+                return ResourceManager.GetString("InspectionMode_Label_CoDriver", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Data diagnostic indicator.
+        /// </summary>
+        public static string InspectionMode_Label_DiagnosticIndicator {
+            get {
+                return ResourceManager.GetString("InspectionMode_Label_DiagnosticIndicator", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Driver.
+        /// </summary>
+        public static string InspectionMode_Label_Driver {
+            get {
+                return ResourceManager.GetString("InspectionMode_Label_Driver", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Engine hours.
+        /// </summary>
+        public static string InspectionMode_Label_EngineHours {
+            get {
+                return ResourceManager.GetString("InspectionMode_Label_EngineHours", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Exempt status.
+        /// </summary>
+        public static string InspectionMode_Label_ExemptStatus {
+            get {
+                return ResourceManager.GetString("InspectionMode_Label_ExemptStatus", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to License.
+        /// </summary>
+        public static string InspectionMode_Label_License {
+            get {
+                return ResourceManager.GetString("InspectionMode_Label_License", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Malfunction indicators.
+        /// </summary>
+        public static string InspectionMode_Label_MalfunctionIndicators {
+            get {
+                return ResourceManager.GetString("InspectionMode_Label_MalfunctionIndicators", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Miles today.
+        /// </summary>
+        public static string InspectionMode_Label_MilesToday {
+            get {
+                return ResourceManager.GetString("InspectionMode_Label_MilesToday", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Odometer.
+        /// </summary>
+        public static string InspectionMode_Label_Odometer {
+            get {
+                return ResourceManager.GetString("InspectionMode_Label_Odometer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Location unavailable.
         /// </summary>
         public static string InspectionMode_LocationUnavailable {
@@ -1395,6 +1530,24 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App {
         public static string InspectionMode_Value_NonExempt {
             get {
                 return ResourceManager.GetString("InspectionMode_Value_NonExempt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Trailer.
+        /// </summary>
+        public static string Label_Trailer {
+            get {
+                return ResourceManager.GetString("Label_Trailer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Vehicle.
+        /// </summary>
+        public static string Label_Vehicle {
+            get {
+                return ResourceManager.GetString("Label_Vehicle", resourceCulture);
             }
         }
         
@@ -2020,6 +2173,15 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Status.
+        /// </summary>
+        public static string StatusTab_Title {
+            get {
+                return ResourceManager.GetString("StatusTab_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Roadside Inspection.
         /// </summary>
         public static string StatusView_InspectionMode {
@@ -2376,6 +2538,42 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App {
         public static string UncertifiedLogs_Title {
             get {
                 return ResourceManager.GetString("UncertifiedLogs_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Finish these items before you log out..
+        /// </summary>
+        public static string UnfinishedItems_Message {
+            get {
+                return ResourceManager.GetString("UnfinishedItems_Message", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unfinished Items.
+        /// </summary>
+        public static string UnfinishedItems_Title {
+            get {
+                return ResourceManager.GetString("UnfinishedItems_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Trailer post-trip inspection.
+        /// </summary>
+        public static string UnfinishedItems_TrailerInspection {
+            get {
+                return ResourceManager.GetString("UnfinishedItems_TrailerInspection", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Vehicle post-trip inspection.
+        /// </summary>
+        public static string UnfinishedItems_VehicleInspection {
+            get {
+                return ResourceManager.GetString("UnfinishedItems_VehicleInspection", resourceCulture);
             }
         }
         

@@ -358,6 +358,30 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
             }
         }
 
+        /// <summary>
+        /// One line per hour across the bar area, on the same hour scale as the x-axis labels;
+        /// the lines from midnight, noon and the day's end are drawn twice as wide.
+        /// </summary>
+        private void DrawVerticalGraphLines(SKCanvas canvas, int width, int height)
+        {
+            using (var paintLines = new SKPaint())
+            {
+                float startX = LEFT_MARGIN + Y_AXIS_TEXT_WIDTH;
+                float endX = startX + RIGHT_MARGIN;
+                float horizontalHourSpacing = (width - endX) / 24;
+                float barVerticalSpacing = (height - X_AXIS_TEXT_HEIGHT - VERTICAL_MARGIN) / 5f;
+                float top = 1 * barVerticalSpacing;
+                float bottom = 4 * barVerticalSpacing;
+
+                paintLines.Color = _gridLineColor;
+                for (int hour = 0; hour <= 24; hour++)
+                {
+                    float lineWidth = hour % 12 == 0 ? 2 : 1;
+                    canvas.DrawRect(hour * horizontalHourSpacing + startX, top, lineWidth, bottom - top, paintLines);
+                }
+            }
+        }
+
         private void DrawYAxisGraphText(SKCanvas canvas, int width, int height)
         {
             float barVerticalSpacing = (height - X_AXIS_TEXT_HEIGHT - VERTICAL_MARGIN) / 5f;

@@ -8,7 +8,6 @@ using DALSAFEN.Mobile.Modules.HoursOfService.App.Views.Tabs;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Navigation;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.ViewModels.Tabs;
 using DALSAFEN.Shared.HoursOfService.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Models;
 using DALSAFEN.Shared.Mobile.Framework.Services;

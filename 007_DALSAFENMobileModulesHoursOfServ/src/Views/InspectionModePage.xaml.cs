@@ -1,5 +1,4 @@
 using DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels;
-using DALSAFEN.Mobile.Modules.HoursOfService.App.Services.HosService;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
