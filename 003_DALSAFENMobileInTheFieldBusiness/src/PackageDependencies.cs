@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DALSAFEN.Mobile.InTheField.Business.Config.AuthConfig;
 using DALSAFEN.Mobile.InTheField.Business.Security;
 using DALSAFEN.Mobile.InTheField.Business.Services;
 using DALSAFEN.Mobile.InTheField.Common.Services;
@@ -9,7 +8,6 @@ using DALSAFEN.Shared.Mobile.Framework.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Security;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
-using DALSAFEN.Shared.Mobile.Framework.Common.Services.OfflineMedia;
 using DALSAFEN.Shared.Mobile.Framework.DependencyInjector;
 
 namespace DALSAFEN.Mobile.InTheField.Business
@@ -23,7 +21,7 @@ namespace DALSAFEN.Mobile.InTheField.Business
             var thisAssembly = typeof(PackageDependencies).Assembly;
 
             // These interfaces are registered explicitly as singletons below, so the assembly scan
-            // must skip them or they would also get a scoped registration.
+            // must skip them or they would also get a second registration.
             var interfacesToIgnore = new[]
             {
                 typeof(ISecurityTokenRefresher),
@@ -41,16 +39,16 @@ namespace DALSAFEN.Mobile.InTheField.Business
             container.RegisterSingleton<ICommandQueryRunner, CommandQueryRunner>();
             container.RegisterSingleton<IAuthConfigService, AuthConfigService>();
 
-            // Query handlers get their own scoped registration here and are excluded from the
+            // Query handlers get their own transient registration here and are excluded from the
             // generic scan below to avoid registering them twice.
-            container.RegisterQueryHandlers(thisAssembly, Lifestyle.Scoped);
+            container.RegisterQueryHandlers(thisAssembly, Lifestyle.Transient);
 
             // The name comparison keeps IRegisterDependencies implementations, this class
             // included, out of the container.
             container.RegisterNonGenericImplementations(thisAssembly, ctx =>
                 ctx.ServiceType.Name.Equals(typeof(IRegisterDependencies).Name) == false &&
                 typeof(Shared.Mobile.Framework.Common.Queries.IQueryHandler).IsAssignableFrom(ctx.ServiceType) == false &&
-                interfacesToIgnore.Contains(ctx.ServiceType) == false, Lifestyle.Scoped);
+                interfacesToIgnore.Contains(ctx.ServiceType) == false, Lifestyle.Singleton);
         }
     }
 }

@@ -29,6 +29,23 @@ namespace DALSAFEN.Mobile.InTheField.Business.Config
             public override string ClientId => "YOUR_PROD_CLIENT_ID";
         }
 
+        /// <summary>
+        /// The sign-in service on this machine: the local server's port carries the API instance digit.
+        /// </summary>
+        internal class Local : AuthConfig
+        {
+            private readonly int _apiInstance;
+
+            public Local(int apiInstance)
+            {
+                _apiInstance = apiInstance;
+            }
+
+            public override string Domain => string.Format("http://localhost:508{0}", _apiInstance);
+
+            public override string ClientId => "InTheField";
+        }
+
         public abstract string Domain { get; }
         public abstract string ClientId { get; }
         /// <summary>

@@ -1,4 +1,4 @@
-using DALSAFEN.Mobile.InTheField.Business.Config.AuthConfig;
+using static DALSAFEN.Mobile.InTheField.Business.Config.AuthConfig;
 using DALSAFEN.Mobile.InTheField.Business.Services;
 using DALSAFEN.Mobile.InTheField.Common.Config;
 using DALSAFEN.Mobile.InTheField.Common.Services;
@@ -18,10 +18,12 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
 
         public IAuthConfig GetCurrentConfig()
         {
-            // Any environment other than DEV or QA falls through to the live settings, so a new or
-            // unknown environment value gets Prod.
-            if (_dalsafenEnvironmentManager.CurrentEnvironment == DalsafenEnvironment.DEV)
+            // Any environment other than Development, QA or Local falls through to the live settings,
+            // so a new or unknown environment value gets Prod.
+            if (_dalsafenEnvironmentManager.CurrentEnvironment == DalsafenEnvironment.Development)
                 return new Dev();
+            else if (_dalsafenEnvironmentManager.CurrentEnvironment == DalsafenEnvironment.Local)
+                return new Local(_dalsafenEnvironmentManager.ApiInstance);
             else if (_dalsafenEnvironmentManager.CurrentEnvironment == DalsafenEnvironment.QA)
                 return new QA();
             else 

@@ -3,9 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using DALSAFEN.Mobile.InTheField.Common.Commands;
-using DALSAFEN.Mobile.InTheField.Common.Commands.Parameters;
 using DALSAFEN.Mobile.InTheField.Common.Queries;
-using DALSAFEN.Mobile.InTheField.Common.Queries.Parameters;
 using DALSAFEN.Mobile.InTheField.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.RestClient;
 using DALSAFEN.Shared.Mobile.Framework.RestClient;
@@ -68,9 +66,16 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
             return _localPurgeHandler.HandleAsync(new PurgeCommand());
         }
 
+        /// <summary>
+        /// Groups the stored calls by URL and builds the HTML report over the URL tree.
+        /// </summary>
         public async Task<string> SummarizeDataUsage()
         {
-            return "DataUsageService tracking is disabled in this build - Endpoint data usage will not be recorded";
+            var history = await _localQueryHandler.HandleAsync(new QueryRestApiHistoryQuery());
+            var calls = new RestApiCallGroup();
+            calls.ChildCalls.AddRange(history.GroupBy(call => call.URL)
+                .Select(sameUrl => new RestApiCallGroup { URL = sameUrl.Key, ChildCalls = sameUrl.ToList<IRestApiCall>() }));
+            return this.GenerateReport(calls, calls.ChildCalls.Select(group => group.URL.Split('/')).ToList());
         }
 
         private List<RestApiCall> CreateParentTree(List<string[]> urlParts)

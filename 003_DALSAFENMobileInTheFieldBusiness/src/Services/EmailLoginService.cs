@@ -12,7 +12,6 @@ using System.Net.Http.Headers;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
-using DALSAFEN.Mobile.InTheField.Common.Models.Users;
 using DALSAFEN.Mobile.InTheField.Common.Services;
 using DALSAFEN.Mobile.Modules.Locate.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models.MobileGroups;
@@ -151,7 +150,7 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
                     if (result?.Error == "UserCancel")
                     {
                         Log.Info("User cancelled login");
-                        return EmailLoginResponse.Cancel;
+                        return EmailLoginResponse.UserCanceled;
                     }
                     
                     if (result?.Error?.Contains("unauthorized") == true)
@@ -162,7 +161,7 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
                         // logout is ignored.
                         await LogoutAsync();
                         
-                        return EmailLoginResponse.EmailNotAuthorized;
+                        return EmailLoginResponse.Unauthorized;
                     }
 
                     Log.Error("Error logging in: " + result.Error + " - " + result.ErrorDescription);
@@ -203,7 +202,9 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
 
             var client = _restClientFactory.GetUnauthorizedClient();
 
-            var request = new AuthorizationRequest("https://" + _authConfigService.GetCurrentConfig().Domain, _authConfigService.GetCurrentConfig().ClientId, refreshToken);
+            // A domain given with its scheme (the local sign-in service is plain http) is used as is.
+            var domain = _authConfigService.GetCurrentConfig().Domain;
+            var request = new AuthorizationRequest(domain.Contains("://") ? domain : "https://" + domain, _authConfigService.GetCurrentConfig().ClientId, refreshToken);
             var result = await client.SendRequestAsync<AuthorizationResult>(request);
 
             if (!result.IsSuccessful)

@@ -15,7 +15,6 @@ using DALSAFEN.Shared.Mobile.Framework.Common.Security;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
 using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
-using DALSAFEN.Shared.Mobile.Framework.Exceptions;
 using DALSAFEN.Shared.Mobile.Framework.Security;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 
@@ -100,7 +99,7 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
 			// StartSession, so a refresh fired by the session finds them ready.
 			if (loginAttempt.IsLoginSuccessful)
 			{
-				await SaveLoginType(LoginType.pin);
+				await SaveLoginType(LoginType.OperatorPin);
 				await SavePersistentPinLoginRequest(request);
 				// A later token refresh repeats the PIN login from secure storage, so the worker
 				// does not have to enter the PIN again.
@@ -137,7 +136,7 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
 			var loginType = GetLoginType();
 			// E-mail logout runs first, so a failure there leaves the stored login type and the
 			// session as they were.
-			if (loginType == LoginType.email)
+			if (loginType == LoginType.Email)
 			{
 				var result = await _emailLoginService.LogoutAsync();
 				if (!result)
@@ -174,7 +173,7 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
 			switch (response)
 			{
 				case EmailLoginResponse.Success:
-					await SaveLoginType(LoginType.email);
+					await SaveLoginType(LoginType.Email);
 					// An e-mail login must not be refreshed with a PIN request left from an
 					// earlier PIN login.
 					ClearPersistentPinLoginRequest();
@@ -215,9 +214,20 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
 			return _loginPropertiesManager.SaveAsync(LOGIN_TYPE_KEY, loginType);
 		}
 
-		private Task ClearLoginType()
+		/// <summary>
+		/// The properties manager ignores a null value, so the stored entry is removed here instead.
+		/// </summary>
+		private async Task ClearLoginType()
 		{
-			return _loginPropertiesManager.SaveAsync(LOGIN_TYPE_KEY, null);
+			try
+			{
+				Application.Current.Properties.Remove(LOGIN_TYPE_KEY);
+				await Application.Current.SavePropertiesAsync();
+			}
+			catch (Exception e)
+			{
+				Log.Error(e, "Failed to clear app property " + LOGIN_TYPE_KEY);
+			}
 		}
 
 		/// <summary>

@@ -19,7 +19,7 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
         private readonly Dictionary<DalsafenEnvironment, BaseMqttConfig> _mappings = new Dictionary<DalsafenEnvironment, BaseMqttConfig>
         {
             { DalsafenEnvironment.Development, new DevMqttConfig() },
-            { DalsafenEnvironment.Qa, new QAMqttConfig() },
+            { DalsafenEnvironment.QA, new QAMqttConfig() },
             { DalsafenEnvironment.Staging, new StagingMqttConfig() },
             { DalsafenEnvironment.Production, new ProdMqttConfig() }
         };
@@ -27,6 +27,7 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
         public MqttConfigProvider(IDalsafenEnvironmentManager dalsafenEnvironmentManager)
         {
             _dalsafenEnvironmentManager = dalsafenEnvironmentManager;
+            _mappings[DalsafenEnvironment.Local] = new LocalMqttConfig(dalsafenEnvironmentManager);
         }
         
         /// <summary>
@@ -35,14 +36,14 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
         public IMqttConfig ActiveMqttConfiguration => _mappings[_dalsafenEnvironmentManager.CurrentEnvironment];
         
         /// <summary>
-        /// Every environment uses TLS on port 8883 with 30-second timeouts and at-least-once
+        /// Every remote environment uses TLS on port 8883 with 30-second timeouts and at-least-once
         /// delivery, so subscribers may receive the same message more than once.
         /// </summary>
         public abstract class BaseMqttConfig : IMqttConfig
         {
             public abstract string Server { get; }
-            public int Port => 8883;
-            public bool UseTls => true;
+            public virtual int Port => 8883;
+            public virtual bool UseTls => true;
             public TimeSpan? ConnectTimeout => TimeSpan.FromSeconds(30);
             public TimeSpan? PublishTimeout => TimeSpan.FromSeconds(30);
             public MqttQualityOfService QualityOfService => MqttQualityOfService.AtLeastOnce;
@@ -66,6 +67,23 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
         public class ProdMqttConfig : BaseMqttConfig
         {
             public override string Server => "mqtt.fleetplatform.example";
+        }
+
+        /// <summary>
+        /// The broker beside the local server: plain MQTT on port 18830 + API instance.
+        /// </summary>
+        public class LocalMqttConfig : BaseMqttConfig
+        {
+            private readonly IDalsafenEnvironmentManager _dalsafenEnvironmentManager;
+
+            public LocalMqttConfig(IDalsafenEnvironmentManager dalsafenEnvironmentManager)
+            {
+                _dalsafenEnvironmentManager = dalsafenEnvironmentManager;
+            }
+
+            public override string Server => "localhost";
+            public override int Port => 18830 + _dalsafenEnvironmentManager.ApiInstance;
+            public override bool UseTls => false;
         }
     }
 }

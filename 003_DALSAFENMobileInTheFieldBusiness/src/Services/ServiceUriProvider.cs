@@ -7,30 +7,33 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
     internal class ServiceUriProvider : IServiceUriProvider
     {
         /// <summary>
-        /// The Develop and QA entries hold a {0} placeholder that AuthServer fills with
-        /// ApiInstance, so each of those stages can address numbered instances; Staging and Release
-        /// have none, so ApiInstance has no effect there.
+        /// The Development, QA and Local entries hold a {0} placeholder that AuthServer fills with
+        /// ApiInstance, so each of those stages can address numbered instances (Local: the port of the
+        /// server on this machine); Staging and Production have none, so ApiInstance has no effect there.
         /// </summary>
         private static readonly Dictionary<DalsafenEnvironment, string> AuthServerMap = new Dictionary<DalsafenEnvironment, string>
         {
-            { DalsafenEnvironment.Develop, "https://auth{0}.dev.fleetsuite.example" },
+            { DalsafenEnvironment.Development, "https://auth{0}.dev.fleetsuite.example" },
             { DalsafenEnvironment.QA, "https://auth{0}.qa.fleetsuite.example" },
             { DalsafenEnvironment.Staging, "https://auth-staging.fleetsuite.example" },
-            { DalsafenEnvironment.Release, "https://auth.fleetsuite.example" },
+            { DalsafenEnvironment.Production, "https://auth.fleetsuite.example" },
+            { DalsafenEnvironment.Local, "http://localhost:508{0}" },
         };
         private static readonly Dictionary<DalsafenEnvironment, string> ApiServerMap = new Dictionary<DalsafenEnvironment, string>
         {
-            { DalsafenEnvironment.Develop, "https://api{0}.dev.fleetsuite.example" },
+            { DalsafenEnvironment.Development, "https://api{0}.dev.fleetsuite.example" },
             { DalsafenEnvironment.QA, "https://api{0}.qa.fleetsuite.example" },
             { DalsafenEnvironment.Staging, "https://api-staging.fleetsuite.example" },
-            { DalsafenEnvironment.Release, "https://api.fleetsuite.example" },
+            { DalsafenEnvironment.Production, "https://api.fleetsuite.example" },
+            { DalsafenEnvironment.Local, "http://localhost:508{0}" },
         };
         private static readonly Dictionary<DalsafenEnvironment, string> ImageServerMap = new Dictionary<DalsafenEnvironment, string>
         {
-            { DalsafenEnvironment.Develop, "https://cdn.dev.fleetsuite.example" },
+            { DalsafenEnvironment.Development, "https://cdn.dev.fleetsuite.example" },
             { DalsafenEnvironment.QA, "https://cdn.qa.fleetsuite.example" },
             { DalsafenEnvironment.Staging, "https://cdn.fleetsuite.example" },
-            { DalsafenEnvironment.Release, "https://cdn.fleetsuite.example" },
+            { DalsafenEnvironment.Production, "https://cdn.fleetsuite.example" },
+            { DalsafenEnvironment.Local, "http://localhost:508{0}" },
         };
         private readonly IDalsafenEnvironmentManager _environmentManager;
 
@@ -43,9 +46,9 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
         public string ApiServer => string.Format(ApiServerMap[_environmentManager.CurrentEnvironment], _environmentManager.ApiInstance);
 
         /// <summary>
-        /// The image host has no placeholder, and Staging shares the Release host.
+        /// Only the Local image host has a placeholder, and Staging shares the Production host.
         /// </summary>
-        public string ImageServer => ImageServerMap[_environmentManager.CurrentEnvironment];
+        public string ImageServer => string.Format(ImageServerMap[_environmentManager.CurrentEnvironment], _environmentManager.ApiInstance);
 
         /// <summary>
         /// This host is the same for every environment and uses plain http.

@@ -12,9 +12,9 @@ namespace DALSAFEN.Mobile.InTheField.Data.Api
             // be registered.
             var stacksAssembly = typeof(PackageDependencies).Assembly;
 
-            // PerResolve gives each resolution its own handler instance.
-            container.RegisterQueryHandlers(stacksAssembly, Shared.Mobile.Framework.Common.Models.Lifestyle.PerResolve);
-            container.RegisterCommandHandlers(stacksAssembly, Shared.Mobile.Framework.Common.Models.Lifestyle.PerResolve);
+            // Transient gives each resolution its own handler instance.
+            container.RegisterQueryHandlers(stacksAssembly, Shared.Mobile.Framework.Common.Models.Lifestyle.Transient);
+            container.RegisterCommandHandlers(stacksAssembly, Shared.Mobile.Framework.Common.Models.Lifestyle.Transient);
         }
     }
 }
