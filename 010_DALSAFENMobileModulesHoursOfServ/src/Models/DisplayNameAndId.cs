@@ -1,0 +1,11 @@
+namespace DALSAFEN.Mobile.Modules.HoursOfService.Common.Models
+{
+    /// <summary>
+    /// A plain name and id pair, as kept in the list caches.
+    /// </summary>
+    public class DisplayNameAndId : IHasDisplayNameAndId
+    {
+        public string DisplayName { get; set; }
+        public string Id { get; set; }
+    }
+}

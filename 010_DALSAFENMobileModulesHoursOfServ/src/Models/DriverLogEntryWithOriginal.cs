@@ -1,0 +1,48 @@
+using System;
+using DALSAFEN.Shared.HoursOfService.Common.Enums;
+using DALSAFEN.Shared.HoursOfService.Common.Models;
+
+namespace DALSAFEN.Mobile.Modules.HoursOfService.Common.Models
+{
+    /// <summary>
+    /// A copy of a log entry that may be moved or changed for display, keeping the entry it was
+    /// made from in Original.
+    /// </summary>
+    public class DriverLogEntryWithOriginal : IDriverLogEntry
+    {
+        public Guid EntryId { get; set; }
+        public int SequenceId { get; set; }
+        public HosRecordStatus RecordStatus { get; set; }
+        public HosRecordOrigin RecordOrigin { get; set; }
+        public int? MotorCarrierId { get; set; }
+        public int? AssetId { get; set; }
+        public string AssetName { get; set; }
+        public int? TrailerId { get; set; }
+        public string TrailerName { get; set; }
+        public decimal? EngineOdometer { get; set; }
+        public decimal? DerivedOdometer { get; set; }
+        public decimal? TotalEngineHours { get; set; }
+        public decimal? Longitude { get; set; }
+        public decimal? Latitude { get; set; }
+        public string LocationDescription { get; set; }
+        public HosLocationDescriptionSource? LocationDescriptionSource { get; set; }
+        public int DistanceSinceLastCoordinate { get; set; }
+        public bool ELDMalfunctionIndicator { get; set; }
+        public string ELDMalfunctionCode { get; set; }
+        public bool DataDiagnosticEventIndicator { get; set; }
+        public string DataDiagnosticEventCode { get; set; }
+        public string Annotation { get; set; }
+        public int? EditRequestedBy { get; set; }
+        public int? CoOperatorId { get; set; }
+        public Guid? OriginalEntryUniqueId { get; set; }
+        public string ELDInstallationId { get; set; }
+        public DateTimeOffset? CertifiedDriverLogStart { get; set; }
+        public int? CertifiedDriverLogId { get; set; }
+        public int OperatorId { get; set; }
+        public HosEventType EventType { get; set; }
+        public int EventCode { get; set; }
+        public DateTimeOffset EventOccurredOn { get; set; }
+
+        public IDriverLogEntry Original { get; set; }
+    }
+}
