@@ -3,6 +3,7 @@ using DALSAFEN.Mobile.Modules.Locate.Common.Models;
 using DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.DomainModels;
 using DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.TableModels;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.Mqtt;
 
 namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite
 {

@@ -7,7 +7,6 @@ using DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Commands;
 using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
 using DALSAFEN.Shared.Mobile.Framework.Common.Queries;
-using DALSAFEN.Shared.Mobile.Framework.Data.Sqlite.Connections;
 
 namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite
 {

@@ -133,8 +133,8 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.CommandHandlers
             record.Altitude = command.Health.Altitude;
             record.BatteryPercent = command.Health.BatteryPercent;
             record.Heading = command.Health.Heading;
-            // The location timestamp and the record timestamp both take the health timestamp.
-            record.LastLocationTimestamp = command.Health.Timestamp;
+            // The location timestamp is the time of the fix; the record timestamp is the health timestamp.
+            record.LastLocationTimestamp = command.Health.LastLocationTimestamp;
             record.LastUploadedTimestamp = command.Health.LastUploadedTimestamp;
             record.Latitude = command.Health.Latitude;
             record.Longitude = command.Health.Longitude;

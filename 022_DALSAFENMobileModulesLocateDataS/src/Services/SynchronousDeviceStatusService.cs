@@ -56,8 +56,9 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.Services
                 VerticalAccuracy = verticalAccuracyInFeet
             };
 
-            // Waiting on InsertAsync blocks the calling thread for the whole insert.
-            _dbConnectionProvider.GetConnection().InsertAsync(deviceStatus).Wait();
+            // Waiting on the connection (which creates the tables on first use) and on InsertAsync
+            // blocks the calling thread for the whole insert.
+            _dbConnectionProvider.GetConnectionAsync().Result.InsertAsync(deviceStatus).Wait();
         }
 
         /// <summary>
@@ -80,7 +81,7 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.Services
                 VerticalAccuracy = status.VerticalAccuracy
             };
 
-            _dbConnectionProvider.GetConnection().InsertAsync(deviceStatus).Wait();
+            _dbConnectionProvider.GetConnectionAsync().Result.InsertAsync(deviceStatus).Wait();
         }
     }
 }
