@@ -210,7 +210,7 @@ namespace DALSAFEN.StubServer
         private static JObject AssetJson(JObject asset) => new JObject
         {
             ["id"] = asset["Id"],
-            ["coreAssetId"] = asset["CoreAssetId"] ?? Guid.Empty.ToString(),
+            ["coreAssetId"] = (string)asset["CoreAssetId"] ?? Guid.Empty.ToString(),
             ["name"] = asset["Name"],
             ["description"] = asset["Description"],
             ["imageUrl"] = asset["ImageUrl"],

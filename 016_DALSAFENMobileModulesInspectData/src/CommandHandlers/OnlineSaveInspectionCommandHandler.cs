@@ -135,9 +135,10 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Api.CommandHandlers
 
       public PostInspectionApiRequest(IInspection inspection)
       {
-        // Status is 2 if any checkpoint failed, and 1 otherwise; a null IsFailed counts as not
-        // failed.
-        StatusId = inspection.Components.Any(comp => comp.Checkpoints.Any(chkpt => chkpt.IsFailed ?? false)) ? 2 : 1;
+        // Status is 2 if any checkpoint (or dependant) failed, and 1 otherwise; a null IsFailed
+        // counts as not failed.
+        StatusId = inspection.Components.Any(comp => comp.Checkpoints.Any(chkpt => (chkpt.IsFailed ?? false)
+          || (chkpt.Dependencies?.Any(dep => dep.IsFailed ?? false) ?? false))) ? 2 : 1;
         MobileInspectionId = inspection.MobileInspectionId;
         BranchText = inspection.AssetBranch;
         AssetId = inspection.AssetId;
@@ -179,7 +180,10 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Api.CommandHandlers
         IconId = component.IconId;
         FormTemplateComponentId = component.FormTemplateComponentId;
         ExternalGuid = component.ExternalGuid;
-        Checkpoints = component.Checkpoints.Select(chkpt => new PostCheckpointApiRequest(chkpt)).ToList();
+        // Dependants go in the same flat list, linked to their parent by ParentExternalGuid.
+        Checkpoints = component.Checkpoints
+          .SelectMany(chkpt => new[] { (IInspectionCheckpoint)chkpt }.Concat(chkpt.Dependencies ?? Enumerable.Empty<IInspectionCheckpoint>()))
+          .Select(chkpt => new PostCheckpointApiRequest(chkpt)).ToList();
       }
     }
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DALSAFEN.Shared.Mobile.Framework.Common.RestClient;
 using DALSAFEN.Shared.Mobile.Framework.Common.Commands;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
-using DALSAFEN.Shared.Mobile.Framework.Common.RestClient.Serializers;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Commands;
 
 namespace DALSAFEN.Mobile.Modules.Inspect.Data.Api.CommandHandlers

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Commands;
 using DALSAFEN.Shared.Mobile.Framework.Common.Commands;
 using DALSAFEN.Shared.Mobile.Framework.Common.RestClient;
-using DALSAFEN.Shared.Mobile.Framework.Common.RestClient.Serializers;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 
 namespace DALSAFEN.Mobile.Modules.Inspect.Data.Api.CommandHandlers

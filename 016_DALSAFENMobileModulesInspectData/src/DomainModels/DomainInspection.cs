@@ -75,6 +75,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Api.DomainModels
 
     [JsonIgnore] public string UploadError { get; set; }
 
+    [JsonProperty("complianceInspectionType")]
     public DvirInspectionType? InspectionType { get; set; }
 
     public string TrailerNumber { get; set; }

@@ -69,8 +69,10 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Api.QueryHandlers
                         // already gathered.
                         return OnlineResult<IEnumerable<IFormTemplate>>.Offline;
                     }
-                    // A failed fetch is still added, so the list can hold null entries.
-                    templatesList.Add(templateResult.Result);
+                    // A failed fetch is left out, so one template that fails does not stop the
+                    // others from being saved.
+                    if (templateResult.Result != null)
+                        templatesList.Add(templateResult.Result);
                 }
                 else
                 {

@@ -42,6 +42,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.CommandHandlers
                     var newRecord = new CompletedInspection()
                     {
                         ServerInspectionId = inspection.ServerInspectionId,
+                        MobileInspectionId = inspection.MobileInspectionId,
                         FormTemplateName = inspection.FormTemplateName,
                         InspectedOn = inspection.InspectedOn.UtcDateTime,
                         InspectedBy = inspection.InspectedBy,
@@ -49,6 +50,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.CommandHandlers
                         InspectionStage = inspection.InspectionStage,
                         AssetId = inspection.AssetId,
                         CoreAssetId = inspection.CoreAssetId,
+                        HoursOfServiceAssetTripId = inspection.HoursOfServiceAssetTripId,
                         AssetText = inspection.AssetText,
                         AssetBranch = inspection.AssetBranch,
                         Odometer = inspection.Odometer,
@@ -56,6 +58,8 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.CommandHandlers
                         EngineHours = inspection.EngineHours,
                         EngineHoursReadingAsOf = inspection.EngineHoursReadingAsOf,
                         FormTemplateId = inspection.FormTemplateId,
+                        InspectionType = inspection.InspectionType,
+                        TrailerNumber = inspection.TrailerNumber,
                         NeedsComponentDownload = true,
                         FromRemote = true,
                     };

@@ -105,14 +105,15 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.CommandHandlers
                         ShouldAlertOnFailure = checkpoint.ShouldAlertOnFailure ? 1 : 0,
                         ImageUploadedOn = null,
                         ImageDeletedOn = null,
-                        IsCritical = checkpoint.IsCritical
+                        IsCritical = checkpoint.IsCritical,
+                        DependencyResponse = checkpoint.DependencyResponse
                     };
                     await dbConnection.InsertAsync(completedCheckpointRecord);
 
                     checkpoint.Id = completedCheckpointRecord.Id;
 
-                    // Dependent checkpoints are stored as flat rows under the same component. They
-                    // are linked only by ParentExternalGuid, not by a local Id.
+                    // Dependent checkpoints are stored as flat rows under the same component, linked
+                    // by ParentExternalGuid and by DependsOnId (the parent's template checkpoint id).
                     var childCheckpoints = checkpoint.Dependencies ?? Enumerable.Empty<Common.Models.Inspections.IInspectionCheckpoint>();
 
                     foreach (var childCheckpoint in childCheckpoints)
@@ -136,7 +137,8 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.CommandHandlers
                             ShouldAlertOnFailure = childCheckpoint.ShouldAlertOnFailure ? 1 : 0,
                             ImageUploadedOn = null,
                             ImageDeletedOn = null,
-                            IsCritical = childCheckpoint.IsCritical
+                            IsCritical = childCheckpoint.IsCritical,
+                            DependsOnId = checkpoint.FormTemplateComponentCheckpointId
                         };
                         await dbConnection.InsertAsync(completedChildCheckpointRecord);
                         childCheckpoint.Id = completedChildCheckpointRecord.Id;

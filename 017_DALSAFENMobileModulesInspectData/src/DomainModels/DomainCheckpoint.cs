@@ -34,15 +34,16 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.DomainModels
             IsCritical = record.IsCritical;
             StatusText = record.StatusText;
             DependsOnId = record.DependsOnId;
+            DependencyResponse = record.DependencyResponse;
 
             // Children are the checkpoints whose DependsOnId equals this checkpoint's template
             // checkpoint id, not its local Id; each child is built with the same full list, so the
             // tree is rebuilt at every level and a dependency cycle would recurse without end.
             var dependencies = allCheckpoints?.Where(cp => cp.DependsOnId == FormTemplateComponentCheckpointId);
 
-            // With no list passed, Dependencies stays null rather than empty. The Select is lazy,
-            // so children are built each time the sequence is enumerated.
-            Dependencies = dependencies?.Select(cp => new DomainCheckpoint(cp, allCheckpoints));
+            // With no list passed, Dependencies stays null rather than empty. The children are built
+            // once, so values set on them (issues, image files) stay.
+            Dependencies = dependencies?.Select(cp => new DomainCheckpoint(cp, allCheckpoints)).ToList();
         }
 
         public int Id { get; set; }

@@ -14,7 +14,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.DomainModels
 
         public string PIN { get; set; }
 
-        public DomainMobileGroup(MobileGroup mobileGroup)
+        public DomainMobileGroup(TableModels.MobileGroup mobileGroup)
         {
             Id = mobileGroup.Id;
             Name = mobileGroup.Name;

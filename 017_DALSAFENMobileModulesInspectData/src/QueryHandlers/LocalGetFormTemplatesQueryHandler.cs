@@ -6,7 +6,6 @@ using DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.TableModels;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Models.FormTemplates;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Queries;
 using System.Threading.Tasks;
-using DALSAFEN.Shared.Mobile.Framework.Data.Queries;
 using DALSAFEN.Shared.Mobile.Framework.Common.Queries;
 
 namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.QueryHandlers

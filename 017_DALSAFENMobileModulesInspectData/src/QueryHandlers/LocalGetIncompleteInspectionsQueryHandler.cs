@@ -8,7 +8,6 @@ using DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.TableModels;
 using System;
 using System.Linq;
 using DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.DomainModels;
-using DALSAFEN.Shared.Mobile.Framework.Data.Queries;
 
 namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.QueryHandlers
 {

@@ -6,7 +6,6 @@ using DALSAFEN.Mobile.Modules.Inspect.Common.Queries;
 using DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.Connections;
 using DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.DomainModels;
 using DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.TableModels;
-using DALSAFEN.Shared.Mobile.Framework.Data.Queries;
 
 namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.QueryHandlers
 {

@@ -25,7 +25,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.QueryHandlers
             var connection = await _connectionProvider.GetConnectionAsync();
             // Matches on an exact PIN only. If several groups share a PIN, whichever row SQLite
             // returns first wins.
-            var group = await connection.Table<MobileGroup>().Where(mg => mg.CompanyPIN == query.CompanyPIN).FirstOrDefaultAsync();
+            var group = await connection.Table<TableModels.MobileGroup>().Where(mg => mg.CompanyPIN == query.CompanyPIN).FirstOrDefaultAsync();
 
             // An unknown PIN gives null rather than an exception, so callers must check for null.
             if (group == null)

@@ -27,7 +27,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.QueryHandlers
             var connection = await _connectionProvider.GetConnectionAsync();
             // Every group row is loaded with no filter. An empty table gives an empty list, never
             // null.
-            var groups = await connection.Table<MobileGroup>().ToListAsync();
+            var groups = await connection.Table<TableModels.MobileGroup>().ToListAsync();
 
             // ToList runs the projection right away, so callers get a finished list.
             return groups.Select(mg => new DomainMobileGroup(mg)).ToList();

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using SQLite;
+using DALSAFEN.Mobile.Modules.Inspect.Common.Models.Inspections;
 using DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.DomainModels;
 using DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.TableModels;
 
@@ -26,14 +27,16 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.QueryHandlers
             foreach (var component in inspection.Components.OfType<DomainComponent>())
             {
                 var checkpoints = await dbConnection.Table<CompletedCheckpoint>().Where(dbCheckpoint => dbCheckpoint.CompletedComponentId == component.Id).ToListAsync();
-                component.Checkpoints = checkpoints.Select(checkpoint => new DomainCheckpoint(checkpoint)).ToList();
+                // Dependants are built under their parent from the same rows.
+                component.Checkpoints = checkpoints.Where(checkpoint => checkpoint.DependsOnId == null).Select(checkpoint => new DomainCheckpoint(checkpoint, checkpoints)).ToList();
 
                 // An issue can belong to the component itself or to each checkpoint, matched by
                 // ExternalGuid.
                 component.IssueWithActivity = await GetIssue(dbConnection, component.ExternalGuid, mapper);
 
-               // The null guard covers a Checkpoints list that is null.
-               foreach (var checkPoint in component.Checkpoints ?? Enumerable.Empty<DomainCheckpoint>())
+               // The null guard covers a Checkpoints list that is null; dependants get their issues too.
+               foreach (var checkPoint in (component.Checkpoints ?? Enumerable.Empty<DomainCheckpoint>())
+                    .SelectMany(cp => new[] { (IInspectionCheckpoint)cp }.Concat(cp.Dependencies ?? Enumerable.Empty<IInspectionCheckpoint>())))
                 {
                     checkPoint.IssueWithActivity = await GetIssue(dbConnection, checkPoint.ExternalGuid, mapper);
                 }

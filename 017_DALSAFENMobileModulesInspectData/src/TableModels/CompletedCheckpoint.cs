@@ -41,6 +41,12 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.TableModels
         public long? DependsOnId { get; set; }
 
         /// <summary>
+        /// Gets or sets the answer that shows this checkpoint's dependants.
+        /// </summary>
+        /// <value>The dependency response.</value>
+        public string DependencyResponse { get; set; }
+
+        /// <summary>
         /// Gets or sets the checkpoint's prompt - used to display to mechanic.
         /// </summary>
         /// <value>The prompt.</value>

@@ -159,7 +159,10 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Uploaders
                 // Components without a server id are skipped; their images cannot be linked yet.
                 foreach (var component in inspection.Components.Where(comp => comp.ServerComponentId > 0))
                 {
-                    foreach (var checkpoint in component.Checkpoints.Where(chkpt => chkpt.Type.IsImageType && !chkpt.IsImageUploaded))
+                    // Dependants are included, as their images belong to the same component.
+                    foreach (var checkpoint in component.Checkpoints
+                        .SelectMany(chkpt => new[] { (IInspectionCheckpoint)chkpt }.Concat(chkpt.Dependencies ?? Enumerable.Empty<IInspectionCheckpoint>()))
+                        .Where(chkpt => chkpt.Type.IsImageType && !chkpt.IsImageUploaded))
                     {
                         // When the limit is reached, waits for any upload to finish and drops all
                         // completed ones before starting another.
