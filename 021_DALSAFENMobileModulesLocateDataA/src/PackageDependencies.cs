@@ -1,5 +1,4 @@
 using DALSAFEN.Mobile.Modules.Locate.Common.Commands;
-using DALSAFEN.Mobile.Modules.Locate.Common.Events;
 using DALSAFEN.Mobile.Modules.Locate.Common.Models;
 using DALSAFEN.Mobile.Modules.Locate.Common.Queries;
 using DALSAFEN.Mobile.Modules.Locate.Data.Api.CommandHandlers;

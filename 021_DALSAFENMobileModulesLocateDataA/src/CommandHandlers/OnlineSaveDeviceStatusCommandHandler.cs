@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using DALSAFEN.Mobile.Modules.Locate.Common.Commands;
-using DALSAFEN.Mobile.Modules.Locate.Common.Events;
 using DALSAFEN.Mobile.Modules.Locate.Common.Models;
 using DALSAFEN.Mobile.Modules.Locate.Common.Services;
 using DALSAFEN.Mobile.Modules.Locate.Data.Api.DTOs;
@@ -37,12 +36,20 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Api.CommandHandlers
         }
 
         /// <summary>
-        /// Reports success without publishing anything, so the command is never sent over MQTT or
-        /// HTTP.
+        /// Publishes the status with its movement state as the event code; anything short of full
+        /// internet access reports offline without sending.
         /// </summary>
         public async Task<IOnlineResult> HandleAsync(ISaveDeviceStatusCommand command)
         {
-            return OnlineResult.Success();
+            if (NetworkAccessAccessor.NetworkAccess != NetworkAccess.Internet)
+            {
+                return OnlineResult.Offline;
+            }
+
+            // The status's own timestamp is passed so the message carries when the position was taken.
+            return await SendData("raw/device-status/v1/in-the-field", new StatusMessageDto(command.DeviceStatus), command.DeviceStatus.Timestamp)
+                ? OnlineResult.Success()
+                : OnlineResult.Failed;
         }
     }
 }
