@@ -73,7 +73,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite
             // Only records whose origin is exactly AutomaticallyRecorded are flagged; every other
             // origin maps to false.
             CreateMap<DriverLogEntryRecord, DomainDriverDutyStatusEvent>()
-                .ForMember(record => record.AutomaticallyRecorded, options => options.MapFrom(x => x.RecordOrigin == RecordOrigin.AutomaticallyRecorded))
+                .ForMember(record => record.AutomaticallyRecorded, options => options.MapFrom(x => x.RecordOrigin == HosRecordOrigin.AutomaticallyRecorded))
                 .ForMember(record => record.Status, options => options.MapFrom(x => x.EventCode));
             // Only event codes 1 and 2 count as ignition on; every other code gives false. Status
             // is not taken from EventCode here, unlike the session and duty status maps.
@@ -103,6 +103,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite
                     opts.MapFrom(source => source.Driver.Id))
                 .ForMember(x => x.Number, opts =>
                     opts.MapFrom(source => source.DriversLicenseNumber))
+                .ForMember(x => x.ExpirationDate, opts =>
+                    opts.MapFrom(source => source.Expiration))
                 .ForMember(x => x.IsCurrent, opts =>
                     opts.MapFrom(source => true))
                 .ForMember(x => x.Id, opts => opts.Ignore());

@@ -9,12 +9,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite
     public class PackageDependencies : IRegisterDependencies
     {
         /// <summary>
-        /// Registers the connection provider and the local query and command handlers, all
-        /// transient, so each resolution gets a new instance.
+        /// Registers the connection provider once (one connection and one set of table locks for
+        /// the module) and the local query and command handlers transient.
         /// </summary>
         public static void RegisterDependencies(IDependencyRegistration container)
         {
-            container.RegisterTransient<IDbConnectionProvider, DbConnectionProvider>();
+            container.RegisterSingleton<IDbConnectionProvider, DbConnectionProvider>();
 
             var thisAssembly = typeof(PackageDependencies).Assembly;
 

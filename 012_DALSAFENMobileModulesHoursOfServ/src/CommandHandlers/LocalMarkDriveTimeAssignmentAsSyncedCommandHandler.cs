@@ -46,7 +46,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
       }
       catch (Exception ex)
       {
-        Log.Error(ex, "While marking drive time assignments as sycned", (string) null, 0);
+        Log.Error(ex, "While marking drive time assignments as sycned");
       }
       finally
       {

@@ -33,7 +33,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
                 var record = await dbConnection.FindAsync<DriverLogEntryRecord>(command.EntryId);
 
                 if (record != null) {
-                    record.RecordStatus = HosRecordStatus.Inactive;
+                    record.RecordStatus = HosRecordStatus.Changed;
                     record.IsSynced = false;
 
                     // A null or zero carrier id is filled with the command's current carrier. An

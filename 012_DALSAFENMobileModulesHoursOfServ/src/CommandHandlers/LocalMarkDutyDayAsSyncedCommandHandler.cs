@@ -37,11 +37,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
           await connection.UpdateAsync((object) dutyDayRecord);
         }
         else
-          Log.Warning(string.Format("Could not find dutyDay {0} to mark as synced", (object) command.LocalId), (string) null, 0, (string) null, false);
+          Log.Warning(string.Format("Could not find dutyDay {0} to mark as synced", (object) command.LocalId));
       }
       catch (Exception ex)
       {
-        Log.Error(ex, string.Format("Error marking dutyDay {0} as synced", (object) command.LocalId), (string) null, 0);
+        Log.Error(ex, string.Format("Error marking dutyDay {0} as synced", (object) command.LocalId));
       }
       finally
       {

@@ -39,11 +39,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
           await connection.UpdateAsync((object) vehicleHistoryRecord);
         }
         else
-          Log.Warning(string.Format("Could not find vehicle history record {0} to mark as synced", (object) command.MobileId), (string) null, 0, (string) null, false);
+          Log.Warning(string.Format("Could not find vehicle history record {0} to mark as synced", (object) command.MobileId));
       }
       catch (Exception ex)
       {
-        Log.Error(ex, string.Format("Error marking vehicle history record {0} as synced", (object) command.MobileId), (string) null, 0);
+        Log.Error(ex, string.Format("Error marking vehicle history record {0} as synced", (object) command.MobileId));
       }
       finally
       {

@@ -37,7 +37,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
       }
       catch (Exception ex)
       {
-        Log.Error(ex, "While purging 150 Air Mile distance exceeded", (string) null, 0);
+        Log.Error(ex, "While purging 150 Air Mile distance exceeded");
       }
       finally
       {

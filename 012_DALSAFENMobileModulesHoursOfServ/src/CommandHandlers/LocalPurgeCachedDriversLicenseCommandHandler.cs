@@ -52,7 +52,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
       }
       catch (Exception ex)
       {
-        Log.Error(ex, "While deleting old cached driver's license", (string) null, 0);
+        Log.Error(ex, "While deleting old cached driver's license");
       }
     }
   }

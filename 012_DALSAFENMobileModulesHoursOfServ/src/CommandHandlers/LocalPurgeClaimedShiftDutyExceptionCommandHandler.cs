@@ -36,7 +36,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
       }
       catch (Exception ex)
       {
-        Log.Error(ex, "Error while purging duty exceptions", (string) null, 0);
+        Log.Error(ex, "Error while purging duty exceptions");
       }
     }
   }

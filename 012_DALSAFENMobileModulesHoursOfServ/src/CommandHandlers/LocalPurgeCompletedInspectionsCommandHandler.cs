@@ -36,11 +36,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
         // releases the lock.
         if (num <= 0)
           return;
-        Log.Verbose(string.Format("Deleted {0} old inspection(s)", (object) num), (string) null, 0, (string) null);
+        Log.Verbose(string.Format("Deleted {0} old inspection(s)", (object) num));
       }
       catch (Exception ex)
       {
-        Log.Error(ex, "While deleting old HOS inspections", (string) null, 0);
+        Log.Error(ex, "While deleting old HOS inspections");
       }
       finally
       {

@@ -38,7 +38,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
       }
       catch (Exception ex)
       {
-        Log.Error(ex, "While purging old HOS rules by time stamp", (string) null, 0);
+        Log.Error(ex, "While purging old HOS rules by time stamp");
       }
       finally
       {

@@ -38,7 +38,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
       catch (Exception ex)
       {
         // Null-conditional access keeps this message from throwing; a missing id prints as empty.
-        Log.Error(ex, string.Format("Failed to purge driver rules for driver ID {0}", (object) command?.Driver?.Id), (string) null, 0);
+        Log.Error(ex, string.Format("Failed to purge driver rules for driver ID {0}", (object) command?.Driver?.Id));
       }
       finally
       {

@@ -40,7 +40,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
       {
         // Uses the nullable id, so a missing vehicle logs an empty id rather than raising a second
         // exception.
-        Log.Error(ex, string.Format("Failed to purge vehicle rules for vehicle ID {0}", (object) command?.Vehicle?.Id), (string) null, 0);
+        Log.Error(ex, string.Format("Failed to purge vehicle rules for vehicle ID {0}", (object) command?.Vehicle?.Id));
       }
       finally
       {

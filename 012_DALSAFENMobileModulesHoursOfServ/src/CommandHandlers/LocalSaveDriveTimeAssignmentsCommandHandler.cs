@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Commands;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Interfaces;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.Connections;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.TableModels;

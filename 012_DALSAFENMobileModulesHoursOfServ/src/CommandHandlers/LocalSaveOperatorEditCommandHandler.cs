@@ -33,7 +33,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
                 {
                     var connection = await _dbConnectionProvider.GetConnectionAsync();
                     var editRecord = _mapper.Map<OperatorEditRecord>(command.Entity);
-                    await connection.InsertOrReplaceAsync(editRecord);
+                    await connection.InsertAsync(editRecord);
                 }
             }
             catch (Exception exc)

@@ -7,6 +7,7 @@ using DALSAFEN.Mobile.Modules.HoursOfService.Common.Queries;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.Connections;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.TableModels;
 using DALSAFEN.Shared.HoursOfService.Common.Models;
+using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.Mobile.Framework.Common.Queries;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 
@@ -32,7 +33,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.QueryHandlers
         // Sorting is by EventOccurredOn, not by the filtered column.
         return await dbConnection.Table<DriverLogEntryRecord>()
           .Where(record => record.OperatorId == query.OperatorId &&
-            record.EventType == EventType.Certification && record.RecordStatus == RecordStatus.Active &&
+            record.EventType == HosEventType.RecordCertification && record.RecordStatus == HosRecordStatus.Active &&
             record.CertifiedDriverLogStart != null &&
             record.CertifiedDriverLogStart >= startUtc &&
             record.CertifiedDriverLogStart <= endUtc)

@@ -6,6 +6,7 @@ using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Queries;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.Connections;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.TableModels;
+using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.Mobile.Framework.Common.Queries;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 
@@ -36,8 +37,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.QueryHandlers
                     // are loaded first.
                     var driverChangeEntries = (await (await _dbConnectionProvider.GetConnectionAsync()).Table<DriverLogEntryRecord>()?
                         .Where(record => record.OperatorId == query.OperatorId && 
-                        record.RecordStatus == DriverLogRecordStatus.Active && 
-                            record.EventType == DriverLogEntryEventType.ChangeInAssumedCoDriverIdentity)?.ToListAsync())
+                        record.RecordStatus == HosRecordStatus.Active && 
+                            record.EventType == HosEventType.CoDriverChange)?.ToListAsync())
                         .Where(record => record.EventOccurredOn >= query.Start.ToUniversalTime() &&
                                     record.EventOccurredOn <= query.Stop.ToUniversalTime())?.OrderBy(record => record.EventOccurredOn)?.ToList();
                     return driverChangeEntries;

@@ -7,6 +7,7 @@ using DALSAFEN.Mobile.Modules.HoursOfService.Common.Queries;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.Connections;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.TableModels;
 using DALSAFEN.Shared.HoursOfService.Common.Models;
+using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.Mobile.Framework.Common.Queries;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 
@@ -42,8 +43,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.QueryHandlers
                     // All filters and the ordering run in the database against these precomputed
                     // UTC bounds.
                     var driverRecords = (await ds.Table<DriverLogEntryRecord>()?.Where(record => record.OperatorId == query.OperatorId && 
-                        record.RecordStatus == DriverLogRecordStatus.Active
-                        && record.EventType == DriverLogEntryEventType.DriverDutyStatus
+                        record.RecordStatus == HosRecordStatus.Active
+                        && record.EventType == HosEventType.OperatorDutyStatusChange
                         && record.EventOccurredOn >= startUtc && record.EventOccurredOn <= endUtc)?.
                         OrderBy(record => record.EventOccurredOn)?.ToListAsync());
                     // A null result becomes an empty sequence before mapping, so the mapper never

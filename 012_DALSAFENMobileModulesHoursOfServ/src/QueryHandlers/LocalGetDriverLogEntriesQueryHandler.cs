@@ -6,6 +6,7 @@ using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Queries;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.Connections;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.TableModels;
+using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.Mobile.Framework.Common.Queries;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 
@@ -40,12 +41,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.QueryHandlers
                 // flags false, only active non-certification entries remain.
                 if (!query.IncludeCertificationEvents)
                 {
-                    driverLogQuery = driverLogQuery.Where(record => record.EventType != DriverLogEntryEventType.CertifyRecords);
+                    driverLogQuery = driverLogQuery.Where(record => record.EventType != HosEventType.RecordCertification);
                 }
 
                 if (!query.IncludeInactiveEntries)
                 {
-                    driverLogQuery = driverLogQuery.Where(record => record.RecordStatus == DriverLogRecordStatus.Active);
+                    driverLogQuery = driverLogQuery.Where(record => record.RecordStatus == HosRecordStatus.Active);
                 }
 
                 // Ordering applies after every filter and runs in the database.

@@ -8,8 +8,8 @@ using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.Connections;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.DomainModels;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.TableModels;
-using DALSAFEN.Shared.HoursOfService.Common.Constants;
 using DALSAFEN.Shared.HoursOfService.Common.Models;
+using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.Mobile.Framework.Common.Queries;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 
@@ -43,8 +43,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.QueryHandlers
                 List<DriverLogEntryRecord> records = await dbConnection
                     .Table<DriverLogEntryRecord>()
                     ?.Where(record => record.OperatorId == _driverContextService.CurrentDriver.Id
-                        && record.RecordStatus == LogEntryRecordStatus.Active
-                        && record.EventType == LogEntryType.SessionStatus
+                        && record.RecordStatus == HosRecordStatus.Active
+                        && record.EventType == HosEventType.SessionStatusChange
                         && record.EventOccurredOn >= query.Start
                         && record.EventOccurredOn <= query.Stop)
                     ?.OrderBy(record => record.EventOccurredOn)

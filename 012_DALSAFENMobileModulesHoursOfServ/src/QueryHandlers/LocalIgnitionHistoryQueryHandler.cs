@@ -43,8 +43,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.QueryHandlers
                     .Table<DriverLogEntryRecord>()
                     .Where(record =>
                         record.AssetId == query.Vehicle.Id &&
-                        record.RecordStatus == DriverLogRecordStatus.Active &&
-                        record.EventType == HosEventType.EnginePowerChange)
+                        record.RecordStatus == HosRecordStatus.Active &&
+                        record.EventType == HosEventType.EnginePowerState)
                     .ToListAsync();
 
                 // The mapper needs a DriverLogEntryRecord to DomainEnginePowerStatusEvent map

@@ -5,7 +5,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.TableModels
 {
     class OperatorEditRecord
     {
-        [PrimaryKey]
+        [PrimaryKey, AutoIncrement]
         public int Id { get; set; }
         public int OperatorId { get; set; }
         public Guid EditGroupId { get; set; }

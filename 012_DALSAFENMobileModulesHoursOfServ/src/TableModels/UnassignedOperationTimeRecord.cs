@@ -39,7 +39,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.TableModels
         /// <summary>
         /// Always OperatorDutyStatus. This property and EventCode are computed and cannot be set.
         /// </summary>
-        public HosEventType EventType => HosEventType.OperatorDutyStatus;
+        public HosEventType EventType => HosEventType.OperatorDutyStatusChange;
 
         /// <summary>
         /// Mirrors OperatorDutyStatus: a status with value 3 gives EventCode 3, so renumbering that
