@@ -5,6 +5,32 @@ namespace DALSAFEN.Mobile.InTheField.Droid {
 	
 	public partial class Resource {
 		
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7f080000
+			public const int vtslogo_icon = 2131230720;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Mipmap {
+			
+			// aapt resource value: 0x7f0d0000
+			public const int ic_launcher = 2131558400;
+			
+			static Mipmap() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Mipmap() {
+			}
+		}
+		
 		public partial class Styleable {
 			
 			private Styleable() {

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 using Xamarin.Essentials;
-using IFile = DALSAFEN.Shared.Mobile.Framework.Common.Services.IFile;
+using IFile = DALSAFEN.Shared.Mobile.Framework.Common.Services.IFileSystem;
 using DALSAFEN.Mobile.InTheField.App.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using Log = DALSAFEN.Shared.Mobile.Framework.Services.Log;

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.OS;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 using DALSAFEN.Mobile.InTheField.Droid.JobServices;
-using Android.Media;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Background;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using Xamarin.Essentials;

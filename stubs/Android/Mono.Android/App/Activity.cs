@@ -28,6 +28,9 @@ namespace Android.App
 
         public bool IsFinishing { get; private set; }
 
+        /// <summary>The native view with input focus: none on this phone, whose views are Xamarin.Forms elements only.</summary>
+        public View CurrentFocus => null;
+
         /// <summary>Set by the host: the activity is between OnResume and OnPause.</summary>
         public bool IsResumed { get; internal set; }
 

@@ -18,6 +18,7 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string PowerService = "power";
         public const string JobSchedulerService = "jobscheduler";
+        public const string InputMethodService = "input_method";
 
         private static readonly object Lock = new object();
         private static readonly Dictionary<Type, Service> RunningServices = new Dictionary<Type, Service>();
@@ -50,6 +51,7 @@ namespace Android.Content
                 case NotificationService: return NotificationManager.Instance;
                 case PowerService: return PowerManager.Instance;
                 case JobSchedulerService: return JobScheduler.Instance;
+                case InputMethodService: return Android.Views.InputMethods.InputMethodManager.Instance;
                 default: return null;
             }
         }
