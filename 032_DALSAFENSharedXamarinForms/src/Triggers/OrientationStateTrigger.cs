@@ -7,12 +7,15 @@ namespace DALSAFEN.Shared.XamarinForms.Triggers
     /// <summary>
     /// Visual state trigger active while the device orientation matches Orientation. Landscape also matches
     /// LandscapeLeft/LandscapeRight and Portrait matches PortraitUp/PortraitDown, as the devices report them.
+    /// The orientation is read from Device.Info while the trigger is attached to a visual state.
     /// </summary>
     public class OrientationStateTrigger : StateTriggerBase
     {
         public static readonly BindableProperty OrientationProperty =
             BindableProperty.Create(nameof(Orientation), typeof(DeviceOrientation), typeof(OrientationStateTrigger), DeviceOrientation.Other,
                 propertyChanged: (bindable, oldValue, newValue) => ((OrientationStateTrigger)bindable).UpdateState());
+
+        private bool _attached;
 
         public DeviceOrientation Orientation
         {
@@ -23,16 +26,16 @@ namespace DALSAFEN.Shared.XamarinForms.Triggers
         protected override void OnAttached()
         {
             base.OnAttached();
-            if (Device.Info != null)
-                Device.Info.PropertyChanged += OnDeviceInfoPropertyChanged;
+            _attached = true;
+            Device.Info.PropertyChanged += OnDeviceInfoPropertyChanged;
             UpdateState();
         }
 
         protected override void OnDetached()
         {
             base.OnDetached();
-            if (Device.Info != null)
-                Device.Info.PropertyChanged -= OnDeviceInfoPropertyChanged;
+            _attached = false;
+            Device.Info.PropertyChanged -= OnDeviceInfoPropertyChanged;
         }
 
         private void OnDeviceInfoPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -43,8 +46,8 @@ namespace DALSAFEN.Shared.XamarinForms.Triggers
 
         private void UpdateState()
         {
-            var current = Device.Info?.CurrentOrientation ?? DeviceOrientation.Portrait;
-            SetActive(Simplify(current) == Simplify(Orientation));
+            if (_attached)
+                SetActive(Simplify(Device.Info.CurrentOrientation) == Simplify(Orientation));
         }
 
         private static DeviceOrientation Simplify(DeviceOrientation orientation)
