@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
-using DALSAFEN.Mobile.Modules.HoursOfService.Services;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Enum;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Collections;

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.ViewModels;
-using DALSAFEN.Shared.Mobile.Framework.DependencyInjector;
+using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
 using DALSAFEN.Shared.Mobile.Framework.ViewModels;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Services

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using DALSAFEN.Mobile.Modules.HoursOfService.Common.Enums;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using Xamarin.Forms;
 

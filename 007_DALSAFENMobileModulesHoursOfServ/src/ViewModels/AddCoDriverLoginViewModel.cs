@@ -1,10 +1,7 @@
 using System;
 using AutoMapper;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Constants;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services.Api.Dto.Responses;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Util;
 using DALSAFEN.Shared.Mobile.Framework;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models.Users;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using DALSAFEN.Mobile.Modules.HoursOfService.App.Extensions;
 using DALSAFEN.Mobile.Modules.HoursOfService.App.Views;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Interfaces;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Logging;

@@ -90,10 +90,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                 {
                     // Modified entries count as additions and replace originals removed by ID; the
                     // duplicate-to-modify pairs follow the same add and delete split.
-                    AddedEntries = _editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Modified).ToList<IDriverLogEntry>();
-                    DeletedEntries = _editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Deleted).ToList<IDriverLogEntry>();
-                    AddedEntries.AddRange(_editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.NewDuplicateToModify));
-                    DeletedEntries.AddRange(_editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.DeletedDuplicateToModify));
+                    AddedEntries = _editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Create).ToList<IDriverLogEntry>();
+                    DeletedEntries = _editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Remove).ToList<IDriverLogEntry>();
+                    AddedEntries.AddRange(_editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Copy));
+                    DeletedEntries.AddRange(_editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Modify));
 
                     var deletedEntryIds = DeletedEntries?.Select(entry => entry.EntryId) ?? Enumerable.Empty<Guid>();
 

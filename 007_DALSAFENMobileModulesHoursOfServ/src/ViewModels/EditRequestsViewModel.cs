@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using DALSAFEN.Mobile.Modules.HoursOfService.App.Views;
+using DALSAFEN.Mobile.Modules.HoursOfService.Common.Enums;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Navigation;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;

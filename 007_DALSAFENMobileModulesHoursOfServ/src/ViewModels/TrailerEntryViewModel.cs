@@ -8,6 +8,7 @@ using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.ViewModels;
 using DALSAFEN.Shared.Mobile.Framework.Logging;
+using DALSAFEN.Shared.Mobile.Framework.Services;
 using DALSAFEN.Shared.Mobile.Framework.ViewModels;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels

@@ -272,7 +272,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                     // The overwrite runs over every affected day at once, so AddedEntries and
                     // DeletedEntries below are then cut down to the window from
                     // CurrentDateStartTime up to one day later.
-                    var result = DriverLogOverwriter.Overwrite(_allExistingEntries!, _pendingDriveTimes.Select(driveTime => driveTime.Source));
+                    var result = _driverLogEditService.Overwrite(_allExistingEntries!, _pendingDriveTimes.Select(driveTime => driveTime.Source));
                     var mergedEntryIds = result?.Results.Select(x => x.EntryId).ToHashSet() ?? new HashSet<Guid>();
                     var allExistingEntryIds = _allExistingEntries?.Select(x => x.EntryId).ToHashSet() ?? new HashSet<Guid>();
 

@@ -1,5 +1,3 @@
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.AppCore;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Resources;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

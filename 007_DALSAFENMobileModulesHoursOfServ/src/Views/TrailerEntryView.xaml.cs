@@ -10,6 +10,7 @@ using DALSAFEN.Shared.XamarinForms.Behaviors;
 using DALSAFEN.Shared.XamarinForms.Constants;
 using DALSAFEN.Shared.XamarinForms.Effects;
 using DALSAFEN.Shared.XamarinForms.Triggers;
+using OrientationStateTrigger = DALSAFEN.Shared.XamarinForms.Triggers.OrientationStateTrigger;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Views
 {

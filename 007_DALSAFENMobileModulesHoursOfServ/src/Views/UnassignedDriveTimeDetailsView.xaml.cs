@@ -3,6 +3,7 @@ using DALSAFEN.Mobile.Modules.HoursOfService.App.ValueConverters;
 using DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels;
 using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.XamarinForms.Triggers;
+using OrientationStateTrigger = DALSAFEN.Shared.XamarinForms.Triggers.OrientationStateTrigger;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

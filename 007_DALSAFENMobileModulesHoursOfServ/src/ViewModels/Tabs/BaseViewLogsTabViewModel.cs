@@ -200,12 +200,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
             // not a recognised start, the message is left unset.
             if (destination.EventType == HosEventType.DutyExemptionChange)
             {
-                if (destination.EventCode == (int) ExemptionEventTypes.StartYardMove)
+                if (destination.EventCode == (int) HosDutyExemption.YardMove)
                 {
                     destination.ExemptionMessage = Strings.Event_YardMove_Start;
                     destination.ExemptionStatus = true;
                 }
-                else if (destination.EventCode == (int) ExemptionEventTypes.StartPersonalConveyance)
+                else if (destination.EventCode == (int) HosDutyExemption.PersonalConveyance)
                 {
                     destination.ExemptionMessage = Strings.Event_PersonalConveyance_Start;
                     destination.ExemptionStatus = true;
@@ -215,11 +215,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                     // this is an "END" event - check what we are ending
                     var lastExemptionEvent = Entries?.LastOrDefault(record =>
                         record.EventType == HosEventType.DutyExemptionChange && record.EventOccurredOn < destination.EventOccurredOn);
-                    if (lastExemptionEvent?.EventCode == (int) ExemptionEventTypes.StartYardMove)
+                    if (lastExemptionEvent?.EventCode == (int) HosDutyExemption.YardMove)
                     {
                         destination.ExemptionMessage = Strings.Event_YardMove_End;
                     }
-                    else if (lastExemptionEvent?.EventCode == (int) ExemptionEventTypes.StartPersonalConveyance)
+                    else if (lastExemptionEvent?.EventCode == (int) HosDutyExemption.PersonalConveyance)
                     {
                         destination.ExemptionMessage = Strings.Event_PersonalConveyance_End;
                     }

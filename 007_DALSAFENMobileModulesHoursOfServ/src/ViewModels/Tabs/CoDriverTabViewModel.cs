@@ -14,7 +14,6 @@ using DALSAFEN.Shared.HoursOfService.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Logging;
 using DALSAFEN.Shared.Mobile.Framework.Services;
-using DALSAFEN.Shared.Mobile.Framework.Services.Interfaces;
 using DALSAFEN.Shared.Mobile.Framework.ViewModels;
 using Strings = DALSAFEN.Mobile.Modules.HoursOfService.App.Strings;
 

@@ -8,6 +8,7 @@ using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.XamarinForms.Controls;
 using DALSAFEN.Shared.XamarinForms.Effects;
 using DALSAFEN.Shared.XamarinForms.Triggers;
+using OrientationStateTrigger = DALSAFEN.Shared.XamarinForms.Triggers.OrientationStateTrigger;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

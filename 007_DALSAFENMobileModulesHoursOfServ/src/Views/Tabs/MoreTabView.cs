@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using DALSAFEN.Shared.XamarinForms.Triggers;
+using OrientationStateTrigger = DALSAFEN.Shared.XamarinForms.Triggers.OrientationStateTrigger;
 using DALSAFEN.Shared.XamarinForms.Effects;
 using DALSAFEN.Shared.Mobile.Framework.Models;
 namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Views.Tabs {
