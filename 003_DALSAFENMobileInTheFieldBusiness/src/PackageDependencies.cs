@@ -9,6 +9,7 @@ using DALSAFEN.Shared.Mobile.Framework.Common.Security;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
 using DALSAFEN.Shared.Mobile.Framework.DependencyInjector;
+using DALSAFEN.Shared.Mobile.Framework.Services;
 
 namespace DALSAFEN.Mobile.InTheField.Business
 {
@@ -21,7 +22,7 @@ namespace DALSAFEN.Mobile.InTheField.Business
             var thisAssembly = typeof(PackageDependencies).Assembly;
 
             // These interfaces are registered explicitly as singletons below, so the assembly scan
-            // must skip them or they would also get a second registration.
+            // must skip them or they would also get a scoped registration.
             var interfacesToIgnore = new[]
             {
                 typeof(ISecurityTokenRefresher),
@@ -38,17 +39,18 @@ namespace DALSAFEN.Mobile.InTheField.Business
             container.RegisterSingleton<IEmailLoginService, EmailLoginService>();
             container.RegisterSingleton<ICommandQueryRunner, CommandQueryRunner>();
             container.RegisterSingleton<IAuthConfigService, AuthConfigService>();
+            container.RegisterSingleton<IApplicationPropertiesManager<LoginType?>, ApplicationPropertiesManager<LoginType?>>();
 
-            // Query handlers get their own transient registration here and are excluded from the
+            // Query handlers get their own scoped registration here and are excluded from the
             // generic scan below to avoid registering them twice.
-            container.RegisterQueryHandlers(thisAssembly, Lifestyle.Transient);
+            container.RegisterQueryHandlers(thisAssembly, Lifestyle.Scoped);
 
             // The name comparison keeps IRegisterDependencies implementations, this class
             // included, out of the container.
             container.RegisterNonGenericImplementations(thisAssembly, ctx =>
                 ctx.ServiceType.Name.Equals(typeof(IRegisterDependencies).Name) == false &&
                 typeof(Shared.Mobile.Framework.Common.Queries.IQueryHandler).IsAssignableFrom(ctx.ServiceType) == false &&
-                interfacesToIgnore.Contains(ctx.ServiceType) == false, Lifestyle.Singleton);
+                interfacesToIgnore.Contains(ctx.ServiceType) == false, Lifestyle.Scoped);
         }
     }
 }

@@ -1,0 +1,141 @@
+using System.Linq;
+using System.Threading.Tasks;
+using DALSAFEN.Mobile.InTheField.Common.Services;
+using DALSAFEN.Shared.Mobile.Framework.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.Models.MobileGroups;
+using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
+using DALSAFEN.Shared.Mobile.Framework.Security;
+using DALSAFEN.Shared.Mobile.Framework.Services;
+using DALSAFEN.Tests.Support;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace DALSAFEN.Tests.InTheField
+{
+    /// <summary>
+    /// Company lookup, operator PIN login, privacy policy and logout through the app's login and
+    /// privacy-policy services, against the stub server (seed: stubs/Server/Seed/inthefield.json).
+    /// </summary>
+    [Collection(StubServerCollection.Name)]
+    public sealed class LoginTests : System.IDisposable
+    {
+        private readonly StubServerFixture _server;
+        private readonly InTheFieldServices _services;
+        private readonly ILoginService _login;
+
+        public LoginTests(StubServerFixture server)
+        {
+            _server = server;
+            _services = new InTheFieldServices(server.Instance);
+            _login = _services.GetInstance<ILoginService>();
+        }
+
+        public void Dispose() => _services.Dispose();
+
+        [Fact]
+        public async Task CompanyLookup_FindsTheCompanyByItsPin_AndSaysNotFoundForAWrongPin()
+        {
+            var found = await _login.TryLookupMobileGroupAsync(new CompanyPin { CompanyPIN = "1111" });
+            var notFound = await _login.TryLookupMobileGroupAsync(new CompanyPin { CompanyPIN = "9999" });
+
+            Assert.True(found.IsSuccessful);
+            Assert.Equal("North Haulage", ((IMobileGroup)found.ReturnValue).Name);
+            Assert.False(notFound.IsSuccessful);
+            Assert.Contains("Company was not found", notFound.Errors);
+        }
+
+        [Fact]
+        public async Task OperatorLogin_WithAGoodPin_StartsASessionWhoseUserCarriesTheSeededScopes()
+        {
+            var attempt = await _login.TryLoginAsync(new PinLogin(101, "1234", endCurrentSession: true));
+
+            Assert.True(attempt.IsLoginSuccessful);
+            Assert.Equal(501, attempt.User.Id);
+            Assert.Equal(SeededScopes(501), attempt.User.MobileGroupScopes.OrderBy(s => s));
+            Assert.True(_services.GetInstance<ISecurityContextAccessor>().IsValidSession());
+            Assert.NotNull(_server.Store.Find("sessions", s => (int)s["OperatorId"] == 501));
+        }
+
+        [Fact]
+        public async Task SecondLogin_WhileASessionIsActive_GetsTheActiveSessionAnswer_AndSucceedsWhenEndingIt()
+        {
+            await _login.TryLoginAsync(new PinLogin(101, "5678", endCurrentSession: true));
+
+            var second = await _login.TryLoginAsync(new PinLogin(101, "5678"));
+            var ending = await _login.TryLoginAsync(new PinLogin(101, "5678", endCurrentSession: true));
+
+            Assert.True(second.IsUnauthorized);
+            Assert.False(second.IsLoginSuccessful);
+            Assert.True(ending.IsLoginSuccessful);
+            Assert.Single(_server.Store.Where("sessions", s => (int)s["OperatorId"] == 502));
+        }
+
+        [Fact]
+        public async Task PrivacyPolicyAccept_IsStoredOnTheServer_AndReadBack()
+        {
+            await _login.TryLoginAsync(new PinLogin(102, "4321", endCurrentSession: true));
+            var privacyPolicy = _services.GetInstance<IPrivacyPolicyService>();
+            var acceptedBefore = await privacyPolicy.HasAcceptedPrivacyPolicy();
+
+            await privacyPolicy.AcceptPrivacyPolicy();
+
+            Assert.False(acceptedBefore);
+            Assert.NotNull(_server.Store.Find("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601));
+            Assert.True(await privacyPolicy.HasAcceptedPrivacyPolicy());
+            Assert.Equal($"{_server.Url}/privacy-policy", await privacyPolicy.GetPrivacyPolicyUrl());
+        }
+
+        [Fact]
+        public async Task Logout_EndsTheSessionOnTheServer_AndClearsTheLoginType()
+        {
+            await _login.TryLoginAsync(new PinLogin(101, "1234", endCurrentSession: true));
+            var sessionBefore = _server.Store.Find("sessions", s => (int)s["OperatorId"] == 501);
+            var loginTypeBefore = _login.GetLoginType();
+
+            var loggedOut = await _login.LogoutAsync();
+
+            Assert.NotNull(sessionBefore);
+            Assert.Equal(LoginType.OperatorPin, loginTypeBefore);
+            Assert.True(loggedOut);
+            Assert.Null(_server.Store.Find("sessions", s => (int)s["OperatorId"] == 501));
+            Assert.False(_services.GetInstance<ISecurityContextAccessor>().IsActiveSession());
+            Assert.Null(_login.GetLoginType());
+        }
+
+        [Fact]
+        public async Task DataUsageSummary_IsBuiltFromTheStoredCallHistory()
+        {
+            var dataUsage = _services.GetInstance<IDataUsageService>();
+            await dataUsage.PurgeAllHistory();
+            await _login.TryLoginAsync(new PinLogin(101, "1234", endCurrentSession: true));
+
+            var report = await dataUsage.SummarizeDataUsage();
+
+            Assert.Contains("REST API Data usage report", report);
+            Assert.Contains($"{_server.Url}/in-the-field/begin-session", report);
+        }
+
+        private string[] SeededScopes(int operatorId)
+            => _server.Store.Find("operators", o => (int)o["Id"] == operatorId)["Scopes"].Values<string>().OrderBy(s => s).ToArray();
+
+        private sealed class CompanyPin : IMobileGroupLookupRequest
+        {
+            public string CompanyPIN { get; set; }
+        }
+
+        private sealed class PinLogin : ILoginServiceRequest
+        {
+            public PinLogin(int mobileGroupId, string pin, bool endCurrentSession = false)
+            {
+                MobileGroupId = mobileGroupId;
+                OperatorPIN = pin;
+                ShouldEndCurrentSession = endCurrentSession;
+            }
+
+            public string DeviceId => "test-phone";
+            public int MobileGroupId { get; }
+            public string OperatorPIN { get; }
+            public bool ShouldEndCurrentSession { get; }
+        }
+    }
+}
