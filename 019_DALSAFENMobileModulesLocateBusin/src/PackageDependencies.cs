@@ -5,7 +5,6 @@ using DALSAFEN.Mobile.Modules.Locate.Business.Models;
 using DALSAFEN.Mobile.Modules.Locate.Business.Services;
 using DALSAFEN.Mobile.Modules.Locate.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Commands;
-using DALSAFEN.Shared.Mobile.Framework.Common.Commands.Queue;
 using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Queries;

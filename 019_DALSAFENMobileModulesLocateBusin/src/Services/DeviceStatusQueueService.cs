@@ -90,6 +90,7 @@ namespace DALSAFEN.Mobile.Modules.Locate.Business.Services
         private static SemaphoreSlim _finishedUploading = new SemaphoreSlim(1, 1);
         public async Task UploadAsync()
         {
+            var enteredSemaphore = false;
             try
             {
                 if (_finishedUploading.CurrentCount == 0)
@@ -98,8 +99,8 @@ namespace DALSAFEN.Mobile.Modules.Locate.Business.Services
                 }
 
                 // wait for existing upload process to end, with timeout (in case current upload process
-                // stopped w/o releasing)
-                await _finishedUploading.WaitAsync(TimeSpan.FromMinutes(2));
+                // stopped w/o releasing); after a timeout the upload runs without holding the semaphore
+                enteredSemaphore = await _finishedUploading.WaitAsync(TimeSpan.FromMinutes(2));
 
                 Log.Verbose("DeviceStatusQueueService.UploadAsync - Starting upload process");
 
@@ -164,8 +165,12 @@ namespace DALSAFEN.Mobile.Modules.Locate.Business.Services
             }
             finally
             {
-                // Runs on every path, including exceptions, so the next upload is not blocked.
-                finishUpload(); // uses semaphore to allow additional uploads
+                // Runs on every path, including exceptions, so the next upload is not blocked; only a
+                // caller that entered releases, so a timed-out one cannot free another's slot.
+                if (enteredSemaphore)
+                {
+                    finishUpload(); // uses semaphore to allow additional uploads
+                }
             }
         }
 

@@ -11,8 +11,8 @@ using DALSAFEN.Shared.Mobile.Framework.Services;
 namespace DALSAFEN.Mobile.Modules.Locate.Business.Services 
 {
     /// <summary>
-    /// Records positions and location service state while _isRecording is true. Start is empty, and
-    /// nothing shown here sets _isRecording to true.
+    /// Records positions and location service state while _isRecording is true, that is between
+    /// Start and Stop.
     /// </summary>
     public class DeviceStatusRecordingService : IDeviceStatusRecordingService
     {
@@ -69,9 +69,28 @@ namespace DALSAFEN.Mobile.Modules.Locate.Business.Services
             }, null, TimeSpan.FromMilliseconds(-1), ServiceStatusCheckInterval);
         }
 
-        // This is an intentional override to disallow tracking when not enrolled, instead of the shared execution.
+        /// <summary>
+        /// Does nothing when already recording. It hooks the handlers and starts what Stop stops:
+        /// the location source, the location-mode listener, the state timer (first check at once)
+        /// and the power-saving warning.
+        /// </summary>
         public void Start()
         {
+            if (!_isRecording)
+            {
+                _isRecording = true;
+
+                _locationService.NewLocationAvailable += Service_NewLocationAvailable;
+                _locationModeChangeListener.LocationModeChanged += LocationModeChanged;
+                _locationModeChangeListener.StartListening();
+                // Not awaited, like StopAsync in Stop.
+                _locationService.StartAsync();
+
+                _autoRefreshLocationState.Change(TimeSpan.Zero, ServiceStatusCheckInterval);
+
+                _deviceInfoAccessor.EnergySaverStatusChanged += WarnUserIfInPowerSavingMode;
+                WarnUserIfInPowerSavingMode();
+            }
         }
 
         /// <summary>
