@@ -1,0 +1,104 @@
+// The device host's console: starts the phone with the app and shows the screen after each command read from
+// standard input (a script can be piped in). Options: --instance N (stub server digit), --data DIR (the app's data
+// folder), --position LAT,LON, --photo FILE, --job-period SECONDS.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+
+namespace DALSAFEN.StubDevice
+{
+    public static class Program
+    {
+        private const string Help =
+            "commands: tap N|text, type N text, pick N item, back, wait SECONDS, sleep, resume, screen, quit,\n" +
+            "          position LAT LON, photo FILE, push key=value..., network on|off";
+
+        public static int Main(string[] args)
+        {
+            var options = new PhoneOptions();
+            var phone = new Phone(options);
+            for (var i = 0; i + 1 < args.Length; i += 2)
+            {
+                var value = args[i + 1];
+                switch (args[i])
+                {
+                    case "--instance": options.ApiInstance = int.Parse(value); break;
+                    case "--data": options.DataFolder = value; break;
+                    case "--job-period": options.JobPeriod = TimeSpan.FromSeconds(double.Parse(value, CultureInfo.InvariantCulture)); break;
+                    case "--photo": phone.SetPhoto(value); break;
+                    case "--position":
+                        var parts = value.Split(',');
+                        phone.SetPosition(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture));
+                        break;
+                    default:
+                        Console.Error.WriteLine($"unknown option {args[i]}");
+                        return 2;
+                }
+            }
+
+            var echo = Console.IsInputRedirected;
+            phone.Start();
+            Console.WriteLine(phone.Show());
+
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                    continue;
+                if (echo)
+                    Console.WriteLine("> " + line);
+                try
+                {
+                    if (!Run(phone, line))
+                        break;
+                    Console.WriteLine(phone.Show());
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("! " + e.Message);
+                }
+            }
+
+            phone.Dispose();
+            return 0;
+        }
+
+        /// <summary>Carries out one command; false to quit.</summary>
+        private static bool Run(Phone phone, string line)
+        {
+            var words = line.Split(' ', 2);
+            var rest = words.Length > 1 ? words[1].Trim() : "";
+            var pair = rest.Split(' ', 2);
+            switch (words[0].ToLowerInvariant())
+            {
+                case "tap": phone.Tap(rest); break;
+                case "type": phone.Type(pair[0], pair.Length > 1 ? pair[1] : ""); break;
+                case "pick": phone.Pick(pair[0], pair.Length > 1 ? pair[1] : ""); break;
+                case "back": phone.Back(); break;
+                case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture))); break;
+                case "sleep": phone.Sleep(); break;
+                case "resume": phone.Resume(); break;
+                case "screen": break;
+                case "quit":
+                case "exit": return false;
+                case "position":
+                    phone.SetPosition(double.Parse(pair[0], CultureInfo.InvariantCulture), double.Parse(pair[1], CultureInfo.InvariantCulture));
+                    break;
+                case "photo": phone.SetPhoto(rest); break;
+                case "network": phone.SetNetwork(rest != "off"); break;
+                case "push":
+                    var data = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2))
+                        .ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
+                    Console.WriteLine($"(push delivered to {phone.Push(data)} service(s))");
+                    break;
+                default:
+                    Console.WriteLine(Help);
+                    break;
+            }
+            return true;
+        }
+    }
+}
