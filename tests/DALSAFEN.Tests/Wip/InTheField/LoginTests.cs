@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using DALSAFEN.Mobile.InTheField.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models.MobileGroups;
+using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
 using DALSAFEN.Shared.Mobile.Framework.Security;
 using DALSAFEN.Shared.Mobile.Framework.Services;
@@ -100,6 +101,29 @@ namespace DALSAFEN.Tests.InTheField
             Assert.Null(_server.Store.Find("sessions", s => (int)s["OperatorId"] == 501));
             Assert.False(_services.GetInstance<ISecurityContextAccessor>().IsActiveSession());
             Assert.Null(_login.GetLoginType());
+        }
+
+        [Fact]
+        public async Task EmailLogin_ThroughTheSignInService_StartsTheSessionOfThatOperator()
+        {
+            Auth0.OidcClient.ChromeCustomTabsBrowser.SignInEmail = "robin@south.example";
+            Auth0.OidcClient.ChromeCustomTabsBrowser.SignInPassword = "robin-pass";
+            try
+            {
+                var response = await _login.EmailLoginAsync();
+
+                Assert.Equal(EmailLoginResponse.Success, response);
+                Assert.Equal(LoginType.Email, _login.GetLoginType());
+                var user = _services.GetInstance<ISecurityContextAccessor>().User;
+                Assert.Equal(601, user.Id);
+                Assert.Equal(SeededScopes(601), user.MobileGroupScopes.OrderBy(s => s));
+                Assert.True(await _login.LogoutAsync());
+            }
+            finally
+            {
+                Auth0.OidcClient.ChromeCustomTabsBrowser.SignInEmail = null;
+                Auth0.OidcClient.ChromeCustomTabsBrowser.SignInPassword = null;
+            }
         }
 
         [Fact]
