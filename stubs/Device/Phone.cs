@@ -275,18 +275,22 @@ namespace DALSAFEN.StubDevice
 
         /// <summary>Waits until the screen shows the text; returns the screen.</summary>
         public string WaitFor(string text, TimeSpan timeout)
+            => WaitUntil(screen => screen.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0, timeout, $"show '{text}'");
+
+        /// <summary>Waits until the screen text meets the condition; returns the screen.</summary>
+        public string WaitUntil(Func<string, bool> condition, TimeSpan timeout, string what = "change")
         {
             var watch = Stopwatch.StartNew();
             while (true)
             {
                 var snapshot = Snapshot();
-                if (snapshot.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                if (condition(snapshot.Text))
                 {
                     _shown = snapshot;
                     return snapshot.Text;
                 }
                 if (watch.Elapsed > timeout)
-                    throw new TimeoutException($"The screen did not show '{text}' within {timeout.TotalSeconds} s:\n{snapshot.Text}");
+                    throw new TimeoutException($"The screen did not {what} within {timeout.TotalSeconds} s:\n{snapshot.Text}");
                 Thread.Sleep(100);
             }
         }

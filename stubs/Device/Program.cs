@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 
@@ -38,9 +39,17 @@ namespace DALSAFEN.StubDevice
                 }
             }
 
+            // The screen is standard output; what the app itself writes to the console goes to console.log in its data
+            // folder (the phone's log).
+            var screen = Console.Out;
+            if (options.DataFolder != null)
+                Xamarin.Essentials.FileSystem.AppDataDirectory = options.DataFolder;
+            var log = new StreamWriter(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "console.log"), true) { AutoFlush = true };
+            Console.SetOut(TextWriter.Synchronized(log));
+
             var echo = Console.IsInputRedirected;
             phone.Start();
-            Console.WriteLine(phone.Show());
+            screen.WriteLine(phone.Show());
 
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -49,16 +58,16 @@ namespace DALSAFEN.StubDevice
                 if (line.Length == 0 || line.StartsWith("#"))
                     continue;
                 if (echo)
-                    Console.WriteLine("> " + line);
+                    screen.WriteLine("> " + line);
                 try
                 {
-                    if (!Run(phone, line))
+                    if (!Run(phone, line, screen))
                         break;
-                    Console.WriteLine(phone.Show());
+                    screen.WriteLine(phone.Show());
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("! " + e.Message);
+                    screen.WriteLine("! " + e.Message);
                 }
             }
 
@@ -67,7 +76,7 @@ namespace DALSAFEN.StubDevice
         }
 
         /// <summary>Carries out one command; false to quit.</summary>
-        private static bool Run(Phone phone, string line)
+        private static bool Run(Phone phone, string line, TextWriter screen)
         {
             var words = line.Split(' ', 2);
             var rest = words.Length > 1 ? words[1].Trim() : "";
@@ -92,10 +101,10 @@ namespace DALSAFEN.StubDevice
                 case "push":
                     var data = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2))
                         .ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
-                    Console.WriteLine($"(push delivered to {phone.Push(data)} service(s))");
+                    screen.WriteLine($"(push delivered to {phone.Push(data)} service(s))");
                     break;
                 default:
-                    Console.WriteLine(Help);
+                    screen.WriteLine(Help);
                     break;
             }
             return true;

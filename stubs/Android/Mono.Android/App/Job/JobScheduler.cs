@@ -92,6 +92,11 @@ namespace Android.App.Job
         /// </summary>
         public static long? HostPeriodMillis { get; set; }
 
+        private static int _startedJobs;
+
+        /// <summary>How many times the scheduler has started a job (for the device host).</summary>
+        public static int StartedJobs => _startedJobs;
+
         private readonly Dictionary<int, Timer> _timers = new Dictionary<int, Timer>();
 
         public int Schedule(JobInfo job)
@@ -135,6 +140,7 @@ namespace Android.App.Job
         {
             try
             {
+                Interlocked.Increment(ref _startedJobs);
                 var service = (JobService)Activator.CreateInstance(job.ServiceType);
                 service.OnCreate();
                 service.OnStartJob(new JobParameters(job.Id));

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using DALSAFEN.Mobile.Modules.Common.Messages;
+using DALSAFEN.Mobile.Modules.Inspect.Common.Services.FormTemplates;
+using DALSAFEN.Tests.Support;
+using Xunit;
+
+namespace DALSAFEN.Tests.Start
+{
+    /// <summary>The app from its start on the phone, against the stub server (seed: company PIN 1111, operator PIN 1234).</summary>
+    [Collection(StubServerCollection.Name)]
+    public class StartTests : IClassFixture<PhoneFixture>
+    {
+        public const string CompanySelectionMarker = "Select a Company";
+        private const string WelcomeMarker = "Operator Safety";
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
+
+        private readonly PhoneFixture _fixture;
+
+        public StartTests(StubServerFixture server, PhoneFixture fixture)
+        {
+            _fixture = fixture;
+            _fixture.StartOnce(server.Instance);
+        }
+
+        [Fact]
+        public void Start_ShowsCompanySelection()
+        {
+            Assert.Contains(CompanySelectionMarker, _fixture.FirstScreen);
+        }
+
+        [Fact]
+        public void CompanyPinThenOperatorPin_ReachWelcomeMenu()
+        {
+            var screen = SignIn();
+
+            Assert.Contains(WelcomeMarker, screen);
+            Assert.Empty(_fixture.Phone.Crashes);
+        }
+
+        [Fact]
+        public void DataSyncJob_RunsOnItsSchedule()
+        {
+            SignIn();
+            var started = Android.App.Job.JobScheduler.StartedJobs;
+
+            var deadline = DateTime.UtcNow + TimeSpan.FromSeconds(20);
+            while (Android.App.Job.JobScheduler.StartedJobs < started + 2 && DateTime.UtcNow < deadline)
+                System.Threading.Thread.Sleep(200);
+
+            Assert.True(Android.App.Job.JobScheduler.StartedJobs >= started + 2, "the data-sync job did not run twice in 20 s at a 2 s period");
+            Assert.Empty(_fixture.Phone.Crashes);
+        }
+
+        [Fact]
+        public void PushMessage_ReachesItsHandler()
+        {
+            SignIn();
+            var app = (DALSAFEN.Mobile.InTheField.App.App)Xamarin.Forms.Application.Current;
+
+            var received = _fixture.Phone.Push(new Dictionary<string, string>
+            {
+                ["action"] = DownloadInspectionTemplateRequestMessage.ActionName,
+                ["TEMPLATE_ID"] = "11"
+            });
+            System.Threading.Thread.Sleep(2000);
+
+            // The handler downloaded the template: it is now there without the network.
+            _fixture.Phone.SetNetwork(false);
+            try
+            {
+                var template = app.Container.GetInstance<IFormTemplateService>().GetFormTemplateAsync(11).GetAwaiter().GetResult();
+                Assert.Equal(1, received);
+                Assert.NotNull(template);
+            }
+            finally
+            {
+                _fixture.Phone.SetNetwork(true);
+            }
+        }
+
+        [Fact]
+        public void SleepAndResume_KeepTheSession()
+        {
+            SignIn();
+
+            _fixture.Phone.Sleep();
+            _fixture.Phone.Resume();
+
+            Assert.Contains(WelcomeMarker, _fixture.Phone.Show());
+            Assert.DoesNotContain(CompanySelectionMarker, _fixture.Phone.Show());
+        }
+
+        /// <summary>Signs in with the seeded company and operator PINs unless the welcome menu is already shown.</summary>
+        private string SignIn()
+        {
+            var phone = _fixture.Phone;
+            var screen = phone.Show();
+            if (screen.Contains(WelcomeMarker))
+                return screen;
+
+            phone.Type("Entry", "1111");
+            phone.Tap("Continue");
+            phone.WaitUntil(s => !s.Contains(CompanySelectionMarker) && s.Contains("Entry"), Timeout, "show the operator PIN screen");
+            phone.Type("Entry", "1234");
+            phone.Tap("Login");
+            return phone.WaitFor(WelcomeMarker, Timeout);
+        }
+    }
+}
