@@ -1,5 +1,6 @@
-// Stand-in for Xamarin.Essentials.FileSystem: the device's data folder is a folder of this machine,
-// chosen by the host (AppDataDirectory setter, or the XAMARIN_ESSENTIALS_DATA environment variable).
+// Stand-in for Xamarin.Essentials.FileSystem: the app's data folder is, as on Android, the same folder as
+// Environment.SpecialFolder.Personal (on Linux $HOME/Documents; the host points HOME at the device's folder);
+// the host may also set AppDataDirectory or the XAMARIN_ESSENTIALS_DATA environment variable.
 using System;
 using System.IO;
 
@@ -13,17 +14,15 @@ namespace Xamarin.Essentials
         {
             get
             {
-                if (_appDataDirectory == null)
-                {
-                    _appDataDirectory = Environment.GetEnvironmentVariable("XAMARIN_ESSENTIALS_DATA")
-                        ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "dalsafen-device");
-                }
-                Directory.CreateDirectory(_appDataDirectory);
-                return _appDataDirectory;
+                var folder = _appDataDirectory
+                    ?? Environment.GetEnvironmentVariable("XAMARIN_ESSENTIALS_DATA")
+                    ?? Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
+                Directory.CreateDirectory(folder);
+                return folder;
             }
             set => _appDataDirectory = value;
         }
 
-        public static string CacheDirectory => Directory.CreateDirectory(Path.Combine(AppDataDirectory, "cache")).FullName;
+        public static string CacheDirectory => Directory.CreateDirectory(Path.Combine(AppDataDirectory, ".cache")).FullName;
     }
 }

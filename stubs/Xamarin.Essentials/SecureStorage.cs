@@ -11,10 +11,9 @@ namespace Xamarin.Essentials
 
         public static Task<string> GetAsync(string key) => Task.FromResult(Store.Get(key));
 
+        /// <summary>A null value clears the key.</summary>
         public static Task SetAsync(string key, string value)
         {
-            if (value == null)
-                throw new ArgumentNullException(nameof(value));
             Store.Set(key, value);
             return Task.CompletedTask;
         }

@@ -110,6 +110,7 @@ namespace DALSAFEN.Shared.MQTT
                     .WithTcpServer(Configuration.Server, Configuration.Port)
                     .WithCredentials(mqttCredentials?.Username, mqttCredentials?.Password)
                     .WithCleanSession(true)
+                    .WithProtocolVersion(MQTTnet.Formatter.MqttProtocolVersion.V311)
                     .Build();
                 
                 MqttClientConnectResult result;
