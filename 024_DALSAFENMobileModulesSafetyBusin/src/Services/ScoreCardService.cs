@@ -141,8 +141,9 @@ namespace DALSAFEN.Mobile.Modules.Safety.Business.Services
 
             Log.Debug($"{nameof(ScoreCardService)} | Starting query for {range} - available concurrent attempts: {_queryTasks[range].CurrentCount}");
 
-            // The result is ignored: a timeout only logs, and the lookup continues.
-            if (!await _queryTasks[range].WaitAsync(MaxWaitForExistingOnlineQuery))
+            // A timeout only logs, and the lookup continues without holding the range's slot.
+            var enteredSemaphore = await _queryTasks[range].WaitAsync(MaxWaitForExistingOnlineQuery);
+            if (!enteredSemaphore)
             {
                 Log.Debug($"{nameof(ScoreCardService)} | Timed out waiting for previous run of {range}");
 
@@ -181,8 +182,9 @@ namespace DALSAFEN.Mobile.Modules.Safety.Business.Services
                 Log.Debug($"{nameof(ScoreCardService)} | Local cache value for {range} is valid");
             }
 
-            // Release the task for the next attempt at running (only when it is held)
-            if (_queryTasks[range].CurrentCount == 0)
+            // Release the task for the next attempt at running (only when this call holds it, so a
+            // timed-out call cannot free the slot of the query still running)
+            if (enteredSemaphore)
             {
                 try 
                 {
