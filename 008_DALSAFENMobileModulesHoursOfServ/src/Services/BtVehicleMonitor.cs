@@ -307,14 +307,14 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.BLE.Services
                 // A valid fix at exactly 0.0 latitude or longitude is treated as no fix and
                 // dropped.
                 if (results != null &&
-                    results.Status == GpsCharacteristicData.GPS_Status.Valid &&
+                    results.Status == GpsCharacteristicData.GPS_Status.InFix &&
                     results.Latitude != 0.0 && results.Longitude != 0.0)
                 {
                     LocationUpdated?.Invoke(_vehicle, results);
                 }
                 else
                 {
-                    if(results.Status != GpsCharacteristicData.GPS_Status.Valid)
+                    if(results.Status != GpsCharacteristicData.GPS_Status.InFix)
                     {
                         // Warns once per run of the same invalid status. A different status warns
                         // again. A valid fix does not clear the stored status, so a later return
