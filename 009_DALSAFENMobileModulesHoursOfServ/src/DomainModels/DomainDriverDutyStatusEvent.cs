@@ -12,6 +12,6 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.DomainModels
             set => EventCode = (int)value;
         }
 
-        public bool AutomaticallyRecorded => RecordOrigin == HosRecordOrigin.AutoRecorded;
+        public bool AutomaticallyRecorded => RecordOrigin == HosRecordOrigin.AutomaticallyRecorded;
     }
 }

@@ -3,21 +3,21 @@ using Shared = DALSAFEN.Shared.HoursOfService;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.DomainModels
 {
-    internal class DomainEnginePowerStatusEvent : Shared.Common.Models.IEnginePowerStatusEvent
+    internal class DomainEnginePowerStatusEvent : Shared::Common.Models.IEnginePowerStatusEvent
     {
         /// <summary>
         /// Ignition counts as on for both IgnitionOnAvailable and IgnitionOnUnavailable; every
         /// other status reads as off.
         /// </summary>
-        public bool IgnitionOn => Status == Shared.Common.Enums.HosEnginePowerStatus.IgnitionOnUnavailable || Status == Shared.Common.Enums.HosEnginePowerStatus.IgnitionOnAvailable;
+        public bool IgnitionOn => Status == Shared::Common.Enums.HosEnginePowerStatus.PowerUpWithReducedLocationPrecision || Status == Shared::Common.Enums.HosEnginePowerStatus.PowerUpWithConventionalLocationPrecision;
 
-        public Shared.Common.Enums.HosEnginePowerStatus Status { get; set; }
+        public Shared::Common.Enums.HosEnginePowerStatus Status { get; set; }
 
         public int AssetId { get; set; }
 
         public int OperatorId { get; set; }
 
-        public Shared.Common.Enums.HosEventType EventType => Shared.Common.Enums.HosEventType.IgnitionState;
+        public Shared::Common.Enums.HosEventType EventType => Shared::Common.Enums.HosEventType.EnginePowerState;
 
         /// <summary>
         /// Event code is the numeric value of Status, so reordering or renumbering that enum

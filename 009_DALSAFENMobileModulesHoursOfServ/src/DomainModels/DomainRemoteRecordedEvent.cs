@@ -7,7 +7,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.DomainModels
     /// Event spanning a period: the base entry carries the start, these properties carry the end
     /// values.
     /// </summary>
-    internal class DomainRemoteRecordedEvent : DomainDriverLogEntry, Shared.Common.Models.IAutoRecordedEvent
+    internal class DomainRemoteRecordedEvent : DomainDriverLogEntry, Shared::Common.Models.IAutoRecordedEvent
     {
         public DateTimeOffset EventEndedOn { get; set; }
         /// <summary>
@@ -16,8 +16,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.DomainModels
         public decimal? EndingEngineOdometer { get; set; }
         public decimal? EndingDerivedOdometer { get; set; }
         public string EndingLocationDescription { get; set; }
-        public Shared.Common.Enums.HosLocationDescriptionSource? EndingLocationDescriptionSource { get; set; }
+        public Shared::Common.Enums.HosLocationDescriptionSource? EndingLocationDescriptionSource { get; set; }
         public string StartingLocationDescription { get; set; }
-        public Shared.Common.Enums.HosLocationDescriptionSource? StartingLocationDescriptionSource{ get; set; }
+        public Shared::Common.Enums.HosLocationDescriptionSource? StartingLocationDescriptionSource{ get; set; }
     }
 }

@@ -106,7 +106,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         /// </summary>
         private bool IsLogout(IDriverLogEntry e)
         {
-            return e.EventType == HosEventType.LoginLogout &&
+            return e.EventType == HosEventType.SessionStatusChange &&
                 e.EventCode == 2;
         }
     }

@@ -151,9 +151,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // of preference: Resting, then SeventyHourReset, then TwentyFourHour. Only sections
             // that start strictly after that boundary are returned, and when no boundary exists
             // the whole shift is returned.
-            var lastRestReset = cycle?.Shifts?.LastOrDefault()?.Sections?.LastOrDefault(section => section.SectionType == HosDriverLogSectionType.Resting) ??
-                                cycle?.Shifts?.LastOrDefault()?.Sections?.LastOrDefault(section => section.SectionType == HosDriverLogSectionType.SeventyHourReset) ??
-                                cycle?.Shifts?.LastOrDefault()?.Sections?.LastOrDefault(section => section.SectionType == HosDriverLogSectionType.TwentyFourHour);
+            var lastRestReset = cycle?.Shifts?.LastOrDefault()?.Sections?.LastOrDefault(section => section.SectionType == HosDriverLogSectionType.RestPeriod) ??
+                                cycle?.Shifts?.LastOrDefault()?.Sections?.LastOrDefault(section => section.SectionType == HosDriverLogSectionType.CycleReset) ??
+                                cycle?.Shifts?.LastOrDefault()?.Sections?.LastOrDefault(section => section.SectionType == HosDriverLogSectionType.ShiftReset);
 
             // The result is null, not an empty list, when there is no cycle or no shift.
             return cycle?.Shifts?.LastOrDefault()?.Sections?.Where(section => section.Start > (lastRestReset?.Start ?? DateTimeOffset.MinValue)).SelectMany(section => section).ToList();
@@ -199,12 +199,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // The filtered list is copied with ToList before each ForEach because Replace writes
             // into entries. Replace finds the entry by IndexOf, which compares by reference, so it
             // writes back to the same slot.
-            entries.Where(entry => entry.EventType == HosEventType.HosDutyStatusChange).ToList().ForEach(entry =>
+            entries.Where(entry => entry.EventType == HosEventType.OperatorDutyStatusChange).ToList().ForEach(entry =>
             {
                 Replace(entry, _mapper.Map<DomainDriverDutyStatusEvent>(entry));
             });
 
-            entries.Where(entry => entry.EventType == HosEventType.HosDutyExemption).ToList().ForEach(entry =>
+            entries.Where(entry => entry.EventType == HosEventType.DutyExemptionChange).ToList().ForEach(entry =>
             {
                 Replace(entry, _mapper.Map<DomainHosDutyExemptionModeStatusEvent>(entry));
             });
@@ -375,23 +375,23 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             var rawEntries = (await GetDriverLogEntries(twoWeeksPrior, end)).ToList();
             var orderedEntries = rawEntries.Where(x => x.EventOccurredOn >= start && x.EventOccurredOn < end).OrderBy(x => x.EventOccurredOn).ToList();
 
-            var dutyEntries = orderedEntries.Where(x => x.EventType == HosEventType.HosDutyStatusChange).ToList();
+            var dutyEntries = orderedEntries.Where(x => x.EventType == HosEventType.OperatorDutyStatusChange).ToList();
             if (dutyEntries.Any())
             {
                 // Make editable any entry that does not follow an automatically recorded entry.
                 for (int i = 1; i < dutyEntries.Count; i++)
                 {
-                    if (dutyEntries[i - 1].RecordOrigin != HosRecordOrigin.Automatic)
+                    if (dutyEntries[i - 1].RecordOrigin != HosRecordOrigin.AutomaticallyRecorded)
                     {
                         dutyEntries[i].CanEdit = true;
                     }
                 }
 
                 var first = dutyEntries[0];
-                var lastDutyStatus = rawEntries.Where(x => x.EventType == HosEventType.HosDutyStatusChange).OrderBy(x => x.EventOccurredOn).LastOrDefault(x => x.EventOccurredOn < start);
+                var lastDutyStatus = rawEntries.Where(x => x.EventType == HosEventType.OperatorDutyStatusChange).OrderBy(x => x.EventOccurredOn).LastOrDefault(x => x.EventOccurredOn < start);
                 // The first duty entry of the day is editable when nothing precedes it, or when
                 // the preceding status, which may be from an earlier day, was not automatic.
-                first.CanEdit = lastDutyStatus == null || lastDutyStatus.RecordOrigin != HosRecordOrigin.Automatic;
+                first.CanEdit = lastDutyStatus == null || lastDutyStatus.RecordOrigin != HosRecordOrigin.AutomaticallyRecorded;
             }
 
             var entriesList = orderedEntries.ToList<IDriverLogEntry>();
@@ -399,10 +399,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // The prior day's status is carried forward only when no duty change falls within the
             // first minute of the day. It is mapped to a copy, so moving its time to the day start
             // does not alter the raw entry.
-            if (!entriesList.Any(entry => entry.EventType == HosEventType.HosDutyStatusChange && (entry.EventOccurredOn - start).TotalMinutes < 1))
+            if (!entriesList.Any(entry => entry.EventType == HosEventType.OperatorDutyStatusChange && (entry.EventOccurredOn - start).TotalMinutes < 1))
             {
                 // if no driver status change in first minute of day, bring in status from prior day.
-                IDriverLogEntry precedingStatusChange = rawEntries.Where(x => x.EventOccurredOn < start && x.EventType == HosEventType.HosDutyStatusChange).OrderByDescending(x => x.EventOccurredOn).FirstOrDefault();
+                IDriverLogEntry precedingStatusChange = rawEntries.Where(x => x.EventOccurredOn < start && x.EventType == HosEventType.OperatorDutyStatusChange).OrderByDescending(x => x.EventOccurredOn).FirstOrDefault();
                 if (precedingStatusChange != null)
                 {
                     precedingStatusChange = _mapper.Map<DriverLogEntryWithOriginal>(precedingStatusChange);
@@ -414,7 +414,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // Finds the latest exemption before the day that is not a cleared marker, and places a
             // copy at the day start. Because this is inserted at index 0 after the status insert,
             // the exemption comes before the carried-over status.
-            IDriverLogEntry precedingExemptionChange = rawEntries.Where(x => x.EventOccurredOn < start && x.EventType == HosEventType.HosDutyExemption && x.EventCode != (int)HosDutyException.HOSExemptionCleared).OrderByDescending(x => x.EventOccurredOn).FirstOrDefault();
+            IDriverLogEntry precedingExemptionChange = rawEntries.Where(x => x.EventOccurredOn < start && x.EventType == HosEventType.DutyExemptionChange && x.EventCode != (int)HosDutyExemption.Cleared).OrderByDescending(x => x.EventOccurredOn).FirstOrDefault();
             if (precedingExemptionChange != null && precedingExemptionChange.EventCode != 0)
             {
                 // Only check for no claimed exception if the last one found was not a clear - because we do not want to add an exception if there is no valid one.
@@ -449,8 +449,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
             var cycles = await GetDriverLogCyclesAsync();
             var lastShiftReset = cycles?.SelectMany(cycle => cycle.Shifts?.SelectMany(shift => shift.Sections))
-                                       ?.LastOrDefault(section => section.SectionType == HosDriverLogSectionType.SeventyHourReset ||
-                                                                  section.SectionType == HosDriverLogSectionType.TwentyFourHour);
+                                       ?.LastOrDefault(section => section.SectionType == HosDriverLogSectionType.CycleReset ||
+                                                                  section.SectionType == HosDriverLogSectionType.ShiftReset);
 
             if (lastShiftReset != null && lastShiftReset.Start.HasValue)
             {
@@ -465,7 +465,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
         private void RemoveAssetInfoForCertificationEntries(IDriverLogEntry entry)
         {
-            if (entry != null && entry.EventType == HosEventType.HosDriverLogCertification)
+            if (entry != null && entry.EventType == HosEventType.RecordCertification)
             {
                 entry.AssetId = null;
                 entry.AssetName = null;
@@ -571,10 +571,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // it.
             ELDInstallationId = ELDInstallationId ?? (await _appInfoService.GetInstallationInfo())?.AnalyticId;
 
-            // Exemption codes at or above HOSExemptionClaimed are rejected and null is returned.
+            // Exemption codes above the last exemption (YardMove) are rejected and null is returned.
             // This check runs after the location lookup and installation-id fetch, but before a
             // sequence number is taken or anything is saved.
-            if (eventType == HosEventType.HosDutyExemption && eventCode >= (int)HosDutyException.HOSExemptionClaimed)
+            if (eventType == HosEventType.DutyExemptionChange && eventCode > (int)HosDutyExemption.YardMove)
             {
                 var currentTime = timestamp == default ? DateTimeOffset.UtcNow : timestamp;
                 Console.WriteLine($"DriverLogService | Tried to record invalid entry: {currentTime.ToLocalTime()} {eventType} with event code {eventCode} \r\n{new StackTrace()}");
@@ -633,20 +633,20 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
         protected void OnEntryAdded(IDriverLogEntry entry)
         {
-            _entryAddedEventManager?.HandleEvent(this, entry, nameof(EntryAdded));
+            _entryAddedEventManager?.RaiseEvent(this, entry, nameof(EntryAdded));
         }
 
         public string DescribeEvent(IDriverLogEntry entry)
         {
             var message = $"{entry.EventOccurredOn.ToLocalTime()} {entry.EventType} ";
 
-            if (entry.EventType == HosEventType.HosDutyStatusChange)
+            if (entry.EventType == HosEventType.OperatorDutyStatusChange)
             {
                 message += $"{(HosOperatorDutyStatus)entry.EventCode}";
             }
-            else if (entry.EventType == HosEventType.HosDutyExemption)
+            else if (entry.EventType == HosEventType.DutyExemptionChange)
             {
-                if (entry.EventCode == (int)HosDutyException.LastExemptionCleared)
+                if (entry.EventCode == (int)HosDutyExemption.Cleared)
                 {
                     message += "- Cleared last exception";
                 }
@@ -655,14 +655,14 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     message += $"- Claimed {(HosDutyException)entry.EventCode}";
                 }
             }
-            else if (entry.EventType == HosEventType.Session)
+            else if (entry.EventType == HosEventType.SessionStatusChange)
             {
                 message += $"{(HosSessionStatus)entry.EventCode}";
             }
-            else if (entry.EventType == HosEventType.EngineIgnition)
+            else if (entry.EventType == HosEventType.EnginePowerState)
             {
-                if (entry.EventCode == (int)HosEnginePowerStatus.OnDossierEvent ||
-                    entry.EventCode == (int)HosEnginePowerStatus.OnCANEvent)
+                if (entry.EventCode == (int)HosEnginePowerStatus.PowerUpWithConventionalLocationPrecision ||
+                    entry.EventCode == (int)HosEnginePowerStatus.PowerUpWithConventionalLocationPrecision)
                 {
                     message += "Engine Ignition On";
                 }
@@ -671,7 +671,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     message += "Engine Ignition Off";
                 }
             }
-            else if (entry.EventType == HosEventType.HosDriverLogCertification)
+            else if (entry.EventType == HosEventType.RecordCertification)
             {
                 message += $"for duty day starting {entry.CertifiedDriverLogStart?.ToString("M/d/yyyy h:mm:ss tt K")} [{entry.CertifiedDriverLogId}] with event code";
             }
@@ -700,10 +700,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 }
             }
 
-            return RecordEvent(HosEventType.Session,
+            return RecordEvent(HosEventType.SessionStatusChange,
                                (int)eventCode,
                                HosRecordStatus.Active,
-                               HosRecordOrigin.Manual,
+                               HosRecordOrigin.EnteredByOperator,
                                motorCarrierId: motorCarrierId,
                                driverId: driverId);
         }
@@ -712,7 +712,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
         public Task RecordDutyStatusChange(HosOperatorDutyStatus dutyStatus, HosRecordOrigin recordOrigin)
         {
-            return RecordEvent(HosEventType.HosDutyStatusChange,
+            return RecordEvent(HosEventType.OperatorDutyStatusChange,
                                (int)dutyStatus,
                                HosRecordStatus.Active,
                                recordOrigin);
@@ -891,7 +891,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 var entries = await GetDriverLogEntries(DateTimeOffset.UtcNow.AddDays(-7), DateTimeOffset.UtcNow);
 
                 var lastCoDriverAddedEntry = entries?
-                                        .Where(entry => entry.EventType == HosEventType.HosDriverLog && entry.EventCode == (int)HosDriverLogEventDetail.CoDriverAdded)
+                                        .Where(entry => entry.EventType == HosEventType.CoDriverChange && entry.EventCode == (int)HosCoDriverChange.Added)
                                         .OrderByDescending(entry => entry.EventOccurredOn)?
                                         .FirstOrDefault();
 
@@ -950,7 +950,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                         cycleResetRecord.ContainsCycleReset = true;
                     }
 
-                    var allViolations = _hosCalculationService.GetViolations(cycle, hosRules, isActiveCycle: false);
+                    var allViolations = _hosCalculationService.GetViolations(cycle, hosRules);
                     foreach (var onDutyRecord in onDutyTimeRecords)
                     {
                         // Violations are matched to days by their local date, but the day records
@@ -1037,7 +1037,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 // seen.
                 do
                 {
-                    dutyStatusSet = (statusEvent != null && statusEvent.EventType == Shared.HoursOfService.Common.Enums.HosEventType.HosDutyStatusChange && statusEvent.EventCode == (int)exemptionStatus.Value);
+                    dutyStatusSet = (statusEvent != null && statusEvent.EventType == Shared.HoursOfService.Common.Enums.HosEventType.OperatorDutyStatusChange && statusEvent.EventCode == (int)exemptionStatus.Value);
 
                     if (!dutyStatusSet)
                     {
@@ -1079,24 +1079,24 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 } while (!dutyStatusSet);
             }
 
-            await RecordEvent(HosEventType.HosDutyExemption,
+            await RecordEvent(HosEventType.DutyExemptionChange,
                               (int)exemption,
                               HosRecordStatus.Active,
-                              HosRecordOrigin.Manual,
+                              HosRecordOrigin.EnteredByOperator,
                               annotation: annotation);
         }
 
         public virtual Task RecordLastExemptionCleared()
         {
-            return RecordEvent(HosEventType.HosDutyExemption,
-                               (int)HosDutyException.LastExemptionCleared,
+            return RecordEvent(HosEventType.DutyExemptionChange,
+                               (int)HosDutyExemption.Cleared,
                                HosRecordStatus.Active,
-                               HosRecordOrigin.Manual);
+                               HosRecordOrigin.EnteredByOperator);
         }
 
         public async Task RecordIgnitionStateChange(IMotorCarrierVehicle vehicle, bool ignitionIsOn, DateTimeOffset timestamp)
         {
-            var eventCode = ignitionIsOn ? HosEnginePowerStatus.OnDossierEvent : HosEnginePowerStatus.OffDossierEvent;
+            var eventCode = ignitionIsOn ? HosEnginePowerStatus.PowerUpWithConventionalLocationPrecision : HosEnginePowerStatus.ShutDownWithConventionalLocationPrecision;
 
             // Avoid recording a duplicate entry when the same ignition change has already been
             // recorded for this driver at the same time.
@@ -1111,10 +1111,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // assumes a driver is set.
             if (!eventsForVehicle.Any(existing => existing.IgnitionOn == ignitionIsOn && existing.EventOccurredOn == timestamp && existing.OperatorId == Driver.Id))
             {
-                await RecordEvent(HosEventType.EngineIgnition,
+                await RecordEvent(HosEventType.EnginePowerState,
                                   (int)eventCode,
                                   HosRecordStatus.Active,
-                                  HosRecordOrigin.Automatic,
+                                  HosRecordOrigin.AutomaticallyRecorded,
                                   timestamp,
                                   assetId: vehicle.Id);
                 Log.Debug($"Recorded ignition change {(ignitionIsOn ? "ON" : "OFF")} at {timestamp} for driver ID {(Driver?.Id ?? 0)}");
@@ -1124,45 +1124,45 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         public virtual async Task<IDriverLogEntry> RecordManualDutyStatusChange(HosOperatorDutyStatus dutyStatus, string location, string annotation,
                                                DateTimeOffset timestamp, int? assetId, Guid? originalEntryUniqueId)
         {
-            return await RecordEvent(HosEventType.HosDutyStatusChange,
+            return await RecordEvent(HosEventType.OperatorDutyStatusChange,
                                      (int)dutyStatus,
                                      HosRecordStatus.Active,
-                                     HosRecordOrigin.Manual,
+                                     HosRecordOrigin.EnteredByOperator,
                                      timestamp,
                                      assetId,
                                      annotation,
                                      location: location,
-                                     locationDescriptionSource: HosLocationDescriptionSource.DriverManual,
+                                     locationDescriptionSource: HosLocationDescriptionSource.UserEntered,
                                      originalEntryUniqueId: originalEntryUniqueId);
         }
 
         protected virtual async Task RecordCoDriverAdded(IDriver coDriver)
         {
-            await RecordEvent(HosEventType.HosDriverLog,
-                              (int)HosDriverLogEventDetail.CoDriverAdded,
+            await RecordEvent(HosEventType.CoDriverChange,
+                              (int)HosCoDriverChange.Added,
                               HosRecordStatus.Active,
-                              HosRecordOrigin.Manual,
+                              HosRecordOrigin.EnteredByOperator,
                               overrideCoDriver: coDriver?.Id);
         }
 
         protected virtual async Task RecordCoDriverRemoved()
         {
-            await RecordEvent(HosEventType.HosDriverLog,
-                              (int)HosDriverLogEventDetail.CoDriverRemoved,
+            await RecordEvent(HosEventType.CoDriverChange,
+                              (int)HosCoDriverChange.Removed,
                               HosRecordStatus.Active,
-                              HosRecordOrigin.Manual);
+                              HosRecordOrigin.EnteredByOperator);
         }
 
         protected virtual async Task RecordIntermediateDriverLogEntry(bool isLocationAccuracyReduced, DateTimeOffset timestamp)
         {
             var eventCode = isLocationAccuracyReduced ?
-               HosDriverLogEventDetail.LocationPrecisionReduced :
-               HosDriverLogEventDetail.DataRefresh;
+               HosIntermediateLogLocationPrecision.Reduced :
+               HosIntermediateLogLocationPrecision.Conventional;
 
             await RecordEvent(HosEventType.IntermediateLog,
                               (int)eventCode,
                               HosRecordStatus.Active,
-                              HosRecordOrigin.Automatic,
+                              HosRecordOrigin.AutomaticallyRecorded,
                               timestamp: timestamp);
         }
 
@@ -1190,10 +1190,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 nextCertNumber = 1;
             }
 
-            await RecordEvent(HosEventType.HosDriverLogCertification,
+            await RecordEvent(HosEventType.RecordCertification,
                               nextCertNumber,
                               HosRecordStatus.Active,
-                              HosRecordOrigin.Manual,
+                              HosRecordOrigin.EnteredByOperator,
                               timestamp: DateTimeOffset.Now, // Certification timestamps must be the time recorded rather than the day selected.
                               certifiedDriverLogStart: certifiedDriverLogStart,
                               certifiedDutyDayId: dutyDayId);

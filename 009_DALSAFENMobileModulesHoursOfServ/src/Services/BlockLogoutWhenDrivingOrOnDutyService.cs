@@ -31,13 +31,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         {
             // Driving without override permission is a hard block; with override it falls through
             // to the on-duty prompt below.
-            if (_dutyStatusMonitoringService.CurrentOperatorStatus == HosOperatorDutyStatus.OnDutyDriving && !_dutyStatusMonitoringService.UserCanOverrideStatus)
+            if (_dutyStatusMonitoringService.CurrentOperatorStatus == HosOperatorDutyStatus.Driving && !_dutyStatusMonitoringService.UserCanOverrideStatus)
             {
                 Info($"User attempted to log out while driving, but was blocked");
                 await _popupService.DisplayAlert(Strings.PopUp_CannotLogOff_Title, Strings.PopUp_CannotLogOff_Message, Strings.PopUp_CannotLogOff_Button);
                 return false;
             }
-            if (_dutyStatusMonitoringService.CurrentOperatorStatus == HosOperatorDutyStatus.OnDutyDriving || _dutyStatusMonitoringService.CurrentOperatorStatus == HosOperatorDutyStatus.OnDutyNotDriving)
+            if (_dutyStatusMonitoringService.CurrentOperatorStatus == HosOperatorDutyStatus.Driving || _dutyStatusMonitoringService.CurrentOperatorStatus == HosOperatorDutyStatus.OnDuty)
             {
                 string action = _driverContextService.IsSwitchingDriverAndCoDriver ? "switch seats with codriver" : "log out";
                 Info($"User attempted to {action} while {_dutyStatusMonitoringService.CurrentOperatorStatus}, and was asked to go off duty");
@@ -59,7 +59,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     {
                         // Only a duty status entry with code 1 completes the wait; other entries
                         // leave the handler attached.
-                        if(e.EventType == DALSAFEN.Shared.HoursOfService.Common.Enums.HosEventType.DutyStatus && e.EventCode == 1)//1== off duty
+                        if(e.EventType == DALSAFEN.Shared.HoursOfService.Common.Enums.HosEventType.OperatorDutyStatusChange && e.EventCode == 1)//1== off duty
                         {
                             // TrySetResult tolerates a second matching entry after the task has
                             // already completed.

@@ -34,7 +34,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     $"- Triggering inspection request and blocking logout");
                 // Clearing the vehicle and trailer is what triggers the inspection request; logout
                 // is still refused, so a later attempt with no vehicle passes this check.
-                await _vehicleContextService.SetCurrentVehicleAndTrailerAsync(null, null);
+                await _vehicleContextService.SetCurrentVehicleAndTrailerAsync(null, (Common.Models.IMotorCarrierAsset)null);
                 return false;
             }
             return true;

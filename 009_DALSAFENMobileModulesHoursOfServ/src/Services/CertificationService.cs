@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 
-using DALSAFEN.Mobile.Modules.HoursOfService.Business.Localization;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Commands;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
@@ -15,7 +14,6 @@ using DALSAFEN.Shared.Mobile.Framework.Services;
 using Log = DALSAFEN.Shared.Mobile.Framework.Services.Log;
 
 using DALSAFEN.Shared.HoursOfService.Common.Enums;
-using DALSAFEN.Shared.HoursOfService.Common.Extensions;
 using DALSAFEN.Shared.HoursOfService.Common.Models;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
@@ -119,7 +117,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 var sleeperBerthTime = TimeSpan.Zero;
 
                 var dutyStatusChanges = entries
-                    .Where(x => x.EventType == HosEventType.DutyStatusChange)
+                    .Where(x => x.EventType == HosEventType.OperatorDutyStatusChange)
                     .OrderBy(x => x.EventOccurredOn).ToList();
 
                 IDriverLogEntry previousEntry = null;
@@ -239,7 +237,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         private async void DriverLogService_EntryAdded(object sender, IDriverLogEntry e)
         {
             // A duty status change un-certifies the duty day it resides in
-            if (e.EventType == HosEventType.DutyStatusChange)
+            if (e.EventType == HosEventType.OperatorDutyStatusChange)
             {
                 var affectedDutyDay = await _dutyDayService.GetDutyDayAsync(e.EventOccurredOn);
                 if (affectedDutyDay != null)

@@ -412,7 +412,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         }
         private async Task<IEnumerable<ILocalDriverLogEntry>> StripInvalidCertificationEntries(IEnumerable<ILocalDriverLogEntry> entries)
         {
-            var certEntriesThatNeedToSync = entries?.Where(entry => !entry.IsSynced && entry.EventType == HosEventType.CertifyLog);
+            var certEntriesThatNeedToSync = entries?.Where(entry => !entry.IsSynced && entry.EventType == HosEventType.RecordCertification);
             if (certEntriesThatNeedToSync?.Any() == true)
             {
                 var invalidCertEntries = new List<ILocalDriverLogEntry>();

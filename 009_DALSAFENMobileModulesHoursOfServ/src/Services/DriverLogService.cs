@@ -14,18 +14,12 @@ using DALSAFEN.Shared.HoursOfService.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
-using DALSAFEN.Shared.HoursOfService.Common.Validation.HosRulesEngine.Exceptions;
-using DALSAFEN.Shared.HoursOfService.Common.Validation.Exceptions;
-using DALSAFEN.Shared.Mobile.Framework.Services.Extensions;
-using DALSAFEN.Shared.Mobile.Framework.Services.Json;
 using DALSAFEN.Shared.HoursOfService.Common.Services;
 using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Commands;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models.ExemptionQualification;
 using DALSAFEN.Mobile.Modules.HoursOfService.Business.DomainModels;
 using Xamarin.Forms;
-using DALSAFEN.Shared.HoursOfService.Common.Extensions;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 {
@@ -133,8 +127,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // A new source replaces the old one on each call. If RecordEvent throws, the source is
             // never completed, and GetCurrentLoggingExemptionAsync will wait on it indefinitely.
             _loggingExemptionUpdateInProgress = new TaskCompletionSource<bool>();
-            await RecordEvent((HosEventType)HosMiscellaneousEventCode.LoggingExemption, (int)exemption,
-                                HosRecordStatus.Active, automatic ? HosRecordOrigin.Automatic : HosRecordOrigin.Driver,
+            await RecordEvent(HosEventType.LoggingExemptionChange, (int)exemption,
+                                HosRecordStatus.Active, automatic ? HosRecordOrigin.AutomaticallyRecorded : HosRecordOrigin.EnteredByOperator,
                                 annotation: annotation);
             _loggingExemptionUpdateInProgress.TrySetResult(true);
             await PendingLoggingExemptionService.RefreshAsync();
@@ -159,7 +153,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // driving, the check runs on every call.
             if (intermediateDrivingCheckHistory.LastDriverCheckedForIntermediateDriving == _driverContextService?.CurrentDriver?.Id &&
                 intermediateDrivingCheckHistory.LastCheckForIntermediateDriving > DateTimeOffset.Now.Subtract(IntermediateDrivingCheckInterval) &&
-                _dutyStatusMonitoringService.CurrentOperatorStatus != HosOperatorDutyStatus.Movement)
+                _dutyStatusMonitoringService.CurrentOperatorStatus != HosOperatorDutyStatus.Driving)
             {
                 Log.Verbose("Last check for intermediate driving log checks was recent, skipping new check");
                 return;
@@ -180,8 +174,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // Only the last 14 days are scanned. Gaps in older driving entries are never filled.
             var startTime = DateTimeOffset.Now.AddDays(-14);
             var allEntries = await GetLocalDriverLogEntries(startTime, DateTimeOffset.Now);
-            var drivingOrIntermediateEntries = allEntries?.Where(entry => entry.EventType == HosEventType.Motion ||
-                                                                          (entry.EventType == HosEventType.Status && entry.EventCode == (int)HosOperatorDutyStatus.Movement));
+            var drivingOrIntermediateEntries = allEntries?.Where(entry => entry.EventType == HosEventType.IntermediateLog ||
+                                                                          (entry.EventType == HosEventType.OperatorDutyStatusChange && entry.EventCode == (int)HosOperatorDutyStatus.Driving));
             // The check history is saved before any entries are generated. If generation then
             // fails, the run still counts as done for the throttle.
             intermediateDrivingCheckHistory.LastDriverCheckedForIntermediateDriving = _driverContextService?.CurrentDriver?.Id;
@@ -199,7 +193,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     // returns. It assumes that order is ascending by EventOccurredOn. If nothing
                     // follows, the gap is measured up to the current time.
                     var nextChangeTimestamp = allEntries.FirstOrDefault(entry => entry.EventOccurredOn > motionEntry.EventOccurredOn
-                                                    && (entry.EventType == HosEventType.Motion || entry.EventType == HosEventType.Status))?.EventOccurredOn ?? DateTimeOffset.Now;
+                                                    && (entry.EventType == HosEventType.IntermediateLog || entry.EventType == HosEventType.OperatorDutyStatusChange))?.EventOccurredOn ?? DateTimeOffset.Now;
 
                     // A gap longer than IntermediateDrivingEventInterval (one hour by default)
                     // between a driving entry and the next motion or status entry, or now, needs
@@ -211,8 +205,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                             + $"{DescribeEvent(motionEntry)} Entry ID: {(motionEntry as IDriverLogEntry)?.EntryId} - generating intermediate drive time entry");
                         // The exemption flag comes from the latest exemption entry in the whole
                         // window, not from the one in force at the driving entry's time.
-                        var lastExemptionEntry = allEntries.LastOrDefault(entry => entry.EventType == HosEventType.Exemption);
-                        bool currentlyOnExemption = lastExemptionEntry != null && lastExemptionEntry.EventCode != (int)HosDutyExemption.None;
+                        var lastExemptionEntry = allEntries.LastOrDefault(entry => entry.EventType == HosEventType.DutyExemptionChange);
+                        bool currentlyOnExemption = lastExemptionEntry != null && lastExemptionEntry.EventCode != (int)HosDutyExemption.Cleared;
                         var intermediateEntryTimestamp = motionEntry.EventOccurredOn.Add(IntermediateDrivingEventInterval);
 
                         await RecordIntermediateDriverLogEntry(currentlyOnExemption, intermediateEntryTimestamp);
@@ -222,8 +216,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                         // entry is then checked and produces one at 10:00, and that one leaves a
                         // 30 minute gap, which stops the chain.
                         allEntries = await GetLocalDriverLogEntries(startTime, DateTimeOffset.Now);
-                        drivingOrIntermediateEntries = allEntries?.Where(entry => entry.EventType == HosEventType.Motion ||
-                                                                      (entry.EventType == HosEventType.Status && entry.EventCode == (int)HosOperatorDutyStatus.Movement));
+                        drivingOrIntermediateEntries = allEntries?.Where(entry => entry.EventType == HosEventType.IntermediateLog ||
+                                                                      (entry.EventType == HosEventType.OperatorDutyStatusChange && entry.EventCode == (int)HosOperatorDutyStatus.Driving));
                     }
                 }
             }
@@ -241,7 +235,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
             foreach (var modifyEntry in editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Modify))
             {
-                modifyEntry.RecordStatus = HosRecordStatus.Inactive;
+                modifyEntry.RecordStatus = HosRecordStatus.Changed;
             }
 
             foreach (var copyEntry in editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Copy))
@@ -251,10 +245,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
             foreach (var removeEntry in editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Remove))
             {
-                removeEntry.RecordStatus = HosRecordStatus.Inactive;
+                removeEntry.RecordStatus = HosRecordStatus.Changed;
             }
 
-            var originalEntries = await GetDriverLogEntries(DateTimeOffset.MinValue, DateTimeOffset.MaxValue, active: true);
+            var originalEntries = await GetDriverLogEntries(DateTimeOffset.MinValue, DateTimeOffset.MaxValue);
 
             // Only the Create and Copy entries carry new data to validate. Modify and Remove only
             // change the status of existing entries.
@@ -300,7 +294,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         {
             foreach (var createEntry in editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Create))
             {
-                createEntry.RecordStatus = HosRecordStatus.Rejected;
+                createEntry.RecordStatus = HosRecordStatus.ChangeRejected;
             }
 
             foreach (var modifyEntry in editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Modify))
@@ -310,7 +304,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
             foreach (var copyEntry in editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Copy))
             {
-                copyEntry.RecordStatus = HosRecordStatus.Rejected;
+                copyEntry.RecordStatus = HosRecordStatus.ChangeRejected;
             }
 
             foreach (var removeEntry in editRequestGroup.Entries.Where(x => x.ChangeType == DriverLogEditEntryChangeType.Remove))
@@ -326,8 +320,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
         async void SecurityContextAccessor_ActiveSessionChanged(object sender, EventArgs e)
         {
-            var statusEvent = _securityContextAccessor.IsActiveSession() ? HosSessionStatus.SignIn : HosSessionStatus.SignOff;
-            if (statusEvent == HosSessionStatus.SignIn && Constants.CurrentUserHas_HOS_Access(_securityContextAccessor))
+            var statusEvent = _securityContextAccessor.IsActiveSession() ? HosSessionStatus.Login : HosSessionStatus.Logout;
+            if (statusEvent == HosSessionStatus.Login && Constants.CurrentUserHas_HOS_Access(_securityContextAccessor))
             {
                 var recentCoDriverEntries = await GetCoDriverChangeEntries(DateTimeOffset.Now.AddDays(-7), DateTimeOffset.Now);
                 var lastEntry = recentCoDriverEntries?.OrderBy(x => x.EventOccurredOn)?.LastOrDefault();
@@ -346,7 +340,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
         async void DutyStatusMonitoringService_StatusChanged(object sender, IOperatorDutyStatusEvent e)
         {
-            await RecordDutyStatusChange(e.Status, e.AutomaticallyRecorded ? HosRecordOrigin.Automatic : HosRecordOrigin.Driver);
+            await RecordDutyStatusChange(e.Status, e.AutomaticallyRecorded ? HosRecordOrigin.AutomaticallyRecorded : HosRecordOrigin.EnteredByOperator);
         }
 
         /// <summary>
@@ -384,7 +378,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // only logged.
             if(e.NewMotorCarrier != null)//Switched to a Motor Carrier
             {
-                await RecordSessionChange(HosSessionStatus.SignIn);
+                await RecordSessionChange(HosSessionStatus.Login);
                 return;
             }
             else if(e?.PreviousMotorCarrier?.Id == null || _securityContextAccessor?.User?.Id == null)
@@ -392,7 +386,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 Log.Info($"Could not properly record logout | prevMotorCarrier [{e?.PreviousMotorCarrier?.Id.ToString() ?? "null"}] Operator [{_securityContextAccessor?.User?.Id.ToString() ?? "null"}]"); 
             }
 
-            await RecordSessionChange(HosSessionStatus.SignOff, e?.PreviousMotorCarrier?.Id, _securityContextAccessor?.User?.Id);
+            await RecordSessionChange(HosSessionStatus.Logout, e?.PreviousMotorCarrier?.Id, _securityContextAccessor?.User?.Id);
         }
         void ListenToBluetoothEvents(IMotorCarrierVehicle vehicle)
         {
@@ -473,11 +467,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             await ClearCoDriverIfShiftHasChanged();
 
             var shift = (await GetDriverLogCyclesAsync())?.LastOrDefault()?.Shifts?.LastOrDefault();
-            if (shift?.Sections?.LastOrDefault()?.SectionType == HosDriverLogSectionType.DutyStatus)
+            if (shift?.Sections?.LastOrDefault()?.SectionType == HosDriverLogSectionType.ActiveDutyPeriod)
             {
                 // A new shift is announced when the newest shift holds only this one status entry
                 // and its last section is a duty status section.
-                if (shift?.AllEntries?.Count() == 1 && e.EventType == HosEventType.Status)
+                if (shift?.AllEntries?.Count() == 1 && e.EventType == HosEventType.OperatorDutyStatusChange)
                 {
                     _newShiftStartedEventManager?.HandleEvent(this, new EventArgs(), "NewShiftStarted");
                 }
@@ -496,7 +490,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
         public async Task<IEnumerable<ILocalDriverLogEntry>> GetCoDriverChangeEntries(DateTimeOffset start, DateTimeOffset stop)
         {
-            return await _runner.HandleLocalQuery(new GetCoDriverChangeEntriesQuery
+            return await _runner.HandleLocalQuery<GetCoDriverChangeEntriesQuery, IEnumerable<ILocalDriverLogEntry>>(new GetCoDriverChangeEntriesQuery
             {
                 Start = start,
                 Stop = stop,
@@ -510,7 +504,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // cycle reset, either directly or as the original of an edited entry.
             if(entries?.Any() == true)
             {
-                var lastStatusChange = (await GetDriverLogEntriesSinceCycleResetAsync())?.LastOrDefault(entry => entry.EventType == HosEventType.Status);
+                var lastStatusChange = (await GetDriverLogEntriesSinceCycleResetAsync())?.LastOrDefault(entry => entry.EventType == HosEventType.OperatorDutyStatusChange);
                 return lastStatusChange != null && entries.Any(entry => entry.EntryId == lastStatusChange.EntryId ||
                                        (entry as DriverLogEntryWithOriginal)?.Original?.EntryId == lastStatusChange.EntryId) == true;
             }
@@ -538,7 +532,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         async Task<bool> OverwriteLogEntries(IEnumerable<IAutoRecordedEvent> newData, Func<bool, Task<bool>> afterValidated,
                                        IEnumerable<IDriverLogEntry> addedEntries = null, IEnumerable<IDriverLogEntry> deletedEntries = null)
         {
-            var originalEntries = await GetDriverLogEntries(DateTimeOffset.MinValue, DateTimeOffset.MaxValue, active: true);
+            var originalEntries = await GetDriverLogEntries(DateTimeOffset.MinValue, DateTimeOffset.MaxValue);
             if (newData == null && addedEntries != null)
                 newData = Mapper.Map<IEnumerable<DomainRemoteRecordedEvent>>(addedEntries);
 
@@ -627,7 +621,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     if (string.IsNullOrEmpty(entry.LocationDescription))
                     {
                         await LocationDescriptionService.SetLocationDescriptionAsNeeded(entry);
-                        entry.LocationDescriptionSource = HosLocationDescriptionSource.LegalValueTable;
+                        entry.LocationDescriptionSource = HosLocationDescriptionSource.GenerateFromLatLon;
                     }
 
                     log += DescribeEvent(entry) + $" {entry?.EntryId}\r\n";

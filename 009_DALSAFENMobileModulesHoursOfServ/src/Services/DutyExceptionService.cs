@@ -130,7 +130,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             var currentCycle = await _driverLogService.GetCurrentDriverLogCycleAsync();
 
             // Only allow exceptions if currently in an ON-DUTY section
-            if (currentCycle?.Shifts?.LastOrDefault()?.Sections?.Any(section => section.SectionType == DALSAFEN.Shared.HoursOfService.Common.Enums.HosDriverLogSectionType.OnDuty) == true)
+            if (currentCycle?.Shifts?.LastOrDefault()?.Sections?.Any(section => section.SectionType == DALSAFEN.Shared.HoursOfService.Common.Enums.HosDriverLogSectionType.ActiveDutyPeriod) == true)
             {
                 // Looks at every shift in the cycle, not just the last one, so a 16-hour
                 // short-haul claim anywhere in the cycle blocks another one.
@@ -140,7 +140,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 var currentShift = currentCycle?.Shifts?.LastOrDefault()?.ClaimedExceptions;
                 // True when a 16-hour short-haul claim exists somewhere in the cycle, which
                 // removes that type from the list.
-                bool addAdverseCondition = currentShiftExceptions?.Any(ex => ex.Exception?.ExceptionTypeId == (int)DALSAFEN.Shared.HoursOfService.Common.Enums.HosDutyException._16HourShortHaul) == true;
+                bool addAdverseCondition = currentShiftExceptions?.Any(ex => ex.Exception?.ExceptionTypeId == (int)DALSAFEN.Shared.HoursOfService.Common.Enums.HosDutyException.SixteenHourShortHaul) == true;
                 var allowedExceptions = new List<DALSAFEN.Shared.HoursOfService.Common.Models.IHosRuleException>();
                 var availableExceptions = _dutyExceptionDefinitionService.GetAllDefinedExceptionTypes();
                 foreach (var item in availableExceptions ?? Enumerable.Empty<DALSAFEN.Shared.HoursOfService.Common.Models.IHosRuleException>())
@@ -151,7 +151,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                         // still built.
                         if (_exceptionRuleMapping[item.ExceptionTypeId].Invoke(rules))
                         {
-                            if (item.ExceptionTypeId == (int)DALSAFEN.Shared.HoursOfService.Common.Enums.HosDutyException._16HourShortHaul)
+                            if (item.ExceptionTypeId == (int)DALSAFEN.Shared.HoursOfService.Common.Enums.HosDutyException.SixteenHourShortHaul)
                             {
                                 if (!addAdverseCondition)
                                 {

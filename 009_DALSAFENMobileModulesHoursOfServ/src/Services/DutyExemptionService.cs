@@ -43,11 +43,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             = new Dictionary<int, Func<IHosRuleSet, bool>>
             {
                 {
-                    (int) HosDutyExemptionType.PersonalConveyance,
+                    (int) HosDutyExemption.PersonalConveyance,
                     rules => rules?.AllowPersonalConveyance ?? false
                 },
                 {
-                    (int) HosDutyExemptionType.YardMove,
+                    (int) HosDutyExemption.YardMove,
                     rules => rules?.AllowYardMove ?? false
                 },
             };
@@ -149,7 +149,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 // on-duty-only, neither, or a null exemption give null.
                 if (exemption.OmittedFromDriveTime && !exemption.OmittedFromOnDutyTime)
                 {
-                    newStatus = HosOperatorDutyStatus.OnDutyNotDriving;
+                    newStatus = HosOperatorDutyStatus.OnDuty;
                 }
                 else if (exemption.OmittedFromDriveTime && exemption.OmittedFromOnDutyTime)
                 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using DALSAFEN.Mobile.Modules.HoursOfService.Business.DomainModels;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Messages;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
 using DALSAFEN.Shared.HoursOfService.Common.Enums;
@@ -132,7 +131,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // Entries are ordered by occurrence time, so the latest status and exemption win
             // whatever order the store returns them in.
             var orderedEntries = logEntries?.OrderBy(entry => entry.EventOccurredOn);
-            lastDutyStatusEntry = orderedEntries?.LastOrDefault(entry => entry.EventType == HosEventType.DriverDutyStatus);
+            lastDutyStatusEntry = orderedEntries?.LastOrDefault(entry => entry.EventType == HosEventType.OperatorDutyStatusChange);
             // An event code of 0 is treated as having no status, so the status stays Off Duty.
             if (lastDutyStatusEntry != null && lastDutyStatusEntry.EventCode != 0)
             {
@@ -142,7 +141,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             CurrentOperatorStatus = lastKnownStatus;
             // With no status entry the update time is now.
             DutyStatusUpdateTimeUtc = lastDutyStatusEntry?.EventOccurredOn ?? DateTimeOffset.UtcNow;
-            var lastExemptionEntry = orderedEntries?.LastOrDefault(entry => entry.EventType == HosEventType.DutyStatusException);
+            var lastExemptionEntry = orderedEntries?.LastOrDefault(entry => entry.EventType == HosEventType.DutyExemptionChange);
             if (lastExemptionEntry == null || lastExemptionEntry?.EventCode == 0)
             {
                 CurrentDutyExemption = null;
@@ -166,11 +165,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 DutyStatusUpdateTimeUtc = DateTimeOffset.UtcNow;
                 var newEvent = new DomainDriverDutyStatusEvent
                 {
-                    EventType = HosEventType.DriverDutyStatus,
+                    EventType = HosEventType.OperatorDutyStatusChange,
                     OperatorId = _driverContextService?.CurrentDriver?.Id ?? 0,
                     Status = status,
                     EventOccurredOn = DutyStatusUpdateTimeUtc,
-                    RecordOrigin = automaticallyRecorded ? HosRecordOrigin.Automatic : HosRecordOrigin.Manual
+                    RecordOrigin = automaticallyRecorded ? HosRecordOrigin.AutomaticallyRecorded : HosRecordOrigin.EnteredByOperator
                 };
                 StatusChanged?.Invoke(this, newEvent);
             }

@@ -39,8 +39,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
         public bool CanHandleAction(string action)
         {
-            return action == InspectionCompletedMessage.Action ||
-                   action == DownloadAssetInspectionHistoryCompleteMessage.Action;
+            return action == InspectionCompletedMessage.ACTION ||
+                   action == DownloadAssetInspectionHistoryCompleteMessage.ACTION;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         /// </summary>
         public async void HandleAction(IMessage message)
         {
-            if (message?.Action == InspectionCompletedMessage.Action)
+            if (message?.Action == InspectionCompletedMessage.ACTION)
             {
                 var inspectionMessage = new InspectionCompletedMessage(message);
                 Log.Verbose($"HOS got message for inspection {inspectionMessage.InspectionId} for {inspectionMessage.CoreAsssetId}");
@@ -58,7 +58,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 Log.Verbose($"Finished saving HOS inspection {inspectionMessage.InspectionId} for {inspectionMessage.CoreAsssetId}");
             }
                 
-            else if (message?.Action == DownloadAssetInspectionHistoryCompleteMessage.Action)
+            else if (message?.Action == DownloadAssetInspectionHistoryCompleteMessage.ACTION)
             {
                 var downloadCompleteMessage = new DownloadAssetInspectionHistoryCompleteMessage(message);
 

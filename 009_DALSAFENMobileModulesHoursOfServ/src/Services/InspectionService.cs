@@ -10,7 +10,6 @@ using DALSAFEN.Mobile.Modules.HoursOfService.Common;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
 using DALSAFEN.Mobile.Modules.HoursOfService.Business.DomainModels;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services.Rest;
 using DALSAFEN.Shared.Mobile.Framework.ApplicationStates;
 using DALSAFEN.Shared.Mobile.Framework.Common.MessageHandler;
 using DALSAFEN.Shared.Mobile.Framework.Services;
@@ -234,8 +233,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                        _vehicleContextService.CurrentVehicle,
                        _vehicleContextService.CurrentTrailer,
                        inspectionRules.PostTripAssetFormTemplateId.GetValueOrDefault(),
-                       isvehicleInspection: true,
-                       isPostTrip: true) &&
+                       isVehicleInspection: true,
+                       isPostTripInspection: true) &&
                    await GetIsDriverOnActiveShiftAsync();
         }
 
@@ -250,8 +249,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                         _vehicleContextService.CurrentVehicle ?? _mostRecentVehicleAsset,
                         _vehicleContextService.CurrentTrailer,
                         inspectionRules.PostTripTrailerFormTemplateId.GetValueOrDefault(),
-                        isvehicleInspection: true,
-                        isPostTrip: true) &&
+                        isVehicleInspection: false,
+                        isPostTripInspection: true) &&
                    await GetIsDriverOnActiveShiftAsync();
         }
 
@@ -295,7 +294,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     isPostTrip: true,
                     vehicleHistoryEntry.MobileId,
                     _vehicleContextService?.CurrentTrailer?.Name);
-                await _vehicleContextService.SetCurrentTrailerAsync(null);
+                await _vehicleContextService.SetCurrentTrailerAsync((IMotorCarrierAsset)null);
             }
         }
 
@@ -586,7 +585,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             return lastSection != null &&
                    lastShift.Sections.LastOrDefault().SectionType switch
                    {
-                       HosDriverLogSectionType.OffDutyDriving or HosDriverLogSectionType.OnDutyDriving or HosDriverLogSectionType.OnDutyNotDriving => true,
+                       HosDriverLogSectionType.ActiveDutyPeriod or HosDriverLogSectionType.ActiveDutyPeriod or HosDriverLogSectionType.ActiveDutyPeriod => true,
                        _ => false
                    };
         }

@@ -51,7 +51,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 if ((driverLogEntry?.Latitude ?? 0) != 0 || (driverLogEntry?.Longitude ?? 0) != 0)
                 {
                     // A Manual source blocks geocoding even when its description is empty.
-                    if (driverLogEntry?.LocationDescriptionSource != HosLocationDescriptionSource.Manual)
+                    if (driverLogEntry?.LocationDescriptionSource != HosLocationDescriptionSource.UserEntered)
                     {
                         driverLogEntry!.LocationDescription = await GetFormattedLocationDescription((double)driverLogEntry!.Latitude.GetValueOrDefault(), (double)driverLogEntry!.Longitude.GetValueOrDefault());
                     }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Commands;
-using DALSAFEN.Mobile.Modules.HoursOfService.Common.Constants;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
 using DALSAFEN.Shared.HoursOfService.Common.Enums;
@@ -73,8 +72,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         public async Task RefreshIfNeededAsync()
         {
             var driverLogCycle = await _driverLogService.GetCurrentDriverLogCycleAsync();
-            var loggingExemptionStatus = driverLogCycle?.Shifts?.LastOrDefault()?.LoggingExemption ?? HosLoggingExemption.NotExempt;
-            if (loggingExemptionStatus != HosLoggingExemption.NotExempt)
+            var loggingExemptionStatus = driverLogCycle?.Shifts?.LastOrDefault()?.LoggingExemption ?? HosLoggingExemption.None;
+            if (loggingExemptionStatus != HosLoggingExemption.None)
             {
                 // Violations are recalculated only when the last result is older than MaxAge (5
                 // minutes by default). The distance check runs on every call.
@@ -102,7 +101,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         /// </summary>
         private void DriverLogService_EntryAdded(object sender, IDriverLogEntry e)
         {
-            if (e.EventType == HosEventType.StartStopLoggingExemption)
+            if (e.EventType == HosEventType.LoggingExemptionChange)
             {
                 _violationsService.CalculateViolationsMessages();
             }
@@ -116,7 +115,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // this returns null and no check is done.
             LoggingExemptionDistanceRemaining distanceRemaining = loggingExemption switch
             {
-                HosLoggingExemption.AirMile => new LoggingExemptionDistanceRemaining { DistanceRemaining = 150, MaxDistance = 150 },
+                HosLoggingExemption.AirMile150 => new LoggingExemptionDistanceRemaining { DistanceRemaining = 150, MaxDistance = 150 },
                 _ => null
             };
 
@@ -230,7 +229,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         {
             // Only exceeded HosDurationLimit or CycleHours violations end the exemption. Warnings
             // that have not exceeded their limit are ignored.
-            if (violations?.Any(v => v.ExceededLimit && (v.ViolationType == HosViolationType.HosDurationLimit || v.ViolationType == HosViolationType.CycleHours)) ?? false)
+            if (violations?.Any(v => v.ExceededLimit && (v.ViolationType == HosViolationType.Shift || v.ViolationType == HosViolationType.Cycle)) ?? false)
             {
                 await ExitExemption(false);
             }
@@ -278,13 +277,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
                 // Only AirMile is exited here. Any other exemption is left alone even when limits
                 // are exceeded.
-                if (loggingExemptionStatus == HosLoggingExemption.AirMile)
+                if (loggingExemptionStatus == HosLoggingExemption.AirMile150)
                 {
                     LogVerbose("ExitExemption - Current shift is currently in a logging exemption, exiting exemption now", runInstance);
                     await WaitForPendingLoggingExemptionToStartIfNeeded(runInstance);
 
                     await _driverLogService.RecordLoggingExemptionChangeAsync(
-                        HosLoggingExemption.NotExempt,
+                        HosLoggingExemption.None,
                         violatedDistance ? Strings.AirMile_DistanceViolation_Annotation : Strings.AirMile_TimeViolation_Annotation,
                         true);
                     if (violatedDistance)
@@ -337,8 +336,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 // Only a StartStopLoggingExemption entry whose code is not NotExempt completes the
                 // wait. TrySetResult keeps repeated matches from throwing.
                 if (newEntry != null
-                    && newEntry.EventType == HosEventType.StartStopLoggingExemption
-                    && newEntry?.EventCode != (int)HosLoggingExemption.NotExempt)
+                    && newEntry.EventType == HosEventType.LoggingExemptionChange
+                    && newEntry?.EventCode != (int)HosLoggingExemption.None)
                 {
                     enterLoggingExemptionRecorded.TrySetResult(true);
                 }
@@ -355,7 +354,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // other last entry, or none since the last shift reset, means the start may still be
             // pending, so we wait for it.
             if (startLogEntries
-                ?.Where(entry => entry.EventType == HosEventType.StartStopLoggingExemption)
+                ?.Where(entry => entry.EventType == HosEventType.LoggingExemptionChange)
                 ?.OrderBy(entry => entry.EventOccurredOn)
                 ?.LastOrDefault() is not { EventCode: 1 })
             {

@@ -92,7 +92,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         public async Task RefreshAsync()
         {
             // hos rules need to exempt 150 Air Mile (note hos exemption is from the 14 work hour day rule)
-            if (_hosRulesService.GetCurrentRuleSet()?.ExemptLogTypeId == HosDefaultLoggingExemption.IndustrialVehicle)
+            if (_hosRulesService.GetCurrentRuleSet()?.ExemptLogTypeId == HosDefaultLoggingExemption.AirMile150)
             {
                 var containsLoggingExemptionEvent = false;
 
@@ -105,13 +105,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     var driverLogEntries = await _driverLogService.GetDriverLogEntries(lastShift.Start.Value, DateTimeOffset.Now);
                     // Any logging-rule change in the current shift, including a NotExempted one,
                     // stops the exemption from being marked pending again.
-                    containsLoggingExemptionEvent = driverLogEntries?.Any(entry => entry.EventType == HosEventType.LoggingRuleEventChange) ?? false;
+                    containsLoggingExemptionEvent = driverLogEntries?.Any(entry => entry.EventType == HosEventType.LoggingExemptionChange) ?? false;
                 }
 
                 if (!containsLoggingExemptionEvent)
                 {
                     Log.Info("PendingLoggingExemptionService | HOS rules are for 150 Air Mile logging exemption and no logging exemption entries found for current driver log. Marking 150 Air Mile exemption as pending");
-                    PendingExemption = HosLoggingExemption.IndustrialVehicle;
+                    PendingExemption = HosLoggingExemption.AirMile150;
                 }
                 else
                 {
@@ -143,7 +143,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 var driverLogCycles = await _driverLogService.GetDriverLogCyclesAsync();
                 var lastShift = driverLogCycles?.LastOrDefault()?.Shifts?.LastOrDefault();
                 // Evaluation happens only once the latest shift contains a NewShift section.
-                if (lastShift?.Sections?.Any(section => section.SectionType == HosDriverLogSectionType.NewShift) == true)
+                if (lastShift?.Sections?.Any(section => section.SectionType == HosDriverLogSectionType.ActiveDutyPeriod) == true)
                 {
                     // verify last shift ended at the work location so we can start 150 AM on a new shift
                     var previousShift = driverLogCycles?.LastOrDefault()?.Shifts?.Reverse()?.Skip(1)?.FirstOrDefault();
@@ -153,7 +153,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                         // shift end, which belongs to the new shift, is left out. Open bounds fall
                         // back to MinValue or MaxValue.
                         var driverLogEntries = (await _driverLogService.GetDriverLogEntries(previousShift.Start ?? DateTimeOffset.MinValue, previousShift.End?.AddMilliseconds(-1) ?? DateTimeOffset.MaxValue))
-                            ?.Where(entry => entry.EventType == HosEventType.DriverLog);
+                            ?.Where(entry => entry.EventType == HosEventType.OperatorDutyStatusChange);
 
                         var lastActiveDuty = driverLogEntries.LastOrDefault(entry => rulesSet.OnDutyStatuses.Contains((HosOperatorDutyStatus)entry.EventCode));
                         // lastActiveDuty is dereferenced without a null check, so a previous shift
@@ -266,7 +266,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                             // reversal. PendingExemption must still be non-null here, because
                             // RecordEnteredLoggingExemption reads .Value.
                             await RecordEnteredLoggingExemption();
-                            await _driverLogService.RecordLoggingExemptionChangeAsync(HosLoggingExemption.NotExempted, null, false);
+                            await _driverLogService.RecordLoggingExemptionChangeAsync(HosLoggingExemption.None, null, false);
 
                             PendingExemption = null;
 

@@ -227,7 +227,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         {
             var mostRecentTrip = await GetMostRecentTripAsync();
             var currentDriverLog = await _driverLogService.GetCurrentDriverLogCycleAsync();
-            var currentShift = currentDriverLog?.Shifts?.SelectMany((shift) => shift.Sections)?.LastOrDefault((section) => section.SectionType == HosDriverLogSectionType.OffDuty || section.SectionType == HosDriverLogSectionType.SleeperBerth)?.Start;
+            var currentShift = currentDriverLog?.Shifts?.SelectMany((shift) => shift.Sections)?.LastOrDefault((section) => section.SectionType == HosDriverLogSectionType.RestPeriod || section.SectionType == HosDriverLogSectionType.ShiftReset)?.Start;
             var hosRuleSet = _hosRulesService.GetCurrentRuleSet();
             var hoursTillNewShift = TimeSpan.FromHours((double)hosRuleSet.MinShiftResetHours);
             // Null when there is no off-duty or sleeper section, which also forces a new trip.
@@ -385,6 +385,14 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Trips are only recorded on the device, so there is nothing to download.
+        /// </summary>
+        public Task DownloadAsync()
+        {
+            return Task.CompletedTask;
         }
 
         internal static void ClearStatics()

@@ -18,26 +18,26 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
         private readonly Dictionary<HosViolationType, string> _violationMessages = new Dictionary<HosViolationType, string>
         {
-            {HosViolationType.CompSupplemental, Strings.Violation_Exceeded_Cycle_Time},
-            {HosViolationType.DrivingTime, Strings.Violation_Exceeded_Driving_Time},
-            {HosViolationType.OffDutyTime, Strings.Violation_Exceeded_Required_Rest_Time},
-            {HosViolationType.OnDutyShiftTime, Strings.Violation_Exceeded_Shift_Time}
+            {HosViolationType.Cycle, Strings.Violation_Exceeded_Cycle_Time},
+            {HosViolationType.Driving, Strings.Violation_Exceeded_Driving_Time},
+            {HosViolationType.Rest, Strings.Violation_Exceeded_Required_Rest_Time},
+            {HosViolationType.Shift, Strings.Violation_Exceeded_Shift_Time}
         };
 
         private readonly Dictionary<HosViolationType, string> _warningMessages = new Dictionary<HosViolationType, string>
         {
-            {HosViolationType.CompSupplemental, Strings.Violation_Warning_Cycle_Time},
-            {HosViolationType.DrivingTime, Strings.Violation_Warning_Driving_Time},
-            {HosViolationType.OffDutyTime, Strings.Violation_Warning_Required_Rest_Time},
-            {HosViolationType.OnDutyShiftTime, Strings.Violation_Warning_Shift_Time}
+            {HosViolationType.Cycle, Strings.Violation_Warning_Cycle_Time},
+            {HosViolationType.Driving, Strings.Violation_Warning_Driving_Time},
+            {HosViolationType.Rest, Strings.Violation_Warning_Required_Rest_Time},
+            {HosViolationType.Shift, Strings.Violation_Warning_Shift_Time}
         };
 
         private readonly Dictionary<HosViolationType, string> _futureViolationMessages = new Dictionary<HosViolationType, string>
         {
-            {HosViolationType.CompSupplemental, Strings.Violation_Exceeded_Cycle_Time_While_Off_Duty},
-            {HosViolationType.DrivingTime, Strings.Violation_Exceeded_Driving_Time},
-            {HosViolationType.OffDutyTime, Strings.Violation_Exceeded_Required_Rest_Time_While_Off_Duty},
-            {HosViolationType.OnDutyShiftTime, Strings.Violation_Exceeded_Shift_Time_While_Off_Duty}
+            {HosViolationType.Cycle, Strings.Violation_Exceeded_Cycle_Time_While_Off_Duty},
+            {HosViolationType.Driving, Strings.Violation_Exceeded_Driving_Time},
+            {HosViolationType.Rest, Strings.Violation_Exceeded_Required_Rest_Time_While_Off_Duty},
+            {HosViolationType.Shift, Strings.Violation_Exceeded_Shift_Time_While_Off_Duty}
         };
 
         private readonly IHosCalculationService _hosCalculationService;
