@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -9,6 +10,7 @@ using DALSAFEN.Shared.Mobile.Framework.StateMachines;
 using DALSAFEN.Shared.Mobile.Framework.ViewModels;
 using DALSAFEN.Shared.Mobile.Framework.Views;
 using DALSAFEN.Shared.XamarinForms.ValueConverters;
+using DALSAFEN.Tests.Support;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -20,6 +22,7 @@ namespace DALSAFEN.Tests.UI
     /// The send-logs popup (029) as a module opens it: pushed by the view model navigator onto the popup stack,
     /// drawn from its XAML with the shared styles (032) and the app's resources, bound to its view model.
     /// </summary>
+    [Collection(DeviceGlobals.Name)]
     public class SendLogsPopupPageTests
     {
         // 029 Strings.resx (the Strings class is internal to 029).
@@ -28,7 +31,7 @@ namespace DALSAFEN.Tests.UI
         private const string NoInternet = "No internet connection. Please try again when you are online.";
 
         [Fact]
-        public async Task Popup_uploads_the_logs_reports_success_and_OK_closes_it()
+        public Task Popup_uploads_the_logs_reports_success_and_OK_closes_it() => OnAppMainThread(async () =>
         {
             var uploader = new FakeLogUploader(uploadError: null);
             var (navigator, viewModel) = StartApp(uploader, NetworkAccess.Internet);
@@ -55,10 +58,10 @@ namespace DALSAFEN.Tests.UI
             ok.Command.Execute(ok.CommandParameter);
 
             Assert.Empty(PopupNavigation.Instance.PopupStack);
-        }
+        });
 
         [Fact]
-        public async Task Popup_without_internet_shows_the_error_and_sends_nothing()
+        public Task Popup_without_internet_shows_the_error_and_sends_nothing() => OnAppMainThread(async () =>
         {
             var uploader = new FakeLogUploader(uploadError: null);
             var (navigator, _) = StartApp(uploader, NetworkAccess.None);
@@ -71,7 +74,23 @@ namespace DALSAFEN.Tests.UI
 
             await navigator.PopAsync();
             Assert.Empty(PopupNavigation.Instance.PopupStack);
-        }
+        });
+
+        /// <summary>
+        /// Runs the test on the phone's main thread with an application of its own, put back afterwards.
+        /// </summary>
+        private static Task OnAppMainThread(Func<Task> test) => HeadlessForms.OnMainThread(async () =>
+        {
+            var previous = Application.Current;
+            try
+            {
+                await test();
+            }
+            finally
+            {
+                Application.Current = previous;
+            }
+        });
 
         /// <summary>
         /// An application holding the resources the popup looks up (the shared Colors/Styles dictionaries and
@@ -79,8 +98,6 @@ namespace DALSAFEN.Tests.UI
         /// </summary>
         private static (IViewModelNavigator, SendLogsPopupViewModel) StartApp(ILogUploader uploader, NetworkAccess networkAccess)
         {
-            DevShim.Headless.Init();
-
             var app = new Application();
             app.Resources.MergedDictionaries.Add(new DALSAFEN.Shared.XamarinForms.Styles.Colors());
             app.Resources.MergedDictionaries.Add(new DALSAFEN.Shared.XamarinForms.Styles.Styles());
@@ -148,7 +165,7 @@ namespace DALSAFEN.Tests.UI
 
             public IEnumerable<ConnectionProfile> ConnectionProfiles => Enumerable.Empty<ConnectionProfile>();
 
-            public event System.EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
+            public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
         }
 
         private class OneViewModelFactory : IViewModelFactory
@@ -159,11 +176,11 @@ namespace DALSAFEN.Tests.UI
 
             public T GetViewModel<T>() where T : class, IViewModel => (T)_viewModel;
 
-            public object GetViewModel(System.Type vmType) => _viewModel;
+            public object GetViewModel(Type vmType) => _viewModel;
 
             public IViewModel GetViewModelForState(IApplicationState state) => _viewModel;
 
-            public System.Type GetViewModelTypeForState(IApplicationState state) => _viewModel.GetType();
+            public Type GetViewModelTypeForState(IApplicationState state) => _viewModel.GetType();
         }
     }
 }
