@@ -238,6 +238,21 @@ namespace DALSAFEN.StubDevice
         /// <summary>The photo the camera takes.</summary>
         public void SetPhoto(string file) => Plugin.Media.MediaImplementation.PhotoFile = file;
 
+        /// <summary>The vehicle gateway in Bluetooth range (null: none).</summary>
+        public Plugin.BLE.SimulatedVehicle Vehicle { get; private set; }
+
+        /// <summary>Brings a vehicle's gateway into range (replacing the one there), or takes it away (null name).</summary>
+        public Plugin.BLE.SimulatedVehicle SetVehicle(string name)
+        {
+            var adapter = (Plugin.BLE.Adapter)Plugin.BLE.CrossBluetoothLE.Current.Adapter;
+            if (Vehicle != null)
+                adapter.Withdraw(Vehicle);
+            Vehicle = name == null ? null : new Plugin.BLE.SimulatedVehicle(name);
+            if (Vehicle != null)
+                adapter.Offer(Vehicle);
+            return Vehicle;
+        }
+
         public void SetNetwork(bool on)
             => Xamarin.Essentials.Connectivity.NetworkAccess = on ? Xamarin.Essentials.NetworkAccess.Internet : Xamarin.Essentials.NetworkAccess.None;
 

@@ -1,6 +1,6 @@
 // The device host's console: starts the phone with the app and shows the screen after each command read from
 // standard input (a script can be piped in). Options: --instance N (stub server digit), --data DIR (the app's data
-// folder), --position LAT,LON, --photo FILE, --job-period SECONDS.
+// folder), --position LAT,LON, --photo FILE, --vehicle NAME, --job-period SECONDS.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,7 +14,8 @@ namespace DALSAFEN.StubDevice
     {
         private const string Help =
             "commands: tap N|text, type N text, pick N item, back, wait SECONDS, sleep, resume, screen, quit,\n" +
-            "          position LAT LON, photo FILE, push key=value..., network on|off";
+            "          position LAT LON, photo FILE, push key=value..., network on|off,\n" +
+            "          vehicle [NAME|off], ignition on|off, speed KMH";
 
         public static int Main(string[] args)
         {
@@ -29,6 +30,7 @@ namespace DALSAFEN.StubDevice
                     case "--data": options.DataFolder = value; break;
                     case "--job-period": options.JobPeriod = TimeSpan.FromSeconds(double.Parse(value, CultureInfo.InvariantCulture)); break;
                     case "--photo": phone.SetPhoto(value); break;
+                    case "--vehicle": phone.SetVehicle(value); break;
                     case "--position":
                         var parts = value.Split(',');
                         phone.SetPosition(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture));
@@ -98,6 +100,9 @@ namespace DALSAFEN.StubDevice
                     break;
                 case "photo": phone.SetPhoto(rest); break;
                 case "network": phone.SetNetwork(rest != "off"); break;
+                case "vehicle": phone.SetVehicle(rest == "off" ? null : rest.Length == 0 ? "GENX_10001" : rest); break;
+                case "ignition": phone.Vehicle.SetIgnition(rest != "off"); break;
+                case "speed": phone.Vehicle.SetSpeed(int.Parse(rest)); break;
                 case "push":
                     var data = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2))
                         .ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
