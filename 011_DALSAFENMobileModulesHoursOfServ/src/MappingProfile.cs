@@ -1,19 +1,20 @@
 using System;
+using System.Linq;
 using AutoMapper;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Commands;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.Dtos;
-using DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.Helpers;
 using DALSAFEN.Shared.HoursOfService.Common;
 using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.HoursOfService.Common.Models;
 using AssetOperationType = DALSAFEN.Mobile.Modules.HoursOfService.Common.Enums.AssetOperationType;
 using AssetOperationTimeAssignmentStatus = DALSAFEN.Mobile.Modules.HoursOfService.Common.Enums.AssetOperationTimeAssignmentStatus;
+using HosOperatorDutyStatus = DALSAFEN.Shared.HoursOfService.Common.Enums.HosOperatorDutyStatus;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api
 {
-	public partial class MappingProfile : Profile
+	public class MappingProfile : Profile
 	{
 		/// <summary>
 		/// Registers every AutoMapper map between server DTOs and mobile models. A map that
@@ -60,10 +61,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api
 			CreateMap<LandmarkDto, BaseLandmark>()
 				.ForMember(x => x.Name, o => o.MapFrom(y => y.LandmarkName));
 
-			// Guid.Parse throws when EntryIdString or OriginalEntryUniqueIdStr is null or
-			// malformed, so an incoming entry without both identifiers aborts the whole mapping
-			// call. Missing operator, asset or co-operator become id 0 or a null name rather than
-			// an error.
+			// Guid.Parse throws when EntryIdString is null or malformed, so an incoming entry
+			// without an id aborts the whole mapping call; an entry that was never edited has no
+			// original id, which maps to null. Missing operator, asset or co-operator become id 0
+			// or a null name rather than an error. A location source other than USER_ENTERED maps
+			// to GenerateFromLatLon.
 			CreateMap<DriverLogEntryDto, Data.Api.DomainModels.DomainDriverLogEntry>()
 				.ForMember(x => x.EntryId, opt => opt.MapFrom(y => Guid.Parse(y.EntryIdString)))
 				.ForMember(x => x.EventType, opt => opt.MapFrom(y => (HosEventType)y.EventType))
@@ -73,10 +75,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api
 				.ForMember(x => x.TrailerName, opt => opt.MapFrom(y => y.Trailer == null ? null : y.Trailer.assetName))
 				.ForMember(x => x.CoOperatorId, opt => opt.MapFrom(y => y.coOperator == null ? 0 : y.coOperator.Id))
 				.ForMember(x => x.CoOperatorName, opt => opt.MapFrom(y => y.coOperator == null ? null : y.coOperator.Name))
-				.ForMember(x => x.LocationDescriptionSource, opt => opt.MapFrom(y => y.LocationDescriptionSource))
+				.ForMember(x => x.LocationDescriptionSource, opt => opt.MapFrom(y => y.LocationDescriptionSource == DriverLogEntryDto.LocationSourceDescriptionDto.USER_ENTERED
+					? HosLocationDescriptionSource.UserEntered
+					: HosLocationDescriptionSource.GenerateFromLatLon))
 				.ForMember(x => x.RecordOrigin, opt => opt.MapFrom(y => (HosRecordOrigin)y.RecordOrigin))
 				.ForMember(x => x.RecordStatus, opt => opt.MapFrom(y => (HosRecordStatus)y.RecordStatus))
-				.ForMember(x => x.OriginalEntryUniqueId, opt => opt.MapFrom(y => Guid.Parse(y.OriginalEntryUniqueIdStr)));
+				.ForMember(x => x.OriginalEntryUniqueId, opt => opt.MapFrom(y => string.IsNullOrEmpty(y.OriginalEntryUniqueIdStr) ? (Guid?)null : Guid.Parse(y.OriginalEntryUniqueIdStr)));
 			// Same member rules as the domain entry map, minus CoOperatorName, which must be kept
 			// in step with it; a change to one field conversion here usually belongs in all three
 			// entry maps.
@@ -88,10 +92,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api
 				.ForMember(x => x.AssetName, opt => opt.MapFrom(y => y.Asset == null ? null : y.Asset.assetName))
 				.ForMember(x => x.TrailerName, opt => opt.MapFrom(y => y.Trailer == null ? null : y.Trailer.assetName))
 				.ForMember(x => x.CoOperatorId, opt => opt.MapFrom(y => y.coOperator == null ? 0 : y.coOperator.Id))
-				.ForMember(x => x.LocationDescriptionSource, opt => opt.MapFrom(y => y.LocationDescriptionSource))
+				.ForMember(x => x.LocationDescriptionSource, opt => opt.MapFrom(y => y.LocationDescriptionSource == DriverLogEntryDto.LocationSourceDescriptionDto.USER_ENTERED
+					? HosLocationDescriptionSource.UserEntered
+					: HosLocationDescriptionSource.GenerateFromLatLon))
 				.ForMember(x => x.RecordOrigin, opt => opt.MapFrom(y => (HosRecordOrigin)y.RecordOrigin))
 				.ForMember(x => x.RecordStatus, opt => opt.MapFrom(y => (HosRecordStatus)y.RecordStatus))
-				.ForMember(x => x.OriginalEntryUniqueId, opt => opt.MapFrom(y => Guid.Parse(y.OriginalEntryUniqueIdStr)));
+				.ForMember(x => x.OriginalEntryUniqueId, opt => opt.MapFrom(y => string.IsNullOrEmpty(y.OriginalEntryUniqueIdStr) ? (Guid?)null : Guid.Parse(y.OriginalEntryUniqueIdStr)));
 			CreateMap<DriverLogEntryDto, IDriverLogEditEntry>()
 				.ForMember(x => x.EntryId, opt => opt.MapFrom(y => Guid.Parse(y.EntryIdString)))
 				.ForMember(x => x.EventType, opt => opt.MapFrom(y => (HosEventType)y.EventType))
@@ -100,10 +106,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api
 				.ForMember(x => x.AssetName, opt => opt.MapFrom(y => y.Asset == null ? null : y.Asset.assetName))
 				.ForMember(x => x.TrailerName, opt => opt.MapFrom(y => y.Trailer == null ? null : y.Trailer.assetName))
 				.ForMember(x => x.CoOperatorId, opt => opt.MapFrom(y => y.coOperator == null ? 0 : y.coOperator.Id))
-				.ForMember(x => x.LocationDescriptionSource, opt => opt.MapFrom(y => y.LocationDescriptionSource))
+				.ForMember(x => x.LocationDescriptionSource, opt => opt.MapFrom(y => y.LocationDescriptionSource == DriverLogEntryDto.LocationSourceDescriptionDto.USER_ENTERED
+					? HosLocationDescriptionSource.UserEntered
+					: HosLocationDescriptionSource.GenerateFromLatLon))
 				.ForMember(x => x.RecordOrigin, opt => opt.MapFrom(y => (HosRecordOrigin)y.RecordOrigin))
 				.ForMember(x => x.RecordStatus, opt => opt.MapFrom(y => (HosRecordStatus)y.RecordStatus))
-				.ForMember(x => x.OriginalEntryUniqueId, opt => opt.MapFrom(y => Guid.Parse(y.OriginalEntryUniqueIdStr)));
+				.ForMember(x => x.OriginalEntryUniqueId, opt => opt.MapFrom(y => string.IsNullOrEmpty(y.OriginalEntryUniqueIdStr) ? (Guid?)null : Guid.Parse(y.OriginalEntryUniqueIdStr)));
 
 			CreateMap<SaveClaimedShiftDutyExceptionCommand, ClaimedShiftDutyExceptionDto>();
 
@@ -117,7 +125,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api
 				.ForMember(x => x.CertifiedDutyDayStartedOn, opt => opt.MapFrom(y => y.CertifiedDriverLogStart))
 				.ForMember(x => x.LocationDescriptionSource, opt => opt.MapFrom(y => y.LocationDescriptionSource ?? (HosLocationDescriptionSource)0))
 				.ForMember(x => x.TrailerId, opt => opt.MapFrom(y => y.TrailerId == 0 ? null : y.TrailerId))
-				.ForMember(x => x.TotalEngineHours, opt => opt.MapFrom(y => y.EngineHours ?? 0))
+				.ForMember(x => x.TotalEngineHours, opt => opt.MapFrom(y => y.TotalEngineHours ?? 0))
 				.ForMember(x => x.Checksum, opt => opt.Ignore());
 			// ShippingNumberChanged is computed, not sent: it is true whenever the old and new
 			// shipping numbers differ, including when only one of them is null. IsSynced is local
@@ -141,9 +149,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api
 				.ForMember(x => x.OperatorId, opt => opt.Ignore())
 				.ForMember(x => x.EndingEngineOdometer, opt => opt.Ignore())
 				.ForMember(x => x.EndingDerivedOdometer, opt => opt.MapFrom(y => y.EndingOdometer))
-				.ForMember(x => x.EndingLocationDescriptionSource, opt => opt.MapFrom(y => HosLocationDescriptionSource.GPS))
+				.ForMember(x => x.EndingLocationDescriptionSource, opt => opt.MapFrom(y => HosLocationDescriptionSource.GenerateFromLatLon))
 				.ForMember(x => x.StartingLocationDescription, opt => opt.MapFrom(y => y.LocationDescription))
-				.ForMember(x => x.StartingLocationDescriptionSource, opt => opt.MapFrom(y => HosLocationDescriptionSource.GPS));
+				.ForMember(x => x.StartingLocationDescriptionSource, opt => opt.MapFrom(y => HosLocationDescriptionSource.GenerateFromLatLon));
 			CreateMap<IDutyDay, UpdateDutyDayDto>();
 			// Requests for the interface are built as the domain record, so they use the member
 			// rules of the map above.
@@ -155,40 +163,41 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api
 			CreateMap<AssignmentDto, IDriveTimeAssignment>()
 				.ForMember(x => x.OperatorId, opt => opt.MapFrom(y => (y.Operator != null) ? y.Operator.Id : 0))
 				.ForMember(x => x.IsSynced, opt => opt.Ignore())
-				.ForMember(x => x.AffectsLogDates, opt => opt.MapFrom(y => y.AffectedLogDates));
+				.ForMember(x => x.AffectsLogDates, opt => opt.MapFrom(y => y.DriverLogs != null ? y.DriverLogs.Select(log => (DateTimeOffset?)log.LogStartedOn) : null));
 			// Added and deleted entries go to the domain-typed collections, which rely on the
 			// AssignmentEntryDto map below.
 			CreateMap<AssignmentDto, DomainModels.DomainDriveTimeAssignment>()
 				.ForMember(x => x.DomainAddedEntries, opt => opt.MapFrom(y => y.AddedEntries))
 				.ForMember(x => x.DomainDeletedEntries, opt => opt.MapFrom(y => y.DeletedEntries))
 				.ForMember(x => x.IsSynced, opt => opt.Ignore())
-				.ForMember(x => x.AffectsLogDates, opt => opt.MapFrom(y => y.AffectedLogDates));
-			// Only some members guard against a null AssetOperationTimes. Annotation, asset, type,
-			// status, duty status, odometers and operator dereference it directly, so it must be
-			// present; the guarded fields fall back to 0, null or DateTimeOffset.MinValue.
+				.ForMember(x => x.AffectsLogDates, opt => opt.MapFrom(y => y.DriverLogs != null ? y.DriverLogs.Select(log => (DateTimeOffset?)log.LogStartedOn) : null));
+			// Only some members guard against a null AssetOperationTimes. Annotation, asset,
+			// odometers and operator dereference it directly, so it must be present; the guarded
+			// fields fall back to 0, null or DateTimeOffset.MinValue. A requested duty status
+			// takes precedence over the recorded one; with neither present the result is None.
 			CreateMap<AssignmentEntryDto, IAssignmentEntry>()
 				.ForMember(x => x.Annotation, opt => opt.MapFrom(y => y.AssetOperationTimes.Annotation))
 				.ForMember(x => x.AssetId, opt => opt.MapFrom(y => y.AssetOperationTimes.Asset != null ? y.AssetOperationTimes.Asset.id : 0))
 				.ForMember(x => x.AssetName, opt => opt.MapFrom(y => y.AssetOperationTimes.Asset != null ? y.AssetOperationTimes.Asset.assetName : null))
-				.ForMember(x => x.AssetOperationType, opt => opt.MapFrom(y => (AssetOperationType)y.AssetOperationTimes.Type))
-				.ForMember(x => x.AssignmentStatus, opt => opt.MapFrom(y => (AssetOperationTimeAssignmentStatus)y.AssetOperationTimes.AssignmentStatus))
+				.ForMember(x => x.AssetOperationType, opt => opt.MapFrom(y => y.AssetOperationTimes != null ? y.AssetOperationTimes.AssetOperationType : null))
+				.ForMember(x => x.AssignmentStatus, opt => opt.MapFrom(y => y.AssetOperationTimes != null ? y.AssetOperationTimes.AssignmentStatus : null))
 				.ForMember(x => x.EventOccurredOn, opt => opt.MapFrom(y => y.AssetOperationTimes != null ? y.AssetOperationTimes.EventOccurredOn : DateTimeOffset.MinValue))
 				.ForMember(x => x.EventEndedOn, opt => opt.MapFrom(y => y.AssetOperationTimes != null ? y.AssetOperationTimes.EventEndedOn : DateTimeOffset.MinValue))
 				.ForMember(x => x.Id, opt => opt.MapFrom(y => y.AssetOperationTimes != null ? y.AssetOperationTimes.Id : 0))
 				.ForMember(x => x.Latitude, opt => opt.MapFrom(y => y.AssetOperationTimes != null ? y.AssetOperationTimes.Latitude : 0))
 				.ForMember(x => x.Longitude, opt => opt.MapFrom(y => y.AssetOperationTimes != null ? y.AssetOperationTimes.Longitude : 0))
 				.ForMember(x => x.LocationDescription, opt => opt.MapFrom(y => y.AssetOperationTimes != null ? y.AssetOperationTimes.StartingLocationDescription : null))
-				.ForMember(x => x.OperatorDutyStatus, opt => opt.MapFrom(y => (HosOperatorDutyStatus)y.AssetOperationTimes.DutyStatus))
-				.ForMember(x => x.Odometer, opt => opt.MapFrom(y => y.AssetOperationTimes.Odometer))
+				.ForMember(x => x.OperatorDutyStatus, opt => opt.MapFrom(y => (HosOperatorDutyStatus?)(int?)(y.RequestedOperatorDutyStatus
+					?? (y.AssetOperationTimes != null ? y.AssetOperationTimes.OperatorDutyStatus : Dtos.HosOperatorDutyStatus.NONE))))
 				.ForMember(x => x.OperatorId, opt => opt.MapFrom(y => y.AssetOperationTimes.OperatorId))
-				.ForMember(x => x.DerivedOdometer, opt => opt.MapFrom(y => y.AssetOperationTimes.DerivedOdometer))
+				.ForMember(x => x.DerivedOdometer, opt => opt.MapFrom(y => y.AssetOperationTimes.StartingOdometer))
 				.ForMember(x => x.EngineOdometer, opt => opt.Ignore())
 				.ForMember(x => x.EndingDerivedOdometer, opt => opt.MapFrom(y => y.AssetOperationTimes.EndingOdometer))
 				.ForMember(x => x.EndingEngineOdometer, opt => opt.Ignore())
 				.ForMember(x => x.EndingLocationDescription, opt => opt.MapFrom(y => y.AssetOperationTimes != null ? y.AssetOperationTimes.EndingLocationDescription : null))
-				.ForMember(x => x.EndingLocationDescriptionSource, opt => opt.MapFrom(y => HosLocationDescriptionSource.GPS))
+				.ForMember(x => x.EndingLocationDescriptionSource, opt => opt.MapFrom(y => HosLocationDescriptionSource.GenerateFromLatLon))
 				.ForMember(x => x.StartingLocationDescription, opt => opt.MapFrom(y => y.AssetOperationTimes != null ? y.AssetOperationTimes.StartingLocationDescription : null))
-				.ForMember(x => x.StartingLocationDescriptionSource, opt => opt.MapFrom(y => HosLocationDescriptionSource.GPS))
+				.ForMember(x => x.StartingLocationDescriptionSource, opt => opt.MapFrom(y => HosLocationDescriptionSource.GenerateFromLatLon))
 				.ForMember(x => x.MotorCarrierId, opt => opt.MapFrom(y => y.AssetOperationTimes.Asset != null &&  y.AssetOperationTimes.Asset.CurrentMotorCarrier != null ? y.AssetOperationTimes.Asset.CurrentMotorCarrier.Id : 0));
 
 			// SendViaEmail picks the submission channel: true gives EMAIL, false gives WEB.
@@ -205,6 +214,28 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api
 				.ForMember(x => x.TrailerId, opt => opt.MapFrom(y => y.TrailerId == 0 ? (int?)null : y.TrailerId))
 				.ForMember(x => x.StartingOdometer, opt => opt.MapFrom(y => !y.StartingOdometer.HasValue || y.StartingOdometer == 0 ? (decimal?)null : y.StartingOdometer))
 				.ForMember(x => x.EndingOdometer, opt => opt.MapFrom(y => !y.EndingOdometer.HasValue || y.EndingOdometer == 0 ? (decimal?)null : y.EndingOdometer));
+		}
+
+		/// <summary>
+		/// The server's logging exemption ids are not the mobile enum's numbers: 0 is no
+		/// exemption and 1 the air-mile exemption; any other id, like a missing one, gives null.
+		/// </summary>
+		private HosDefaultLoggingExemption? ConvertBackendLoggingExemptionId(int? enumId)
+		{
+			if (!enumId.HasValue)
+			{
+				return null;
+			}
+
+			switch (enumId.GetValueOrDefault())
+			{
+				case 0:
+					return HosDefaultLoggingExemption.None;
+				case 1:
+					return HosDefaultLoggingExemption.AirMile150;
+			}
+
+			return null;
 		}
 	}
 }

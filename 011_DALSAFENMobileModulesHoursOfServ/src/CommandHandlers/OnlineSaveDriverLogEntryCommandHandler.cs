@@ -40,7 +40,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.CommandHandlers
                 {
                     // A non-session entry without a motor carrier id (null or 0) is reported as
                     // Success so it is not retried; it is only logged and never uploaded.
-                    if (command.DriverLogEntry.EventType != Shared.HoursOfService.Common.Enums.HosEventType.Session && 
+                    if (command.DriverLogEntry.EventType != Shared.HoursOfService.Common.Enums.HosEventType.SessionStatusChange && 
                         (command.DriverLogEntry.MotorCarrierId == null || command.DriverLogEntry.MotorCarrierId == 0))
                     {
                         Log.Error($"Tried to upload driver log entry with invalid data. Bypassing upload for {FormatEvent(command.DriverLogEntry)}");
@@ -105,7 +105,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.CommandHandlers
         private string FormatEvent(Shared.HoursOfService.Common.Models.IDriverLogEntry entry)
         {
             string eventCode = entry.EventCode.ToString();
-            if (entry.EventType == Shared.HoursOfService.Common.Enums.HosEventType.DriverStatus)
+            if (entry.EventType == Shared.HoursOfService.Common.Enums.HosEventType.OperatorDutyStatusChange)
             {
                 eventCode = ((Shared.HoursOfService.Common.Enums.HosOperatorDutyStatus)entry.EventCode).ToString();
             }
@@ -113,7 +113,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.CommandHandlers
             {
                 eventCode = ((Shared.HoursOfService.Common.Enums.HosCoDriverChange)entry.EventCode).ToString();
             }
-            else if (entry.EventType == Shared.HoursOfService.Common.Enums.HosEventType.Session)
+            else if (entry.EventType == Shared.HoursOfService.Common.Enums.HosEventType.SessionStatusChange)
             {
                 eventCode = ((Shared.HoursOfService.Common.Enums.HosSessionStatus)entry.EventCode).ToString();
             }

@@ -69,7 +69,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.DomainModels
         /// <summary>
         /// Always a duty status change, so EventCode below is read as a duty status.
         /// </summary>
-        public HosEventType EventType => HosEventType.DutyStatusChange;
+        public HosEventType EventType => HosEventType.OperatorDutyStatusChange;
 
         /// <summary>
         /// Casts the duty status enum to its numeric value, so the enum values must match the duty

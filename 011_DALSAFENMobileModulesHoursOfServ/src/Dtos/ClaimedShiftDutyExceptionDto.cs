@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using DALSAFEN.Shared.Mobile.Framework.Equality;
 using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.HoursOfService.Common.Models;
 

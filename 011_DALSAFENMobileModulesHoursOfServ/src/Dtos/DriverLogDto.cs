@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using DALSAFEN.Shared.Mobile.Framework.Equality;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.Dtos

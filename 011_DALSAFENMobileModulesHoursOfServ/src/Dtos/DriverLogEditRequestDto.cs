@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using DALSAFEN.Shared.Mobile.Framework.Equality;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.Dtos

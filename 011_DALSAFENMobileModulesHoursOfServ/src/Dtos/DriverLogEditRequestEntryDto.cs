@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Enums;
-using DALSAFEN.Shared.Mobile.Framework.Equality;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.Dtos
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Enums;
-using DALSAFEN.Shared.Mobile.Framework.Equality;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.Dtos
 {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using System;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
-using DALSAFEN.Shared.Mobile.Framework.Equality;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.Dtos
 {

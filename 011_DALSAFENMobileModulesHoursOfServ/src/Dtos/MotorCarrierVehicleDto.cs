@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using DALSAFEN.Shared.Mobile.Framework.Equality;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.Dtos

@@ -75,8 +75,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.QueryHandlers
                     assignment.EndTime = assignment.TimesToAssign?.Select(times => times?.AssetOperationTimes?.EventEndedOn).Max() ?? DateTimeOffset.MaxValue;
                     // Entries are split by change type; entries of any other type land in neither
                     // array, and null entries leave both arrays null.
-                    assignment.AddedEntries = assignment.Entries?.Where(entry => entry.ChangeType == DriverLogEditEntryChangeType.Add).ToArray();
-                    assignment.DeletedEntries = assignment.Entries?.Where(entry => entry.ChangeType == DriverLogEditEntryChangeType.Delete).ToArray();
+                    assignment.AddedEntries = assignment.Entries?.Where(entry => entry.ChangeType == DriverLogEditEntryChangeType.Create || entry.ChangeType == DriverLogEditEntryChangeType.Copy).ToArray();
+                    assignment.DeletedEntries = assignment.Entries?.Where(entry => entry.ChangeType == DriverLogEditEntryChangeType.Modify || entry.ChangeType == DriverLogEditEntryChangeType.Remove).ToArray();
                 }
 
                 // The mapping runs after the loop so the derived end time and split entries are
