@@ -18,7 +18,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Logging
         /// <summary>
         /// Matches only rolling log names, so other files in the folder are kept.
         /// </summary>
-        private const string _oldLogSearchRegex = @"2[0-9]{3}-[0,1][0-9]-[0-2][0-9]_[0-9,-]{8}_log\.txt";
+        private const string _oldLogSearchRegex = @"2[0-9]{3}-[0,1][0-9]-[0-3][0-9]_[0-9]{6}_log\.txt";
         /// <summary>
         /// 5 * 1024 * 1024 bytes.
         /// </summary>

@@ -35,5 +35,22 @@ namespace DALSAFEN.Tests.Framework
             Assert.Single(lines);
             Assert.StartsWith(HeadlessForms.DeviceFolder, fileSink.LogFolder);
         }
+
+        [Fact]
+        public void LogFilesOlderThanAWeekAreDeletedWhenTheLogOpens()
+        {
+            HeadlessForms.Init();
+            var folder = new FileSink().LogFolder;
+            var old = Path.Combine(folder, DateTime.Now.AddDays(-8).ToString("yyyy-MM-dd_HHmmss") + "_log.txt");
+            var recent = Path.Combine(folder, DateTime.Now.AddDays(-2).ToString("yyyy-MM-dd_HHmmss") + "_log.txt");
+            File.WriteAllText(old, "old");
+            File.WriteAllText(recent, "recent");
+
+            new FileSink();
+
+            Assert.False(File.Exists(old));
+            Assert.True(File.Exists(recent));
+            File.Delete(recent);
+        }
     }
 }
