@@ -1,5 +1,6 @@
-// Stand-in for SignaturePad.Forms.SignaturePadView (SignaturePad.Forms package): holds the strokes drawn on it (the device
-// host draws by setting Strokes) and renders them with SkiaSharp into an image cropped to the signature.
+// Stand-in for SignaturePad.Forms.SignaturePadView (SignaturePad.Forms package): holds the strokes drawn on it and renders
+// them with SkiaSharp into an image cropped to the signature. A host draws by setting Strokes; a tap on the pad draws a
+// stroke along the signature line (a touch screen gives no more to a tap), and "Clear" under it clears the pad.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +28,30 @@ namespace SignaturePad.Forms
         public static readonly BindableProperty ClearTextColorProperty =
             BindableProperty.Create(nameof(ClearTextColor), typeof(Color), typeof(SignaturePadView), Color.Gray);
 
+        private const double TapStrokeWidth = 200;
+        private const double TapStrokeHeight = 20;
+
         private List<Point[]> _strokes = new List<Point[]>();
+
+        public SignaturePadView()
+        {
+            var caption = new Label { Text = "Sign here", HorizontalOptions = LayoutOptions.Center };
+            caption.SetBinding(Label.TextColorProperty, new Binding(nameof(CaptionTextColor), source: this));
+            var line = new BoxView { HeightRequest = 1 };
+            line.SetBinding(BoxView.ColorProperty, new Binding(nameof(SignatureLineColor), source: this));
+            var clear = new Label { Text = "Clear", HorizontalOptions = LayoutOptions.End };
+            clear.SetBinding(Label.TextColorProperty, new Binding(nameof(ClearTextColor), source: this));
+            clear.SetBinding(IsVisibleProperty, new Binding(nameof(IsBlank), source: this, converter: new NotConverter()));
+            var clearTap = new TapGestureRecognizer();
+            clearTap.Tapped += (sender, e) => Clear();
+            clear.GestureRecognizers.Add(clearTap);
+
+            var signTap = new TapGestureRecognizer();
+            signTap.Tapped += (sender, e) => Strokes = _strokes.Append(TapStroke());
+            GestureRecognizers.Add(signTap);
+
+            Content = new StackLayout { VerticalOptions = LayoutOptions.End, Children = { clear, line, caption } };
+        }
 
         public Color StrokeColor
         {
@@ -74,6 +98,27 @@ namespace SignaturePad.Forms
         }
 
         public bool IsBlank => _strokes.Count == 0;
+
+        private Point[] TapStroke()
+        {
+            var width = Width > 0 ? Width : TapStrokeWidth;
+            var middle = (Height > 0 ? Height : HeightRequest > 0 ? HeightRequest : TapStrokeHeight * 2) / 2;
+            return new[]
+            {
+                new Point(width * 0.1, middle),
+                new Point(width * 0.3, middle - TapStrokeHeight / 2),
+                new Point(width * 0.5, middle + TapStrokeHeight / 2),
+                new Point(width * 0.7, middle - TapStrokeHeight / 2),
+                new Point(width * 0.9, middle)
+            };
+        }
+
+        private class NotConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => !(bool)value;
+
+            public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
+        }
 
         public void Clear() => Strokes = null;
 

@@ -1,6 +1,7 @@
 // Stand-in for Plugin.Segmented.Control.SegmentedControl (Plugin.Segmented.Control package): a row of segments (Children)
 // of which one is selected (SelectedSegment, two-way); choosing a segment runs SegmentSelectedCommand. The options share the
-// control's BindingContext. Colours and font are kept for the platform to draw.
+// control's BindingContext. Each segment is drawn as a tappable label (tapping it selects it), so a screen that lists labels
+// and taps shows and works the control.
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows.Input;
@@ -8,7 +9,7 @@ using Xamarin.Forms;
 
 namespace Plugin.Segmented.Control
 {
-    public class SegmentedControl : View
+    public class SegmentedControl : ContentView
     {
         public static readonly BindableProperty SelectedSegmentProperty =
             BindableProperty.Create(nameof(SelectedSegment), typeof(int), typeof(SegmentedControl), 0, BindingMode.TwoWay, propertyChanged: OnSelectedSegmentChanged);
@@ -34,9 +35,12 @@ namespace Plugin.Segmented.Control
         public static readonly BindableProperty FontFamilyProperty =
             BindableProperty.Create(nameof(FontFamily), typeof(string), typeof(SegmentedControl));
 
+        private readonly Grid _segments = new Grid { ColumnSpacing = 0 };
+
         public SegmentedControl()
         {
             Children.CollectionChanged += OnChildrenChanged;
+            Content = _segments;
         }
 
         public ObservableCollection<SegmentedControlOption> Children { get; } = new ObservableCollection<SegmentedControlOption>();
@@ -98,18 +102,45 @@ namespace Plugin.Segmented.Control
 
         private void OnChildrenChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.NewItems == null)
-                return;
-            foreach (SegmentedControlOption option in e.NewItems)
+            _segments.Children.Clear();
+            _segments.ColumnDefinitions.Clear();
+            for (var i = 0; i < Children.Count; i++)
             {
+                var index = i;
+                var option = Children[i];
                 option.Parent = this;
                 SetInheritedBindingContext(option, BindingContext);
+
+                var segment = new Label { HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+                segment.SetBinding(Label.TextProperty, new Binding(nameof(SegmentedControlOption.Text), source: option));
+                segment.SetBinding(Label.FontSizeProperty, new Binding(nameof(FontSize), source: this));
+                segment.SetBinding(Label.FontFamilyProperty, new Binding(nameof(FontFamily), source: this));
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += (s, args) => SelectedSegment = index;
+                segment.GestureRecognizers.Add(tap);
+
+                _segments.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                _segments.Children.Add(segment, i, 0);
+            }
+            UpdateSegmentColors();
+        }
+
+        private void UpdateSegmentColors()
+        {
+            for (var i = 0; i < _segments.Children.Count; i++)
+            {
+                var segment = (Label)_segments.Children[i];
+                var selected = i == SelectedSegment;
+                segment.TextColor = selected ? SelectedTextColor : TextColor;
+                segment.BackgroundColor = selected ? TintColor : Color.Transparent;
             }
         }
 
         private static void OnSelectedSegmentChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var command = ((SegmentedControl)bindable).SegmentSelectedCommand;
+            var control = (SegmentedControl)bindable;
+            control.UpdateSegmentColors();
+            var command = control.SegmentSelectedCommand;
             if (command?.CanExecute(null) == true)
                 command.Execute(null);
         }
