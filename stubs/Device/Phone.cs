@@ -55,6 +55,12 @@ namespace DALSAFEN.StubDevice
         /// <summary>The app's running activity (null when it is closed).</summary>
         public Activity Activity { get; private set; }
 
+        /// <summary>The phone's log: what the app writes to the console (standard output and error) goes there.</summary>
+        public string LogFile { get; private set; }
+
+        /// <summary>The console as it was before the phone took it over for its log (the device host's own output).</summary>
+        public System.IO.TextWriter HostConsole { get; private set; }
+
         /// <summary>Exceptions that escaped work on the main thread, newest last.</summary>
         public List<Exception> Crashes { get; } = new List<Exception>();
 
@@ -63,6 +69,12 @@ namespace DALSAFEN.StubDevice
         {
             if (_options.DataFolder != null)
                 Xamarin.Essentials.FileSystem.AppDataDirectory = _options.DataFolder;
+            LogFile = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "console.log");
+            var log = System.IO.TextWriter.Synchronized(new System.IO.StreamWriter(
+                new System.IO.FileStream(LogFile, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite)) { AutoFlush = true });
+            HostConsole = Console.Out;
+            Console.SetOut(log);
+            Console.SetError(log);
             Xamarin.Essentials.AppInfo.PackageName = Android.Content.Context.HostPackageName;
             if (_options.JobPeriod != null)
                 JobScheduler.HostPeriodMillis = (long)_options.JobPeriod.Value.TotalMilliseconds;
@@ -75,6 +87,7 @@ namespace DALSAFEN.StubDevice
                 lock (Crashes)
                     Crashes.Add(e);
                 Console.Error.WriteLine("[main thread] " + e);
+                HostConsole.WriteLine("! the app crashed on the main thread: " + e.Message);
             };
             Dialog.Subscribe(this, dialog => { lock (_dialogs) _dialogs.Add(dialog); });
 
@@ -226,6 +239,14 @@ namespace DALSAFEN.StubDevice
             return snapshot.Items.FirstOrDefault(i => string.Equals(i.Text.Trim('(', ')'), target, StringComparison.OrdinalIgnoreCase))
                 ?? snapshot.Items.FirstOrDefault(i => i.Text.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0)
                 ?? throw new ArgumentException($"Nothing on the screen says '{target}'");
+        }
+
+        /// <summary>The phone's log so far.</summary>
+        public string ReadLog()
+        {
+            using (var stream = new System.IO.FileStream(LogFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
+            using (var reader = new System.IO.StreamReader(stream))
+                return reader.ReadToEnd();
         }
 
         /// <summary>Delivers a push message (its data) as Firebase would; returns how many services received it.</summary>

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Threading;
 
@@ -41,16 +40,11 @@ namespace DALSAFEN.StubDevice
                 }
             }
 
-            // The screen is standard output; what the app itself writes to the console goes to console.log in its data
-            // folder (the phone's log).
-            var screen = Console.Out;
-            if (options.DataFolder != null)
-                Xamarin.Essentials.FileSystem.AppDataDirectory = options.DataFolder;
-            var log = new StreamWriter(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "console.log"), true) { AutoFlush = true };
-            Console.SetOut(TextWriter.Synchronized(log));
-
+            // The screen is standard output; what the app itself writes to the console goes to the phone's log
+            // (console.log in its data folder).
             var echo = Console.IsInputRedirected;
             phone.Start();
+            var screen = phone.HostConsole;
             screen.WriteLine(phone.Show());
 
             string line;
@@ -78,7 +72,7 @@ namespace DALSAFEN.StubDevice
         }
 
         /// <summary>Carries out one command; false to quit.</summary>
-        private static bool Run(Phone phone, string line, TextWriter screen)
+        private static bool Run(Phone phone, string line, System.IO.TextWriter screen)
         {
             var words = line.Split(' ', 2);
             var rest = words.Length > 1 ? words[1].Trim() : "";

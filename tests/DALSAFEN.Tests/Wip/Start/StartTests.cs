@@ -39,17 +39,27 @@ namespace DALSAFEN.Tests.Start
         }
 
         [Fact]
-        public void DataSyncJob_RunsOnItsSchedule()
+        public void DataSyncJob_RunsOnItsScheduleAndSyncs()
         {
             SignIn();
-            var started = Android.App.Job.JobScheduler.StartedJobs;
+            var phone = _fixture.Phone;
+            var syncs = Count(phone.ReadLog(), "In RunOnceAsync()");
 
+            // The job runs every 2 s on this phone; each run asks the coordinator for a sync.
             var deadline = DateTime.UtcNow + TimeSpan.FromSeconds(20);
-            while (Android.App.Job.JobScheduler.StartedJobs < started + 2 && DateTime.UtcNow < deadline)
+            while (Count(phone.ReadLog(), "In RunOnceAsync()") < syncs + 2 && DateTime.UtcNow < deadline)
                 System.Threading.Thread.Sleep(200);
 
-            Assert.True(Android.App.Job.JobScheduler.StartedJobs >= started + 2, "the data-sync job did not run twice in 20 s at a 2 s period");
-            Assert.Empty(_fixture.Phone.Crashes);
+            Assert.True(Count(phone.ReadLog(), "In RunOnceAsync()") >= syncs + 2, "the data-sync job did not sync twice in 20 s at a 2 s period");
+            Assert.Empty(phone.Crashes);
+        }
+
+        private static int Count(string text, string part)
+        {
+            var count = 0;
+            for (var i = text.IndexOf(part, StringComparison.Ordinal); i >= 0; i = text.IndexOf(part, i + part.Length, StringComparison.Ordinal))
+                count++;
+            return count;
         }
 
         [Fact]
