@@ -24,10 +24,9 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.CommandHandlers
         public async Task HandleAsync(IExpireOldInspectionsCommand command)
         {
             var dbConnection = await _connectionProvider.GetConnectionAsync();
-            // Both values are in local-time ticks, so they only line up with UploadedOn if it was
-            // stored in the same ticks.
-            long cutoffDateTicks = DateTimeOffset.Now.AddDays(-15).Ticks;
-            long currentTimeTicks = DateTimeOffset.Now.Ticks;
+            // Both values are in UTC ticks, as UploadedOn is stored.
+            long cutoffDateTicks = DateTimeOffset.UtcNow.AddDays(-15).Ticks;
+            long currentTimeTicks = DateTimeOffset.UtcNow.Ticks;
 
             // Only rows with a server id, that are not expired yet and uploaded before the cutoff
             // are stamped. Rerunning the command leaves the first ExpiredOn in place.

@@ -51,7 +51,9 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.DataSync
             ILocalCommandHandler<IExpireOldInspectionsCommand> expireInspectionsCommandHandler,
             ILocalCommandHandler<IRemoveCheckpointImageCommand> removeImageCommandHandler,
             ILocalCommandHandler<IPurgeExpiredInspectionsCommand> purgeInspectionsCommandHandler,
-            IApplicationPropertiesManager<DateTimeOffset?> applicationPropertiesManager,
+            // The concrete manager, so this resolves whether or not another module registers the
+            // interface for DateTimeOffset?.
+            ApplicationPropertiesManager<DateTimeOffset?> applicationPropertiesManager,
             IImageStorageService imageService,
             IInspectionDownloader inspectionDownloader,
             IDalsafenEnvironmentManager dalsafenEnvironmentManager)

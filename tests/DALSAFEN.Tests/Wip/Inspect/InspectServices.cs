@@ -54,7 +54,6 @@ namespace DALSAFEN.Tests.Inspect
             Mobile.Modules.Inspect.Data.Sqlite.PackageDependencies.RegisterDependencies(this);
             RegisterSingleton<IApplicationPropertiesManager<DalsafenEnvironmentSettings>, ApplicationPropertiesManager<DalsafenEnvironmentSettings>>();
             RegisterSingleton<IApplicationPropertiesManager<bool>, ApplicationPropertiesManager<bool>>();
-            RegisterSingleton<IApplicationPropertiesManager<DateTimeOffset?>, ApplicationPropertiesManager<DateTimeOffset?>>();
             var mapperConfiguration = new MapperConfiguration(cfg => cfg.AddProfile<Mobile.Modules.Inspect.Data.Sqlite.MappingProfile>());
             RegisterSingleton<IMapper>(() => new Mapper(mapperConfiguration));
             RegisterSingleton<IAppInfoService, PhoneAppInfo>();
