@@ -75,7 +75,6 @@ namespace DALSAFEN.StubDevice
             HostConsole = Console.Out;
             Console.SetOut(log);
             Console.SetError(log);
-            Xamarin.Essentials.AppInfo.PackageName = Android.Content.Context.HostPackageName;
             if (_options.JobPeriod != null)
                 JobScheduler.HostPeriodMillis = (long)_options.JobPeriod.Value.TotalMilliseconds;
 

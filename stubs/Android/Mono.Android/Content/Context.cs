@@ -28,7 +28,7 @@ namespace Android.Content
         private static int _startId;
 
         /// <summary>The app's package name (the manifest's package).</summary>
-        public static string HostPackageName { get; set; } = "com.calravan.inthefield";
+        public static string HostPackageName { get; set; } = "com.dalsafen.inthefield";
 
         /// <summary>Permissions the user has refused on this phone; every other permission is granted.</summary>
         public static HashSet<string> DeniedPermissions { get; } = new HashSet<string>();
