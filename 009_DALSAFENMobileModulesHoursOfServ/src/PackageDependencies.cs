@@ -116,8 +116,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business
 
             // The configuration is built once and shared. Each resolved IMapper wraps this same
             // configuration.
+            // Source methods are not mapped: looking them up makes this AutoMapper version bind the
+            // generic System.Linq methods, which fails on current .NET.
             var config = new MapperConfiguration(cfg =>
             {
+                cfg.ShouldMapMethod = method => false;
                 foreach (var type in profileTypes)
                     cfg.AddProfile(type);
             });
