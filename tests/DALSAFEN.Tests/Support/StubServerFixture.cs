@@ -32,8 +32,11 @@ namespace DALSAFEN.Tests.Support
         }
     }
 
-    /// <summary>Tests that use the stub server join this collection (they run one after another).</summary>
-    [CollectionDefinition(Name)]
+    /// <summary>
+    /// Tests that use the stub server join this collection. They sign in (a process-wide session), so
+    /// they run one after another and alone, like the Device globals collection.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
     public class StubServerCollection : ICollectionFixture<StubServerFixture>
     {
         public const string Name = "Stub server";

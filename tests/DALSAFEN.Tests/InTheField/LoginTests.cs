@@ -18,7 +18,7 @@ namespace DALSAFEN.Tests.InTheField
     /// privacy-policy services, against the stub server (seed: stubs/Server/Seed/inthefield.json).
     /// </summary>
     [Collection(StubServerCollection.Name)]
-    public sealed class LoginTests : System.IDisposable
+    public sealed class LoginTests
     {
         private readonly StubServerFixture _server;
         private readonly InTheFieldServices _services;
@@ -30,8 +30,6 @@ namespace DALSAFEN.Tests.InTheField
             _services = new InTheFieldServices(server.Instance);
             _login = _services.GetInstance<ILoginService>();
         }
-
-        public void Dispose() => _services.Dispose();
 
         [Fact]
         public async Task CompanyLookup_FindsTheCompanyByItsPin_AndSaysNotFoundForAWrongPin()

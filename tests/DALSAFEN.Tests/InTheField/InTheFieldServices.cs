@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using DALSAFEN.Mobile.InTheField.Common.Services;
@@ -8,6 +7,7 @@ using DALSAFEN.Shared.Mobile.Framework.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Models;
 using DALSAFEN.Shared.Mobile.Framework.Services;
+using DALSAFEN.Tests.Support;
 using SimpleInjector;
 using Lifestyle = DALSAFEN.Shared.Mobile.Framework.Common.Models.Lifestyle;
 
@@ -17,22 +17,16 @@ namespace DALSAFEN.Tests.InTheField
     /// The in-the-field services joined as the app's container joins them: each package's own
     /// RegisterDependencies (framework 029, 003, 005, 006, and 017's local user/company cache), plus
     /// the phone's pieces (app info, sign-in client factory), set to the Local environment (the stub
-    /// server), on the phone's headless Xamarin.Forms platform with a running Application. The device
-    /// data folder is a temporary folder, removed on Dispose.
+    /// server), on the phone's headless Xamarin.Forms platform with a running Application (device
+    /// folder in the temp folder: HeadlessForms).
     /// </summary>
-    internal sealed class InTheFieldServices : IDependencyRegistration, IDependencyContainer, IDisposable
+    internal sealed class InTheFieldServices : IDependencyRegistration, IDependencyContainer
     {
         private readonly Container _container = new Container();
-        private readonly string _dataFolder = Directory.CreateTempSubdirectory("itf-device-").FullName;
-        private readonly string[] _newDatabases = new[] { "dalsafen.inthefield.db3", "dalsafen.inspect.db3" }
-            .Select(name => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), name))
-            .Where(path => !File.Exists(path)).ToArray();
 
         public InTheFieldServices(int apiInstance)
         {
-            Xamarin.Essentials.FileSystem.AppDataDirectory = _dataFolder;
-            Xamarin.Forms.Forms.Init();
-            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application();
+            HeadlessForms.Init();
             _container.Options.ResolveUnregisteredConcreteTypes = true;
             _container.Options.AllowOverridingRegistrations = true;
             _container.Options.EnableAutoVerification = false;
@@ -48,7 +42,7 @@ namespace DALSAFEN.Tests.InTheField
             Mobile.Modules.Inspect.Data.Sqlite.PackageDependencies.RegisterDependencies(this);
             RegisterSingleton<IApplicationPropertiesManager<DalsafenEnvironmentSettings>, ApplicationPropertiesManager<DalsafenEnvironmentSettings>>();
             RegisterSingleton<IAppInfoService, PhoneAppInfo>();
-            RegisterSingleton<IAuth0ClientFactory, PhoneAuth0ClientFactory>();
+            _container.RegisterInstance(DispatchProxy.Create<IAuth0ClientFactory, PhoneAuth0ClientFactory>());
             GetInstance<IDalsafenEnvironmentManager>().ChangeDalsafenEnvironment(DalsafenEnvironment.Local, apiInstance);
         }
 
@@ -96,14 +90,6 @@ namespace DALSAFEN.Tests.InTheField
             }
         }
 
-        public void Dispose()
-        {
-            SQLite.SQLiteAsyncConnection.ResetPool();
-            foreach (var database in _newDatabases)
-                File.Delete(database);
-            Directory.Delete(_dataFolder, true);
-        }
-
         private sealed class Context : IDependencyRegistrationContext
         {
             public Context(Type serviceType, Type implementationType)
@@ -124,9 +110,14 @@ namespace DALSAFEN.Tests.InTheField
             public System.Threading.Tasks.Task<IInstallationInfo> GetInstallationInfo() => System.Threading.Tasks.Task.FromResult<IInstallationInfo>(null);
         }
 
-        private sealed class PhoneAuth0ClientFactory : IAuth0ClientFactory
+        /// <summary>
+        /// The phone's sign-in client factory (001 has it in the app). A proxy rather than a class
+        /// implementing the 004 contract, so this test assembly's types load where 004 is absent (the
+        /// framework container test scans it in a framework-only load context).
+        /// </summary>
+        public class PhoneAuth0ClientFactory : DispatchProxy
         {
-            public Auth0.OidcClient.IAuth0Client CreateClient(Auth0.OidcClient.Auth0ClientOptions options) => new Auth0.OidcClient.Auth0Client(options);
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => new Auth0.OidcClient.Auth0Client((Auth0.OidcClient.Auth0ClientOptions)args[0]);
         }
     }
 }
