@@ -57,7 +57,7 @@ namespace DALSAFEN.Tests.Inspect
             var mapperConfiguration = new MapperConfiguration(cfg => cfg.AddProfile<Mobile.Modules.Inspect.Data.Sqlite.MappingProfile>());
             RegisterSingleton<IMapper>(() => new Mapper(mapperConfiguration));
             RegisterSingleton<IAppInfoService, PhoneAppInfo>();
-            RegisterSingleton<IAuth0ClientFactory, PhoneAuth0ClientFactory>();
+            RegisterSingleton(() => DispatchProxy.Create<IAuth0ClientFactory, PhoneAuth0ClientFactory>());
             GetInstance<IDalsafenEnvironmentManager>().ChangeDalsafenEnvironment(DalsafenEnvironment.Local, apiInstance);
         }
 
@@ -142,9 +142,14 @@ namespace DALSAFEN.Tests.Inspect
             public System.Threading.Tasks.Task<IInstallationInfo> GetInstallationInfo() => System.Threading.Tasks.Task.FromResult<IInstallationInfo>(null);
         }
 
-        private sealed class PhoneAuth0ClientFactory : IAuth0ClientFactory
+        /// <summary>
+        /// The phone's sign-in client factory (001 provides it in the app), made at run time so that
+        /// no type of this assembly names the sign-in package in its members (the container test
+        /// loads this assembly without it).
+        /// </summary>
+        private class PhoneAuth0ClientFactory : DispatchProxy
         {
-            public Auth0.OidcClient.IAuth0Client CreateClient(Auth0.OidcClient.Auth0ClientOptions options) => new Auth0.OidcClient.Auth0Client(options);
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => new Auth0.OidcClient.Auth0Client((Auth0.OidcClient.Auth0ClientOptions)args[0]);
         }
     }
 }
