@@ -61,7 +61,7 @@ namespace DALSAFEN.StubServer
                 var body = await ReadJson(request);
                 var enrollment = store.Find("deviceEnrollments", e => (string)e["ShortCode"] == (string)body["shortCode"]);
                 var assetId = (int?)body["assetId"];
-                if (enrollment == null || (assetId != null && store.Find("assets", a => (int)a["Id"] == assetId) == null))
+                if (enrollment == null || (assetId != null && store.Find("inspectAssets", a => (int)a["Id"] == assetId) == null))
                     return Results.NotFound();
                 var paired = (JObject)enrollment.DeepClone();
                 paired["AssetId"] = assetId;

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using DALSAFEN.Mobile.Modules.Locate.Common.Services;
+using DALSAFEN.Shared.Mobile.Framework.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
+using DALSAFEN.Tests.Support;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace DALSAFEN.Tests.Locate
+{
+    /// <summary>
+    /// Locate through its own services as LocateModule and LocateDataSync call them, on a phone
+    /// signed in as operator 501 (locate scope; stubs/Server/Seed/inthefield.json), against the stub
+    /// server and its MQTT broker.
+    /// </summary>
+    [Collection(StubServerCollection.Name)]
+    public sealed class LocateTests : IDisposable
+    {
+        private readonly StubServerFixture _server;
+        private readonly PhoneServices _phone;
+
+        public LocateTests(StubServerFixture server)
+        {
+            _server = server;
+            _phone = new PhoneServices(server.Instance);
+        }
+
+        public void Dispose() => _phone.Dispose();
+
+        [Fact]
+        public async Task Enrollment_GetsItsCodeFromTheServer_AndThePairingStatusFollowsTheServer()
+        {
+            await LoginAsync();
+            var pairing = _phone.GetInstance<IEnrollmentPairStatusService>();
+            var changes = 0;
+            Action changed = () => changes++;
+
+            var code = await _phone.GetInstance<IEnrollmentCodeService>().GetEnrollmentCodeAsync();
+            var before = await pairing.RefreshEnrollmentPairStatusAsync();
+            pairing.EnrollmentPairStatusChanged += changed;
+            try
+            {
+                await PairAsync(code.ShortCode, assetId: 1);
+                var after = await pairing.RefreshEnrollmentPairStatusAsync();
+
+                var enrollment = _server.Store.Find("deviceEnrollments", e => (string)e["DeviceId"] == _phone.DeviceId);
+                Assert.Equal((string)enrollment["ShortCode"], code.ShortCode);
+                Assert.False(before.PairedStatus);
+                Assert.True(after.PairedStatus);
+                Assert.True(pairing.GetLastKnownEnrollmentPairStatus());
+                Assert.Equal(1, changes);
+            }
+            finally
+            {
+                pairing.EnrollmentPairStatusChanged -= changed;
+            }
+        }
+
+        [Fact]
+        public async Task TwoPositionsFromTheDevice_BecomeDeviceStatusMessagesOnTheBroker()
+        {
+            await LoginAsync();
+            var queue = _phone.GetInstance<IDeviceStatusQueueService>();
+            var recording = _phone.GetInstance<IDeviceStatusRecordingService>();
+            var start = DateTimeOffset.Now.AddMinutes(-2);
+
+            recording.Start();
+            try
+            {
+                _phone.Gps.Fix(45.5000, -73.5000, 40, start);
+                _phone.Gps.Fix(45.5100, -73.5000, 40, start.AddMinutes(1));
+                await WaitUntilAsync(async () => (await queue.GetQueuedStatusList()).Count() == 2);
+                await queue.UploadAsync();
+            }
+            finally
+            {
+                recording.Stop();
+            }
+
+            var messages = Published("raw/device-status/v1/in-the-field/android");
+            Assert.Equal(new[] { 45.5, 45.51 }, messages.Select(m => (double)m["Data"]["Latitude"]));
+            Assert.All(messages, m => Assert.Equal((int)MovingState.Moving, (int)m["Data"]["EventCode"]));
+            Assert.All(messages, m => Assert.Equal(80, (int)m["Data"]["BatteryLevel"]));
+            Assert.Empty(await queue.GetQueuedStatusList());
+        }
+
+        [Fact]
+        public async Task HealthCheckAndLocationSettingChanges_ArePublished_OncePerChange()
+        {
+            await LoginAsync();
+            var health = _phone.GetInstance<IHealthCheckService>();
+            var settings = _phone.GetInstance<ILocationServiceStatusQueueService>();
+            _phone.Gps.Fix(45.5, -73.5, 0, DateTimeOffset.Now.AddMinutes(-1));
+
+            await health.UploadAsync();
+            await health.UploadAsync();
+            await settings.EnqueueLocationServiceStatusForUpload(locationServiceIsAvailable: false, hasFullLocationPermissions: true);
+            await settings.EnqueueLocationServiceStatusForUpload(locationServiceIsAvailable: true, hasFullLocationPermissions: true);
+            await settings.EnqueueLocationServiceStatusForUpload(locationServiceIsAvailable: true, hasFullLocationPermissions: true);
+            await settings.UploadAsync();
+
+            var healthCheck = Assert.Single(Published("raw/health-check/v1/in-the-field/android"));
+            Assert.Equal(45.5, (double)healthCheck["Data"]["Latitude"]);
+            Assert.Equal(80, (int)healthCheck["Data"]["BatteryLevel"]);
+            var changes = Published("raw/settings-change/v1/in-the-field/android");
+            Assert.Equal(new[] { "Full Location Permission Given=True", "Location Service Enabled=True" },
+                changes.Select(m => $"{m["Data"]["Name"]}={m["Data"]["Value"]}"));
+        }
+
+        private async Task LoginAsync()
+        {
+            var attempt = await _phone.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(101, "1234"));
+            Assert.True(attempt.IsLoginSuccessful);
+        }
+
+        /// <summary>What the fleet manager does on the web: links the device's code to an asset.</summary>
+        private async Task PairAsync(string shortCode, int assetId)
+        {
+            using var client = new HttpClient();
+            var body = new JObject { ["shortCode"] = shortCode, ["assetId"] = assetId }.ToString();
+            var response = await client.PostAsync(_server.Url + "/field/device-enrollments", new StringContent(body, Encoding.UTF8, "application/json"));
+            response.EnsureSuccessStatusCode();
+        }
+
+        /// <summary>The payloads this phone published on the topic, in the order the broker received them.</summary>
+        private List<JToken> Published(string topic)
+            => _server.Store.Where("mqttMessages", m => (string)m["Topic"] == topic && (string)m["Payload"]["Header"]["DeviceID"] == _phone.DeviceId)
+                .Select(m => m["Payload"]).ToList();
+
+        private static async Task WaitUntilAsync(Func<Task<bool>> condition)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!await condition())
+            {
+                Assert.True(DateTime.UtcNow < deadline, "timed out");
+                await Task.Delay(50);
+            }
+        }
+
+        private sealed class PinLogin : ILoginServiceRequest
+        {
+            public PinLogin(int mobileGroupId, string pin)
+            {
+                MobileGroupId = mobileGroupId;
+                OperatorPIN = pin;
+            }
+
+            public string DeviceId => "test-phone";
+            public int MobileGroupId { get; }
+            public string OperatorPIN { get; }
+            public bool ShouldEndCurrentSession => true;
+        }
+    }
+}
