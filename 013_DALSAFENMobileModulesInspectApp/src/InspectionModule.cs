@@ -7,7 +7,6 @@ using DALSAFEN.Mobile.Modules.Inspect.App.Views.ValueConverters;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Models;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services.Assets;
-using DALSAFEN.Mobile.Modules.Inspect.Common.ViewModels.Messages;
 using DALSAFEN.Shared.Mobile.Framework;
 using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;

@@ -210,7 +210,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Dismiss.
+        ///   Looks up a localized string similar to Try Again.
         /// </summary>
         internal static string ResendInspection_Retry {
             get {

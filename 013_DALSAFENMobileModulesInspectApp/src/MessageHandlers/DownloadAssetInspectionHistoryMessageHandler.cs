@@ -77,18 +77,17 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.MessageHandlers
 
                         completedInspections.AddRange(updatedInspections.Select(inspection =>
                         {
-                            // Post-trip covers vehicle post-trip and combined trailer
-                            // pre/post-trip; this mirrors the mapping in
+                            // Post-trip covers vehicle and trailer post-trip; this mirrors the mapping in
                             // InspectionRequestMessageHandler in reverse.
                             var isPostTrip = (inspection.InspectionType ==
-                                              DvirInspectionType.VehiclePostTrip ||
+                                              DvirInspectionType.PostTripVehicle ||
                                               inspection.InspectionType ==
-                                              DvirInspectionType.TrailerPreAndPostTrip);
+                                              DvirInspectionType.PostTripTrailer);
                             // Any trailer type counts as a trailer inspection.
                             var isOn = inspection.InspectionType ==
-                                       DvirInspectionType.TrailerOnly ||
+                                       DvirInspectionType.PreTripTrailer ||
                                        inspection.InspectionType ==
-                                       DvirInspectionType.TrailerPreAndPostTrip;
+                                       DvirInspectionType.PostTripTrailer;
 
                             return new InspectionCompletedMessage()
                             {

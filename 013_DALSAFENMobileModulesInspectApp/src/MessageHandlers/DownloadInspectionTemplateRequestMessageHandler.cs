@@ -1,7 +1,6 @@
 using System;
 using DALSAFEN.Mobile.Modules.Common.Messages;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services.FormTemplates;
-using DALSAFEN.Mobile.Modules.Inspect.Common.Services.IssueTypes;
 using DALSAFEN.Shared.Mobile.Framework.Common.MessageHandler;
 
 namespace DALSAFEN.Mobile.Modules.Inspect.App.MessageHandlers

@@ -59,27 +59,27 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.MessageHandlers
 					_inspectionContextAccessor.InspectionComplete = false;
 					_inspectionContextAccessor.HoursOfServiceAssetTripId = inspectionMessage.HoursOfServiceAssetTripId;
 
-					// IsTrailer with IsPostTrip maps to the combined trailer type; without it, to
-					// trailer only. The download handler decodes these types back to the same
+					// IsTrailer with IsPostTrip maps to the trailer post-trip type; without it, to
+					// trailer pre-trip. The download handler decodes these types back to the same
 					// flags.
 					if (inspectionMessage.IsTrailer)
 					{
 						if (inspectionMessage.IsPostTrip)
 						{
-							_inspectionContextAccessor.InspectionType = DvirInspectionType.TrailerPreAndPostTrip;
+							_inspectionContextAccessor.InspectionType = DvirInspectionType.PostTripTrailer;
 						}
 						else
 						{
-							_inspectionContextAccessor.InspectionType = DvirInspectionType.TrailerOnly;
+							_inspectionContextAccessor.InspectionType = DvirInspectionType.PreTripTrailer;
 						}
 					}
 					else if (inspectionMessage.IsPostTrip)
 					{
-						_inspectionContextAccessor.InspectionType = DvirInspectionType.VehiclePostTrip;
+						_inspectionContextAccessor.InspectionType = DvirInspectionType.PostTripVehicle;
 					}
 					else
 					{
-						_inspectionContextAccessor.InspectionType = DvirInspectionType.VehiclePreTrip;
+						_inspectionContextAccessor.InspectionType = DvirInspectionType.PreTripVehicle;
 					}
 
 					if (_inspectionContextAccessor.SelectedFormTemplate != null)

@@ -23,6 +23,8 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.States
             _inspectContextAccessor = inspectContextAccessor;
         }
 
+        public override Task<bool> CanNavigateBack() => CanNavigateAway();
+
         /// <summary>
         /// Returns true right away once the inspection is complete. Otherwise it asks, and cancels
         /// the inspection only when the user agrees.

@@ -144,12 +144,12 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.States
             {
                 if (inspection?.CoreAssetId != System.Guid.Empty)
                 {
-                    // PrePostTrip counts as both post-trip and trailer. For example,
+                    // PostTripTrailer counts as both post-trip and trailer. For example,
                     // PreTripTrailer gives IsPostTrip false and IsTrailer true.
-                    bool isPostTrip = inspection.InspectionType == DvirInspectionType.PostTrip ||
-                                        inspection.InspectionType == DvirInspectionType.PrePostTrip;
+                    bool isPostTrip = inspection.InspectionType == DvirInspectionType.PostTripVehicle ||
+                                        inspection.InspectionType == DvirInspectionType.PostTripTrailer;
                     bool isTrailer = inspection.InspectionType == DvirInspectionType.PreTripTrailer ||
-                                        inspection.InspectionType == DvirInspectionType.PrePostTrip;
+                                        inspection.InspectionType == DvirInspectionType.PostTripTrailer;
 
                     var message = new InspectionCompletedMessage()
                     {

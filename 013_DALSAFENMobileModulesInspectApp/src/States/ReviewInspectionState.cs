@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Threading.Tasks;
-using DALSAFEN.Mobile.Modules.Inspect.App.Pages;
 using DALSAFEN.Mobile.Modules.Inspect.App.ViewModels;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services.Inspections;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DALSAFEN.Mobile.Modules.Inspect.App.ViewModels;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services.Inspections;
-using DALSAFEN.Mobile.Modules.Inspect.Common.Services.Models;
 using DALSAFEN.Shared.Mobile.Framework.ApplicationStates;
 using DALSAFEN.Shared.Mobile.Framework.Services;
 using System.Threading.Tasks;
@@ -66,7 +65,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.States
                         return;
                     }
 
-                    await StateContext.TransitionToAsync<SignOffPriorInspectionState>(new SignOffPriorInitialData(priorInspection), false);
+                    await StateContext.TransitionToAsync<SignOffPriorInspectionState>(new SignOffPriorInitialData(priorInspection, false), false);
                     return;
                 }
 

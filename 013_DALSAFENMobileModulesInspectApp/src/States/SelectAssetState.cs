@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DALSAFEN.Mobile.Modules.Core;
-using DALSAFEN.Mobile.Modules.Inspect.App.Pages;
 using DALSAFEN.Mobile.Modules.Inspect.App.ViewModels;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Models.Assets;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using DALSAFEN.Mobile.Modules.Inspect.App.Common.States;
 using DALSAFEN.Mobile.Modules.Inspect.App.ViewModels;
 using DALSAFEN.Mobile.Modules.Inspect.App.Views;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Models.Inspections;

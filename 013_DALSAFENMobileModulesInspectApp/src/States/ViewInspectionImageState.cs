@@ -1,7 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using DALSAFEN.Mobile.Modules.Inspect.App.Common;
-using DALSAFEN.Mobile.Modules.Inspect.App.Common.States;
 using DALSAFEN.Mobile.Modules.Inspect.App.ViewModels;
 using DALSAFEN.Mobile.Modules.Inspect.App.Views;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Models.Inspections;

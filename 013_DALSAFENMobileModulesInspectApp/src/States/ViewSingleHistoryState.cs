@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using DALSAFEN.Mobile.Modules.Inspect.App.Common.States;
 using DALSAFEN.Mobile.Modules.Inspect.App.ViewModels;
 using DALSAFEN.Mobile.Modules.Inspect.App.Views;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Models.Inspections;
@@ -51,7 +50,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.States
                 viewModel.IsLoading = true;
                 // Images come from the server only; local files are not loaded here. An exception
                 // here leaves IsLoading true.
-                _inspection = await _inspectionHistoryService.RefreshInpectionAsync(_inspection, loadLocalImages: false);
+                _inspection = await _inspectionHistoryService.RefreshInpectionAsync(_inspection, downloadImages: false);
                 viewModel.CurrentInspection = _inspection;
                 viewModel.IsLoading = false;
             }

@@ -146,7 +146,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.ViewModels
             {
                 StoreInspectionData();
 
-                OnGoToReview?.InvokeAsync(this, new ViewModelEventArgs());
+                OnGoToReview?.InvokeAsync(this, new ViewModelEventArgs(null));
             }
             else
             {
@@ -174,7 +174,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.ViewModels
                 // Leaving from the first step discards the active inspection before navigating
                 // back.
                 _contextAccessor.ActiveInspection = null;
-                await OnNavigateBackRequested?.InvokeAsync(this, new ViewModelEventArgs());
+                await OnNavigateBackRequested?.InvokeAsync(this, new ViewModelEventArgs(null));
             }
         }
 

@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Models.Inspections;

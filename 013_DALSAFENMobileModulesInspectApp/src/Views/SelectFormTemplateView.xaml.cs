@@ -18,7 +18,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.Views
         private async void TemplateView_ItemSelected( object sender , SelectedItemChangedEventArgs e )
         {
             if ( this.BindingContext is SelectFormTemplateViewModel viewModel &&
-                sender is ListView listView &&
+                sender is Xamarin.Forms.ListView listView &&
                 listView.SelectedItem is IFormTemplate selectedForm )
             {
                 // The card stays highlighted until the view model finishes handling the chosen

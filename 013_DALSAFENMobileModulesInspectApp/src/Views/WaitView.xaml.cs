@@ -1,4 +1,3 @@
-using DALSAFEN.Mobile.Modules.Inspect.App.Resources;
 using DALSAFEN.Mobile.Modules.Inspect.App.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
