@@ -140,10 +140,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                 }
                 else
                 {
-                    // No check for an existing co-driver tab, so a second change to a non-null
-                    // co-driver adds another one.
-                    AddTab<CoDriverTabViewModel>();
-                    _coDriverTabAddedSinceLastAppearance = true;
+                    // A co-driver tab kept through a seat swap, or added by the constructor, is
+                    // not added twice.
+                    if (!Tabs.Any(tab => tab.BindingContext is CoDriverTabViewModel))
+                    {
+                        AddTab<CoDriverTabViewModel>();
+                        _coDriverTabAddedSinceLastAppearance = true;
+                    }
                 }
             };
         }
