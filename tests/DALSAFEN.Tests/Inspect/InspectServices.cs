@@ -54,7 +54,12 @@ namespace DALSAFEN.Tests.Inspect
             Mobile.Modules.Inspect.Data.Sqlite.PackageDependencies.RegisterDependencies(this);
             RegisterSingleton<IApplicationPropertiesManager<DalsafenEnvironmentSettings>, ApplicationPropertiesManager<DalsafenEnvironmentSettings>>();
             RegisterSingleton<IApplicationPropertiesManager<bool>, ApplicationPropertiesManager<bool>>();
-            var mapperConfiguration = new MapperConfiguration(cfg => cfg.AddProfile<Mobile.Modules.Inspect.Data.Sqlite.MappingProfile>());
+            var mapperConfiguration = new MapperConfiguration(cfg =>
+            {
+                // As the HOS module configures it (009 PackageDependencies).
+                cfg.ShouldMapMethod = method => false;
+                cfg.AddProfile<Mobile.Modules.Inspect.Data.Sqlite.MappingProfile>();
+            });
             RegisterSingleton<IMapper>(() => new Mapper(mapperConfiguration));
             RegisterSingleton<IAppInfoService, PhoneAppInfo>();
             RegisterSingleton(() => DispatchProxy.Create<IAuth0ClientFactory, PhoneAuth0ClientFactory>());
