@@ -117,8 +117,8 @@ namespace DALSAFEN.Mobile.Modules.Safety.App.ViewModels
         
         public SafetyScoreViewModel(IStateMachine stateMachine)
         {
-            SendLogsCommand = new LoggingCommand(async () => await SendLogs(), description: "User tapped send logs", source: this);
-            NavigateHomeCommand = new LoggingCommand(NavigateHomeAsync, description: "Navigating away from Welcome Screen", source: this);
+            SendLogsCommand = new LoggingCommand(async () => await SendLogs(), message: "User tapped send logs", sender: this);
+            NavigateHomeCommand = new LoggingCommand(NavigateHomeAsync, message: "Navigating away from Welcome Screen", sender: this);
             _stateMachine = stateMachine;
             Title = Strings.SafetyScoreView_PageTitle;
             // The order here is the order shown to the user, and the first entry becomes the
