@@ -172,10 +172,6 @@ namespace DALSAFEN.Mobile.Modules.Locate.App
 
             var newShouldTrackLocation = hasLocateScope && isPairedWithAsset && hasAcceptedPrivacyPolicy;
 
-            // Locate is disabled in this build
-            newShouldTrackLocation = false;
-            Log.Info($"LocateModule | Hardcoded to be disabled in this build");
-
             // The change event fires only on a real transition, so repeated refreshes with the
             // same result start or stop nothing.
             if (newShouldTrackLocation != ShouldTrackLocation)

@@ -29,6 +29,8 @@ namespace DALSAFEN.Mobile.Modules.Locate.App
             // One geolocation wrapper is shared for the app's lifetime, while battery info is
             // rebuilt on each resolution.
             container.RegisterSingleton<IXamarinEssentialsGeolocationService, XE_GeolocationServiceWrapper>();
+            // The position source runs in the background for the whole app; one instance.
+            container.RegisterSingleton<ILocationSourceService, XamarinEssentialsLocationSourceService>();
         }
     }
 }
