@@ -25,17 +25,20 @@ namespace DALSAFEN.Tests.Locate
     /// the MQTT settings, 017 for the signed-in user's local copy, locate 019/021/022, safety 024/025/026), plus what the phone and the app
     /// put beside them (platform, device id, push token, battery, location mode, GPS, app info, sign-in client,
     /// MQTT client, AutoMapper), set to the Local environment (the stub server and its broker), on
-    /// the headless Xamarin.Forms platform. Each instance is a new phone (its own device id); its
-    /// locate database and the locate/safety app properties are removed on Dispose.
+    /// the headless Xamarin.Forms platform. Each instance is a new phone (its own device id); the
+    /// databases it creates and the locate/safety app properties are removed on Dispose.
     /// </summary>
     internal sealed class PhoneServices : IDependencyRegistration, IDependencyContainer, IDisposable
     {
-        private static readonly string Database = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "dalsafen.locate.db3");
         private readonly Container _container = new Container();
+        private readonly string[] _newDatabases;
 
         public PhoneServices(int apiInstance)
         {
             HeadlessForms.Init();
+            _newDatabases = new[] { "dalsafen.locate.db3", "dalsafen.inthefield.db3", "dalsafen.inspect.db3" }
+                .Select(name => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), name))
+                .Where(path => !File.Exists(path)).ToArray();
             _container.Options.ResolveUnregisteredConcreteTypes = true;
             _container.Options.EnableAutoVerification = false;
             _container.Options.SuppressLifestyleMismatchVerification = true;
@@ -67,7 +70,7 @@ namespace DALSAFEN.Tests.Locate
             RegisterTransient<IMqttMessageBuilder, Shared.MQTT.MqttMessageBuilder>();
             RegisterTransient<IMqttCredentialsManager, MqttCredentialsManager>();
             RegisterSingleton<IAppInfoService, PhoneAppInfo>();
-            RegisterSingleton<IAuth0ClientFactory, PhoneAuth0ClientFactory>();
+            RegisterSingleton(() => DispatchProxy.Create<IAuth0ClientFactory, PhoneAuth0ClientFactory>());
             RegisterSingleton<IDeviceInfoAccessor>(() => new PhoneDeviceInfo(DeviceId));
             RegisterSingleton<ITokenAccessor, PhoneTokenAccessor>();
             RegisterSingleton<IPlatformServices, PhonePlatform>();
@@ -133,7 +136,7 @@ namespace DALSAFEN.Tests.Locate
         public void Dispose()
         {
             SQLite.SQLiteAsyncConnection.ResetPool();
-            foreach (var path in new[] { Database, Database + "-wal", Database + "-shm" })
+            foreach (var path in _newDatabases.SelectMany(database => new[] { database, database + "-wal", database + "-shm" }))
                 File.Delete(path);
             var properties = Xamarin.Forms.Application.Current.Properties;
             foreach (var key in properties.Keys.Where(k => k.StartsWith("DALSAFEN.Mobile.Modules.Locate.") || k.StartsWith("DALSAFEN.Mobile.Modules.Safety.")).ToList())
@@ -159,9 +162,13 @@ namespace DALSAFEN.Tests.Locate
             public Task<IInstallationInfo> GetInstallationInfo() => Task.FromResult<IInstallationInfo>(null);
         }
 
-        private sealed class PhoneAuth0ClientFactory : IAuth0ClientFactory
+        /// <summary>
+        /// The sign-in client factory, made at run time so that no type of this assembly names the
+        /// sign-in package in its members (the container test loads this assembly without it).
+        /// </summary>
+        private class PhoneAuth0ClientFactory : DispatchProxy
         {
-            public Auth0.OidcClient.IAuth0Client CreateClient(Auth0.OidcClient.Auth0ClientOptions options) => new Auth0.OidcClient.Auth0Client(options);
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => new Auth0.OidcClient.Auth0Client((Auth0.OidcClient.Auth0ClientOptions)args[0]);
         }
 
         private sealed class PhoneDeviceInfo : DeviceInfoAccessor
