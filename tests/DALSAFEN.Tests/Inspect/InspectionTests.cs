@@ -4,16 +4,20 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Enums;
+using DALSAFEN.Mobile.Modules.Inspect.Common.Models.FormTemplates;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Models.Inspections;
+using DALSAFEN.Mobile.Modules.Inspect.Common.Queries;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services.Assets;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services.FormTemplates;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services.Inspections;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models.Users;
+using DALSAFEN.Shared.Mobile.Framework.Common.Queries;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
 using DALSAFEN.Tests.Support;
+using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -64,6 +68,29 @@ namespace DALSAFEN.Tests.Inspect
             var tread = offlineTemplate.Components.Last().Checkpoints.First();
             Assert.Equal("False", tread.DependencyResponse);
             Assert.Equal("Which tyre?", tread.Dependencies.Single().Prompt);
+        }
+
+        [Fact]
+        public async Task TemplatePreload_KeepsTheTemplatesThatDownload_WhenOneOfThemFails()
+        {
+            await LoginAsync();
+            _server.Store.Add("formTemplates", new JObject { ["id"] = 13, ["name"] = "Unreadable", ["isComplianceTemplate"] = false,
+                ["shouldBlockInspectionsForOngoingIssues"] = false, ["assetIds"] = new JArray(2), ["components"] = new JArray(new JObject { ["id"] = "none" }) });
+            try
+            {
+                var preload = _services.GetInstance<IOnlineThenLocalQueryHandler<IGetFormTemplatesQuery, IEnumerable<IFormTemplate>>>();
+
+                await preload.HandleAsync(new FullTemplatesQuery { AssetId = 2 });
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                var cached = await preload.HandleAsync(new FullTemplatesQuery { AssetId = 2 });
+
+                Assert.Equal(new[] { 11, 12 }, cached.Select(t => t.Id).OrderBy(id => id));
+                Assert.All(cached, template => Assert.NotEmpty(template.Components));
+            }
+            finally
+            {
+                _server.Store.Remove("formTemplates", t => (int)t["id"] == 13);
+            }
         }
 
         [Fact]
@@ -217,6 +244,13 @@ namespace DALSAFEN.Tests.Inspect
 
             await _services.GetInstance<IInspectionService>().FinalizeInspectionAsync(inspection);
             return inspection;
+        }
+
+        /// <summary>The template preload's query (LastUsedAssetService): whole templates.</summary>
+        private sealed class FullTemplatesQuery : IGetFormTemplatesQuery
+        {
+            public int AssetId { get; set; }
+            public bool SkipComponents => false;
         }
 
         private sealed class PinLogin : ILoginServiceRequest
