@@ -4,8 +4,11 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using DALSAFEN.Mobile.Modules.Locate.Common.Models;
+using DALSAFEN.Mobile.Modules.Locate.Common.Queries;
 using DALSAFEN.Mobile.Modules.Locate.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.Queries;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
 using DALSAFEN.Tests.Support;
 using Newtonsoft.Json.Linq;
@@ -95,7 +98,8 @@ namespace DALSAFEN.Tests.Locate
             await LoginAsync();
             var health = _phone.GetInstance<IHealthCheckService>();
             var settings = _phone.GetInstance<ILocationServiceStatusQueueService>();
-            _phone.Gps.Fix(45.5, -73.5, 0, DateTimeOffset.Now.AddMinutes(-1));
+            var fixTime = DateTimeOffset.Now.AddMinutes(-1);
+            _phone.Gps.Fix(45.5, -73.5, 0, fixTime);
 
             await health.UploadAsync();
             await health.UploadAsync();
@@ -104,12 +108,26 @@ namespace DALSAFEN.Tests.Locate
             await settings.EnqueueLocationServiceStatusForUpload(locationServiceIsAvailable: true, hasFullLocationPermissions: true);
             await settings.UploadAsync();
 
+            var stored = await _phone.GetInstance<ILocalQueryHandler<IGetHealthCheck, IHealthCheck>>().HandleAsync(new HealthCheckQuery());
+            Assert.Equal(fixTime, stored.LastLocationTimestamp);
             var healthCheck = Assert.Single(Published("raw/health-check/v1/in-the-field/android"));
             Assert.Equal(45.5, (double)healthCheck["Data"]["Latitude"]);
             Assert.Equal(80, (int)healthCheck["Data"]["BatteryLevel"]);
             var changes = Published("raw/settings-change/v1/in-the-field/android");
             Assert.Equal(new[] { "Full Location Permission Given=True", "Location Service Enabled=True" },
                 changes.Select(m => $"{m["Data"]["Name"]}={m["Data"]["Value"]}"));
+        }
+
+        [Fact]
+        public async Task TheBlockingQueue_OnAFreshDatabase_QueuesTheStatusForUpload()
+        {
+            var timestamp = DateTimeOffset.Now.AddMinutes(-1);
+
+            _phone.GetInstance<ISynchronousDeviceStatusService>().EnqueueStatusForUpload(45.5, -73.5, timestamp, null, null, null, null, null, null);
+
+            var queued = Assert.Single(await _phone.GetInstance<IDeviceStatusQueueService>().GetQueuedStatusList());
+            Assert.Equal(timestamp, queued.Timestamp);
+            Assert.Equal(MovingState.Unknown, queued.Moving);
         }
 
         private async Task LoginAsync()
@@ -140,6 +158,10 @@ namespace DALSAFEN.Tests.Locate
                 Assert.True(DateTime.UtcNow < deadline, "timed out");
                 await Task.Delay(50);
             }
+        }
+
+        private sealed class HealthCheckQuery : IGetHealthCheck
+        {
         }
 
         private sealed class PinLogin : ILoginServiceRequest

@@ -75,6 +75,15 @@ namespace DALSAFEN.Tests.Safety
             Assert.Empty(infractions);
         }
 
+        [Fact]
+        public async Task AnOperatorWithoutTheSafetyModule_HasNoScoreCard()
+        {
+            var operatorId = await LoginAsNewOperatorAsync("hos:module");
+            Trip(operatorId, Sunday.AddHours(8), 100);
+
+            Assert.False(await Service().CheckIfScoreCardExists());
+        }
+
         /// <summary>A new score-card service (the app resolves one per use) on the fixed clock.</summary>
         private IScoreCardService Service()
         {
@@ -83,7 +92,7 @@ namespace DALSAFEN.Tests.Safety
             return service;
         }
 
-        private async Task<int> LoginAsNewOperatorAsync()
+        private async Task<int> LoginAsNewOperatorAsync(string scope = "safety:module")
         {
             var store = _server.Store;
             var groupId = store.NextId();
@@ -92,7 +101,7 @@ namespace DALSAFEN.Tests.Safety
             store.Add("operators", new JObject
             {
                 ["Id"] = operatorId, ["MobileGroupId"] = groupId, ["PIN"] = "1234", ["Name"] = "Casey Safe", ["ImageUrl"] = "",
-                ["Scopes"] = new JArray("safety:module")
+                ["Scopes"] = new JArray(scope)
             });
             var attempt = await _phone.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(groupId, "1234"));
             Assert.True(attempt.IsLoginSuccessful);
