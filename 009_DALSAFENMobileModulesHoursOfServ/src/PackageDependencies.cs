@@ -61,6 +61,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business
                 typeof(ILocationDescriptionService),
                 typeof(IEngineControlModuleReading),
                 typeof(IHosVehicleLocation),
+                typeof(IECM_LogService),
             };
             // Scans for every non-generic implementation as transient, except query handlers,
             // command handlers and the excluded types. Handlers are left out because the next two
@@ -98,6 +99,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business
             container.RegisterSingleton<ICriticalSectionManager, SemaphoreSlimCriticalSectionManager>();
             container.RegisterSingleton<IMotorCarrierVehicleListService, MotorCarrierVehicleListService>();
             container.RegisterSingleton<ILocationDescriptionService, LocationDescriptionService>();
+            // One ECM log for the app: the Bluetooth monitor factory (a singleton) writes to it.
+            container.RegisterSingleton<IECM_LogService, ECM_LogService>();
 
             // These are excluded from the scan and registered explicitly as transient, so each
             // resolution gets a new instance.

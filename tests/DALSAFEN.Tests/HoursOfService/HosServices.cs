@@ -20,7 +20,12 @@ namespace DALSAFEN.Tests.HoursOfService
         private readonly Container _container = new Container();
         private readonly bool _newDatabase = !File.Exists(Database);
 
-        public HosServices(params Action<IDependencyRegistration>[] packages)
+        public HosServices(params Action<IDependencyRegistration>[] packages) : this(new[] { typeof(Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies).Assembly }, packages)
+        {
+        }
+
+        /// <param name="profileAssemblies">The assemblies whose AutoMapper profiles the mapper holds.</param>
+        public HosServices(Assembly[] profileAssemblies, params Action<IDependencyRegistration>[] packages)
         {
             _container.Options.ResolveUnregisteredConcreteTypes = true;
             _container.Options.AllowOverridingRegistrations = true;
@@ -29,8 +34,7 @@ namespace DALSAFEN.Tests.HoursOfService
             _container.RegisterInstance<IDependencyContainer>(this);
             foreach (var register in packages)
                 register(this);
-            var profiles = new[] { typeof(Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies).Assembly };
-            var config = new MapperConfiguration(cfg => { cfg.ShouldMapMethod = m => false; cfg.AddMaps(profiles); }); // as 009's PackageDependencies configures it
+            var config = new MapperConfiguration(cfg => { cfg.ShouldMapMethod = m => false; cfg.AddMaps(profileAssemblies); }); // as 009's PackageDependencies configures it
             _container.RegisterInstance<IMapper>(new Mapper(config));
         }
 
@@ -58,16 +62,45 @@ namespace DALSAFEN.Tests.HoursOfService
 
         public void RegisterDecorator(Type serviceType, Type decoratorType) => _container.RegisterDecorator(serviceType, decoratorType);
 
+        /// <summary>The same pairs as the app's container registers (DALSAFEN contracts, minus message handlers, which the app collects by scanning).</summary>
         public void RegisterNonGenericImplementations(Assembly assembly, Func<IDependencyRegistrationContext, bool> isMatching, Lifestyle lifestyle = Lifestyle.Singleton)
         {
-            throw new NotSupportedException();
+            var pairs = assembly.GetTypes()
+                .Where(type => (type.IsPublic || !type.IsNested) && !type.IsGenericType && !type.IsAbstract && !type.IsEnum)
+                .SelectMany(type => type.GetInterfaces(), (type, contract) => (Implementation: type, Contract: contract))
+                .Where(pair => pair.Contract.Namespace.StartsWith("DALSAFEN") && pair.Implementation.Namespace.StartsWith("DALSAFEN"))
+                .Where(pair => pair.Contract != typeof(Shared.Mobile.Framework.Common.MessageHandler.IMessageHandler))
+                .Where(pair => isMatching(new Context(pair.Contract, pair.Implementation)));
+            var siLifestyle = lifestyle == Lifestyle.Singleton ? SimpleInjector.Lifestyle.Singleton : SimpleInjector.Lifestyle.Transient;
+            foreach (var pair in pairs)
+            {
+                if (typeof(IRegisterInCollection).IsAssignableFrom(pair.Contract))
+                    _container.Collection.Append(pair.Contract, pair.Implementation, siLifestyle);
+                else
+                    _container.Register(pair.Contract, pair.Implementation, siLifestyle);
+            }
         }
+
+        /// <summary>A collection the app's container gathers by scanning (message handlers, modules).</summary>
+        public void RegisterCollection<TService>(params Type[] implementations) where TService : class => _container.Collection.Register<TService>(implementations);
 
         public void Dispose()
         {
             SQLite.SQLiteAsyncConnection.ResetPool();
             if (_newDatabase)
                 File.Delete(Database);
+        }
+
+        private sealed class Context : IDependencyRegistrationContext
+        {
+            public Context(Type serviceType, Type implementationType)
+            {
+                ServiceType = serviceType;
+                ImplementationType = implementationType;
+            }
+
+            public Type ServiceType { get; }
+            public Type ImplementationType { get; }
         }
     }
 }
