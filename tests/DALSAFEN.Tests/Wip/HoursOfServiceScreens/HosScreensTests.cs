@@ -1,11 +1,17 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DALSAFEN.Mobile.Modules.HoursOfService.App;
 using DALSAFEN.Mobile.Modules.HoursOfService.App.Views;
+using DALSAFEN.Mobile.Modules.HoursOfService.App.Controls;
 using DALSAFEN.Mobile.Modules.HoursOfService.App.Views.Tabs;
+using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
+using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
+using DALSAFEN.Shared.HoursOfService.Common.Enums;
+using DALSAFEN.Shared.Mobile.Framework.ViewModels;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
 using DALSAFEN.Shared.Mobile.Framework.Models;
 using DALSAFEN.Shared.XamarinForms.ValueConverters;
@@ -46,11 +52,7 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
 
                 // The only carrier is chosen by itself; the licence comes next.
                 var licence = await screens.WaitForPage<DriversLicensePage>(page => List(page.BindingContext, "StateList").Any() && List(page.BindingContext, "DriversLicenseTypes").Any());
-                var form = licence.BindingContext;
-                Set(form, "SelectedState", List(form, "StateList").First());
-                Set(form, "SelectedDriversLicenseType", List(form, "DriversLicenseTypes").First());
-                Set(form, "DriversLicenseNumber", "D1234567");
-                Set(form, "ExpirationDate", DateTime.Today.AddYears(2));
+                FillLicence(licence);
                 Screens.Screens.Tap(licence, Strings.DriversLicensePopup_Button_Continue);
 
                 // No vehicle in radio range: the fleet list, Truck 12, then no trailer.
@@ -67,6 +69,112 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
                 Assert.Equal(new[] { Strings.StatusTab_Title, Strings.LogsView_Title, Strings.ApprovalsTab_Title, Strings.MoreTab_Title }, tabs);
                 Assert.Equal("Truck 12", _services.GetInstance<Mobile.Modules.HoursOfService.Common.Services.IVehicleContextService>().CurrentVehicle?.Name);
             });
+        }
+
+        [Fact]
+        public async Task StatusTab_AfterTheStatusBecomesDriving_ShowsTheRemainingDrivingTimeFalling()
+        {
+            await LoginAsync();
+            await HeadlessForms.OnMainThread(async () =>
+            {
+                using var screens = OpenScreens();
+                var main = await OpenMainTabsAsync(screens);
+                var statusTab = Tab<StatusTabView>(main);
+                var status = statusTab.BindingContext;
+                Set(status, "RefreshInterval", TimeSpan.FromMilliseconds(200));
+                ((IViewModel)status).OnAppearing();
+
+                Assert.True(_services.GetInstance<IDutyStatusMonitoringService>().TrySetOperatorStatus(HosOperatorDutyStatus.Driving));
+
+                var driving = Screens.Screens.Elements(statusTab).OfType<RemainingTimeIndicatorView>().First();
+                await WaitUntil(() => (string)Get(status, "CurrentDutyStatusText") == Strings.StatusView_Status_Driving && driving.Timer != null);
+                var first = driving.Timer.RemainingTime;
+                await WaitUntil(() => driving.Timer.RemainingTime < first);
+                Assert.Contains(Strings.StatusView_Status_Driving, Screens.Screens.Texts(statusTab));
+                Assert.True(driving.Timer.RemainingTime < TimeSpan.FromHours(11));
+            });
+        }
+
+        [Fact]
+        public async Task InspectionMode_FromTheStatusTab_ShowsTheLastEightDays()
+        {
+            await LoginAsync();
+            await HeadlessForms.OnMainThread(async () =>
+            {
+                using var screens = OpenScreens();
+                var main = await OpenMainTabsAsync(screens);
+
+                Command(Tab<StatusTabView>(main).BindingContext, "ViewInspectionModeCommand").Execute(null);
+
+                var inspection = await screens.WaitForPage<InspectionModePage>(page => Days(page).Length > 0);
+                Assert.Equal(Enumerable.Range(0, 8).Select(day => DateTime.Today.AddDays(day - 7)).ToArray(), Days(inspection).Select(day => day.Date).ToArray());
+            });
+        }
+
+        [Fact]
+        public async Task CoDriver_AddedByPin_GetsATab_AndRemovingTakesItAway()
+        {
+            await LoginAsync();
+            await HeadlessForms.OnMainThread(async () =>
+            {
+                using var screens = OpenScreens();
+                var main = await OpenMainTabsAsync(screens);
+
+                Command(Tab<StatusTabView>(main).BindingContext, "AddCoDriverCommand").Execute(null);
+                var login = await screens.WaitForPage<SecondaryLoginPage>();
+                Set(login.BindingContext, "Pin", "5678");
+                Command(login.BindingContext, "PinLoginCommand").Execute(null);
+                var licence = await screens.WaitForPage<DriversLicensePage>(page => List(page.BindingContext, "StateList").Any() && List(page.BindingContext, "DriversLicenseTypes").Any());
+                FillLicence(licence);
+                Screens.Screens.Tap(licence, Strings.DriversLicensePopup_Button_Continue);
+
+                await screens.WaitForPage<HOSMainTabbedPage>();
+                await WaitUntil(() => Tabs(main).OfType<CoDriverTabView>().Any());
+                var coDriverTab = Tabs(main).OfType<CoDriverTabView>().Single();
+                Assert.Equal("Sam Inspector", _services.GetInstance<IDriverContextService>().CurrentCoDriver?.Name);
+
+                Command(coDriverTab.BindingContext, "RemoveCoDriverCommand").Execute(null);
+
+                await WaitUntil(() => !Tabs(main).OfType<CoDriverTabView>().Any());
+                Assert.Null(_services.GetInstance<IDriverContextService>().CurrentCoDriver);
+                Assert.Contains(Strings.CoDriverTab_RemovePopup_Title, screens.Alerts);
+            });
+        }
+
+        /// <summary>With the carrier chosen, the module opens on its main tabs.</summary>
+        private async Task<HOSMainTabbedPage> OpenMainTabsAsync(Screens.Screens screens)
+        {
+            await screens.GetInstance<HoursOfServiceModule>().Init(screens);
+            var carriers = await _services.GetInstance<IMotorCarrierListService>().GetAvailableMotorCarriersAsync(true);
+            await _services.GetInstance<IDriverContextService>().SetCurrentMotorCarrierAsync(carriers.First());
+            await screens.StateMachine.TransitionToModuleAsync<HoursOfServiceModule>();
+            return await screens.WaitForPage<HOSMainTabbedPage>();
+        }
+
+        private static TabContentView[] Tabs(HOSMainTabbedPage main) => ((IEnumerable)Get(main.BindingContext, "Tabs")).Cast<TabContentView>().ToArray();
+
+        private static TTab Tab<TTab>(HOSMainTabbedPage main) where TTab : TabContentView => Tabs(main).OfType<TTab>().Single();
+
+        private static DailyShiftTimeRecord[] Days(InspectionModePage page) =>
+            ((IEnumerable<DailyShiftTimeRecord>)Get(page.BindingContext, "OnDutyTimes"))?.Where(day => !day.IsCycleTotal).ToArray() ?? new DailyShiftTimeRecord[0];
+
+        private static void FillLicence(DriversLicensePage licence)
+        {
+            var form = licence.BindingContext;
+            Set(form, "SelectedState", List(form, "StateList").First());
+            Set(form, "SelectedDriversLicenseType", List(form, "DriversLicenseTypes").First());
+            Set(form, "DriversLicenseNumber", "D1234567");
+            Set(form, "ExpirationDate", DateTime.Today.AddYears(2));
+        }
+
+        private static async Task WaitUntil(Func<bool> condition)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < until, "Timed out");
+                await Task.Delay(50);
+            }
         }
 
         private Screens.Screens OpenScreens()
