@@ -119,6 +119,37 @@ namespace DALSAFEN.Tests.Locate
         }
 
         [Fact]
+        public async Task DeliveryStatistics_OfThePublishedMessages_ReachTheServer_AndAreThenDropped()
+        {
+            await LoginAsync();
+            _phone.Gps.Fix(45.5, -73.5, 0, DateTimeOffset.Now.AddMinutes(-1));
+            await _phone.GetInstance<IHealthCheckService>().UploadAsync();
+            var stats = _phone.GetInstance<IMqttMessageStatsService>();
+            var recorded = Assert.Single((await stats.GetRecordedMessages()).MqttMessages);
+
+            await _phone.GetInstance<IMqttMessageStatsSyncService>().UploadAsync();
+
+            var summary = _server.Store.Find("mqttStats", m => (string)m["DeviceId"] == _phone.DeviceId);
+            Assert.Equal(new[] { recorded.MessageID }, summary["MqttMessages"].Values<string>());
+            Assert.Empty((await stats.GetRecordedMessages()).MqttMessages);
+        }
+
+        [Fact]
+        public async Task ThePushToken_IsRegisteredForTheDevice_Once()
+        {
+            await LoginAsync();
+            var push = _phone.GetInstance<IRegisterPushNotificationTokenService>();
+
+            Assert.True(await push.RegisterPushNotificationToken());
+            var registration = _server.Store.Find("pushRegistrations", r => (string)r["DeviceId"] == _phone.DeviceId);
+            _server.Store.Remove("pushRegistrations", r => (string)r["DeviceId"] == _phone.DeviceId);
+            Assert.True(await push.RegisterPushNotificationToken());
+
+            Assert.Equal("push-token", (string)registration["Token"]);
+            Assert.Null(_server.Store.Find("pushRegistrations", r => (string)r["DeviceId"] == _phone.DeviceId));
+        }
+
+        [Fact]
         public async Task TheBlockingQueue_OnAFreshDatabase_QueuesTheStatusForUpload()
         {
             var timestamp = DateTimeOffset.Now.AddMinutes(-1);
