@@ -17,9 +17,6 @@ namespace DALSAFEN.StubServer
 
         private static readonly ConcurrentDictionary<ServerHost, MqttBroker> Brokers = new ConcurrentDictionary<ServerHost, MqttBroker>();
 
-        /// <summary>The MQTT broker started beside the host.</summary>
-        public static MqttBroker Broker(ServerHost host) => Brokers.TryGetValue(host, out var broker) ? broker : null;
-
         static partial void MapLocate(WebApplication app, Store store)
         {
             // Answers the code as plain text. A device keeps its code: provisioning it again answers the code it already has.

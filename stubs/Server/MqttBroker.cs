@@ -19,12 +19,9 @@ namespace DALSAFEN.StubServer
 
         private readonly MqttServer _server;
 
-        public int Port { get; }
-
-        private MqttBroker(MqttServer server, int port)
+        private MqttBroker(MqttServer server)
         {
             _server = server;
-            Port = port;
         }
 
         public static async Task<MqttBroker> StartAsync(Store store, int instance)
@@ -67,7 +64,7 @@ namespace DALSAFEN.StubServer
                 return Task.CompletedTask;
             };
             await server.StartAsync();
-            return new MqttBroker(server, port);
+            return new MqttBroker(server);
         }
 
         public async Task StopAsync()
