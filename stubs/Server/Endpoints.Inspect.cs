@@ -65,6 +65,7 @@ namespace DALSAFEN.StubServer
                     return Results.NotFound();
                 var json = (JObject)template.DeepClone();
                 json.Remove("assetIds");
+                json["numberOfComponents"] = (template["components"] as JArray)?.Count ?? 0;
                 return Json(json);
             });
 
