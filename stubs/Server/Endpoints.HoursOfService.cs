@@ -106,7 +106,8 @@ namespace DALSAFEN.StubServer
                 var operatorId = Tokens.OperatorId(http.Request);
                 if (operatorId == null)
                     return Results.Unauthorized();
-                var request = await serializer.ReadAsync<GraphQL.Transport.GraphQLRequest>(http.Request.Body);
+                using var reader = new System.IO.StreamReader(http.Request.Body);
+                var request = serializer.Deserialize<GraphQL.Transport.GraphQLRequest>(await reader.ReadToEndAsync());
                 var result = await executer.ExecuteAsync(options =>
                 {
                     options.Schema = schema;

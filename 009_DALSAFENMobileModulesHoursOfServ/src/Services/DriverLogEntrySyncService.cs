@@ -305,9 +305,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // Falls back to the derived odometer when there is no engine odometer, and to 0 when
             // neither is set. The value is truncated to an int before summing.
             sum += GetCheckSum((int)(driverLog.EngineOdometer ?? driverLog.DerivedOdometer.GetValueOrDefault()));
-            sum += GetCheckSum((double)driverLog.TotalEngineHours);
-            sum += GetCheckSum((double)driverLog.Latitude);
-            sum += GetCheckSum((double)driverLog.Longitude);
+            sum += GetCheckSum((double?)driverLog.TotalEngineHours);
+            sum += GetCheckSum((double?)driverLog.Latitude);
+            sum += GetCheckSum((double?)driverLog.Longitude);
             sum += GetCheckSum(driverLog.AssetName);
             sum += GetCheckSum(vehicleUser?.Name);
             // Only the first byte of the sum is kept, which is the low-order byte on little-endian

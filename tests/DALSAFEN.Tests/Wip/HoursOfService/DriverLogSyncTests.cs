@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using DALSAFEN.Mobile.Modules.HoursOfService.Common.Queries;
+using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
+using DALSAFEN.Shared.HoursOfService.Common.Enums;
+using DALSAFEN.Shared.HoursOfService.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
+using DALSAFEN.Shared.Mobile.Framework.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.Services;
+using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
+using DALSAFEN.Tests.Support;
+using Xunit;
+
+namespace DALSAFEN.Tests.HoursOfService
+{
+    /// <summary>
+    /// The hours-of-service log between the device and the server (stub server), signed in as a driver with the module.
+    /// </summary>
+    [Collection(StubServerCollection.Name)]
+    public sealed class DriverLogSyncTests : IDisposable
+    {
+        private readonly StubServerFixture _server;
+        private readonly HosServices _services;
+
+        public DriverLogSyncTests(StubServerFixture server)
+        {
+            _server = server;
+            _services = new HosServices(
+                new[] { typeof(Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies).Assembly, typeof(Mobile.Modules.HoursOfService.Business.PackageDependencies).Assembly,
+                    typeof(Mobile.Modules.HoursOfService.Data.Api.PackageDependencies).Assembly, typeof(Mobile.Modules.HoursOfService.BLE.PackageDependencies).Assembly },
+                Shared.Mobile.Framework.PackageDependencies.RegisterDependencies,
+                Mobile.InTheField.Business.PackageDependencies.RegisterDependencies,
+                Mobile.InTheField.Data.Api.PackageDependencies.RegisterDependencies,
+                Mobile.InTheField.Data.Sqlite.PackageDependencies.RegisterDependencies,
+                Mobile.Modules.Inspect.Data.Sqlite.PackageDependencies.RegisterDependencies,
+                Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies.RegisterDependencies,
+                Mobile.Modules.HoursOfService.Data.Api.PackageDependencies.RegisterDependencies,
+                Mobile.Modules.HoursOfService.Business.PackageDependencies.RegisterDependencies,
+                Mobile.Modules.HoursOfService.BLE.PackageDependencies.RegisterDependencies,
+                HosPhone.Register);
+            _services.GetInstance<IDalsafenEnvironmentManager>().ChangeDalsafenEnvironment(DalsafenEnvironment.Local, server.Instance);
+        }
+
+        public void Dispose() => _services.Dispose();
+
+        [Fact]
+        public async Task DrivingRecordedOnTheDevice_IsUploaded_AndComesBackOnTheNextDownload()
+        {
+            var driverContext = _services.GetInstance<IDriverContextService>();
+            Assert.True((await _services.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(101, "1234"))).IsLoginSuccessful);
+            for (var wait = 0; driverContext.CurrentDriver?.Id != 501 && wait < 50; wait++)
+                await Task.Delay(100);
+            var carrier = (await _services.GetInstance<IMotorCarrierListService>().GetAvailableMotorCarriersAsync(refreshFromRemote: true)).Single();
+            await driverContext.SetCurrentMotorCarrierAsync(carrier);
+            var driverLog = _services.GetInstance<IDriverLogService>();
+            var sync = _services.GetInstance<IDriverLogEntrySyncService>();
+
+            await driverLog.RecordDutyStatusChange(HosOperatorDutyStatus.Driving, HosRecordOrigin.EnteredByOperator);
+            var recorded = (await driverLog.GetDriverLogEntries(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddMinutes(5)))
+                .Single(e => e.EventType == HosEventType.OperatorDutyStatusChange);
+            await sync.UploadAsync();
+            var onServer = _server.Store.Find("hosLogEntries", e => (string)e["entryId"] == recorded.EntryId.ToString());
+            var downloaded = await _services.GetInstance<ICommandQueryRunner>().HandleOnlineQuery<TimeRangeWithOperatorQuery, IEnumerable<IDriverLogEntry>>(
+                new TimeRangeWithOperatorQuery(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.MaxValue, 501));
+
+            Assert.NotNull(onServer);
+            Assert.True(downloaded.IsSuccessful);
+            var back = Assert.Single(downloaded.Result, e => e.EntryId == recorded.EntryId);
+            Assert.Equal((int)HosOperatorDutyStatus.Driving, back.EventCode);
+            Assert.Equal(HosEventType.OperatorDutyStatusChange, back.EventType);
+        }
+
+        private sealed class PinLogin : ILoginServiceRequest
+        {
+            public PinLogin(int mobileGroupId, string pin)
+            {
+                MobileGroupId = mobileGroupId;
+                OperatorPIN = pin;
+            }
+
+            public string DeviceId => "test-phone";
+            public int MobileGroupId { get; }
+            public string OperatorPIN { get; }
+            public bool ShouldEndCurrentSession => true;
+        }
+    }
+}

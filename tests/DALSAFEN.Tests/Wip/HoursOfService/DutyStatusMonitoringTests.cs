@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using DALSAFEN.Mobile.Modules.HoursOfService.BLE.Services;
+using DALSAFEN.Mobile.Modules.HoursOfService.Business.Services;
+using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
+using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
+using DALSAFEN.Shared.HoursOfService.Common.Enums;
+using DALSAFEN.Shared.Mobile.Framework.Common.MessageHandler;
+using DALSAFEN.Shared.Mobile.Framework.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
+using DALSAFEN.Shared.Mobile.Framework.Common.Services;
+using DALSAFEN.Shared.XamarinForms.Interfaces;
+using DALSAFEN.Shared.XamarinForms.Models;
+using Plugin.BLE;
+using Xunit;
+
+namespace DALSAFEN.Tests.HoursOfService
+{
+    /// <summary>
+    /// Automatic duty status from the vehicle: the gateway (Plugin.BLE stand-in's simulated vehicle) reports speed; 008's
+    /// scanner connects it and its monitor dispatches the readings; 009's duty-status monitor switches the status.
+    /// </summary>
+    public sealed class DutyStatusMonitoringTests : IDisposable
+    {
+        private readonly HosServices _services = new HosServices(
+            new[] { typeof(Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies).Assembly, typeof(Mobile.Modules.HoursOfService.Business.PackageDependencies).Assembly,
+                typeof(Mobile.Modules.HoursOfService.Data.Api.PackageDependencies).Assembly,
+                typeof(Mobile.Modules.HoursOfService.BLE.PackageDependencies).Assembly },
+            Shared.Mobile.Framework.PackageDependencies.RegisterDependencies,
+            Mobile.InTheField.Business.PackageDependencies.RegisterDependencies,
+            Mobile.InTheField.Data.Api.PackageDependencies.RegisterDependencies,
+            Mobile.InTheField.Data.Sqlite.PackageDependencies.RegisterDependencies,
+            Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies.RegisterDependencies,
+            Mobile.Modules.HoursOfService.Data.Api.PackageDependencies.RegisterDependencies,
+            Mobile.Modules.HoursOfService.Business.PackageDependencies.RegisterDependencies,
+            Mobile.Modules.HoursOfService.BLE.PackageDependencies.RegisterDependencies,
+            HosPhone.Register);
+
+        private readonly SimulatedVehicle _gateway = new SimulatedVehicle("GENX_123456789012");
+
+        public void Dispose()
+        {
+            ((Adapter)CrossBluetoothLE.Current.Adapter).Withdraw(_gateway);
+            _services.Dispose();
+        }
+
+        [Fact]
+        public async Task SpeedAboveTheLimit_SwitchesToDriving_AndStoppingSwitchesBackToOnDuty()
+        {
+            ((Adapter)CrossBluetoothLE.Current.Adapter).Offer(_gateway);
+            var scanner = _services.GetInstance<IVehicleScanner>();
+            var truck = new Truck { Id = 7001, Name = "Truck 12", SerialNumber = "123456789012" };
+            IMotorCarrierVehicle discovered = null;
+            scanner.VehicleDiscovered += vehicle => discovered = vehicle;
+            ((IAssetScanService)scanner).SetAssetList(new IAsset[] { truck });
+            await scanner.ScanForAssets();
+            Assert.True(await scanner.ConnectToVehicle(discovered));
+            var monitor = _services.GetInstance<IDutyStatusMonitoringService>();
+            monitor.GetType().GetProperty("AutoStopDelay").SetValue(monitor, TimeSpan.FromMilliseconds(200));
+            var statuses = new BlockingCollection<HosOperatorDutyStatus>();
+            monitor.StatusChanged += (sender, e) => statuses.Add(e.Status);
+            await _services.GetInstance<IVehicleContextService>().SetCurrentVehicleAsync((IMotorCarrierVehicle)scanner.ConnectedVehicle);
+            monitor.StartMonitoring(_services.GetInstance<IDriverLogService>());
+
+            _gateway.SetIgnition(true);
+            _gateway.SetSpeed(50);
+            Assert.True(statuses.TryTake(out var first, TimeSpan.FromSeconds(5)));
+            _gateway.SetSpeed(0);
+            Assert.True(statuses.TryTake(out var second, TimeSpan.FromSeconds(5)));
+
+            Assert.Equal(HosOperatorDutyStatus.Driving, first);
+            Assert.Equal(HosOperatorDutyStatus.OnDuty, second);
+            Assert.Equal(HosOperatorDutyStatus.OnDuty, monitor.CurrentOperatorStatus);
+        }
+        private sealed class Truck : IAsset
+        {
+            public int Id { get; set; }
+            public string Name { get; set; }
+            public Guid CoreAssetId { get; set; }
+            public string SerialNumber { get; set; }
+        }
+
+    }
+}
