@@ -9,6 +9,7 @@ using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.HoursOfService.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Commands;
 using DALSAFEN.Shared.Mobile.Framework.Common.Queries;
+using DALSAFEN.Tests.Support;
 using Xunit;
 
 namespace DALSAFEN.Tests.HoursOfService
@@ -16,6 +17,7 @@ namespace DALSAFEN.Tests.HoursOfService
     /// <summary>
     /// The device's log store (012's SQLite handlers as its package registers them).
     /// </summary>
+    [Collection(StubServerCollection.Name)] // one device database for the hours-of-service tests: they run one after another
     public sealed class DriverLogStoreTests : IDisposable
     {
         private readonly HosServices _services = new HosServices(Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies.RegisterDependencies);

@@ -11,14 +11,15 @@ namespace DALSAFEN.Tests.HoursOfService
 {
     /// <summary>
     /// The hours-of-service packages joined as the app's container joins them: each package's own
-    /// RegisterDependencies, and one AutoMapper configuration of their profiles. The module's
-    /// database file is removed on Dispose when this run created it.
+    /// RegisterDependencies, and one AutoMapper configuration of their profiles, on the phone's
+    /// headless Xamarin.Forms platform. The module's database file is removed on Dispose when this
+    /// run created it.
     /// </summary>
     internal sealed class HosServices : IDependencyRegistration, IDependencyContainer, IDisposable
     {
-        private static readonly string Database = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "dalsafen.hoursofservice.db3");
         private readonly Container _container = new Container();
-        private readonly bool _newDatabase = !File.Exists(Database);
+        private readonly string _database;
+        private readonly bool _newDatabase;
 
         public HosServices(params Action<IDependencyRegistration>[] packages) : this(new[] { typeof(Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies).Assembly }, packages)
         {
@@ -27,6 +28,9 @@ namespace DALSAFEN.Tests.HoursOfService
         /// <param name="profileAssemblies">The assemblies whose AutoMapper profiles the mapper holds.</param>
         public HosServices(Assembly[] profileAssemblies, params Action<IDependencyRegistration>[] packages)
         {
+            Support.HeadlessForms.Init();
+            _database = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "dalsafen.hoursofservice.db3");
+            _newDatabase = !File.Exists(_database);
             _container.Options.ResolveUnregisteredConcreteTypes = true;
             _container.Options.AllowOverridingRegistrations = true;
             _container.Options.EnableAutoVerification = false;
@@ -88,7 +92,7 @@ namespace DALSAFEN.Tests.HoursOfService
         {
             SQLite.SQLiteAsyncConnection.ResetPool();
             if (_newDatabase)
-                File.Delete(Database);
+                File.Delete(_database);
         }
 
         private sealed class Context : IDependencyRegistrationContext

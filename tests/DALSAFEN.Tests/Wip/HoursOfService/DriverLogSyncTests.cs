@@ -48,18 +48,13 @@ namespace DALSAFEN.Tests.HoursOfService
         [Fact]
         public async Task DrivingRecordedOnTheDevice_IsUploaded_AndComesBackOnTheNextDownload()
         {
-            var driverContext = _services.GetInstance<IDriverContextService>();
-            Assert.True((await _services.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(101, "1234"))).IsLoginSuccessful);
-            for (var wait = 0; driverContext.CurrentDriver?.Id != 501 && wait < 50; wait++)
-                await Task.Delay(100);
-            var carrier = (await _services.GetInstance<IMotorCarrierListService>().GetAvailableMotorCarriersAsync(refreshFromRemote: true)).Single();
-            await driverContext.SetCurrentMotorCarrierAsync(carrier);
+            await SignInWithCarrierAsync();
             var driverLog = _services.GetInstance<IDriverLogService>();
             var sync = _services.GetInstance<IDriverLogEntrySyncService>();
 
             await driverLog.RecordDutyStatusChange(HosOperatorDutyStatus.Driving, HosRecordOrigin.EnteredByOperator);
             var recorded = (await driverLog.GetDriverLogEntries(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddMinutes(5)))
-                .Single(e => e.EventType == HosEventType.OperatorDutyStatusChange);
+                .Single(e => e.EventType == HosEventType.OperatorDutyStatusChange && e.EventCode == (int)HosOperatorDutyStatus.Driving);
             await sync.UploadAsync();
             var onServer = _server.Store.Find("hosLogEntries", e => (string)e["entryId"] == recorded.EntryId.ToString());
             var downloaded = await _services.GetInstance<ICommandQueryRunner>().HandleOnlineQuery<TimeRangeWithOperatorQuery, IEnumerable<IDriverLogEntry>>(
@@ -70,6 +65,36 @@ namespace DALSAFEN.Tests.HoursOfService
             var back = Assert.Single(downloaded.Result, e => e.EntryId == recorded.EntryId);
             Assert.Equal((int)HosOperatorDutyStatus.Driving, back.EventCode);
             Assert.Equal(HosEventType.OperatorDutyStatusChange, back.EventType);
+        }
+
+        [Fact]
+        public async Task CertifyingADay_MarksItCertifiedOnTheServer()
+        {
+            await SignInWithCarrierAsync();
+            await _services.GetInstance<IDriverLogService>().RecordDutyStatusChange(HosOperatorDutyStatus.OnDuty, HosRecordOrigin.EnteredByOperator);
+            var sync = _services.GetInstance<IDriverLogEntrySyncService>();
+            var dutyDays = _services.GetInstance<IDutyDayService>();
+            await sync.UploadAsync();
+            await dutyDays.DownloadIfNeededAsync(true);
+            var today = await dutyDays.GetDutyDayAsync(DateTimeOffset.UtcNow);
+
+            await _services.GetInstance<ICertificationService>().CertifyDutyDayAsync(today);
+            await sync.UploadAsync();
+
+            Assert.NotEqual(0, today.Id);
+            var onServer = _server.Store.Find("hosDutyDays", d => (int)d["id"] == today.Id);
+            Assert.Equal(501, (int)onServer["operatorId"]);
+            Assert.NotEqual(Newtonsoft.Json.Linq.JTokenType.Null, onServer["certifiedOn"].Type);
+        }
+
+        private async Task SignInWithCarrierAsync()
+        {
+            var driverContext = _services.GetInstance<IDriverContextService>();
+            Assert.True((await _services.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(101, "1234"))).IsLoginSuccessful);
+            for (var wait = 0; driverContext.CurrentDriver?.Id != 501 && wait < 50; wait++)
+                await Task.Delay(100);
+            var carrier = (await _services.GetInstance<IMotorCarrierListService>().GetAvailableMotorCarriersAsync(refreshFromRemote: true)).Single();
+            await driverContext.SetCurrentMotorCarrierAsync(carrier);
         }
 
         private sealed class PinLogin : ILoginServiceRequest

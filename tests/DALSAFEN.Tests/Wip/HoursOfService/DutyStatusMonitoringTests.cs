@@ -15,6 +15,7 @@ using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using DALSAFEN.Shared.XamarinForms.Interfaces;
 using DALSAFEN.Shared.XamarinForms.Models;
 using Plugin.BLE;
+using DALSAFEN.Tests.Support;
 using Xunit;
 
 namespace DALSAFEN.Tests.HoursOfService
@@ -23,6 +24,7 @@ namespace DALSAFEN.Tests.HoursOfService
     /// Automatic duty status from the vehicle: the gateway (Plugin.BLE stand-in's simulated vehicle) reports speed; 008's
     /// scanner connects it and its monitor dispatches the readings; 009's duty-status monitor switches the status.
     /// </summary>
+    [Collection(StubServerCollection.Name)] // one device database for the hours-of-service tests: they run one after another
     public sealed class DutyStatusMonitoringTests : IDisposable
     {
         private readonly HosServices _services = new HosServices(
