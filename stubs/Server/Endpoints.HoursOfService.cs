@@ -2,8 +2,9 @@
 // REST calls of the app's hours-of-service module, answered from the store. Uploaded log entries ("hosLogEntries") come
 // back on download; each entry opens the operator's duty day of its UTC date ("hosDutyDays"), and a certification entry
 // certifies that day. Seeded (Seed/hos.json): rule sets by mobile group ("hosRules"), motor carriers with their assets
-// ("hosMotorCarriers"), office edit requests ("hosEditRequests"), unassigned drive time ("hosUnassignedTimes"), drive-time
-// assignments ("hosAssignments"), licence types and states. Enum values are answered as numbers.
+// ("hosMotorCarriers"), licence types and states; office edit requests ("hosEditRequests"), unassigned drive time
+// ("hosUnassignedTimes") and drive-time assignments ("hosAssignments") are what the office side added. Enum values are
+// answered as numbers.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -87,6 +87,29 @@ namespace DALSAFEN.Tests.HoursOfService
             Assert.NotEqual(Newtonsoft.Json.Linq.JTokenType.Null, onServer["certifiedOn"].Type);
         }
 
+        [Fact]
+        public async Task UnassignedDriveTimeOfTheVehicle_IsClaimedByTheDriver()
+        {
+            await SignInWithCarrierAsync();
+            var start = DateTimeOffset.UtcNow.AddHours(-3);
+            _server.Store.Add("hosUnassignedTimes", Newtonsoft.Json.Linq.JObject.FromObject(new
+            {
+                id = 9001, eventStartedOn = start, eventEndedOn = start.AddMinutes(45), operatorDutyStatus = 3, locationDescription = "Depot",
+                assetOperationType = 0, assignmentStatus = 0, asset = new { id = 7001, assetName = "Truck 12" }, startingOdometer = 1000m, endingOdometer = 1040m
+            }));
+            var truck = (await _services.GetInstance<IMotorCarrierVehicleListService>().GetCurrentMotorCarrierFleetAsync()).Single(v => v.Id == 7001);
+            var unassigned = _services.GetInstance<IUnassignedDriveTimeService>();
+
+            var records = (await unassigned.GetUnassignedOperationRecords(truck)).ToList();
+            var claim = await unassigned.ClaimUnassignedDriveTime(records);
+
+            Assert.Equal(9001, Assert.Single(records).Id);
+            Assert.True(claim.UploadSuccessful);
+            var onServer = _server.Store.Find("hosUnassignedTimes", t => (int)t["id"] == 9001);
+            Assert.Equal(1, (int)onServer["assignmentStatus"]);
+            Assert.Equal(501, (int)onServer["operatorId"]);
+        }
+
         private async Task SignInWithCarrierAsync()
         {
             var driverContext = _services.GetInstance<IDriverContextService>();
