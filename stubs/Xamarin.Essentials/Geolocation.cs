@@ -25,6 +25,19 @@ namespace Xamarin.Essentials
         public double? Speed { get; set; }
         public double? Course { get; set; }
         public bool IsFromMockProvider { get; set; }
+
+        /// <summary>Great-circle (haversine) distance between two positions.</summary>
+        public static double CalculateDistance(Location locationStart, Location locationEnd, DistanceUnits units)
+        {
+            const double earthRadiusKilometers = 6371.0;
+            double Radians(double degrees) => degrees * Math.PI / 180.0;
+            var dLat = Radians(locationEnd.Latitude - locationStart.Latitude);
+            var dLon = Radians(locationEnd.Longitude - locationStart.Longitude);
+            var a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) +
+                    Math.Cos(Radians(locationStart.Latitude)) * Math.Cos(Radians(locationEnd.Latitude)) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
+            var kilometers = earthRadiusKilometers * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
+            return units == DistanceUnits.Miles ? kilometers * 0.621371 : kilometers;
+        }
     }
 
     public enum GeolocationAccuracy

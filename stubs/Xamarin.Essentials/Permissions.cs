@@ -30,6 +30,18 @@ namespace Xamarin.Essentials
 
         public class BasePlatformPermission : BasePermission
         {
+            /// <summary>The Android permissions this permission stands for; a runtime one must be granted on the device.</summary>
+            public virtual (string androidPermission, bool isRuntime)[] RequiredPermissions => new (string, bool)[0];
+
+            public override Task<PermissionStatus> CheckStatusAsync()
+            {
+                foreach (var (androidPermission, isRuntime) in RequiredPermissions)
+                    if (isRuntime && Android.App.Application.Context.CheckSelfPermission(androidPermission) != Android.Content.PM.Permission.Granted)
+                        return Task.FromResult(PermissionStatus.Denied);
+                return base.CheckStatusAsync();
+            }
+
+            public override Task<PermissionStatus> RequestAsync() => CheckStatusAsync();
         }
 
         public class Camera : BasePlatformPermission { }
