@@ -110,6 +110,33 @@ namespace DALSAFEN.Tests.HoursOfService
             Assert.Equal(501, (int)onServer["operatorId"]);
         }
 
+        [Fact]
+        public async Task EditRequestFromTheOffice_IsAccepted_AndTheLogChanges()
+        {
+            await SignInWithCarrierAsync();
+            var at = DateTimeOffset.UtcNow.AddHours(-2);
+            var entryId = Guid.NewGuid();
+            _server.Store.Add("hosEditRequests", Newtonsoft.Json.Linq.JObject.FromObject(new
+            {
+                id = 8001, requestedOn = DateTimeOffset.UtcNow.AddMinutes(-30), requestedBy = "office", logStartedOn = at.UtcDateTime.Date,
+                @operator = new { id = 501 }, affectsLogDates = new[] { at.UtcDateTime.Date },
+                Entries = new[] { new { entryId = entryId.ToString(), eventOccurredOn = at, eventType = 1, eventCode = (int)HosOperatorDutyStatus.OnDuty, recordStatus = 3,
+                    recordOrigin = 3, motorCarrierId = 301, @operator = new { id = 501 }, annotation = "Fuel stop", changeType = "Create" } }
+            }));
+            var editRequests = _services.GetInstance<IDriverLogEditRequestService>();
+
+            await editRequests.UploadAndDownloadAsync();
+            var request = Assert.Single(await editRequests.GetAllEditRequestsAsync(localOnly: true), r => r.Id == 8001);
+            var result = await editRequests.ApproveRequestGroupAsync(request);
+            var log = await _services.GetInstance<IDriverLogService>().GetDriverLogEntries(at.AddMinutes(-1), at.AddMinutes(1));
+
+            Assert.True(result.UploadSuccessful);
+            var added = Assert.Single(log, e => e.EntryId == entryId);
+            Assert.Equal((int)HosOperatorDutyStatus.OnDuty, added.EventCode);
+            Assert.Equal(HosRecordStatus.Active, added.RecordStatus);
+            Assert.NotEqual(Newtonsoft.Json.Linq.JTokenType.Null, _server.Store.Find("hosEditRequests", r => (int)r["id"] == 8001)["approvedOn"]?.Type ?? Newtonsoft.Json.Linq.JTokenType.Null);
+        }
+
         private async Task SignInWithCarrierAsync()
         {
             var driverContext = _services.GetInstance<IDriverContextService>();
