@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using DALSAFEN.Mobile.InTheField.Common.Services;
@@ -18,18 +19,21 @@ namespace DALSAFEN.Tests.InTheField
     /// privacy-policy services, against the stub server (seed: stubs/Server/Seed/inthefield.json).
     /// </summary>
     [Collection(StubServerCollection.Name)]
-    public sealed class LoginTests
+    public sealed class LoginTests : IDisposable
     {
         private readonly StubServerFixture _server;
-        private readonly InTheFieldServices _services;
+        private readonly PhoneContainer _services;
         private readonly ILoginService _login;
 
         public LoginTests(StubServerFixture server)
         {
             _server = server;
-            _services = new InTheFieldServices(server.Instance);
+            // The in-the-field packages on a phone set to the stub server.
+            _services = new PhoneContainer(server.Instance, new[] { "dalsafen.inthefield.db3", "dalsafen.inspect.db3" }, PhoneContainer.InTheField());
             _login = _services.GetInstance<ILoginService>();
         }
+
+        public void Dispose() => _services.Dispose();
 
         [Fact]
         public async Task CompanyLookup_FindsTheCompanyByItsPin_AndSaysNotFoundForAWrongPin()
@@ -143,21 +147,6 @@ namespace DALSAFEN.Tests.InTheField
         private sealed class CompanyPin : IMobileGroupLookupRequest
         {
             public string CompanyPIN { get; set; }
-        }
-
-        private sealed class PinLogin : ILoginServiceRequest
-        {
-            public PinLogin(int mobileGroupId, string pin, bool endCurrentSession = false)
-            {
-                MobileGroupId = mobileGroupId;
-                OperatorPIN = pin;
-                ShouldEndCurrentSession = endCurrentSession;
-            }
-
-            public string DeviceId => "test-phone";
-            public int MobileGroupId { get; }
-            public string OperatorPIN { get; }
-            public bool ShouldEndCurrentSession { get; }
         }
     }
 }

@@ -34,12 +34,12 @@ namespace DALSAFEN.Tests.Inspect
         private static readonly byte[] Photo = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 1, 2, 3, 4 };
 
         private readonly StubServerFixture _server;
-        private InspectServices _services;
+        private PhoneContainer _services;
 
         public InspectionTests(StubServerFixture server)
         {
             _server = server;
-            _services = new InspectServices(server.Instance);
+            _services = InspectServices.Create(server.Instance);
         }
 
         public void Dispose() => _services.Dispose();
@@ -153,7 +153,7 @@ namespace DALSAFEN.Tests.Inspect
             });
             // The same operator on a phone that has never seen the asset's inspections.
             _services.Dispose();
-            _services = new InspectServices(_server.Instance);
+            _services = InspectServices.Create(_server.Instance);
             await LoginAsync();
             var history = _services.GetInstance<IAssetInspectionHistoryService>();
 
@@ -233,8 +233,8 @@ namespace DALSAFEN.Tests.Inspect
             checkpoints.Single(c => c.Prompt == "Odometer reading").Value = "120400";
             if (photo)
             {
-                Directory.CreateDirectory(_services.PhotoFolder);
-                var file = Path.Combine(_services.PhotoFolder, $"{Guid.NewGuid()}.jpg");
+                Directory.CreateDirectory(InspectServices.PhotoFolder);
+                var file = Path.Combine(InspectServices.PhotoFolder, $"{Guid.NewGuid()}.jpg");
                 File.WriteAllBytes(file, Photo);
                 checkpoints.Single(c => c.Type == CheckpointType.Photo).LocalImageFile = file;
             }
@@ -251,21 +251,6 @@ namespace DALSAFEN.Tests.Inspect
         {
             public int AssetId { get; set; }
             public bool SkipComponents => false;
-        }
-
-        private sealed class PinLogin : ILoginServiceRequest
-        {
-            public PinLogin(int mobileGroupId, string pin, bool endCurrentSession = false)
-            {
-                MobileGroupId = mobileGroupId;
-                OperatorPIN = pin;
-                ShouldEndCurrentSession = endCurrentSession;
-            }
-
-            public string DeviceId => "test-phone";
-            public int MobileGroupId { get; }
-            public string OperatorPIN { get; }
-            public bool ShouldEndCurrentSession { get; }
         }
     }
 }

@@ -163,7 +163,7 @@ namespace DALSAFEN.Tests.Locate
 
         private async Task LoginAsync()
         {
-            var attempt = await _phone.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(101, "1234"));
+            var attempt = await _phone.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(101, "1234", endCurrentSession: true));
             Assert.True(attempt.IsLoginSuccessful);
         }
 
@@ -193,20 +193,6 @@ namespace DALSAFEN.Tests.Locate
 
         private sealed class HealthCheckQuery : IGetHealthCheck
         {
-        }
-
-        private sealed class PinLogin : ILoginServiceRequest
-        {
-            public PinLogin(int mobileGroupId, string pin)
-            {
-                MobileGroupId = mobileGroupId;
-                OperatorPIN = pin;
-            }
-
-            public string DeviceId => "test-phone";
-            public int MobileGroupId { get; }
-            public string OperatorPIN { get; }
-            public bool ShouldEndCurrentSession => true;
         }
     }
 }

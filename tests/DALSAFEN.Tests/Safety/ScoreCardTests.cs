@@ -103,7 +103,7 @@ namespace DALSAFEN.Tests.Safety
                 ["Id"] = operatorId, ["MobileGroupId"] = groupId, ["PIN"] = "1234", ["Name"] = "Casey Safe", ["ImageUrl"] = "",
                 ["Scopes"] = new JArray(scope)
             });
-            var attempt = await _phone.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(groupId, "1234"));
+            var attempt = await _phone.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(groupId, "1234", endCurrentSession: true));
             Assert.True(attempt.IsLoginSuccessful);
             return operatorId;
         }
@@ -113,19 +113,5 @@ namespace DALSAFEN.Tests.Safety
 
         private void Event(int operatorId, DateTime occurredOn, string eventType)
             => _server.Store.Add("safetyEvents", new JObject { ["OperatorId"] = operatorId, ["OccurredOn"] = occurredOn, ["EventType"] = eventType });
-
-        private sealed class PinLogin : ILoginServiceRequest
-        {
-            public PinLogin(int mobileGroupId, string pin)
-            {
-                MobileGroupId = mobileGroupId;
-                OperatorPIN = pin;
-            }
-
-            public string DeviceId => "test-phone";
-            public int MobileGroupId { get; }
-            public string OperatorPIN { get; }
-            public bool ShouldEndCurrentSession => true;
-        }
     }
 }
