@@ -153,6 +153,8 @@ namespace DALSAFEN.Tests.Screens
                 return;
             resources.MergedDictionaries.Add(new Colors());
             resources.MergedDictionaries.Add(new Styles());
+            // The IS_* colours, which App.xaml gets from the HOS module's styles (the same as the inspect module's).
+            resources.MergedDictionaries.Add(new Mobile.Modules.Inspect.App.Styles());
             resources.Add("InverseBooleanConverter", new InverseBooleanConverter());
             resources.Add("InverseBoolean", new InverseBooleanConverter());
             resources.Add("ListIsEmptyConverter", new ListIsEmptyConverter());
