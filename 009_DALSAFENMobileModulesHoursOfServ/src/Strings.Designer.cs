@@ -291,7 +291,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to You have lost your connection to {0}. Lost connection will change your duty status to {1} and this may affect your logs, please confirm all your events are recorded by viewing your Driver Logs.  You will not lose any data recorded during the disconnection..
+        ///   Looks up a localized string similar to You have lost your connection to {0}. Lost connection will change your duty status to On Duty and this may affect your logs, please confirm all your events are recorded by viewing your Driver Logs.  You will not lose any data recorded during the disconnection..
         /// </summary>
         internal static string Notification_LostConnection_BodyFormat {
             get {
@@ -446,7 +446,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business {
         /// <summary>
         ///   Looks up a localized string similar to You&apos;ve disconnected from vehicle gateway &apos;{0}&apos;.
         /// 
-        ///If you keep driving without a connection to a vehicle gateway, your duty status will be changed to {1}..
+        ///If you keep driving without a connection to a vehicle gateway, your duty status will be changed to On Duty..
         /// </summary>
         internal static string VehicleContextService_BackgroundConnectionFailed_Message {
             get {
@@ -536,7 +536,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} hour.
+        ///   Looks up a localized string similar to 1 hour.
         /// </summary>
         internal static string Violation_Humanize_Hour {
             get {
@@ -545,7 +545,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} hour and {1} minute.
+        ///   Looks up a localized string similar to 1 hour and 1 minute.
         /// </summary>
         internal static string Violation_Humanize_Hour_and_Minute {
             get {
@@ -554,7 +554,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} hour and {1} minute.
+        ///   Looks up a localized string similar to 1 hour and {0} minutes.
         /// </summary>
         internal static string Violation_Humanize_Hour_and_Minutes {
             get {
@@ -572,7 +572,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} hours and {1} minute.
+        ///   Looks up a localized string similar to {0} hours and 1 minute.
         /// </summary>
         internal static string Violation_Humanize_Hours_and_Minute {
             get {
@@ -590,7 +590,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} minute.
+        ///   Looks up a localized string similar to 1 minute.
         /// </summary>
         internal static string Violation_Humanize_Minute {
             get {
