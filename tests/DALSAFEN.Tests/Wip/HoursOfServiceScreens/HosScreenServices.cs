@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using DALSAFEN.Mobile.InTheField.Common.Services;
+using DALSAFEN.Mobile.Modules.HoursOfService.BLE.Services;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
 using DALSAFEN.Shared.Mobile.Framework.Common.MessageHandler;
@@ -21,8 +22,8 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
 {
     /// <summary>
     /// The hours-of-service services joined as the app's container joins them: each package's own
-    /// RegisterDependencies (framework 029, in-the-field 003/005/006 for sign-in and the server
-    /// addresses, HOS 012/011/009/008 and the screens 007), plus what the phone puts beside them
+    /// RegisterDependencies (framework 029, in-the-field 003/005/006 and 017 for sign-in and the
+    /// server addresses, HOS 012/011/009/008 and the screens 007), plus what the phone puts beside them
     /// (app info, sign-in client factory, app properties, radio, permissions, notifications), set to
     /// the Local environment (the stub server). Databases it creates on the device are removed on
     /// Dispose.
@@ -36,7 +37,7 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         public HosScreenServices(int apiInstance)
         {
             HeadlessForms.Init();
-            _newPaths = new[] { "dalsafen.inthefield.db3", "dalsafen.hoursofservice.db3" }
+            _newPaths = new[] { "dalsafen.inthefield.db3", "dalsafen.inspect.db3", "dalsafen.hoursofservice.db3" }
                 .Select(name => Path.Combine(Documents, name))
                 .Where(path => !File.Exists(path)).ToArray();
             Xamarin.Essentials.FileSystem.AppDataDirectory = _dataFolder;
@@ -52,6 +53,8 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             Mobile.InTheField.Business.PackageDependencies.RegisterDependencies(this);
             Mobile.InTheField.Data.Api.PackageDependencies.RegisterDependencies(this);
             Mobile.InTheField.Data.Sqlite.PackageDependencies.RegisterDependencies(this);
+            // 017 keeps the signed-in user's local cache (the app registers it with the inspect module).
+            Mobile.Modules.Inspect.Data.Sqlite.PackageDependencies.RegisterDependencies(this);
             Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies.RegisterDependencies(this);
             Mobile.Modules.HoursOfService.Data.Api.PackageDependencies.RegisterDependencies(this);
             Mobile.Modules.HoursOfService.Business.PackageDependencies.RegisterDependencies(this);
@@ -60,11 +63,16 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             RegisterSingleton<IApplicationPropertiesManager<DalsafenEnvironmentSettings>, ApplicationPropertiesManager<DalsafenEnvironmentSettings>>();
             RegisterSingleton<IApplicationPropertiesManager<bool>, ApplicationPropertiesManager<bool>>();
             RegisterSingleton<IAppInfoService, PhoneAppInfo>();
+            RegisterSingleton<IPlatformServices, Framework.TestPlatformServices>();
             RegisterSingleton(() => DispatchProxy.Create<IAuth0ClientFactory, PhoneAuth0ClientFactory>());
             RegisterSingleton<IBluetoothAdapterService, RadioOn>();
             RegisterSingleton<IBluetoothLowEnergyPermissionManager, PermissionsGranted>();
             RegisterSingleton<ILocationPermissionsManager, PermissionsGranted>();
             RegisterSingleton<ILocalNotificationService, NoNotifications>();
+            RegisterSingleton<IGeocodingService, NoGeocoder>();
+            RegisterSingleton<IXamarinEssentialsGeolocationService, NoPosition>();
+            // The app's state machine (the screens' one) for the services that move between screens.
+            RegisterSingleton(() => StateMachine);
             GetInstance<IDalsafenEnvironmentManager>().ChangeDalsafenEnvironment(DalsafenEnvironment.Local, apiInstance);
         }
 
@@ -76,6 +84,9 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
                 .Where(type => typeof(AutoMapper.Profile).IsAssignableFrom(type) && !type.IsAbstract)
                 .Select(type => (AutoMapper.Profile)Activator.CreateInstance(type))
                 .ToArray();
+
+        /// <summary>The state machine of the screens the services work for.</summary>
+        public Shared.Mobile.Framework.StateMachines.IStateMachine StateMachine { get; set; }
 
         private static string Documents => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
 
@@ -171,6 +182,24 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             public Task<bool> CheckRequiredPermissionsAsync() => Task.FromResult(true);
             public Task RequestLocationPermissionAsNeeded() => Task.CompletedTask;
             public Task<bool> CheckLocationPermissionStatusAsync() => Task.FromResult(true);
+        }
+
+        /// <summary>The phone's geocoder (001 in the app): knows no place.</summary>
+        private sealed class NoGeocoder : IGeocodingService
+        {
+            public Task<System.Collections.Generic.IEnumerable<Xamarin.Essentials.Placemark>> GetPlacemarksAsync(Xamarin.Essentials.Location location) =>
+                Task.FromResult(Enumerable.Empty<Xamarin.Essentials.Placemark>());
+            public Task<System.Collections.Generic.IEnumerable<Xamarin.Essentials.Location>> GetLocationsAsync(string address) =>
+                Task.FromResult(Enumerable.Empty<Xamarin.Essentials.Location>());
+        }
+
+        /// <summary>The phone's position (018 wraps the device's in the app): none known.</summary>
+        private sealed class NoPosition : IXamarinEssentialsGeolocationService
+        {
+            public Task<Xamarin.Essentials.Location> GetLastKnownLocationAsync() => Task.FromResult<Xamarin.Essentials.Location>(null);
+            public Task<Xamarin.Essentials.Location> GetLocationAsync(Xamarin.Essentials.GeolocationRequest request) => Task.FromResult<Xamarin.Essentials.Location>(null);
+            public Task<Xamarin.Essentials.Location> GetLocationAsync(TimeSpan requestTimeout) => Task.FromResult<Xamarin.Essentials.Location>(null);
+            public double GetDistanceInMiles(double location1_Latitude, double location1_Longitude, double location2_Latitude, double location2_Longitude) => 0;
         }
 
         /// <summary>The phone's notifications (001 in the app): none shown.</summary>

@@ -12,6 +12,7 @@ using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
 using DALSAFEN.Shared.HoursOfService.Common.Enums;
 using DALSAFEN.Shared.Mobile.Framework.ViewModels;
+using DALSAFEN.Shared.Mobile.Framework.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
 using DALSAFEN.Shared.Mobile.Framework.Models;
 using DALSAFEN.Shared.XamarinForms.ValueConverters;
@@ -180,15 +181,23 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         private Screens.Screens OpenScreens()
         {
             var screens = new Screens.Screens(_services, HosScreenServices.MappingProfiles());
+            _services.StateMachine = screens.StateMachine;
+            // The phone's platform tells the page on screen that it appears, and so every page pushed after it.
+            ((IPageController)screens.Navigation).SendAppearing();
+            screens.Navigation.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(NavigationPage.CurrentPage))
+                    ((IPageController)screens.Navigation.CurrentPage)?.SendAppearing();
+            };
             var resources = Application.Current.Resources;
-            if (!resources.ContainsKey("HOS_Primary_Color"))
+            if (!resources.TryGetValue("HOS_Primary_Color", out _))
             {
                 // 002's App.xaml merges the module's styles and declares these converters.
                 resources.MergedDictionaries.Add(new Styles());
-                resources.Add("IsGreaterThanZeroConverter", new IsGreaterThanZeroConverter());
-                resources.Add("ShowWhenNullOrWhiteSpaceConverter", new ShowWhenNullOrWhiteSpaceConverter());
-                resources.Add("AnyTrueConverter", new AnyTrueMultiConverter());
-                resources.Add("PrimaryLight", Color.FromHex("#2F76BA"));
+                resources["IsGreaterThanZeroConverter"] = new IsGreaterThanZeroConverter();
+                resources["ShowWhenNullOrWhiteSpaceConverter"] = new ShowWhenNullOrWhiteSpaceConverter();
+                resources["AnyTrueConverter"] = new AnyTrueMultiConverter();
+                resources["PrimaryLight"] = Color.FromHex("#2F76BA");
             }
             return screens;
         }
