@@ -98,7 +98,7 @@ namespace DALSAFEN.Mobile.InTheField.App
                 new DALSAFEN.Mobile.Modules.Safety.Data.AppProperties.PackageDependencies()
             };
           
-            DalsafenEnvironmentManager.DefaultEnvironment = DalsafenEnvironment.Dev;
+            DalsafenEnvironmentManager.DefaultEnvironment = DalsafenEnvironment.Development;
             Log.DefaultLogLevel = LogEventLevel.Information;
 
             if (_container == null)
@@ -155,7 +155,7 @@ namespace DALSAFEN.Mobile.InTheField.App
 
             _internalStateMachine.SetNavigator(new InTheFieldShellNavigator(_shell, _internalStateMachine));
 
-            var firstModule = modules?.Where(m => _securityContextAccessor?.User?.MobileGroupScopes?.Contains(m.ScopeName) ?? false)
+            var firstModule = modules?.Where(m => _securityContextAccessor?.GetAuthorizedModules()?.Contains(m) ?? false)
                 .OrderBy(x => x.Sequence).FirstOrDefault();
 
             if (firstModule?.GetType() == null)

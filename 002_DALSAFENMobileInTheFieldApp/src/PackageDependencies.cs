@@ -6,11 +6,8 @@ using Rg.Plugins.Popup;
 using DALSAFEN.Mobile.InTheField.App.Services;
 using DALSAFEN.Mobile.InTheField.App.StateMachines;
 using DALSAFEN.Mobile.InTheField.App.States;
-using DALSAFEN.Mobile.InTheField.App.States.Common;
 using DALSAFEN.Mobile.InTheField.App.ViewModels;
 using DALSAFEN.Mobile.InTheField.Business.Services;
-using DALSAFEN.Mobile.InTheField.Business.Services.Login;
-using DALSAFEN.Mobile.InTheField.Data.Api.Messages;
 using DALSAFEN.Mobile.Modules.HoursOfService.BLE;
 using DALSAFEN.Mobile.Modules.HoursOfService.Business;
 using DALSAFEN.Mobile.Modules.Inspect.Business;
@@ -21,10 +18,8 @@ using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
 using DALSAFEN.Shared.Mobile.Framework.Common.Mqtt;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
-using DALSAFEN.Shared.Mobile.Framework.Mqtt;
 using DALSAFEN.Shared.Mobile.Framework.Navigation;
 using DALSAFEN.Shared.Mobile.Framework.Services;
-using DALSAFEN.Shared.Mobile.Framework.Services.Email;
 using DALSAFEN.Shared.Mobile.Framework.StateMachines;
 using DALSAFEN.Shared.MQTT;
 
@@ -38,9 +33,6 @@ namespace DALSAFEN.Mobile.InTheField.App
             // Each IApplicationPropertiesManager<T> is registered per type argument; resolving one
             // for a type not listed here, such as string or int, has no registration to resolve.
             container.RegisterSingleton<IApplicationPropertiesManager<Shared.Mobile.Framework.Common.Models.DalsafenEnvironmentSettings>, ApplicationPropertiesManager<Shared.Mobile.Framework.Common.Models.DalsafenEnvironmentSettings>>();
-            // LoginType is nullable here, so a stored login type can be absent rather than falling
-            // back to the enum's first value.
-            container.RegisterSingleton<IApplicationPropertiesManager<LoginType?>, ApplicationPropertiesManager<LoginType?>>();
             container.RegisterSingleton<IApplicationPropertiesManager<bool>, ApplicationPropertiesManager<bool>>();
             container.RegisterTransient<AppShellViewModel>();
             // Singleton, unlike the transient login and shell view models, so the same

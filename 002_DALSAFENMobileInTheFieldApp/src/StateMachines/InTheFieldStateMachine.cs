@@ -122,7 +122,7 @@ namespace DALSAFEN.Mobile.InTheField.App.StateMachines
         {
             var versionStatus = await _appVersionStatusService.GetAppVersionStatusAsync("InTheField");
 
-            if (versionStatus == AppVersionStatus.InvalidVersion)
+            if (versionStatus == AppVersionStatus.NotSupported)
             {
                 // The session is ended before the update screen is shown. The transition is queued
                 // on the main thread because this may run from the timer thread.

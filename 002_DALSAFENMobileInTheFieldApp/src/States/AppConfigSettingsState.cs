@@ -54,7 +54,11 @@ namespace DALSAFEN.Mobile.InTheField.App.States
             if (viewModel.CurrentEnvironment != _dalsafenEnvironmentManager.CurrentEnvironment
                 || viewModel.API_Selected_Instance != _dalsafenEnvironmentManager.ApiInstance)
             {
+                // The health check goes to the selected environment; the one signed in to is
+                // restored after it, for the rollback or for the logout below.
+                _dalsafenEnvironmentManager.ChangeDalsafenEnvironment(viewModel.CurrentEnvironment, viewModel.API_Selected_Instance);
                 var valid = await TestSelectedEnvironment();
+                _dalsafenEnvironmentManager.ChangeDalsafenEnvironment(_originalEnvironment, _originalApiInstance);
                 if (!valid)
                 {
                     // Restores the environment and API instance captured when the state was
@@ -87,7 +91,7 @@ namespace DALSAFEN.Mobile.InTheField.App.States
 
         /// <summary>
         /// Sends an unauthenticated GET to the auth server's "/hc" path under the current service
-        /// URIs.
+        /// URIs (those of the selected environment while it is tested).
         /// </summary>
         private async Task<bool> TestSelectedEnvironment()
         {

@@ -25,6 +25,7 @@ namespace DALSAFEN.Mobile.InTheField.App.States
         private readonly ISecurityContextAccessor _securityContextAccessor;
         private readonly IEmailLoginService _emailLoginService;
         private readonly ILoginService _loginService;
+        private readonly IPrivacyPolicyService _privacyPolicyService;
 
         public ApplicationLoadingState(
             IAppVersionStatusService appVersionStatusService,
@@ -32,7 +33,8 @@ namespace DALSAFEN.Mobile.InTheField.App.States
             ISecurityContextAccessor securityContextAccessor,
             IEmailLoginService emailLoginService,
             ILoginService loginService,
-            IAppInfoService appInfoService)
+            IAppInfoService appInfoService,
+            IPrivacyPolicyService privacyPolicyService)
         {
             _appVersionStatusService = appVersionStatusService;
             _installationInfoService = installationInfoService;
@@ -40,6 +42,7 @@ namespace DALSAFEN.Mobile.InTheField.App.States
             _securityContextAccessor = securityContextAccessor;
             _emailLoginService = emailLoginService;
             _loginService = loginService;
+            _privacyPolicyService = privacyPolicyService;
         }
 
         public override async Task StateEnteredAsync()
@@ -58,14 +61,14 @@ namespace DALSAFEN.Mobile.InTheField.App.States
             // login.
             var versionStatus = await _appVersionStatusService.GetAppVersionStatusAsync("InTheField");
 
-            // BLOCK and WARN each end start-up here; the warning path resumes from
+            // NotSupported and OutOfDate each end start-up here; the warning path resumes from
             // UpdateRecommendedState's continue handler.
-            if (versionStatus == AppVersionStatus.BLOCK)
+            if (versionStatus == AppVersionStatus.NotSupported)
             {
                 await StateContext.TransitionToAsync<UpdateRequiredState>();
                 return;
             }
-            if (versionStatus == AppVersionStatus.WARN)
+            if (versionStatus == AppVersionStatus.OutOfDate)
             {
                 await StateContext.TransitionToAsync<UpdateRecommendedState>();
                 return;
@@ -87,8 +90,14 @@ namespace DALSAFEN.Mobile.InTheField.App.States
 
                     // Module navigation starts only when login succeeds and the current
                     // application is App; otherwise control falls through to group selection.
-                    if (loginResponse == EmailLoginResponse.SUCCESS)
+                    if (loginResponse == EmailLoginResponse.Success)
                     {
+                        // As after a PIN login, the privacy policy comes first while it is not accepted.
+                        if (!await _privacyPolicyService.HasAcceptedPrivacyPolicy() && !string.IsNullOrEmpty(await _privacyPolicyService.GetPrivacyPolicyUrl()))
+                        {
+                            await CurrentViewModel.Navigator.PushAsync<PrivacyPolicyViewModel>();
+                            return;
+                        }
                         if (Xamarin.Forms.Application.Current is App app)
                         {
                             Log.Verbose("ApplicationLoadingState.StateEnteredAsync() - Has persisted token, login successful");

@@ -44,7 +44,7 @@ namespace DALSAFEN.Mobile.InTheField.App.ViewModels
         /// <summary>
         /// Instance selection is offered only for Local and Dev.
         /// </summary>
-        public bool AllowApiInstanceSelection { get => CurrentEnvironment == DalsafenEnvironment.Local || CurrentEnvironment == DalsafenEnvironment.Dev; }
+        public bool AllowApiInstanceSelection { get => CurrentEnvironment == DalsafenEnvironment.Local || CurrentEnvironment == DalsafenEnvironment.Development; }
 
         /// <summary>
         /// Daily log size caps: 5 MB = 5,242,880 bytes, 10 MB = 10,485,760 bytes.

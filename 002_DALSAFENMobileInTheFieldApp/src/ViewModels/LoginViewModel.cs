@@ -14,7 +14,6 @@ using DALSAFEN.Shared.Mobile.Framework.ViewModels;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models.Users;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services.Login;
-using DALSAFEN.Shared.Mobile.Framework.Common.Services.Users;
 
 namespace DALSAFEN.Mobile.InTheField.App.ViewModels
 {
@@ -130,7 +129,7 @@ namespace DALSAFEN.Mobile.InTheField.App.ViewModels
             {
                 EnvironmentDisplay = $"QA {apiInstance}";
             }
-            else if (_dalsafenEnvironmentManager.CurrentEnvironment == DalsafenEnvironment.DEV)
+            else if (_dalsafenEnvironmentManager.CurrentEnvironment == DalsafenEnvironment.Development)
             {
                 EnvironmentDisplay = $"DEV {apiInstance}";
             }
@@ -183,7 +182,7 @@ namespace DALSAFEN.Mobile.InTheField.App.ViewModels
             // mobile group is offered the switch to QA. Any other combination, including a failed
             // login, skips the prompt.
             if (MobileGroup?.Id == _QA_TEST_MOBILE_GROUP_ID && loginAttempt.IsLoginSuccessful
-                && _QA_TEST_USER_IDS.Contains(loginAttempt.User.Id) && _dalsafenEnvironmentManager.CurrentEnvironment == DalsafenEnvironment.Prod)
+                && _QA_TEST_USER_IDS.Contains(loginAttempt.User.Id) && _dalsafenEnvironmentManager.CurrentEnvironment == DalsafenEnvironment.Production)
             {
                 // Ask the user whether to switch to QA
                 Log.Verbose("LoginViewModel | Displaying option to switch to QA");

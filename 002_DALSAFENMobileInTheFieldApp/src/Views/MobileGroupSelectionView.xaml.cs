@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using static Xamarin.Forms.Application;
 using Xamarin.Forms.Xaml;
-using DALSAFEN.Mobile.InTheField.App.Helpers;
 using DALSAFEN.Shared.MQTT;
 using DALSAFEN.Mobile.InTheField.App.ViewModels;
 

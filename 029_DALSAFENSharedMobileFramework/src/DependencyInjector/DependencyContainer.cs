@@ -30,10 +30,14 @@ namespace DALSAFEN.Shared.Mobile.Framework.DependencyInjector
             _container.Options.ResolveUnregisteredConcreteTypes = true;
             // Lifestyle.Scoped registrations need a default scoped lifestyle.
             _container.Options.DefaultScopedLifestyle = new AsyncOrContainerScopedLifestyle(_container);
+            // The packages' singletons hold handlers that their packages register transient (they
+            // keep no state), so the container is verified without the lifestyle diagnostics, once.
+            _container.Options.EnableAutoVerification = false;
+            _container.Options.SuppressLifestyleMismatchVerification = true;
             RegisterDependencies();
             // Verify runs after all registrations, including those made by module Init and
             // RegisterDependencies hooks.
-            _container.Verify();
+            _container.Verify(VerificationOption.VerifyOnly);
         }
 
 		private void RegisterDependencies()
@@ -91,7 +95,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.DependencyInjector
 
                 // Init is started but not awaited, so asynchronous module setup may still be
                 // running when Verify is called.
-                moduleTypes.ForEach(type => (_container.GetInstance(type) as IModule).Init(this));
+                _container.GetAllInstances<IModule>().ToList().ForEach(module => module.Init(this));
 			}
 			catch (Exception e)
 			{

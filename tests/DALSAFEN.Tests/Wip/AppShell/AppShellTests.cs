@@ -1,0 +1,264 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DALSAFEN.Shared.Mobile.Framework.Common.Models;
+using DALSAFEN.Shared.Mobile.Framework.Common.Services;
+using DALSAFEN.StubDevice;
+using DALSAFEN.StubServer;
+using DALSAFEN.Tests.Support;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace DALSAFEN.Tests.AppShell
+{
+    /// <summary>
+    /// The app's start, sign-in and menu on a phone against the stub server (seed: companies 1111 / 2222;
+    /// operators 1234 (all modules) and 5678 (inspect) of 1111, 4321 of 2222).
+    /// </summary>
+    [Collection(StubServerCollection.Name)]
+    public class AppShellTests : IClassFixture<AppShellTests.PhoneFixture>
+    {
+        private const string CompanySelection = "Select a Company";
+        private const string OperatorLogin = "Operator PIN";
+        private const string Welcome = "Welcome back";
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
+
+        private readonly StubServerFixture _server;
+        private readonly Phone _phone;
+
+        public AppShellTests(StubServerFixture server, PhoneFixture fixture)
+        {
+            _server = server;
+            fixture.StartOnce(server.Instance);
+            _phone = fixture.Phone;
+            ToCompanySelection();
+        }
+
+        [Fact]
+        public void BlockedVersion_ShowsUpdateRequiredAndGoesNoFurther()
+        {
+            var screen = RelaunchAs("0.5");
+            try
+            {
+                Assert.Contains("Update Required", screen);
+                Task.Delay(2000).Wait();
+                Assert.DoesNotContain(CompanySelection, _phone.Show());
+
+                _phone.Tap("Close App");
+                _phone.WaitFor("the app is closed", Timeout);
+            }
+            finally
+            {
+                RelaunchAs("1.0.0");
+            }
+        }
+
+        [Fact]
+        public void WarnedVersion_ShowsUpdateRecommendedAndContinueLeadsToCompanySelection()
+        {
+            var screen = RelaunchAs("0.9.5");
+            try
+            {
+                Assert.Contains("Update Recommended", screen);
+
+                _phone.Tap("Continue without updating");
+
+                _phone.WaitFor(CompanySelection, Timeout);
+            }
+            finally
+            {
+                RelaunchAs("1.0.0");
+            }
+        }
+
+        [Fact]
+        public void CompanyPinThenOperatorPin_ReachWelcomeMenuWithTheOperatorsModules()
+        {
+            var screen = SignIn("1111", "5678");
+
+            Assert.Contains("Inspect", screen);
+            Assert.DoesNotContain("Operator Safety", screen);
+            Assert.DoesNotContain("Hours of Service", screen);
+        }
+
+        [Fact]
+        public void WrongPins_ShowTheErrors()
+        {
+            _phone.Type("Entry", "0000");
+            _phone.Tap("Continue");
+            Assert.Contains("Company was not found", _phone.WaitFor("not found", Timeout));
+
+            _phone.Type("Entry", "1111");
+            _phone.Tap("Continue");
+            _phone.WaitFor(OperatorLogin, Timeout);
+            _phone.Type("Entry", "9999");
+            _phone.Tap("Login");
+
+            var screen = _phone.WaitFor("Unable to log in.", Timeout);
+            Assert.Contains(OperatorLogin, screen);
+        }
+
+        [Fact]
+        public void PrivacyPolicy_DisagreeStaysAtLoginAndAgreeReachesTheMenu()
+        {
+            _server.Store.Remove("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601);
+
+            EnterPins("2222", "4321");
+            _phone.WaitFor("Agree", Timeout);
+            _phone.Tap("Disagree");
+            var screen = _phone.WaitFor(OperatorLogin, Timeout);
+            Assert.DoesNotContain(Welcome, screen);
+            Assert.Null(_server.Store.Find("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601));
+
+            _phone.Type("Entry", "4321");
+            _phone.Tap("Login");
+            _phone.WaitFor("Agree", Timeout);
+            _phone.Tap("Agree");
+
+            _phone.WaitFor(Welcome, Timeout);
+            Assert.NotNull(_server.Store.Find("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601));
+        }
+
+        [Fact]
+        public void Logout_EndsTheSessionAndReturnsToCompanySelection()
+        {
+            SignIn("1111", "1234");
+            Assert.NotNull(_server.Store.Find("sessions", s => (int)s["OperatorId"] == 501));
+
+            _phone.Tap("Log Out");
+
+            _phone.WaitFor(CompanySelection, Timeout);
+            WaitUntil(() => _server.Store.Find("sessions", s => (int)s["OperatorId"] == 501) == null, "the session to end on the server");
+        }
+
+        [Fact]
+        public async Task Settings_SwitchTheEnvironmentAndTheNextCallGoesToTheNewAddress()
+        {
+            var other = Enumerable.Range(1, 9).First(i => i != _server.Instance && IsPortFree(ServerHost.BasePort + i));
+            await using var otherServer = await ServerHost.StartAsync("--instance", other.ToString());
+            otherServer.Store.Add("mobileGroups", new JObject { ["Id"] = 900, ["Name"] = "West Cargo", ["PIN"] = "3333" });
+            var environment = App.Container.GetInstance<IDalsafenEnvironmentManager>();
+            try
+            {
+                // The hidden tap on the version offers the settings screen.
+                _phone.Tap("v1.0.0");
+                SignIn("1111", "1234");
+                _phone.Tap("Settings");
+                _phone.WaitFor("Local", Timeout);
+
+                _phone.Pick(_server.Instance.ToString(), other.ToString());
+                _phone.Back();
+                _phone.WaitFor("Environment Changed", Timeout);
+                _phone.Tap("OK");
+
+                _phone.WaitFor(CompanySelection, Timeout);
+                Assert.Equal(other, environment.ApiInstance);
+                _phone.Type("Entry", "3333");
+                _phone.Tap("Continue");
+                Assert.Contains("West Cargo", _phone.WaitFor(OperatorLogin, Timeout));
+            }
+            finally
+            {
+                environment.ChangeDalsafenEnvironment(DalsafenEnvironment.Local, _server.Instance);
+                await environment.SaveAsync();
+                ToCompanySelection();
+            }
+        }
+
+        private static DALSAFEN.Mobile.InTheField.App.App App => (DALSAFEN.Mobile.InTheField.App.App)Xamarin.Forms.Application.Current;
+
+        private string SignIn(string companyPin, string operatorPin)
+        {
+            EnterPins(companyPin, operatorPin);
+            var screen = _phone.WaitUntil(s => s.Contains(Welcome) || s.Contains("Agree"), Timeout, "show the menu or the privacy policy");
+            if (!screen.Contains(Welcome))
+            {
+                _phone.Tap("Agree");
+                screen = _phone.WaitFor(Welcome, Timeout);
+            }
+            return _phone.Show();
+        }
+
+        private void EnterPins(string companyPin, string operatorPin)
+        {
+            _phone.Type("Entry", companyPin);
+            _phone.Tap("Continue");
+            _phone.WaitFor(OperatorLogin, Timeout);
+            _phone.Type("Entry", operatorPin);
+            _phone.Tap("Login");
+        }
+
+        /// <summary>Logs out (as the menu's Log Out does) unless the company selection is shown.</summary>
+        private void ToCompanySelection()
+        {
+            if (_phone.Show().Contains(CompanySelection))
+                return;
+            var stateMachine = App.Container.GetInstance<DALSAFEN.Shared.Mobile.Framework.StateMachines.IStateMachine>();
+            _phone.OnMain(() => { _ = stateMachine.TransitionToLogout(null, true); });
+            _phone.WaitFor(CompanySelection, Timeout);
+        }
+
+        /// <summary>Closes the app and opens it again with the given version installed; returns its first screen.</summary>
+        private string RelaunchAs(string version)
+        {
+            Xamarin.Essentials.AppInfo.VersionString = version;
+            for (var i = 0; i < 5 && !_phone.Snapshot().Text.Contains("the app is closed"); i++)
+                _phone.Back();
+            _phone.Resume();
+            return _phone.WaitUntil(s => s.Contains("Update") || s.Contains(CompanySelection), Timeout, "start");
+        }
+
+        private static void WaitUntil(Func<bool> condition, string what)
+        {
+            var deadline = DateTime.UtcNow + Timeout;
+            while (!condition())
+            {
+                if (DateTime.UtcNow > deadline)
+                    throw new TimeoutException($"Waited in vain for {what}");
+                Task.Delay(100).Wait();
+            }
+        }
+
+        private static bool IsPortFree(int port)
+        {
+            try
+            {
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
+                probe.Start();
+                probe.Stop();
+                return true;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// One phone running the app for these tests (its data folder a temporary folder, removed at the end).
+        /// </summary>
+        public sealed class PhoneFixture : IDisposable
+        {
+            private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "dalsafen-appshell-" + Guid.NewGuid().ToString("N"));
+
+            public Phone Phone { get; private set; }
+
+            public void StartOnce(int apiInstance)
+            {
+                if (Phone != null)
+                    return;
+                Phone = new Phone(new PhoneOptions { DataFolder = _dataFolder, ApiInstance = apiInstance });
+                Phone.Start();
+                Phone.WaitFor(CompanySelection, Timeout);
+            }
+
+            public void Dispose()
+            {
+                Phone?.Dispose();
+                try { Directory.Delete(_dataFolder, true); }
+                catch (IOException) { }
+            }
+        }
+    }
+}
