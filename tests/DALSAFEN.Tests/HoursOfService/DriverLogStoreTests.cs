@@ -20,7 +20,7 @@ namespace DALSAFEN.Tests.HoursOfService
     [Collection(StubServerCollection.Name)] // one device database for the hours-of-service tests: they run one after another
     public sealed class DriverLogStoreTests : IDisposable
     {
-        private readonly HosServices _services = new HosServices(Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies.RegisterDependencies);
+        private readonly PhoneContainer _services = HosServices.Create(Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies.RegisterDependencies);
 
         public void Dispose() => _services.Dispose();
 

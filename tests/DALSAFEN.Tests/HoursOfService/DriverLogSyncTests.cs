@@ -22,24 +22,20 @@ namespace DALSAFEN.Tests.HoursOfService
     public sealed class DriverLogSyncTests : IDisposable
     {
         private readonly StubServerFixture _server;
-        private readonly HosServices _services;
+        private readonly PhoneContainer _services;
 
         public DriverLogSyncTests(StubServerFixture server)
         {
             _server = server;
-            _services = new HosServices(
+            _services = HosServices.Create(
                 new[] { typeof(Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies).Assembly, typeof(Mobile.Modules.HoursOfService.Business.PackageDependencies).Assembly,
                     typeof(Mobile.Modules.HoursOfService.Data.Api.PackageDependencies).Assembly, typeof(Mobile.Modules.HoursOfService.BLE.PackageDependencies).Assembly },
-                Shared.Mobile.Framework.PackageDependencies.RegisterDependencies,
-                Mobile.InTheField.Business.PackageDependencies.RegisterDependencies,
-                Mobile.InTheField.Data.Api.PackageDependencies.RegisterDependencies,
-                Mobile.InTheField.Data.Sqlite.PackageDependencies.RegisterDependencies,
-                Mobile.Modules.Inspect.Data.Sqlite.PackageDependencies.RegisterDependencies,
-                Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies.RegisterDependencies,
-                Mobile.Modules.HoursOfService.Data.Api.PackageDependencies.RegisterDependencies,
-                Mobile.Modules.HoursOfService.Business.PackageDependencies.RegisterDependencies,
-                Mobile.Modules.HoursOfService.BLE.PackageDependencies.RegisterDependencies,
-                HosPhone.Register);
+                PhoneContainer.InTheField(
+                    Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies.RegisterDependencies,
+                    Mobile.Modules.HoursOfService.Data.Api.PackageDependencies.RegisterDependencies,
+                    Mobile.Modules.HoursOfService.Business.PackageDependencies.RegisterDependencies,
+                    Mobile.Modules.HoursOfService.BLE.PackageDependencies.RegisterDependencies,
+                    HosPhone.Register));
             _services.GetInstance<IDalsafenEnvironmentManager>().ChangeDalsafenEnvironment(DalsafenEnvironment.Local, server.Instance);
         }
 
@@ -140,25 +136,11 @@ namespace DALSAFEN.Tests.HoursOfService
         private async Task SignInWithCarrierAsync()
         {
             var driverContext = _services.GetInstance<IDriverContextService>();
-            Assert.True((await _services.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(101, "1234"))).IsLoginSuccessful);
+            Assert.True((await _services.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(101, "1234", endCurrentSession: true))).IsLoginSuccessful);
             for (var wait = 0; driverContext.CurrentDriver?.Id != 501 && wait < 50; wait++)
                 await Task.Delay(100);
             var carrier = (await _services.GetInstance<IMotorCarrierListService>().GetAvailableMotorCarriersAsync(refreshFromRemote: true)).Single();
             await driverContext.SetCurrentMotorCarrierAsync(carrier);
-        }
-
-        private sealed class PinLogin : ILoginServiceRequest
-        {
-            public PinLogin(int mobileGroupId, string pin)
-            {
-                MobileGroupId = mobileGroupId;
-                OperatorPIN = pin;
-            }
-
-            public string DeviceId => "test-phone";
-            public int MobileGroupId { get; }
-            public string OperatorPIN { get; }
-            public bool ShouldEndCurrentSession => true;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace DALSAFEN.Tests.HoursOfService
     [Collection(StubServerCollection.Name)] // one device database for the hours-of-service tests: they run one after another
     public sealed class DutyStatusMonitoringTests : IDisposable
     {
-        private readonly HosServices _services = new HosServices(
+        private readonly PhoneContainer _services = HosServices.Create(
             new[] { typeof(Mobile.Modules.HoursOfService.Data.Sqlite.PackageDependencies).Assembly, typeof(Mobile.Modules.HoursOfService.Business.PackageDependencies).Assembly,
                 typeof(Mobile.Modules.HoursOfService.Data.Api.PackageDependencies).Assembly,
                 typeof(Mobile.Modules.HoursOfService.BLE.PackageDependencies).Assembly },

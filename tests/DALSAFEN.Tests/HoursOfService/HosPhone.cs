@@ -11,58 +11,43 @@ using DALSAFEN.Shared.Mobile.Framework.Common.Models;
 using DALSAFEN.Shared.Mobile.Framework.Common.Services;
 using DALSAFEN.Shared.XamarinForms.Interfaces;
 using DALSAFEN.Shared.XamarinForms.Models;
+using DALSAFEN.Tests.Support;
 
 namespace DALSAFEN.Tests.HoursOfService
 {
     internal static class HosPhone
     {
-        /// <summary>What the app's container gathers by scanning and the phone's own project (001) supplies: app info, radio on, permissions granted, notifications, no geocoder.</summary>
+        /// <summary>What the app's container gathers by scanning and the phone's own project (001) supplies: radio on, permissions granted, notifications, no geocoder.</summary>
         public static void Register(IDependencyRegistration container)
         {
-            var services = (HosServices)container;
+            var services = (PhoneContainer)container;
             services.RegisterCollection<IMessageHandler>(typeof(DutyStatusMonitorMessageHandler));
-            services.RegisterCollection<Shared.Mobile.Framework.Models.IModule>(typeof(HoursOfServiceScope));
-            services.RegisterCollection<IBlockLogoutWhenService>();
-            services.RegisterCollection<IAfterLogoutBeforeSessionEnd>();
-            services.RegisterSingleton<IApplicationPropertiesManager<DalsafenEnvironmentSettings>, Shared.Mobile.Framework.Services.ApplicationPropertiesManager<DalsafenEnvironmentSettings>>();
-            services.RegisterSingleton<IAppInfoService, PhoneAppInfo>();
-            services.RegisterSingleton(() => System.Reflection.DispatchProxy.Create<Mobile.InTheField.Common.Services.IAuth0ClientFactory, PhoneAuth0ClientFactory>());
-            services.RegisterSingleton<IPlatformServices, Framework.TestPlatformServices>();
+            services.AppendToCollection(System.Reflection.DispatchProxy.Create<Shared.Mobile.Framework.Models.IModule, HoursOfServiceScope>());
             services.RegisterSingleton<IBluetoothAdapterService, RadioOn>();
             services.RegisterSingleton<IBluetoothLowEnergyPermissionManager, PermissionsGranted>();
             services.RegisterSingleton<ILocalNotificationService, NoNotifications>();
-            services.RegisterSingleton<IGeocodingService, NoAddresses>();
+            services.RegisterSingleton(() => System.Reflection.DispatchProxy.Create<IGeocodingService, NoAddresses>());
             services.RegisterSingleton<Shared.Mobile.Framework.Services.IXamarinEssentialsGeolocationService, NoPosition>();
             services.RegisterSingleton<ILocationPermissionsManager, PermissionsGranted>();
         }
 
-        /// <summary>The hours-of-service module as the app lists it (007's module: its scope is what the services check).</summary>
-        private sealed class HoursOfServiceScope : Shared.Mobile.Framework.Models.IModule
+        /// <summary>
+        /// The hours-of-service module as the app lists it (007's module: its scope is what the services check), made at
+        /// run time so that the framework container test, which scans this assembly for modules, finds none.
+        /// </summary>
+        private class HoursOfServiceScope : System.Reflection.DispatchProxy
         {
-            public string DisplayName => "Hours of Service";
-            public string ScopeName => "hos:module";
-            public Xamarin.Forms.ImageSource Image => null;
-            public Task OnEntering() => Task.CompletedTask;
-            public Task OnExiting() => Task.CompletedTask;
-            public Task Init(IDependencyContainer container) => Task.CompletedTask;
-            public IEnumerable<Xamarin.Forms.MenuItem> GetSubMenuItems() => Enumerable.Empty<Xamarin.Forms.MenuItem>();
-            public Type DefaultState => null;
-            public Task RequestRequiredPermissions() => Task.CompletedTask;
-            public double Sequence => 1;
-            public string UnauthorizedMessage => null;
-            public string MarketingUrl => null;
-        }
-
-        /// <summary>The phone's sign-in client factory (001): a client of the sign-in stand-in.</summary>
-        public class PhoneAuth0ClientFactory : System.Reflection.DispatchProxy
-        {
-            protected override object Invoke(System.Reflection.MethodInfo targetMethod, object[] args) => new Auth0.OidcClient.Auth0Client((Auth0.OidcClient.Auth0ClientOptions)args[0]);
-        }
-
-        private sealed class PhoneAppInfo : IAppInfoService
-        {
-            public string FriendlyVersionString => "1.0.0 (1)";
-            public Task<IInstallationInfo> GetInstallationInfo() => Task.FromResult<IInstallationInfo>(null);
+            protected override object Invoke(System.Reflection.MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case "get_DisplayName": return "Hours of Service";
+                    case "get_ScopeName": return "hos:module";
+                    case "get_Sequence": return 1d;
+                    case nameof(Shared.Mobile.Framework.Models.IModule.GetSubMenuItems): return Enumerable.Empty<Xamarin.Forms.MenuItem>();
+                    default: return targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+                }
+            }
         }
 
         private sealed class RadioOn : IBluetoothAdapterService
@@ -81,10 +66,15 @@ namespace DALSAFEN.Tests.HoursOfService
             public Task<bool> CheckRequiredPermissionsAsync() => Task.FromResult(true);
         }
 
-        private sealed class NoAddresses : IGeocodingService
+        /// <summary>
+        /// No addresses, made at run time so that no type of this assembly names the Essentials types in a
+        /// module's members (the framework container test loads this assembly in a load context of its own).
+        /// </summary>
+        private class NoAddresses : System.Reflection.DispatchProxy
         {
-            public Task<System.Collections.Generic.IEnumerable<Xamarin.Essentials.Placemark>> GetPlacemarksAsync(Xamarin.Essentials.Location location) => Task.FromResult(Enumerable.Empty<Xamarin.Essentials.Placemark>());
-            public Task<System.Collections.Generic.IEnumerable<Xamarin.Essentials.Location>> GetLocationsAsync(string address) => Task.FromResult(Enumerable.Empty<Xamarin.Essentials.Location>());
+            protected override object Invoke(System.Reflection.MethodInfo targetMethod, object[] args) => targetMethod.Name == nameof(IGeocodingService.GetPlacemarksAsync)
+                ? Task.FromResult(Enumerable.Empty<Xamarin.Essentials.Placemark>())
+                : Task.FromResult(Enumerable.Empty<Xamarin.Essentials.Location>());
         }
 
         /// <summary>018 registers the device's position service in the app; no position here.</summary>

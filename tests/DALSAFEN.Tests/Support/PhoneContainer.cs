@@ -154,6 +154,9 @@ namespace DALSAFEN.Tests.Support
         /// <summary>A collection the app's container gathers by scanning (message handlers, modules).</summary>
         public void RegisterCollection<TService>(params Type[] implementations) where TService : class => _container.Collection.Register<TService>(implementations);
 
+        /// <summary>One more item, made by the caller, of such a collection.</summary>
+        public void AppendToCollection<TService>(TService instance) where TService : class => _container.Collection.AppendInstance(instance);
+
         public void Dispose()
         {
             Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
