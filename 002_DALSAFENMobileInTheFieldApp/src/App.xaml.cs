@@ -155,7 +155,7 @@ namespace DALSAFEN.Mobile.InTheField.App
 
             _internalStateMachine.SetNavigator(new InTheFieldShellNavigator(_shell, _internalStateMachine));
 
-            var firstModule = modules?.Where(m => _securityContextAccessor?.GetAuthorizedModules()?.Contains(m) ?? false)
+            var firstModule = modules?.Where(m => _securityContextAccessor?.GetAuthorizedModules()?.Any(a => a.ScopeName == m.ScopeName) ?? false)
                 .OrderBy(x => x.Sequence).FirstOrDefault();
 
             if (firstModule?.GetType() == null)

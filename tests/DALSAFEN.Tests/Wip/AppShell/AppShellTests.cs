@@ -22,7 +22,7 @@ namespace DALSAFEN.Tests.AppShell
         private const string CompanySelection = "Select a Company";
         private const string OperatorLogin = "Operator PIN";
         private const string Welcome = "Welcome back";
-        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
         private readonly StubServerFixture _server;
         private readonly Phone _phone;
@@ -145,7 +145,7 @@ namespace DALSAFEN.Tests.AppShell
                 _phone.Tap("v1.0.0");
                 SignIn("1111", "1234");
                 _phone.Tap("Settings");
-                _phone.WaitFor("Local", Timeout);
+                Assert.Contains("Environment", _phone.Show());
 
                 _phone.Pick(_server.Instance.ToString(), other.ToString());
                 _phone.Back();
@@ -256,6 +256,7 @@ namespace DALSAFEN.Tests.AppShell
             public void Dispose()
             {
                 Phone?.Dispose();
+                if (Phone != null) File.WriteAllText("/tmp/h11/phone.log", Phone.ReadLog() + string.Join("\n", Phone.Crashes));
                 try { Directory.Delete(_dataFolder, true); }
                 catch (IOException) { }
             }
