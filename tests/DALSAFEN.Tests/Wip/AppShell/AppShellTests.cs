@@ -256,7 +256,6 @@ namespace DALSAFEN.Tests.AppShell
             public void Dispose()
             {
                 Phone?.Dispose();
-                if (Phone != null) File.WriteAllText("/tmp/h11/phone.log", Phone.ReadLog() + string.Join("\n", Phone.Crashes));
                 try { Directory.Delete(_dataFolder, true); }
                 catch (IOException) { }
             }
