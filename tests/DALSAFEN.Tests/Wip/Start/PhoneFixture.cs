@@ -1,18 +1,12 @@
 using System;
-using System.IO;
 using DALSAFEN.StubDevice;
+using DALSAFEN.Tests.Support;
 
 namespace DALSAFEN.Tests.Start
 {
-    /// <summary>
-    /// One phone running the app for the start tests: the app keeps process-wide state (its container, the
-    /// Xamarin.Forms platform, the Android system), so a test run starts it once. Its data folder is a temporary
-    /// folder, removed at the end; background jobs run every 2 s.
-    /// </summary>
-    public sealed class PhoneFixture : IDisposable
+    /// <summary>The process's phone (Support/AppPhone) for the start tests, and the first screen the app settled on.</summary>
+    public sealed class PhoneFixture
     {
-        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "dalsafen-phone-" + Guid.NewGuid().ToString("N"));
-
         public Phone Phone { get; private set; }
 
         /// <summary>The first screen the app settled on after its start.</summary>
@@ -22,16 +16,8 @@ namespace DALSAFEN.Tests.Start
         {
             if (Phone != null)
                 return;
-            Phone = new Phone(new PhoneOptions { DataFolder = _dataFolder, ApiInstance = apiInstance, JobPeriod = TimeSpan.FromSeconds(2) });
-            Phone.Start();
-            FirstScreen = Phone.WaitFor(StartTests.CompanySelectionMarker, TimeSpan.FromSeconds(60));
-        }
-
-        public void Dispose()
-        {
-            Phone?.Dispose();
-            try { Directory.Delete(_dataFolder, true); }
-            catch (IOException) { }
+            Phone = AppPhone.Start(apiInstance);
+            FirstScreen = AppPhone.FirstScreen;
         }
     }
 }

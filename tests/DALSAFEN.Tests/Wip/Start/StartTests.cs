@@ -108,12 +108,21 @@ namespace DALSAFEN.Tests.Start
             var screen = phone.Show();
             if (screen.Contains(WelcomeMarker))
                 return screen;
+            if (screen.Contains("Agree"))
+            {
+                phone.Tap("Agree");
+                return phone.WaitFor(WelcomeMarker, Timeout);
+            }
 
             phone.Type("Entry", "1111");
             phone.Tap("Continue");
             phone.WaitUntil(s => !s.Contains(CompanySelectionMarker) && s.Contains("Entry"), Timeout, "show the operator PIN screen");
             phone.Type("Entry", "1234");
             phone.Tap("Login");
+            // An operator who has not yet accepted the privacy policy is asked to first.
+            screen = phone.WaitUntil(s => s.Contains(WelcomeMarker) || s.Contains("Agree"), Timeout, "show the menu or the privacy policy");
+            if (!screen.Contains(WelcomeMarker))
+                phone.Tap("Agree");
             return phone.WaitFor(WelcomeMarker, Timeout);
         }
     }
