@@ -38,6 +38,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business
                 typeof(IModuleDataSyncService),
                 typeof(IVehicleContextService),
                 typeof(IDriverContextService),
+                typeof(ICriticalSectionManager),
                 typeof(AppPropertiesGetStateListQueryHandler),
                 typeof(IHasGuid),
                 typeof(IDutyStatusMonitoringService),

@@ -26,7 +26,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.QueryHandlers
         : OnlineBaseGetPaginatedQueryHandler<PagedResponseDto<DomainDriveTimeAssignment>,
             DomainDriveTimeAssignment,
             TimeRangeWithOperatorQuery,
-            IDriveTimeAssignment>
+            IDriveTimeAssignment>, IOnlineQueryHandler<TimeRangeWithOperatorQuery, IEnumerable<IDriveTimeAssignment>>
     {
         private readonly IGraphQLClientFactory _graphQLClientFactory;
         private readonly IHosGraphQLEndpointProvider _endpointProvider;

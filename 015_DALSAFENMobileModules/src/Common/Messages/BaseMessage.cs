@@ -32,13 +32,13 @@ namespace DALSAFEN.Mobile.Modules.Common.Messages
 
         #region Helper Methods
         /// <summary>
-        /// A missing key yields default(T); a stored value of the wrong type throws
-        /// InvalidCastException.
+        /// A missing key yields default(T); a stored value of another type (push data arrive as
+        /// strings) is converted.
         /// </summary>
         public T GetValue<T>(string key)
         {
             if (Data.ContainsKey(key))
-                return (T)Data[key];
+                return Data[key] is T value ? value : (T)Convert.ChangeType(Data[key], typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             else
                 return default(T);
         }
