@@ -119,8 +119,14 @@ namespace DALSAFEN.Tests.Start
             phone.WaitUntil(s => !s.Contains(CompanySelectionMarker) && s.Contains("Entry"), Timeout, "show the operator PIN screen");
             phone.Type("Entry", "1234");
             phone.Tap("Login");
-            // An operator who has not yet accepted the privacy policy is asked to first.
-            screen = phone.WaitUntil(s => s.Contains(WelcomeMarker) || s.Contains("Agree"), Timeout, "show the menu or the privacy policy");
+            // An operator still signed in on another device (another test's) is asked to end that session first;
+            // an operator who has not yet accepted the privacy policy is asked to accept it.
+            screen = phone.WaitUntil(s => s.Contains(WelcomeMarker) || s.Contains("Agree") || s.Contains("still logged in"), Timeout, "show the menu or the privacy policy");
+            if (screen.Contains("still logged in"))
+            {
+                phone.Tap("Ok");
+                screen = phone.WaitUntil(s => s.Contains(WelcomeMarker) || s.Contains("Agree"), Timeout, "show the menu or the privacy policy");
+            }
             if (!screen.Contains(WelcomeMarker))
                 phone.Tap("Agree");
             return phone.WaitFor(WelcomeMarker, Timeout);
