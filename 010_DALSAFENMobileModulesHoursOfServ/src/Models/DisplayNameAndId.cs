@@ -7,5 +7,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Common.Models
     {
         public string DisplayName { get; set; }
         public string Id { get; set; }
+
+        /// <summary>The pickers list it by its name.</summary>
+        public override string ToString() => DisplayName;
     }
 }

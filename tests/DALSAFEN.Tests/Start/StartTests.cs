@@ -11,9 +11,8 @@ namespace DALSAFEN.Tests.Start
     [Collection(StubServerCollection.Name)]
     public class StartTests : IClassFixture<PhoneFixture>
     {
-        public const string CompanySelectionMarker = "Select a Company";
+        private const string CompanySelectionMarker = AppPhone.CompanySelection;
         private const string WelcomeMarker = "Operator Safety";
-        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
 
         private readonly PhoneFixture _fixture;
 
@@ -101,35 +100,6 @@ namespace DALSAFEN.Tests.Start
             Assert.DoesNotContain(CompanySelectionMarker, _fixture.Phone.Show());
         }
 
-        /// <summary>Signs in with the seeded company and operator PINs unless the welcome menu is already shown.</summary>
-        private string SignIn()
-        {
-            var phone = _fixture.Phone;
-            var screen = phone.Show();
-            if (screen.Contains(WelcomeMarker))
-                return screen;
-            if (screen.Contains("Agree"))
-            {
-                phone.Tap("Agree");
-                return phone.WaitFor(WelcomeMarker, Timeout);
-            }
-
-            phone.Type("Entry", "1111");
-            phone.Tap("Continue");
-            phone.WaitUntil(s => !s.Contains(CompanySelectionMarker) && s.Contains("Entry"), Timeout, "show the operator PIN screen");
-            phone.Type("Entry", "1234");
-            phone.Tap("Login");
-            // An operator still signed in on another device (another test's) is asked to end that session first;
-            // an operator who has not yet accepted the privacy policy is asked to accept it.
-            screen = phone.WaitUntil(s => s.Contains(WelcomeMarker) || s.Contains("Agree") || s.Contains("still logged in"), Timeout, "show the menu or the privacy policy");
-            if (screen.Contains("still logged in"))
-            {
-                phone.Tap("Ok");
-                screen = phone.WaitUntil(s => s.Contains(WelcomeMarker) || s.Contains("Agree"), Timeout, "show the menu or the privacy policy");
-            }
-            if (!screen.Contains(WelcomeMarker))
-                phone.Tap("Agree");
-            return phone.WaitFor(WelcomeMarker, Timeout);
-        }
+        private string SignIn() => AppPhone.SignIn(_fixture.Phone, "1111", "1234");
     }
 }

@@ -14,6 +14,11 @@ namespace DALSAFEN.Tests.Support
         private static readonly object StartLock = new object();
         private static Phone _phone;
 
+        public const string CompanySelection = "Select a Company";
+        public const string OperatorLogin = "Operator PIN";
+        public const string Welcome = "Welcome back";
+        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
+
         /// <summary>The screen the app settled on after its start (the company selection on a new phone).</summary>
         public static string FirstScreen { get; private set; }
 
@@ -32,10 +37,45 @@ namespace DALSAFEN.Tests.Support
                     catch (IOException) { }
                 };
                 _phone.Start();
-                try { FirstScreen = _phone.WaitFor("Select a Company", TimeSpan.FromSeconds(60)); }
+                try { FirstScreen = _phone.WaitFor(CompanySelection, Timeout); }
                 catch (TimeoutException) { FirstScreen = _phone.Show(); }
                 return _phone;
             }
+        }
+
+        /// <summary>
+        /// Signs in from the company selection with the company and operator PINs (ending the operator's session on
+        /// another device, and accepting the privacy policy, when the app asks); returns the welcome menu.
+        /// </summary>
+        public static string SignIn(Phone phone, string companyPin, string operatorPin)
+        {
+            ToCompanySelection(phone);
+            phone.Type("Entry", companyPin);
+            phone.Tap("Continue");
+            phone.WaitFor(OperatorLogin, Timeout);
+            phone.Type("Entry", operatorPin);
+            phone.Tap("Login");
+            var screen = phone.WaitUntil(s => s.Contains(Welcome) || s.Contains("Agree") || s.Contains("still logged in"), Timeout, "show the menu or a question");
+            if (screen.Contains("still logged in"))
+            {
+                phone.Tap("Ok");
+                screen = phone.WaitUntil(s => s.Contains(Welcome) || s.Contains("Agree"), Timeout, "show the menu or the privacy policy");
+            }
+            if (!screen.Contains(Welcome))
+                phone.Tap("Agree");
+            phone.WaitFor(Welcome, Timeout);
+            return phone.Show();
+        }
+
+        /// <summary>Logs out, as the menu's Log Out does, unless the company selection is shown.</summary>
+        public static void ToCompanySelection(Phone phone)
+        {
+            if (phone.Show().Contains(CompanySelection))
+                return;
+            var app = (DALSAFEN.Mobile.InTheField.App.App)Xamarin.Forms.Application.Current;
+            var stateMachine = app.Container.GetInstance<DALSAFEN.Shared.Mobile.Framework.StateMachines.IStateMachine>();
+            phone.OnMain(() => { _ = stateMachine.TransitionToLogout(null, true); });
+            phone.WaitFor(CompanySelection, Timeout);
         }
     }
 }
