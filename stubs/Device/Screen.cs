@@ -55,9 +55,10 @@ namespace DALSAFEN.StubDevice
         /// </summary>
         private static void ShownByPlatform(Element element)
         {
-            for (; element is VisualElement visual; element = element.Parent)
+            // A shell page's parents (content, section, item) are not visual elements: the shell above them is shown too.
+            for (; element != null; element = element.Parent)
             {
-                if (!visual.IsPlatformEnabled)
+                if (element is VisualElement visual && !visual.IsPlatformEnabled)
                     visual.IsPlatformEnabled = true;
             }
         }
