@@ -148,6 +148,7 @@ namespace DALSAFEN.StubServer
                 if (operatorId == null)
                     return Results.Unauthorized();
                 var license = await ReadJson(request);
+                license["id"] = store.NextId();
                 license["operatorId"] = operatorId;
                 if ((bool?)license["isCurrent"] == true)
                     foreach (var other in store.Where("hosLicenses", l => (int)l["operatorId"] == operatorId))
