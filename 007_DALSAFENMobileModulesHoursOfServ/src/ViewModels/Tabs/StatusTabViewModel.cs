@@ -187,8 +187,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         {
             base.OnAppearing();
 
-            _dutyStatusMonitoringService.StatusChanged -= DutyStatusChanged;
-            _dutyStatusMonitoringService.StatusChanged += DutyStatusChanged;
+            _driverLogService.EntryAdded -= EntryAdded;
+            _driverLogService.EntryAdded += EntryAdded;
 
             await RefreshAsync();
 
@@ -203,14 +203,16 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
 
         private void StopRefreshing()
         {
-            _dutyStatusMonitoringService.StatusChanged -= DutyStatusChanged;
+            _driverLogService.EntryAdded -= EntryAdded;
             _refreshTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
-        private async void DutyStatusChanged(object sender, IOperatorDutyStatusEvent e)
+        /// <summary>
+        /// A duty status change counts once the log service has recorded it (the remaining times
+        /// are worked out from the log).
+        /// </summary>
+        private async void EntryAdded(object sender, IDriverLogEntry e)
         {
-            // The log service records the change on the same event, so give it its turn first.
-            await Task.Yield();
             await RefreshAsync();
         }
 
