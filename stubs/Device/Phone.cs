@@ -89,6 +89,7 @@ namespace DALSAFEN.StubDevice
                 HostConsole.WriteLine("! the app crashed on the main thread: " + e.Message);
             };
             Dialog.Subscribe(this, dialog => { lock (_dialogs) _dialogs.Add(dialog); });
+            Android.OS.Process.KillHandler = pid => Close();
 
             OnMain(() =>
             {
@@ -363,8 +364,10 @@ namespace DALSAFEN.StubDevice
             return done.Task.GetAwaiter().GetResult();
         }
 
-        /// <summary>Closes the app as the system would when the phone shuts down.</summary>
-        public void Dispose()
+        public void Dispose() => Close();
+
+        /// <summary>Closes the app as the system does when its process ends (the phone shuts down, or the app kills it).</summary>
+        public void Close()
         {
             try
             {

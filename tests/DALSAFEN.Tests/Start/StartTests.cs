@@ -7,41 +7,27 @@ using Xunit;
 
 namespace DALSAFEN.Tests.Start
 {
-    /// <summary>The app from its start on the phone, against the stub server (seed: company PIN 1111, operator PIN 1234).</summary>
-    [Collection(StubServerCollection.Name)]
-    public class StartTests : IClassFixture<PhoneFixture>
+    /// <summary>The app from its start on the phone, against the stub server (the phone's stub server, seed: company PIN 1111, operator PIN 1234).</summary>
+    [Collection(PhoneCollection.Name)]
+    public class StartTests
     {
         private const string CompanySelectionMarker = AppPhone.CompanySelection;
         private const string WelcomeMarker = "Operator Safety";
 
-        private readonly PhoneFixture _fixture;
-
-        public StartTests(StubServerFixture server, PhoneFixture fixture)
-        {
-            _fixture = fixture;
-            _fixture.StartOnce(server.Instance);
-        }
+        private readonly DALSAFEN.StubDevice.Phone _phone = AppPhone.Start();
 
         [Fact]
         public void Start_ShowsCompanySelection()
         {
-            Assert.Contains(CompanySelectionMarker, _fixture.FirstScreen);
-        }
-
-        [Fact]
-        public void CompanyPinThenOperatorPin_ReachWelcomeMenu()
-        {
-            var screen = SignIn();
-
-            Assert.Contains(WelcomeMarker, screen);
-            Assert.Empty(_fixture.Phone.Crashes);
+            Assert.Contains(CompanySelectionMarker, AppPhone.FirstScreen);
         }
 
         [Fact]
         public void DataSyncJob_RunsOnItsScheduleAndSyncs()
         {
             SignIn();
-            var phone = _fixture.Phone;
+            var phone = _phone;
+            var crashes = phone.Crashes.Count;
             var syncs = Count(phone.ReadLog(), "In RunOnceAsync()");
 
             // The job runs every 2 s on this phone; each run asks the coordinator for a sync.
@@ -50,7 +36,7 @@ namespace DALSAFEN.Tests.Start
                 System.Threading.Thread.Sleep(200);
 
             Assert.True(Count(phone.ReadLog(), "In RunOnceAsync()") >= syncs + 2, "the data-sync job did not sync twice in 20 s at a 2 s period");
-            Assert.Empty(phone.Crashes);
+            Assert.Equal(crashes, phone.Crashes.Count);
         }
 
         private static int Count(string text, string part)
@@ -67,7 +53,7 @@ namespace DALSAFEN.Tests.Start
             SignIn();
             var app = (DALSAFEN.Mobile.InTheField.App.App)Xamarin.Forms.Application.Current;
 
-            var received = _fixture.Phone.Push(new Dictionary<string, string>
+            var received = _phone.Push(new Dictionary<string, string>
             {
                 ["action"] = DownloadInspectionTemplateRequestMessage.ActionName,
                 ["TEMPLATE_ID"] = "11"
@@ -75,7 +61,7 @@ namespace DALSAFEN.Tests.Start
             System.Threading.Thread.Sleep(2000);
 
             // The handler downloaded the template: it is now there without the network.
-            _fixture.Phone.SetNetwork(false);
+            _phone.SetNetwork(false);
             try
             {
                 var template = app.Container.GetInstance<IFormTemplateService>().GetFormTemplateAsync(11).GetAwaiter().GetResult();
@@ -84,7 +70,7 @@ namespace DALSAFEN.Tests.Start
             }
             finally
             {
-                _fixture.Phone.SetNetwork(true);
+                _phone.SetNetwork(true);
             }
         }
 
@@ -93,13 +79,13 @@ namespace DALSAFEN.Tests.Start
         {
             SignIn();
 
-            _fixture.Phone.Sleep();
-            _fixture.Phone.Resume();
+            _phone.Sleep();
+            _phone.Resume();
 
-            Assert.Contains(WelcomeMarker, _fixture.Phone.Show());
-            Assert.DoesNotContain(CompanySelectionMarker, _fixture.Phone.Show());
+            Assert.Contains(WelcomeMarker, _phone.Show());
+            Assert.DoesNotContain(CompanySelectionMarker, _phone.Show());
         }
 
-        private string SignIn() => AppPhone.SignIn(_fixture.Phone, "1111", "1234");
+        private string SignIn() => AppPhone.SignIn(_phone, "1111", "1234");
     }
 }

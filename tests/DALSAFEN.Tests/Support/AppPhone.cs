@@ -1,12 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using DALSAFEN.StubDevice;
+using DALSAFEN.StubServer;
+using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("DALSAFEN.Tests.Support.PhoneCollectionLast", "DALSAFEN.Tests")]
 
 namespace DALSAFEN.Tests.Support
 {
     /// <summary>
     /// The one phone running the app in a test process: the app keeps process-wide state (its container, the
     /// Xamarin.Forms platform, the Android system), so the tests that drive the app from its start share it.
+    /// It has its own stub server (instance DALSAFEN_TEST_INSTANCE + 1), so that what the running app does in the
+    /// background (syncs, uploads, messages) does not reach the server of the other tests.
     /// Its data folder is a temporary folder, removed when the process ends; background jobs run every 2 s.
     /// </summary>
     public static class AppPhone
@@ -22,17 +31,24 @@ namespace DALSAFEN.Tests.Support
         /// <summary>The screen the app settled on after its start (the company selection on a new phone).</summary>
         public static string FirstScreen { get; private set; }
 
-        public static Phone Start(int apiInstance)
+        /// <summary>The phone's stub server.</summary>
+        public static ServerHost Server { get; private set; }
+
+        public static int ServerInstance { get; } = (int.Parse(Environment.GetEnvironmentVariable("DALSAFEN_TEST_INSTANCE") ?? "2") + 1) % 10;
+
+        public static Phone Start()
         {
             lock (StartLock)
             {
                 if (_phone != null)
                     return _phone;
+                Server = ServerHost.StartAsync("--instance", ServerInstance.ToString()).GetAwaiter().GetResult();
                 var dataFolder = Path.Combine(Path.GetTempPath(), "dalsafen-phone-" + Guid.NewGuid().ToString("N"));
-                _phone = new Phone(new PhoneOptions { DataFolder = dataFolder, ApiInstance = apiInstance, JobPeriod = TimeSpan.FromSeconds(2) });
+                _phone = new Phone(new PhoneOptions { DataFolder = dataFolder, ApiInstance = ServerInstance, JobPeriod = TimeSpan.FromSeconds(2) });
                 AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
                 {
                     _phone.Dispose();
+                    Server.DisposeAsync().AsTask().Wait(TimeSpan.FromSeconds(10));
                     try { Directory.Delete(dataFolder, true); }
                     catch (IOException) { }
                 };
@@ -67,15 +83,42 @@ namespace DALSAFEN.Tests.Support
             return phone.Show();
         }
 
-        /// <summary>Logs out, as the menu's Log Out does, unless the company selection is shown.</summary>
+        /// <summary>
+        /// Back to the company selection: from the operator PIN screen by its Change button, otherwise by logging out
+        /// as the menu's Log Out does.
+        /// </summary>
         public static void ToCompanySelection(Phone phone)
         {
-            if (phone.Show().Contains(CompanySelection))
+            var screen = phone.Show();
+            if (screen.Contains(CompanySelection))
                 return;
+            if (screen.Contains("=== LoginView ==="))
+            {
+                phone.Tap("Change");
+                phone.WaitFor(CompanySelection, Timeout);
+                return;
+            }
             var app = (DALSAFEN.Mobile.InTheField.App.App)Xamarin.Forms.Application.Current;
             var stateMachine = app.Container.GetInstance<DALSAFEN.Shared.Mobile.Framework.StateMachines.IStateMachine>();
             phone.OnMain(() => { _ = stateMachine.TransitionToLogout(null, true); });
             phone.WaitFor(CompanySelection, Timeout);
         }
+    }
+
+    /// <summary>The tests that drive the phone: one after another, and alone (the app's state is process-wide).</summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
+    public class PhoneCollection
+    {
+        public const string Name = "Phone";
+    }
+
+    /// <summary>
+    /// Runs the phone's tests after all others: the running app changes process-wide settings (the data folder, the
+    /// log level) that the other tests read, and its background jobs go on.
+    /// </summary>
+    public class PhoneCollectionLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+            => testCollections.OrderBy(collection => collection.DisplayName == PhoneCollection.Name);
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
@@ -16,23 +15,20 @@ namespace DALSAFEN.Tests.AppShell
     /// The app's start, sign-in and menu on a phone against the stub server (seed: companies 1111 / 2222;
     /// operators 1234 (all modules) and 5678 (inspect) of 1111, 4321 of 2222).
     /// </summary>
-    [Collection(StubServerCollection.Name)]
-    public class AppShellTests : IClassFixture<AppShellTests.PhoneFixture>
+    [Collection(PhoneCollection.Name)]
+    public class AppShellTests
     {
-        private const string CompanySelection = "Select a Company";
-        private const string OperatorLogin = "Operator PIN";
-        private const string Welcome = "Welcome back";
-        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+        private const string CompanySelection = AppPhone.CompanySelection;
+        private const string OperatorLogin = AppPhone.OperatorLogin;
+        private const string Welcome = AppPhone.Welcome;
+        private static readonly TimeSpan Timeout = AppPhone.Timeout;
 
-        private readonly StubServerFixture _server;
         private readonly Phone _phone;
 
-        public AppShellTests(StubServerFixture server, PhoneFixture fixture)
+        public AppShellTests()
         {
-            _server = server;
-            fixture.StartOnce(server.Instance);
-            _phone = fixture.Phone;
-            ToCompanySelection();
+            _phone = AppPhone.Start();
+            AppPhone.ToCompanySelection(_phone);
         }
 
         [Fact]
@@ -102,14 +98,14 @@ namespace DALSAFEN.Tests.AppShell
         [Fact]
         public void PrivacyPolicy_DisagreeStaysAtLoginAndAgreeReachesTheMenu()
         {
-            _server.Store.Remove("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601);
+            AppPhone.Server.Store.Remove("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601);
 
             EnterPins("2222", "4321");
             _phone.WaitFor("Agree", Timeout);
             _phone.Tap("Disagree");
             var screen = _phone.WaitFor(OperatorLogin, Timeout);
             Assert.DoesNotContain(Welcome, screen);
-            Assert.Null(_server.Store.Find("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601));
+            Assert.Null(AppPhone.Server.Store.Find("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601));
 
             _phone.Type("Entry", "4321");
             _phone.Tap("Login");
@@ -117,25 +113,25 @@ namespace DALSAFEN.Tests.AppShell
             _phone.Tap("Agree");
 
             _phone.WaitFor(Welcome, Timeout);
-            Assert.NotNull(_server.Store.Find("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601));
+            Assert.NotNull(AppPhone.Server.Store.Find("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601));
         }
 
         [Fact]
         public void Logout_EndsTheSessionAndReturnsToCompanySelection()
         {
             SignIn("1111", "1234");
-            Assert.NotNull(_server.Store.Find("sessions", s => (int)s["OperatorId"] == 501));
+            Assert.NotNull(AppPhone.Server.Store.Find("sessions", s => (int)s["OperatorId"] == 501));
 
             _phone.Tap("Log Out");
 
             _phone.WaitFor(CompanySelection, Timeout);
-            WaitUntil(() => _server.Store.Find("sessions", s => (int)s["OperatorId"] == 501) == null, "the session to end on the server");
+            WaitUntil(() => AppPhone.Server.Store.Find("sessions", s => (int)s["OperatorId"] == 501) == null, "the session to end on the server");
         }
 
         [Fact]
         public async Task Settings_SwitchTheEnvironmentAndTheNextCallGoesToTheNewAddress()
         {
-            var other = Enumerable.Range(1, 9).First(i => i != _server.Instance && IsPortFree(ServerHost.BasePort + i));
+            var other = Enumerable.Range(1, 9).First(i => i != AppPhone.ServerInstance && IsPortFree(ServerHost.BasePort + i));
             await using var otherServer = await ServerHost.StartAsync("--instance", other.ToString());
             otherServer.Store.Add("mobileGroups", new JObject { ["Id"] = 900, ["Name"] = "West Cargo", ["PIN"] = "3333" });
             var environment = App.Container.GetInstance<IDalsafenEnvironmentManager>();
@@ -147,38 +143,28 @@ namespace DALSAFEN.Tests.AppShell
                 _phone.Tap("Settings");
                 Assert.Contains("Environment", _phone.Show());
 
-                _phone.Pick(_server.Instance.ToString(), other.ToString());
-                _phone.Back();
+                _phone.Pick("Picker", other.ToString());
+                _phone.Tap("< Back");
                 _phone.WaitFor("Environment Changed", Timeout);
                 _phone.Tap("OK");
 
                 _phone.WaitFor(CompanySelection, Timeout);
-                Assert.Equal(other, environment.ApiInstance);
+                WaitUntil(() => environment.ApiInstance == other, "the new API instance");
                 _phone.Type("Entry", "3333");
                 _phone.Tap("Continue");
                 Assert.Contains("West Cargo", _phone.WaitFor(OperatorLogin, Timeout));
             }
             finally
             {
-                environment.ChangeDalsafenEnvironment(DalsafenEnvironment.Local, _server.Instance);
+                environment.ChangeDalsafenEnvironment(DalsafenEnvironment.Local, AppPhone.ServerInstance);
                 await environment.SaveAsync();
-                ToCompanySelection();
+                AppPhone.ToCompanySelection(_phone);
             }
         }
 
         private static DALSAFEN.Mobile.InTheField.App.App App => (DALSAFEN.Mobile.InTheField.App.App)Xamarin.Forms.Application.Current;
 
-        private string SignIn(string companyPin, string operatorPin)
-        {
-            EnterPins(companyPin, operatorPin);
-            var screen = _phone.WaitUntil(s => s.Contains(Welcome) || s.Contains("Agree"), Timeout, "show the menu or the privacy policy");
-            if (!screen.Contains(Welcome))
-            {
-                _phone.Tap("Agree");
-                screen = _phone.WaitFor(Welcome, Timeout);
-            }
-            return _phone.Show();
-        }
+        private string SignIn(string companyPin, string operatorPin) => AppPhone.SignIn(_phone, companyPin, operatorPin);
 
         private void EnterPins(string companyPin, string operatorPin)
         {
@@ -189,21 +175,11 @@ namespace DALSAFEN.Tests.AppShell
             _phone.Tap("Login");
         }
 
-        /// <summary>Logs out (as the menu's Log Out does) unless the company selection is shown.</summary>
-        private void ToCompanySelection()
-        {
-            if (_phone.Show().Contains(CompanySelection))
-                return;
-            var stateMachine = App.Container.GetInstance<DALSAFEN.Shared.Mobile.Framework.StateMachines.IStateMachine>();
-            _phone.OnMain(() => { _ = stateMachine.TransitionToLogout(null, true); });
-            _phone.WaitFor(CompanySelection, Timeout);
-        }
-
         /// <summary>Closes the app and opens it again with the given version installed; returns its first screen.</summary>
         private string RelaunchAs(string version)
         {
             Xamarin.Essentials.AppInfo.VersionString = version;
-            for (var i = 0; i < 5 && !_phone.Snapshot().Text.Contains("the app is closed"); i++)
+            for (var i = 0; i < 20 && !_phone.Snapshot().Text.Contains("the app is closed"); i++)
                 _phone.Back();
             _phone.Resume();
             return _phone.WaitUntil(s => s.Contains("Update") || s.Contains(CompanySelection), Timeout, "start");
@@ -232,32 +208,6 @@ namespace DALSAFEN.Tests.AppShell
             catch (System.Net.Sockets.SocketException)
             {
                 return false;
-            }
-        }
-
-        /// <summary>
-        /// One phone running the app for these tests (its data folder a temporary folder, removed at the end).
-        /// </summary>
-        public sealed class PhoneFixture : IDisposable
-        {
-            private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "dalsafen-appshell-" + Guid.NewGuid().ToString("N"));
-
-            public Phone Phone { get; private set; }
-
-            public void StartOnce(int apiInstance)
-            {
-                if (Phone != null)
-                    return;
-                Phone = new Phone(new PhoneOptions { DataFolder = _dataFolder, ApiInstance = apiInstance });
-                Phone.Start();
-                Phone.WaitFor(CompanySelection, Timeout);
-            }
-
-            public void Dispose()
-            {
-                Phone?.Dispose();
-                try { Directory.Delete(_dataFolder, true); }
-                catch (IOException) { }
             }
         }
     }
