@@ -70,6 +70,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App
 
             CreateMap<IShiftDutyExemption, EditedDutyExemption>();
 
+            // A copy of an entry that is moved for display (e.g. to the day start) keeps the entry it was made from.
+            CreateMap<IDriverLogEntry, DriverLogEntryWithOriginal>()
+                .ForMember(x => x.Original, options => options.Ignore())
+                .AfterMap((source, destination) => destination.Original = source);
+
             // Mapping onto an interface makes AutoMapper build the destination itself. The ending
             // values and the location descriptions and their sources are left unset.
             CreateMap<IDriverLogEntry, IAutoRecordedEvent>()

@@ -199,6 +199,9 @@ namespace DALSAFEN.StubDevice
                 case ItemsView itemsView:
                     WalkItemsView(itemsView, snapshot, sb, depth);
                     return;
+                case DALSAFEN.Mobile.Modules.HoursOfService.App.Controls.HOSGraphControl graph:
+                    Line(sb, depth, "Graph: " + GraphText(graph));
+                    return;
             }
 
             if (element is View view && TapOf(view) is Action tap)
@@ -323,6 +326,18 @@ namespace DALSAFEN.StubDevice
                 foreach (var child in Children(row))
                     WalkControls(child, snapshot, sb, depth + 1);
             }
+        }
+
+        /// <summary>The hours-of-service day graph is drawn (SkiaSharp): shown as the duty statuses it plots on its day.</summary>
+        private static string GraphText(DALSAFEN.Mobile.Modules.HoursOfService.App.Controls.HOSGraphControl graph)
+        {
+            var zone = DALSAFEN.Mobile.Modules.HoursOfService.App.Controls.HOSGraphControl.RulesService?.GetCurrentRuleSet()?.TimeZoneInfo ?? TimeZoneInfo.Utc;
+            return string.Join(", ", (graph.Entries ?? Enumerable.Empty<DALSAFEN.Shared.HoursOfService.Common.Models.IDriverLogEntry>())
+                .Where(e => e.EventType == DALSAFEN.Shared.HoursOfService.Common.Enums.HosEventType.OperatorDutyStatusChange)
+                .Select(e => (Status: (DALSAFEN.Shared.HoursOfService.Common.Enums.HosOperatorDutyStatus)e.EventCode, At: TimeZoneInfo.ConvertTime(e.EventOccurredOn, zone)))
+                .Where(e => e.At.Date == graph.CurrentDate.Date)
+                .OrderBy(e => e.At)
+                .Select(e => $"{e.Status} {e.At:h:mm tt}"));
         }
 
         private static IEnumerable<Element> Children(Element element)

@@ -64,7 +64,8 @@ namespace DALSAFEN.StubServer
                     OperatorId = context.UserContext.TryGetValue("operatorId", out var id) ? (int?)id : null
                 }));
             }
-            return new Schema { Query = query, Mutation = mutation };
+            // Names stand as the app's documents write them (the default converter camel-cases arguments such as EditRequestId).
+            return new Schema { Query = query, Mutation = mutation, NameConverter = GraphQL.Conversion.DefaultNameConverter.Instance };
         }
 
         private static JToken ToJson(object value) => value == null ? JValue.CreateNull() : value as JToken ?? JToken.FromObject(value);

@@ -123,7 +123,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                 // for success again.
                 Log.Info($"Operator added codriver {loginAttempt.User?.Name} ({loginAttempt.User?.Id})");
 
-                await _driverContextService.SetCurrentCoDriverAsync(loginAttempt.User);
+                await _driverContextService.SetCurrentCoDriverAsync(loginAttempt.User, shouldRecordToLog: true);
 
                 // Without a valid licence the licence page opens for the co-driver; when it
                 // completes both it and this page are popped, so the user returns to where they

@@ -41,6 +41,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             ReviewDriveTimesCommand = new LoggingCommand(ReviewDriveTimes, "User chose to review new drive time assignments", this);
         }
 
+        /// <summary>The popup page's own navigation shows nothing: once it is closed, lists go on the page on screen.</summary>
+        private Shared.Mobile.Framework.Navigation.IViewModelNavigator ScreenNavigator => Navigator.GetTopViewModel()?.Navigator ?? Navigator;
+
         private async System.Threading.Tasks.Task CloseAsync()
         {
             await Navigator.PopAsync(this);
@@ -50,13 +53,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
         private async void ReviewEditRequests()
         {
             await CloseAsync();
-            await Navigator.PushAsync<EditRequestsViewModel>();
+            await ScreenNavigator.PushAsync<EditRequestsViewModel>();
         }
 
         private async void ReviewDriveTimes()
         {
             await CloseAsync();
-            await Navigator.PushAsync<DriveTimeAssignmentsListViewModel>();
+            await ScreenNavigator.PushAsync<DriveTimeAssignmentsListViewModel>();
         }
     }
 }

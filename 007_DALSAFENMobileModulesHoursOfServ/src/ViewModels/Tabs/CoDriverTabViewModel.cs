@@ -254,7 +254,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                 Strings.CoDriverTab_RemovePopup_Cancel))
             {
                 // Removal only happens after the user confirms. Passing null clears the co-driver.
-                await _driverContextService.SetCurrentCoDriverAsync(null);
+                await _driverContextService.SetCurrentCoDriverAsync(null, shouldRecordToLog: true);
             }
         }
 
