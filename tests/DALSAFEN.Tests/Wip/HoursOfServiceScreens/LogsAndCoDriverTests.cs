@@ -1,0 +1,160 @@
+using System;
+using System.Linq;
+using DALSAFEN.StubDevice;
+using DALSAFEN.Tests.Support;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace DALSAFEN.Tests.HoursOfServiceScreens
+{
+    /// <summary>
+    /// The hours-of-service day log, approvals and co-driver screens, driven on the phone from the app's start against the
+    /// stub server (seed: company PIN 1111, driver PIN 1234 = operator 501, co-driver PIN 5678 = operator 502, rules in UTC).
+    /// </summary>
+    [Collection(PhoneCollection.Name)]
+    public class LogsAndCoDriverTests
+    {
+        private const int Driver = 501;
+        private static readonly TimeSpan Timeout = AppPhone.Timeout;
+
+        private readonly Phone _phone = AppPhone.Start();
+        private readonly DALSAFEN.StubServer.Store _store = AppPhone.Server.Store;
+
+        [Fact]
+        public void OffDutyEventAddedToTheDaysLog_ShowsInTheGraphAndTheList()
+        {
+            // Half way through today (rules in UTC), so the time is past and the same minute as no other entry.
+            var now = DateTimeOffset.UtcNow;
+            var at = now.Date.AddMinutes(Math.Floor(now.TimeOfDay.TotalMinutes / 2));
+            HosPhone.OpenMainTabs(_phone);
+            _phone.Tap("Logs");
+            _phone.WaitFor("Total on-duty time", Timeout);
+            TapUntitled(2);   // the pencil, after the home button
+            _phone.WaitFor("Add Event", Timeout);
+
+            _phone.Tap("Add Event");
+            _phone.WaitFor("Enter city", Timeout);
+            _phone.Tap("Off Duty");
+            _phone.Type("Time", at.ToString("HH:mm"));
+            _phone.Type("Entry", "Columbus");
+            _phone.Pick("Picker", "OH");
+            _phone.Type("Editor", "Break at the yard");
+            _phone.Tap("Submit");
+            _phone.WaitFor("Columbus", Timeout);
+            _phone.Tap("Save");
+            _phone.WaitFor("Dialog", Timeout);
+            _phone.Tap("Certify");
+
+            var time = at.ToString("h:mm tt");
+            var logs = _phone.WaitUntil(s => s.Contains("Total on-duty time") && s.Contains("Columbus"), Timeout, "show the day's log with the event");
+            Assert.Contains($"{time} - Entered by driver OFF Columbus, Ohio", logs);
+            Assert.Contains($"OffDuty {time}", logs.Split('\n').Single(line => line.Contains("Graph:")));
+        }
+
+        [Fact]
+        public void YesterdayUncertified_IsCertifiedFromApprovals()
+        {
+            var yesterday = new DateTimeOffset(DateTime.UtcNow.Date.AddDays(-1), TimeSpan.Zero);
+            var day = _store.Find("hosDutyDays", d => (int)d["operatorId"] == Driver && (DateTimeOffset)d["logDate"] == yesterday)
+                ?? _store.Add("hosDutyDays", new JObject { ["id"] = _store.NextId(), ["operatorId"] = Driver, ["logDate"] = yesterday, ["logStartedOn"] = yesterday, ["shippingNumber"] = null });
+            day["certifiedOn"] = null;
+            HosPhone.OpenMainTabs(_phone);
+
+            _phone.Tap("Approvals");
+            _phone.WaitUntil(s => s.Contains("Uncertified Logs") && !s.Contains("Uncertified Logs 0"), Timeout, "count an uncertified log");
+            _phone.Tap("Uncertified Logs");
+            var label = yesterday.ToString("MMMM d, yyyy");
+            _phone.WaitFor(label, Timeout);
+            _phone.Tap(label);
+            _phone.WaitFor("Certify", Timeout);
+            _phone.Tap("Certify");
+            _phone.WaitFor("Dialog", Timeout);
+            _phone.Tap("Certify");
+
+            _phone.WaitUntil(s => !s.Contains(label) && !s.Contains("Dialog"), Timeout, "drop yesterday from the uncertified logs");
+            WaitUntil(() => day["certifiedOn"]?.Type is JTokenType.Date or JTokenType.String, "the server to hold yesterday certified");
+        }
+
+        [Fact]
+        public void EditRequestFromTheOffice_IsAcceptedOnTheScreen()
+        {
+            HosPhone.OpenMainTabs(_phone);
+            var at = new DateTimeOffset(DateTime.UtcNow.Date.AddDays(-2).AddHours(10), TimeSpan.Zero);
+            var id = _store.NextId();
+            _store.Add("hosEditRequests", JObject.FromObject(new
+            {
+                id, requestedOn = DateTimeOffset.UtcNow.AddMinutes(-30), requestedBy = "office", logStartedOn = at.UtcDateTime.Date,
+                @operator = new { id = Driver }, affectsLogDates = new[] { at.UtcDateTime.Date },
+                Entries = new[] { new { entryId = Guid.NewGuid().ToString(), eventOccurredOn = at, eventType = 1, eventCode = 4, recordStatus = 3,
+                    recordOrigin = 3, motorCarrierId = 301, @operator = new { id = Driver }, annotation = "Fuel stop", changeType = "Create" } }
+            }));
+
+            // The app tells of the new request when it has downloaded it.
+            _phone.WaitFor("Review Edit Requests", Timeout);
+            _phone.Tap("Review Edit Requests");
+            _phone.WaitFor(at.ToString("MMMM d, yyyy"), Timeout);
+            TapLast(at.ToString("MMMM d, yyyy"));   // the row's own tap, inside the list cell
+            _phone.WaitFor("Fuel stop", Timeout);
+            _phone.Tap("Claim");
+            _phone.WaitFor("Dialog", Timeout);
+            _phone.Tap("Certify");
+
+            WaitUntil(() => _store.Find("hosEditRequests", r => (int)r["id"] == id)["approvedOn"]?.Type is JTokenType.Date or JTokenType.String, "the server to hold the request approved");
+        }
+
+        [Fact]
+        public void CoDriverAddedByPin_GetsATab_AndRemovingTakesItAway()
+        {
+            HosPhone.OpenMainTabs(_phone);
+            _phone.Tap("Add Co-Driver");
+            _phone.WaitFor("PIN", Timeout);
+            _phone.Type("Entry", "5678");
+            // The 2 s sync drops a co-driver whose joining the log does not hold yet (a moment's work): add just after a sync.
+            var syncs = Count(_phone.ReadLog(), "In RunOnceAsync()");
+            WaitUntil(() => Count(_phone.ReadLog(), "In RunOnceAsync()") > syncs, "a sync");
+            _phone.Tap("Add Co-Driver");
+            _phone.WaitUntil(s => s.Contains(HosPhone.Licence) || s.Contains(HosPhone.MainTabs), Timeout, "leave the PIN page");
+            HosPhone.Checklist(_phone, screen => { });   // the co-driver's licence, when asked
+
+            _phone.WaitFor("] Co-Driver", Timeout);
+            _phone.Tap("Co-Driver");
+            _phone.WaitFor("Sam Inspector", Timeout);
+            TapUntitled(2);   // the remove icon, after the home button
+            _phone.WaitFor("Remove Co-Driver", Timeout);
+            _phone.Tap("Remove");
+
+            _phone.WaitUntil(s => !s.Contains("] Co-Driver") && !s.Contains("Dialog"), Timeout, "drop the co-driver tab");
+            _phone.Tap("Status");
+            _phone.WaitFor("Add Co-Driver", Timeout);
+        }
+
+        private static int Count(string text, string part) => text.Split(part).Length - 1;
+
+        /// <summary>Taps the n-th thing on the screen that has no text (an icon).</summary>
+        private void TapUntitled(int n)
+        {
+            _phone.Show();
+            var item = _phone.Snapshot().Items.Where(i => string.IsNullOrWhiteSpace(i.Text)).ElementAt(n - 1);
+            _phone.OnMain(item.Tap);
+        }
+
+        /// <summary>Taps the last thing on the screen whose text holds the text (the innermost of nested taps).</summary>
+        private void TapLast(string text)
+        {
+            _phone.Show();
+            var item = _phone.Snapshot().Items.Last(i => i.Text.Contains(text));
+            _phone.OnMain(item.Tap);
+        }
+
+        private static void WaitUntil(Func<bool> condition, string what)
+        {
+            var until = DateTime.UtcNow + Timeout;
+            while (!condition())
+            {
+                if (DateTime.UtcNow > until)
+                    throw new TimeoutException($"Waited in vain for {what}");
+                System.Threading.Thread.Sleep(200);
+            }
+        }
+    }
+}
