@@ -15,8 +15,9 @@ using Xunit;
 namespace DALSAFEN.Tests.InTheField
 {
     /// <summary>
-    /// Company lookup, operator PIN login, privacy policy and logout through the app's login and
-    /// privacy-policy services, against the stub server (seed: stubs/Server/Seed/inthefield.json).
+    /// A second login while a session is active, logout, email login and the data-usage report through the app's
+    /// login services, against the stub server (seed: stubs/Server/Seed/inthefield.json); the screens' own path is
+    /// in AppShell.
     /// </summary>
     [Collection(StubServerCollection.Name)]
     public sealed class LoginTests : IDisposable
@@ -36,30 +37,6 @@ namespace DALSAFEN.Tests.InTheField
         public void Dispose() => _services.Dispose();
 
         [Fact]
-        public async Task CompanyLookup_FindsTheCompanyByItsPin_AndSaysNotFoundForAWrongPin()
-        {
-            var found = await _login.TryLookupMobileGroupAsync(new CompanyPin { CompanyPIN = "1111" });
-            var notFound = await _login.TryLookupMobileGroupAsync(new CompanyPin { CompanyPIN = "9999" });
-
-            Assert.True(found.IsSuccessful);
-            Assert.Equal("North Haulage", ((IMobileGroup)found.ReturnValue).Name);
-            Assert.False(notFound.IsSuccessful);
-            Assert.Contains("Company was not found", notFound.Errors);
-        }
-
-        [Fact]
-        public async Task OperatorLogin_WithAGoodPin_StartsASessionWhoseUserCarriesTheSeededScopes()
-        {
-            var attempt = await _login.TryLoginAsync(new PinLogin(101, "1234", endCurrentSession: true));
-
-            Assert.True(attempt.IsLoginSuccessful);
-            Assert.Equal(501, attempt.User.Id);
-            Assert.Equal(SeededScopes(501), attempt.User.MobileGroupScopes.OrderBy(s => s));
-            Assert.True(_services.GetInstance<ISecurityContextAccessor>().IsValidSession());
-            Assert.NotNull(_server.Store.Find("sessions", s => (int)s["OperatorId"] == 501));
-        }
-
-        [Fact]
         public async Task SecondLogin_WhileASessionIsActive_GetsTheActiveSessionAnswer_AndSucceedsWhenEndingIt()
         {
             await _login.TryLoginAsync(new PinLogin(101, "5678", endCurrentSession: true));
@@ -71,21 +48,6 @@ namespace DALSAFEN.Tests.InTheField
             Assert.False(second.IsLoginSuccessful);
             Assert.True(ending.IsLoginSuccessful);
             Assert.Single(_server.Store.Where("sessions", s => (int)s["OperatorId"] == 502));
-        }
-
-        [Fact]
-        public async Task PrivacyPolicyAccept_IsStoredOnTheServer_AndReadBack()
-        {
-            await _login.TryLoginAsync(new PinLogin(102, "4321", endCurrentSession: true));
-            var privacyPolicy = _services.GetInstance<IPrivacyPolicyService>();
-            var acceptedBefore = await privacyPolicy.HasAcceptedPrivacyPolicy();
-
-            await privacyPolicy.AcceptPrivacyPolicy();
-
-            Assert.False(acceptedBefore);
-            Assert.NotNull(_server.Store.Find("privacyPolicyAcceptances", a => (int)a["OperatorId"] == 601));
-            Assert.True(await privacyPolicy.HasAcceptedPrivacyPolicy());
-            Assert.Equal($"{_server.Url}/privacy-policy", await privacyPolicy.GetPrivacyPolicyUrl());
         }
 
         [Fact]
@@ -143,10 +105,5 @@ namespace DALSAFEN.Tests.InTheField
 
         private string[] SeededScopes(int operatorId)
             => _server.Store.Find("operators", o => (int)o["Id"] == operatorId)["Scopes"].Values<string>().OrderBy(s => s).ToArray();
-
-        private sealed class CompanyPin : IMobileGroupLookupRequest
-        {
-            public string CompanyPIN { get; set; }
-        }
     }
 }
