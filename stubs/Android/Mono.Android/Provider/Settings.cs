@@ -23,7 +23,8 @@ namespace Android.Provider
                 if (value == null && name == AndroidId)
                 {
                     // A phone's id: 16 hex digits, the same on every start on this machine.
-                    value = ((uint)global::System.Environment.MachineName.GetHashCode()).ToString("x8").PadLeft(16, '0');
+                    value = global::System.Convert.ToHexString(global::System.Security.Cryptography.SHA256.HashData(
+                        global::System.Text.Encoding.UTF8.GetBytes(global::System.Environment.MachineName)), 0, 8).ToLowerInvariant();
                 }
                 return value;
             }
