@@ -33,12 +33,12 @@ namespace DALSAFEN.Mobile.Modules.Common.Messages
         #region Helper Methods
         /// <summary>
         /// A missing key yields default(T); a stored value of another type (push data arrive as
-        /// strings) is converted.
+        /// strings) is converted; a stored null is returned as is.
         /// </summary>
         public T GetValue<T>(string key)
         {
             if (Data.ContainsKey(key))
-                return Data[key] is T value ? value : (T)Convert.ChangeType(Data[key], typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+                return Data[key] is T || Data[key] == null ? (T)Data[key] : (T)Convert.ChangeType(Data[key], typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             else
                 return default(T);
         }
