@@ -31,7 +31,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         private readonly IVehicleContextService _vehicleContextService;
         private readonly ILoggingExemptionViolationService _loggingExemptionViolationService;
         private readonly Timer _refreshTimer;
-        private int _refreshing;
+        private readonly SemaphoreSlim _refreshing = new SemaphoreSlim(1, 1);
 
         private readonly WeakEventManager _homeMenuPressedEventManager = new WeakEventManager();
 
@@ -218,12 +218,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
 
         /// <summary>
         /// Works out status, remaining times, violations and the air-mile distance again. A
-        /// refresh that starts while another runs is dropped.
+        /// refresh that starts while another runs waits for it (the log may have changed since).
         /// </summary>
         public async Task RefreshAsync()
         {
-            if (Interlocked.Exchange(ref _refreshing, 1) == 1)
-                return;
+            await _refreshing.WaitAsync();
 
             try
             {
@@ -262,7 +261,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
             }
             finally
             {
-                Interlocked.Exchange(ref _refreshing, 0);
+                _refreshing.Release();
             }
         }
 
