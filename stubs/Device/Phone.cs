@@ -68,7 +68,13 @@ namespace DALSAFEN.StubDevice
         public void Start()
         {
             if (_options.DataFolder != null)
+            {
                 Xamarin.Essentials.FileSystem.AppDataDirectory = _options.DataFolder;
+                // The app keeps its databases, logs and photos in the user's documents folder (on Android the app's
+                // own files folder): here the Documents folder in the phone's data folder.
+                Environment.SetEnvironmentVariable("HOME", _options.DataFolder);
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_options.DataFolder, "Documents"));
+            }
             LogFile = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "console.log");
             var log = System.IO.TextWriter.Synchronized(new System.IO.StreamWriter(
                 new System.IO.FileStream(LogFile, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite)) { AutoFlush = true });
