@@ -7,15 +7,13 @@ using Xunit;
 
 namespace DALSAFEN.Tests.HoursOfServiceScreens
 {
-    /// <summary>
-    /// The hours-of-service day log, approvals and co-driver screens, driven on the phone from the app's start against the
-    /// stub server (seed: company PIN 1111, driver PIN 1234 = operator 501, co-driver PIN 5678 = operator 502, rules in UTC).
-    /// </summary>
+    /// <summary>The hours-of-service day log, approvals and co-driver screens, driven on the phone from the app's start.</summary>
+    /// <remarks>The phone's stub server: company PIN 1111, driver PIN 1234 = operator 501, co-driver PIN 5678 = operator 502, rules in UTC.</remarks>
     [Collection(PhoneCollection.Name)]
     public class LogsAndCoDriverTests
     {
-        private const int Driver = 501;
         private static readonly TimeSpan Timeout = AppPhone.Timeout;
+        private const int Driver = 501;
 
         private readonly Phone _phone = AppPhone.Start();
         private readonly DALSAFEN.StubServer.Store _store = AppPhone.Server.Store;
