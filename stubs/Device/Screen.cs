@@ -118,6 +118,13 @@ namespace DALSAFEN.StubDevice
 
             foreach (var toolbarItem in page.ToolbarItems)
                 Add(snapshot, sb, 0, "Menu: " + toolbarItem.Text, toolbarItem, () => ((IMenuItemController)toolbarItem).Activate());
+            // A shell page's title bar may hold views of its own (such as a home button).
+            if (Shell.GetTitleView(page) is View titleView)
+            {
+                if (titleView.Parent == null)
+                    titleView.Parent = page;
+                Walk(titleView, snapshot, sb, 0);
+            }
 
             Walk(page, snapshot, sb, 0);
             snapshot.Text = sb.ToString();
@@ -267,6 +274,15 @@ namespace DALSAFEN.StubDevice
 
         private static void AddCell(ScreenSnapshot snapshot, StringBuilder sb, int depth, Cell cell, Action tap)
         {
+            // A row whose content is one tappable view (a frame with a tap gesture) is tapped there, not as a list row.
+            Element content = (cell as ViewCell)?.View;
+            while (content != null && !(content is View view && TapOf(view) != null) && Children(content).Count() == 1)
+                content = Children(content).Single();
+            if (content is View tappable && TapOf(tappable) != null)
+            {
+                Walk(tappable, snapshot, sb, depth);
+                return;
+            }
             Add(snapshot, sb, depth, CellText(cell), cell, tap);
             if (cell is ViewCell viewCell && viewCell.View != null)
                 WalkControls(viewCell.View, snapshot, sb, depth + 1);
