@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -75,6 +76,7 @@ namespace DALSAFEN.StubDevice
                 Environment.SetEnvironmentVariable("HOME", _options.DataFolder);
                 System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_options.DataFolder, "Documents"));
             }
+            TrustServerCertificate();
             LogFile = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "console.log");
             var log = System.IO.TextWriter.Synchronized(new System.IO.StreamWriter(
                 new System.IO.FileStream(LogFile, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite)) { AutoFlush = true });
@@ -102,6 +104,27 @@ namespace DALSAFEN.StubDevice
                 _instrumentation.CallApplicationOnCreate(new Application());
                 Launch();
             });
+        }
+
+        /// <summary>
+        /// A phone set up for its backend trusts the server's certificate (its mail receiver's, self-signed): it is added
+        /// to the user's root store (on Linux under $HOME/.dotnet/corefx, so in the data folder when one is given).
+        /// Nothing is added when the server is not up.
+        /// </summary>
+        private void TrustServerCertificate()
+        {
+            try
+            {
+                using (var http = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(5) })
+                using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+                {
+                    var der = http.GetByteArrayAsync($"http://localhost:508{_options.ApiInstance}/certificate").GetAwaiter().GetResult();
+                    store.Open(OpenFlags.ReadWrite);
+                    store.Add(X509CertificateLoader.LoadCertificate(der));
+                }
+            }
+            catch (System.Net.Http.HttpRequestException) { }
+            catch (TaskCanceledException) { }
         }
 
         /// <summary>

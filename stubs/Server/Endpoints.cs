@@ -14,6 +14,7 @@ namespace DALSAFEN.StubServer
             MapInspect(app, store);
             MapLocate(app, store);
             MapSafety(app, store);
+            MapMail(app, store);
         }
 
         /// <summary>Side services (MQTT broker, SMTP receiver) that areas start beside the web host.</summary>
@@ -38,6 +39,7 @@ namespace DALSAFEN.StubServer
         static partial void MapInspect(WebApplication app, Store store);
         static partial void MapLocate(WebApplication app, Store store);
         static partial void MapSafety(WebApplication app, Store store);
+        static partial void MapMail(WebApplication app, Store store);
         static partial void StartLocateServices(ServerHost host, int instance, ref Task started);
         static partial void StopLocateServices(ServerHost host, ref Task stopped);
         static partial void StartInTheFieldServices(ServerHost host, int instance, ref Task started);
