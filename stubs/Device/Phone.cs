@@ -75,8 +75,8 @@ namespace DALSAFEN.StubDevice
                 // own files folder): here the Documents folder in the phone's data folder.
                 Environment.SetEnvironmentVariable("HOME", _options.DataFolder);
                 System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_options.DataFolder, "Documents"));
+                TrustServerCertificate();
             }
-            TrustServerCertificate();
             LogFile = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "console.log");
             var log = System.IO.TextWriter.Synchronized(new System.IO.StreamWriter(
                 new System.IO.FileStream(LogFile, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite)) { AutoFlush = true });
@@ -108,7 +108,7 @@ namespace DALSAFEN.StubDevice
 
         /// <summary>
         /// A phone set up for its backend trusts the server's certificate (its mail receiver's, self-signed): it is added
-        /// to the user's root store (on Linux under $HOME/.dotnet/corefx, so in the data folder when one is given).
+        /// to the user's root store (on Linux under $HOME/.dotnet/corefx: the phone's data folder).
         /// Nothing is added when the server is not up.
         /// </summary>
         private void TrustServerCertificate()

@@ -18,7 +18,7 @@ namespace DALSAFEN.StubDevice
 
         public static int Main(string[] args)
         {
-            var options = new PhoneOptions();
+            var options = new PhoneOptions { DataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dalsafen-phone") };
             var phone = new Phone(options);
             for (var i = 0; i + 1 < args.Length; i += 2)
             {

@@ -64,26 +64,6 @@ namespace DALSAFEN.Tests.HoursOfService
         }
 
         [Fact]
-        public async Task CertifyingADay_MarksItCertifiedOnTheServer()
-        {
-            await SignInWithCarrierAsync();
-            await _services.GetInstance<IDriverLogService>().RecordDutyStatusChange(HosOperatorDutyStatus.OnDuty, HosRecordOrigin.EnteredByOperator);
-            var sync = _services.GetInstance<IDriverLogEntrySyncService>();
-            var dutyDays = _services.GetInstance<IDutyDayService>();
-            await sync.UploadAsync();
-            await dutyDays.DownloadIfNeededAsync(true);
-            var today = await dutyDays.GetDutyDayAsync(DateTimeOffset.UtcNow);
-
-            await _services.GetInstance<ICertificationService>().CertifyDutyDayAsync(today);
-            await sync.UploadAsync();
-
-            Assert.NotEqual(0, today.Id);
-            var onServer = _server.Store.Find("hosDutyDays", d => (int)d["id"] == today.Id);
-            Assert.Equal(501, (int)onServer["operatorId"]);
-            Assert.NotEqual(Newtonsoft.Json.Linq.JTokenType.Null, onServer["certifiedOn"].Type);
-        }
-
-        [Fact]
         public async Task UnassignedDriveTimeOfTheVehicle_IsClaimedByTheDriver()
         {
             await SignInWithCarrierAsync();

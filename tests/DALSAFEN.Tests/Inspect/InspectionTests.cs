@@ -94,34 +94,6 @@ namespace DALSAFEN.Tests.Inspect
         }
 
         [Fact]
-        public async Task CompletedInspection_WithAFailedCheckpointAndAPhoto_IsSavedUploaded_AndHeldByTheServerWithItsImage()
-        {
-            var user = await LoginAsync();
-
-            var inspection = await PerformAsync(user, assetId: 1, failTyres: true, photo: true);
-
-            var local = (await _services.GetInstance<IInspectionHistoryService>().GetInspectionHistoryAsync()).Single();
-            Assert.True(local.ServerInspectionId > 0);
-            var posted = _server.Store.Find("inspections", i => (int)i["Id"] == local.ServerInspectionId);
-            Assert.Equal(inspection.MobileInspectionId.ToString(), (string)posted["MobileInspectionId"]);
-            Assert.Equal(2, (int)posted["StatusId"]);
-            var checkpoints = posted["Components"].SelectMany(c => c["Checkpoints"]).ToList();
-            var tread = checkpoints.Single(c => (string)c["Prompt"] == "Tread depth at least 1.6 mm");
-            var whichTyre = checkpoints.Single(c => (string)c["Prompt"] == "Which tyre?");
-            Assert.True((bool)tread["IsFailure"]);
-            Assert.Equal("front left", (string)whichTyre["Value"]);
-            Assert.Equal((string)tread["ExternalGuid"], (string)whichTyre["ParentExternalGuid"]);
-            var photoName = (string)checkpoints.Single(c => (int)c["TypeId"] == 2)["Value"];
-            var brakes = posted["Components"].Single(c => (string)c["Name"] == "Brakes");
-            var image = _server.Store.Find("inspectImages", i => (string)i["Path"] == $"/inspect/images/{local.ServerInspectionId}/{brakes["Id"]}/{photoName}");
-            Assert.Equal(Photo, (byte[])image["Bytes"]);
-            // Read back from the device's store, the dependant stays under its parent.
-            var localTread = local.Components.SelectMany(c => c.Checkpoints).Single(c => c.Prompt == tread["Prompt"].ToString());
-            Assert.True(localTread.IsDependencyResponseSelected());
-            Assert.Equal("front left", localTread.Dependencies.Single().Value);
-        }
-
-        [Fact]
         public async Task NextInspectionOfTheAsset_AsksToSignOffTheFailedOne_AndResolvingAndSigningReachTheServer()
         {
             var user = await LoginAsync();

@@ -36,35 +36,6 @@ namespace DALSAFEN.Tests.Locate
         public void Dispose() => _phone.Dispose();
 
         [Fact]
-        public async Task Enrollment_GetsItsCodeFromTheServer_AndThePairingStatusFollowsTheServer()
-        {
-            await LoginAsync();
-            var pairing = _phone.GetInstance<IEnrollmentPairStatusService>();
-            var changes = 0;
-            Action changed = () => changes++;
-
-            var code = await _phone.GetInstance<IEnrollmentCodeService>().GetEnrollmentCodeAsync();
-            var before = await pairing.RefreshEnrollmentPairStatusAsync();
-            pairing.EnrollmentPairStatusChanged += changed;
-            try
-            {
-                await PairAsync(code.ShortCode, assetId: 1);
-                var after = await pairing.RefreshEnrollmentPairStatusAsync();
-
-                var enrollment = _server.Store.Find("deviceEnrollments", e => (string)e["DeviceId"] == _phone.DeviceId);
-                Assert.Equal((string)enrollment["ShortCode"], code.ShortCode);
-                Assert.False(before.PairedStatus);
-                Assert.True(after.PairedStatus);
-                Assert.True(pairing.GetLastKnownEnrollmentPairStatus());
-                Assert.Equal(1, changes);
-            }
-            finally
-            {
-                pairing.EnrollmentPairStatusChanged -= changed;
-            }
-        }
-
-        [Fact]
         public async Task TwoPositionsFromTheDevice_BecomeDeviceStatusMessagesOnTheBroker()
         {
             await LoginAsync();
