@@ -125,7 +125,7 @@ namespace DALSAFEN.Tests.AppShell
             _phone.Tap("Log Out");
 
             _phone.WaitFor(CompanySelection, Timeout);
-            WaitUntil(() => AppPhone.Server.Store.Find("sessions", s => (int)s["OperatorId"] == 501) == null, "the session to end on the server");
+            AppPhone.WaitUntil(() => AppPhone.Server.Store.Find("sessions", s => (int)s["OperatorId"] == 501) == null, "the session to end on the server");
         }
 
         [Fact]
@@ -149,7 +149,7 @@ namespace DALSAFEN.Tests.AppShell
                 _phone.Tap("OK");
 
                 _phone.WaitFor(CompanySelection, Timeout);
-                WaitUntil(() => environment.ApiInstance == other, "the new API instance");
+                AppPhone.WaitUntil(() => environment.ApiInstance == other, "the new API instance");
                 _phone.Type("Entry", "3333");
                 _phone.Tap("Continue");
                 Assert.Contains("West Cargo", _phone.WaitFor(OperatorLogin, Timeout));
@@ -183,17 +183,6 @@ namespace DALSAFEN.Tests.AppShell
                 _phone.Back();
             _phone.Resume();
             return _phone.WaitUntil(s => s.Contains("Update") || s.Contains(CompanySelection), Timeout, "start");
-        }
-
-        private static void WaitUntil(Func<bool> condition, string what)
-        {
-            var deadline = DateTime.UtcNow + Timeout;
-            while (!condition())
-            {
-                if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException($"Waited in vain for {what}");
-                Task.Delay(100).Wait();
-            }
         }
 
         private static bool IsPortFree(int port)

@@ -70,7 +70,7 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             _phone.Tap("Certify");
 
             _phone.WaitUntil(s => !s.Contains(label) && !s.Contains("Dialog"), Timeout, "drop yesterday from the uncertified logs");
-            WaitUntil(() => day["certifiedOn"]?.Type is JTokenType.Date or JTokenType.String, "the server to hold yesterday certified");
+            AppPhone.WaitUntil(() => day["certifiedOn"]?.Type is JTokenType.Date or JTokenType.String, "the server to hold yesterday certified");
         }
 
         [Fact]
@@ -97,7 +97,7 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             _phone.WaitFor("Dialog", Timeout);
             _phone.Tap("Certify");
 
-            WaitUntil(() => _store.Find("hosEditRequests", r => (int)r["id"] == id)["approvedOn"]?.Type is JTokenType.Date or JTokenType.String, "the server to hold the request approved");
+            AppPhone.WaitUntil(() => _store.Find("hosEditRequests", r => (int)r["id"] == id)["approvedOn"]?.Type is JTokenType.Date or JTokenType.String, "the server to hold the request approved");
         }
 
         [Fact]
@@ -108,8 +108,8 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             _phone.WaitFor("PIN", Timeout);
             _phone.Type("Entry", "5678");
             // The 2 s sync drops a co-driver whose joining the log does not hold yet (a moment's work): add just after a sync.
-            var syncs = Count(_phone.ReadLog(), "In RunOnceAsync()");
-            WaitUntil(() => Count(_phone.ReadLog(), "In RunOnceAsync()") > syncs, "a sync");
+            var syncs = AppPhone.SyncRuns(_phone);
+            AppPhone.WaitUntil(() => AppPhone.SyncRuns(_phone) > syncs, "a sync");
             _phone.Tap("Add Co-Driver");
             _phone.WaitUntil(s => s.Contains(HosPhone.Licence) || s.Contains(HosPhone.MainTabs), Timeout, "leave the PIN page");
             HosPhone.Checklist(_phone, screen => { });   // the co-driver's licence, when asked
@@ -126,8 +126,6 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             _phone.WaitFor("Add Co-Driver", Timeout);
         }
 
-        private static int Count(string text, string part) => text.Split(part).Length - 1;
-
         /// <summary>Taps the n-th thing on the screen that has no text (an icon).</summary>
         private void TapUntitled(int n)
         {
@@ -142,17 +140,6 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             _phone.Show();
             var item = _phone.Snapshot().Items.Last(i => i.Text.Contains(text));
             _phone.OnMain(item.Tap);
-        }
-
-        private static void WaitUntil(Func<bool> condition, string what)
-        {
-            var until = DateTime.UtcNow + Timeout;
-            while (!condition())
-            {
-                if (DateTime.UtcNow > until)
-                    throw new TimeoutException($"Waited in vain for {what}");
-                System.Threading.Thread.Sleep(200);
-            }
         }
     }
 }

@@ -125,7 +125,7 @@ namespace DALSAFEN.Tests.Inspect
             _phone.WaitFor("Select Asset", Timeout);
             _phone.Tap("Select Asset");
             var screen = _phone.WaitFor(_vanName, Timeout);
-            // The row's frame takes the tap (the list row under it does nothing): the last item naming the van.
+            // The van's row, by its number (matched on the whole name, so no other van's name containing it is taken).
             _phone.Tap(Regex.Matches(screen, @"\[(\d+)\] " + _vanName + " ").Last().Groups[1].Value);
             _phone.WaitUntil(s => s.Contains("=== Asset History ===") && s.Contains("VAN-" + _vanId), Timeout, "show the van's history");
             _phone.Tap("New Inspection");

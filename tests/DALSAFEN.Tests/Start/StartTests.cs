@@ -28,23 +28,15 @@ namespace DALSAFEN.Tests.Start
             SignIn();
             var phone = _phone;
             var crashes = phone.Crashes.Count;
-            var syncs = Count(phone.ReadLog(), "In RunOnceAsync()");
+            var syncs = AppPhone.SyncRuns(phone);
 
             // The job runs every 2 s on this phone; each run asks the coordinator for a sync.
             var deadline = DateTime.UtcNow + TimeSpan.FromSeconds(20);
-            while (Count(phone.ReadLog(), "In RunOnceAsync()") < syncs + 2 && DateTime.UtcNow < deadline)
+            while (AppPhone.SyncRuns(phone) < syncs + 2 && DateTime.UtcNow < deadline)
                 System.Threading.Thread.Sleep(200);
 
-            Assert.True(Count(phone.ReadLog(), "In RunOnceAsync()") >= syncs + 2, "the data-sync job did not sync twice in 20 s at a 2 s period");
+            Assert.True(AppPhone.SyncRuns(phone) >= syncs + 2, "the data-sync job did not sync twice in 20 s at a 2 s period");
             Assert.Equal(crashes, phone.Crashes.Count);
-        }
-
-        private static int Count(string text, string part)
-        {
-            var count = 0;
-            for (var i = text.IndexOf(part, StringComparison.Ordinal); i >= 0; i = text.IndexOf(part, i + part.Length, StringComparison.Ordinal))
-                count++;
-            return count;
         }
 
         [Fact]

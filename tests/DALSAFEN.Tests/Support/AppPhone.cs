@@ -83,6 +83,21 @@ namespace DALSAFEN.Tests.Support
             return phone.Show();
         }
 
+        /// <summary>Waits until the condition holds (something the screen does not show, such as what the server holds).</summary>
+        public static void WaitUntil(Func<bool> condition, string what)
+        {
+            var deadline = DateTime.UtcNow + Timeout;
+            while (!condition())
+            {
+                if (DateTime.UtcNow > deadline)
+                    throw new TimeoutException($"Waited in vain for {what}");
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>How many times the data-sync job has run so far, by the phone's log.</summary>
+        public static int SyncRuns(Phone phone) => phone.ReadLog().Split("In RunOnceAsync()").Length - 1;
+
         /// <summary>
         /// Back to the company selection: from the operator PIN screen by its Change button, otherwise by logging out
         /// as the menu's Log Out does.
