@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DALSAFEN.Mobile.Modules.Common.Messages;
-using DALSAFEN.Mobile.Modules.Inspect.Common.Services.FormTemplates;
 using DALSAFEN.Tests.Support;
 using Xunit;
 
@@ -43,27 +42,21 @@ namespace DALSAFEN.Tests.Start
         public void PushMessage_ReachesItsHandler()
         {
             SignIn();
-            var app = (DALSAFEN.Mobile.InTheField.App.App)Xamarin.Forms.Application.Current;
+            var crashes = _phone.Crashes.Count;
 
+            // Push data are text: the handler reads a GUID, a number and a flag from them and opens the inspection.
             var received = _phone.Push(new Dictionary<string, string>
             {
-                ["action"] = DownloadInspectionTemplateRequestMessage.ActionName,
-                ["TEMPLATE_ID"] = "11"
+                ["action"] = InspectionRequestMessage.ActionName,
+                ["CORE_ASSET_ID"] = "6f1c2a3e-5d47-4c1b-9a0e-2b7d8c9e0f12",
+                ["ASSET_NAME"] = "Truck 12",
+                ["TEMPLATE_ID"] = "11",
+                ["IS_POST_TRIP"] = "true"
             });
-            System.Threading.Thread.Sleep(2000);
 
-            // The handler downloaded the template: it is now there without the network.
-            _phone.SetNetwork(false);
-            try
-            {
-                var template = app.Container.GetInstance<IFormTemplateService>().GetFormTemplateAsync(11).GetAwaiter().GetResult();
-                Assert.Equal(1, received);
-                Assert.NotNull(template);
-            }
-            finally
-            {
-                _phone.SetNetwork(true);
-            }
+            Assert.Equal(1, received);
+            Assert.Contains("Service brakes work", _phone.WaitFor("Daily Vehicle Inspection", AppPhone.Timeout));
+            Assert.Equal(crashes, _phone.Crashes.Count);
         }
 
         [Fact]

@@ -33,12 +33,21 @@ namespace DALSAFEN.Mobile.Modules.Common.Messages
         #region Helper Methods
         /// <summary>
         /// A missing key yields default(T); a stored value of another type (push data arrive as
-        /// strings) is converted; a stored null is returned as is.
+        /// strings) is converted through the type's converter (to a nullable's underlying type),
+        /// invariant culture; a stored null is returned as is.
         /// </summary>
         public T GetValue<T>(string key)
         {
             if (Data.ContainsKey(key))
-                return Data[key] is T || Data[key] == null ? (T)Data[key] : (T)Convert.ChangeType(Data[key], typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+            {
+                var value = Data[key];
+                if (value is T || value == null)
+                    return (T)value;
+                var converter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(T));
+                return (T)(converter.CanConvertFrom(value.GetType())
+                    ? converter.ConvertFrom(null, System.Globalization.CultureInfo.InvariantCulture, value)
+                    : Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), System.Globalization.CultureInfo.InvariantCulture));
+            }
             else
                 return default(T);
         }
