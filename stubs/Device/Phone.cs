@@ -33,6 +33,9 @@ namespace DALSAFEN.StubDevice
         /// <summary>The activity to launch; default: the app's [Activity(MainLauncher = true)].</summary>
         public Type LauncherActivity { get; set; }
 
+        /// <summary>Starts the phone as after a reboot: the app gets the boot broadcast and no activity is started.</summary>
+        public bool Boot { get; set; }
+
         /// <summary>Longest wait for the screen to settle after an action.</summary>
         public TimeSpan SettleTimeout { get; set; } = TimeSpan.FromSeconds(15);
     }
@@ -102,8 +105,18 @@ namespace DALSAFEN.StubDevice
             OnMain(() =>
             {
                 _instrumentation.CallApplicationOnCreate(new Application());
-                Launch();
+                if (_options.Boot)
+                    BootCompleted();
+                else
+                    Launch();
             });
+        }
+
+        /// <summary>The system has booted: it sends the boot broadcast to the app's receivers in the app's new process.</summary>
+        private static void BootCompleted()
+        {
+            Assembly.Load("DALSAFEN.Mobile.InTheField.Droid");
+            Application.Context.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 // The device host's console: starts the phone with the app and shows the screen after each command read from
 // standard input (a script can be piped in). Options: --instance N (stub server digit), --data DIR (the app's data
-// folder), --position LAT,LON, --photo FILE, --vehicle NAME, --job-period SECONDS.
+// folder), --position LAT,LON, --photo FILE, --vehicle NAME, --job-period SECONDS, --boot (the phone boots: the app
+// gets the boot broadcast, its activity is not started).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,6 +21,8 @@ namespace DALSAFEN.StubDevice
         {
             var options = new PhoneOptions { DataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dalsafen-phone") };
             var phone = new Phone(options);
+            options.Boot = args.Contains("--boot");
+            args = args.Where(a => a != "--boot").ToArray();
             for (var i = 0; i + 1 < args.Length; i += 2)
             {
                 var value = args[i + 1];

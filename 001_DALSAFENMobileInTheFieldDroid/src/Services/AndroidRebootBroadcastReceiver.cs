@@ -32,6 +32,12 @@ namespace DALSAFEN.Mobile.InTheField.Droid.Services
                 return;
             }
 
+            if (service is ILocationTrackingManagerService locationTrackingManagerService)
+            {
+                LocationTrackingService.SetLocationTrackingManagerService(locationTrackingManagerService);
+                return;
+            }
+
             if (service is IDataSyncCoordinator syncCoordinator)
             {
                 Android.Util.Log.Info(TAG, $"Sync Coordinator was provided");

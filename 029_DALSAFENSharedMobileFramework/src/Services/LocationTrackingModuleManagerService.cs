@@ -34,9 +34,10 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
         public LocationTrackingModuleManagerService(ISecurityContextAccessor securityContextAccessor)
         {
             _securityContextAccessor = securityContextAccessor;
-            // The module list is rebuilt on every session change and stays empty until the first
-            // one.
+            // The module list is built from the session at hand (a stored one, after a reboot) and
+            // rebuilt on every session change.
             _securityContextAccessor.ActiveSessionChanged += SecurityContextAccessor_ActiveSessionChanged;
+            SecurityContextAccessor_ActiveSessionChanged(this, EventArgs.Empty);
         }
 
         public void RefreshStatus()
