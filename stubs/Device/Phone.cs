@@ -135,15 +135,16 @@ namespace DALSAFEN.StubDevice
         {
             var store = new PropertiesDeserializer();
             var properties = store.DeserializePropertiesAsync().GetAwaiter().GetResult() ?? new Dictionary<string, object>();
+            DalsafenEnvironmentSettings settings = null;
             if (properties.TryGetValue(EnvironmentSettingsKey, out var json) &&
-                JsonConvert.DeserializeObject<DalsafenEnvironmentSettings>(json.ToString())?.Environment != DalsafenEnvironment.Local)
+                (settings = JsonConvert.DeserializeObject<DalsafenEnvironmentSettings>(json.ToString()))?.Environment != DalsafenEnvironment.Local)
                 return;
 
-            properties[EnvironmentSettingsKey] = JsonConvert.SerializeObject(new DalsafenEnvironmentSettings
-            {
-                Environment = DalsafenEnvironment.Local,
-                ApiInstance = _options.ApiInstance
-            });
+            // Only the environment and its instance are set; the rest of the stored settings stays as the app left it.
+            settings ??= new DalsafenEnvironmentSettings();
+            settings.Environment = DalsafenEnvironment.Local;
+            settings.ApiInstance = _options.ApiInstance;
+            properties[EnvironmentSettingsKey] = JsonConvert.SerializeObject(settings);
             store.SerializePropertiesAsync(properties).GetAwaiter().GetResult();
         }
 

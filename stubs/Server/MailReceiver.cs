@@ -1,8 +1,8 @@
 // Stand-in for the backend's mail server (the SMTP host the app e-mails its logs to): SmtpServer's receiver on localhost
 // (port 2520 + the instance digit) with implicit TLS, under a self-signed certificate for "localhost" made once per process
 // (served at GET /certificate so a test phone can trust it, as a device set up for its backend would). It lets in any
-// login and keeps every message in the store (collection "mails": From, To, Subject, ReceivedOn, Attachments - FileName
-// and Size of each), so the tests can read what arrived.
+// login and keeps every message in the store (collection "mails": From, To, Subject, Body (HTML), ReceivedOn,
+// Attachments - FileName, Size and Content of each), so the tests can read what arrived.
 using System;
 using System.Buffers;
 using System.IO;
@@ -61,12 +61,13 @@ namespace DALSAFEN.StubServer
                 ["From"] = message.From.ToString(),
                 ["To"] = message.To.ToString(),
                 ["Subject"] = message.Subject,
+                ["Body"] = message.HtmlBody,
                 ["ReceivedOn"] = DateTime.UtcNow,
                 ["Attachments"] = new JArray(message.Attachments.OfType<MimePart>().Select(a =>
                 {
                     var content = new MemoryStream();
                     a.Content.DecodeTo(content);
-                    return new JObject { ["FileName"] = a.FileName, ["Size"] = content.Length };
+                    return new JObject { ["FileName"] = a.FileName, ["Size"] = content.Length, ["Content"] = content.ToArray() };
                 }))
             });
             return SmtpResponse.Ok;

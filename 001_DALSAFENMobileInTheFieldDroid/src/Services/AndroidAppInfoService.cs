@@ -1,3 +1,4 @@
+using System;
 using DALSAFEN.Mobile.InTheField.Services;
 using DALSAFEN.Shared.Mobile.Framework.Common.MessageHandler;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
@@ -36,6 +37,8 @@ namespace DALSAFEN.Mobile.InTheField.Droid.Services
             public InstallationInfo(IDeviceInfoAccessor deviceInfoAccessor) : base(deviceInfoAccessor)
             {
                 ApplicationVersion = AppInfo.VersionString;
+                var context = Android.App.Application.Context;
+                InstallationDate = DateTimeOffset.FromUnixTimeMilliseconds(context.PackageManager.GetPackageInfo(context.PackageName, 0).FirstInstallTime);
             }
 
             public override string ProductName => App.App.ApplicationName;

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using DALSAFEN.Shared.Mobile.Framework.Common.Models;
@@ -160,6 +162,34 @@ namespace DALSAFEN.Tests.AppShell
                 await environment.SaveAsync();
                 AppPhone.ToCompanySelection(_phone);
             }
+        }
+
+        [Fact]
+        public void Settings_SendDatabasesMailsTheDatabasesWithTheirTablesAndRows()
+        {
+            _phone.Tap("v1.0.0");
+            SignIn("1111", "1234");
+            var mailsBefore = AppPhone.Server.Store.All("mails").Count;
+            _phone.Tap("Settings");
+            _phone.WaitFor("Send Databases", Timeout);
+
+            _phone.Tap("Send Databases");
+            _phone.WaitFor("Databases sent successfully", Timeout);
+            _phone.Tap("OK");
+            _phone.Tap("< Back");
+
+            var attachment = AppPhone.Server.Store.All("mails")[mailsBefore]["Attachments"].Single();
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            new ZipArchive(new MemoryStream((byte[])attachment["Content"])).ExtractToDirectory(folder);
+            var databases = Directory.GetFiles(folder, "*.db3");
+            Assert.Equal(4, databases.Length);
+            foreach (var file in databases)
+                using (var db = new SQLite.SQLiteConnection(file))
+                    Assert.NotEqual(0, db.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table'"));
+            // The operator signed in is stored in the inspect module's database.
+            using (var inspect = new SQLite.SQLiteConnection(Path.Combine(folder, "dalsafen.inspect.db3")))
+                Assert.Equal(1, inspect.ExecuteScalar<int>("SELECT COUNT(*) FROM User WHERE Id = ?", 501));
+            Directory.Delete(folder, true);
         }
 
         private static DALSAFEN.Mobile.InTheField.App.App App => (DALSAFEN.Mobile.InTheField.App.App)Xamarin.Forms.Application.Current;

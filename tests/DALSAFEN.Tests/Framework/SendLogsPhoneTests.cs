@@ -7,7 +7,8 @@ namespace DALSAFEN.Tests.Framework
 {
     /// <summary>
     /// Send logs on the phone: the menu item e-mails the app's log files (zipped) to the phone's stub server's mail
-    /// receiver, over implicit TLS under the server's certificate, which the phone trusts.
+    /// receiver, over implicit TLS under the server's certificate, which the phone trusts; the mail says when the app was
+    /// installed.
     /// </summary>
     [Collection(PhoneCollection.Name)]
     public class SendLogsPhoneTests
@@ -32,6 +33,7 @@ namespace DALSAFEN.Tests.Framework
             var attachment = Assert.Single(mails.Last()["Attachments"]);
             Assert.EndsWith(".zip", (string)attachment["FileName"]);
             Assert.True((long)attachment["Size"] > 0);
+            Assert.Matches(@"Installed on: \d", (string)mails.Last()["Body"]);
         }
     }
 }

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
 using DALSAFEN.Mobile.Modules.Common.Messages;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Services.FormTemplates;
 using DALSAFEN.Tests.Support;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace DALSAFEN.Tests.Start
@@ -17,9 +20,14 @@ namespace DALSAFEN.Tests.Start
         private readonly DALSAFEN.StubDevice.Phone _phone = AppPhone.Start();
 
         [Fact]
-        public void Start_ShowsCompanySelection()
+        public void Start_ShowsCompanySelectionAndUploadsTheInstallationWithItsDate()
         {
             Assert.Contains(CompanySelectionMarker, AppPhone.FirstScreen);
+
+            // The app was installed when the phone first started, in this test run.
+            JToken installed = null;
+            AppPhone.WaitUntil(() => (installed = AppPhone.Server.Store.All("installations").SingleOrDefault()?["InstallationDate"])?.Type == JTokenType.Date, "the installation record with its date");
+            Assert.InRange(((DateTime)installed).ToUniversalTime(), Process.GetCurrentProcess().StartTime.ToUniversalTime(), DateTime.UtcNow);
         }
 
         [Fact]

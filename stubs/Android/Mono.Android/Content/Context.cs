@@ -40,6 +40,8 @@ namespace Android.Content
 
         public virtual ContentResolver ContentResolver => SharedContentResolver;
 
+        public virtual PackageManager PackageManager => PackageManager.Instance;
+
         public virtual Resources Resources => SharedResources;
 
         public virtual Context ApplicationContext => Application.Context;
