@@ -13,7 +13,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
     /// Lets the driver choose between no logging exemption and the 150 air-mile exemption for the
     /// current shift; a changed choice is recorded in the driver's log on Next.
     /// </summary>
-    internal class SelectLoggingExemptionViewModel : BaseViewModel, IViewModelFor<SelectLoggingExemptionPage>
+    internal class SelectLoggingExemptionViewModel : BaseViewModel, IViewModelFor<SelectLoggingExemptionPage>, IHandleBackNavigation
     {
         private readonly IDriverLogService _driverLogService;
         private HosLoggingExemption _currentExemption;
@@ -74,6 +74,14 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                 }
             }
 
+            await Navigator.PopAsync(this);
+        }
+
+        /// <summary>
+        /// Back (the page's button and the phone's) pops through the navigator, so the Status tab is told it shows again.
+        /// </summary>
+        protected override async void NavigateBack(object args)
+        {
             await Navigator.PopAsync(this);
         }
     }

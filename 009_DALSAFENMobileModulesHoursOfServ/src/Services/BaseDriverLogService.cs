@@ -625,7 +625,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 DriverLogEntries = new DomainDriverLogEntry[] { logEntry }
             });
 
-            Log.Info("DriverLogService | Recorded Driver Log Entry: " + DescribeEvent(logEntry) + $" for operator {(Driver as IUser)?.Name} ({((Driver as IUser)?.Id ?? 0)}) | Entry ID: " + logEntry.EntryId.ToString());
+            Log.Info("DriverLogService | Recorded Driver Log Entry: " + DescribeEvent(logEntry) + $" for operator {(Driver as IUser)?.Name} ({logEntry.OperatorId}) | Entry ID: " + logEntry.EntryId.ToString());
             OnEntryAdded(logEntry);
 
             return logEntry;
@@ -1145,12 +1145,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                               overrideCoDriver: coDriver?.Id);
         }
 
-        protected virtual async Task RecordCoDriverRemoved()
+        protected virtual async Task RecordCoDriverRemoved(IDriver driver = null)
         {
             await RecordEvent(HosEventType.CoDriverChange,
                               (int)HosCoDriverChange.Removed,
                               HosRecordStatus.Active,
-                              HosRecordOrigin.EnteredByOperator);
+                              HosRecordOrigin.EnteredByOperator,
+                              driverId: driver?.Id);
         }
 
         protected virtual async Task RecordIntermediateDriverLogEntry(bool isLocationAccuracyReduced, DateTimeOffset timestamp)

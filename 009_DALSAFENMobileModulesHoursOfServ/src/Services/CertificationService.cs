@@ -330,9 +330,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         /// </summary>
         private async Task<bool> ConfirmCertify(IEnumerable<IDutyDay> dutyDays, DateTime? date, Func<Task<bool>> beforeCertifying = null)
         {
+            // The prompt names the first and last day being certified (the given date when no day is given).
+            var days = dutyDays?.Select(day => day?.DayStart.Date ?? date).Where(day => day.HasValue).ToList() ?? new List<DateTime?> { date };
             if (!await _popUpService.DisplayAlert(
-                Strings.CertifyLog_Title,
-                Strings.CertifyLog_Prompt,
+                string.Format(Strings.CertifyLog_Title, _driverContextService?.CurrentDriver?.Name),
+                string.Format(Strings.CertifyLog_Prompt, days.Min()?.ToString("MMMM dd, yyyy"), days.Max()?.ToString("MMMM dd, yyyy")),
                 Strings.CertifyLog_Button_Certify,
                 Strings.CertifyLog_Button_Cancel
                 ))

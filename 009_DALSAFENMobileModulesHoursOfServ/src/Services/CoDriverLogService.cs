@@ -16,7 +16,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         private readonly IDriverContextService _driverContextService;
         /// <summary>
         /// The base class writes its log entries against this driver, so every record this service
-        /// makes belongs to the current co-driver, or to nobody when none is set.
+        /// makes belongs to the current co-driver (the removal to the outgoing one), or to nobody when none is set.
         /// </summary>
         protected override IDriver Driver => _driverContextService?.CurrentCoDriver;
 
@@ -65,15 +65,14 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
 
         /// <summary>
-        /// This fires before the co-driver is replaced, and only for manual changes. Removal is
-        /// recorded at this point, while the outgoing co-driver is still current and its log entry
-        /// can be attributed to it.
+        /// This fires before the co-driver is replaced, and only for manual changes. The outgoing
+        /// co-driver, still current here, is handed to the record, which is stored after it is replaced.
         /// </summary>
         private async void UserManuallyChangingCoDriver(object sender, DALSAFEN.Mobile.Modules.HoursOfService.Common.Models.IDriver coDriver)
         {
             if (coDriver == null)
             {
-                await RecordCoDriverRemoved();
+                await RecordCoDriverRemoved(Driver);
             }
         }
 

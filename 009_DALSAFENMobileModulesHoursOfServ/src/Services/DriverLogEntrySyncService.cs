@@ -79,7 +79,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             {
                 await DownloadForOperatorAsync(_driverContextService.CurrentCoDriver?.Id);
             };
-            _coDriverLogService.EntryAdded += async (sender, e) => await UploadForOperatorAsync(forCoDriver: true);
+            // A co-driver's entry is uploaded for its own operator, also once that co-driver is removed (the removal's entry).
+            _coDriverLogService.EntryAdded += async (sender, e) => await UploadForOperatorAsync(forCoDriver: true, coDriverId: e.OperatorId);
 
             _driverLogService.NewShiftStarted += DriverLogService_NewShiftStarted;
         }
@@ -252,13 +253,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             }
         }
 
-        private async Task UploadForOperatorAsync(bool forCoDriver = false)
+        private async Task UploadForOperatorAsync(bool forCoDriver = false, int coDriverId = 0)
         {
             if (!Constants.CurrentUserHas_HOS_Access(_securityContextAccessor))
             {
                 return;
             }
-            bool kownOperatorIsSet = forCoDriver ? _driverContextService.CurrentCoDriver != null : _driverContextService.CurrentDriver != null;
+            bool kownOperatorIsSet = forCoDriver ? _driverContextService.CurrentCoDriver != null || coDriverId > 0 : _driverContextService.CurrentDriver != null;
             IBaseDriverLogService logService = forCoDriver ? _coDriverLogService : _driverLogService;
 
             bool anonymousUserCanUploadDriverLogs = false;
@@ -275,7 +276,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             }
             if (kownOperatorIsSet || anonymousUserCanUploadDriverLogs)
             {
-                IEnumerable<ILocalDriverLogEntry> localLogEntries = await logService.GetDriverLogEntries(DateTimeOffset.MinValue, DateTimeOffset.MaxValue, true, true, anonymousUserCanUploadDriverLogs ? (int?)_securityContextAccessor.User.Id : null);
+                IEnumerable<ILocalDriverLogEntry> localLogEntries = await logService.GetDriverLogEntries(DateTimeOffset.MinValue, DateTimeOffset.MaxValue, true, true, anonymousUserCanUploadDriverLogs ? (int?)_securityContextAccessor.User.Id : coDriverId > 0 ? coDriverId : null);
 
                 await Upload(localLogEntries, forCoDriver);
             }

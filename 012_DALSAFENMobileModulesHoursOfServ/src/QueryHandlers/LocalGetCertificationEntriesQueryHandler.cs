@@ -29,14 +29,14 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.QueryHandlers
         // not depend on the caller's offset.
         DateTimeOffset startUtc = query.Start.ToUniversalTime();
         DateTimeOffset endUtc = query.Stop.ToUniversalTime();
-        // Both range ends are inclusive, and entries with no CertifiedDriverLogStart are skipped.
+        // The start is inclusive, the end (the next day's start) exclusive; entries with no CertifiedDriverLogStart are skipped.
         // Sorting is by EventOccurredOn, not by the filtered column.
         return await dbConnection.Table<DriverLogEntryRecord>()
           .Where(record => record.OperatorId == query.OperatorId &&
             record.EventType == HosEventType.RecordCertification && record.RecordStatus == HosRecordStatus.Active &&
             record.CertifiedDriverLogStart != null &&
             record.CertifiedDriverLogStart >= startUtc &&
-            record.CertifiedDriverLogStart <= endUtc)
+            record.CertifiedDriverLogStart < endUtc)
           .OrderBy(record => record.EventOccurredOn)
           .ToArrayAsync();
       }

@@ -66,6 +66,24 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             }
         }
 
+        [Fact]
+        public void SelectLoggingExemption_ItsBackAndThePhonesBack_ReturnToAStatusTabThatShowsTheNextChange()
+        {
+            HosPhone.OpenMainTabs(_phone);
+
+            foreach (var back in new Action[] { () => _phone.Tap("Back"), _phone.Back })
+            {
+                _phone.Tap("Select Logging Exemption");
+                _phone.WaitFor("=== SelectLoggingExemptionPage ===", AppPhone.Timeout);
+                back();
+
+                // Less than the tab's minute between refreshes: the change shows because the tab refreshes on it.
+                var next = _phone.WaitFor(HosPhone.MainTabs, AppPhone.Timeout).Contains("\nStatus\nOn Duty\n") ? "Off Duty" : "On Duty";
+                _phone.Tap(next);
+                _phone.WaitUntil(s => s.Contains($"\nStatus\n{next}\n"), TimeSpan.FromSeconds(30), "show " + next);
+            }
+        }
+
         /// <summary>The driving time left on the Status tab (none when it is not shown).</summary>
         private static TimeSpan? DrivingTimeLeft(string screen)
         {

@@ -14,6 +14,7 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
     {
         private static readonly TimeSpan Timeout = AppPhone.Timeout;
         private const int Driver = 501;
+        private const int CoDriver = 502;
 
         private readonly Phone _phone = AppPhone.Start();
         private readonly DALSAFEN.StubServer.Store _store = AppPhone.Server.Store;
@@ -50,27 +51,39 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         }
 
         [Fact]
-        public void YesterdayUncertified_IsCertifiedFromApprovals()
+        public void TodayThenYesterdayUncertified_AreCertifiedFromApprovals_YesterdayAsItsFirst()
         {
-            var yesterday = new DateTimeOffset(DateTime.UtcNow.Date.AddDays(-1), TimeSpan.Zero);
-            var day = _store.Find("hosDutyDays", d => (int)d["operatorId"] == Driver && (DateTimeOffset)d["logDate"] == yesterday)
-                ?? _store.Add("hosDutyDays", new JObject { ["id"] = _store.NextId(), ["operatorId"] = Driver, ["logDate"] = yesterday, ["logStartedOn"] = yesterday, ["shippingNumber"] = null });
-            day["certifiedOn"] = null;
+            var today = new DateTimeOffset(DateTime.UtcNow.Date, TimeSpan.Zero);
+            var yesterday = today.AddDays(-1);
+            var days = new[] { today, yesterday }.Select(date => _store.Find("hosDutyDays", d => (int)d["operatorId"] == Driver && (DateTimeOffset)d["logDate"] == date)
+                ?? _store.Add("hosDutyDays", new JObject { ["id"] = _store.NextId(), ["operatorId"] = Driver, ["logDate"] = date, ["logStartedOn"] = date, ["shippingNumber"] = null })).ToArray();
+            foreach (var day in days)
+                day["certifiedOn"] = null;
             HosPhone.OpenMainTabs(_phone);
 
             _phone.Tap("Approvals");
             _phone.WaitUntil(s => s.Contains("Uncertified Logs") && !s.Contains("Uncertified Logs 0"), Timeout, "count an uncertified log");
             _phone.Tap("Uncertified Logs");
-            var label = yesterday.ToString("MMMM d, yyyy");
-            _phone.WaitFor(label, Timeout);
-            _phone.Tap(label);
-            _phone.WaitFor("Certify", Timeout);
-            _phone.Tap("Certify");
-            _phone.WaitFor("Dialog", Timeout);
-            _phone.Tap("Certify");
+            foreach (var day in days)
+            {
+                var date = (DateTimeOffset)day["logDate"];
+                var label = date.ToString("MMMM d, yyyy");
+                _phone.WaitFor(label, Timeout);
+                _phone.Tap(label);
+                _phone.WaitFor("Certify", Timeout);
+                _phone.Tap("Certify");
+                var dialog = _phone.WaitFor("Dialog", Timeout);
+                Assert.Contains("Alex Driver's Log", dialog);
+                Assert.Contains($"from {date:MMMM dd, yyyy} to {date:MMMM dd, yyyy} are", dialog);
+                _phone.Tap("Certify");
 
-            _phone.WaitUntil(s => !s.Contains(label) && !s.Contains("Dialog"), Timeout, "drop yesterday from the uncertified logs");
-            AppPhone.WaitUntil(() => day["certifiedOn"]?.Type is JTokenType.Date or JTokenType.String, "the server to hold yesterday certified");
+                _phone.WaitUntil(s => !s.Contains(label) && !s.Contains("Dialog"), Timeout, "drop the day from the uncertified logs");
+                AppPhone.WaitUntil(() => day["certifiedOn"]?.Type is JTokenType.Date or JTokenType.String, "the server to hold the day certified");
+            }
+            // Today's certification, which starts where yesterday ends, is not counted with yesterday's.
+            JObject Certification() => _store.Find("hosLogEntries", e => (int)e["operatorId"] == Driver && (int)e["eventType"] == 4 && (DateTimeOffset?)e["certifiedDriverLogStart"] == yesterday);
+            AppPhone.WaitUntil(() => Certification() != null, "the server to hold yesterday's certification");
+            Assert.Equal(1, (int)Certification()["eventCode"]);
         }
 
         [Fact]
@@ -124,6 +137,8 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             _phone.WaitUntil(s => !s.Contains("] Co-Driver") && !s.Contains("Dialog"), Timeout, "drop the co-driver tab");
             _phone.Tap("Status");
             _phone.WaitFor("Add Co-Driver", Timeout);
+            // The removal is recorded in both logs, each under its own operator.
+            AppPhone.WaitUntil(() => new[] { Driver, CoDriver }.All(id => _store.Find("hosLogEntries", e => (int)e["operatorId"] == id && (int)e["eventType"] == 100 && (int)e["eventCode"] == 1) != null), "the server to hold both removal entries");
         }
 
         /// <summary>Taps the n-th thing on the screen that has no text (an icon).</summary>

@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.CommunityToolkit.UI.Views.TabView (Xamarin.CommunityToolkit package): a strip of tabs made from
 // TabItemsSource with TabViewItemDataTemplate (each tab's BindingContext is its item), above or below the content of the
-// selected item made with TabContentDataTemplate. Tapping a tab sets SelectedIndex (two-way).
+// selected item made with TabContentDataTemplate. Tapping a tab sets SelectedIndex (two-way); when the selected item is
+// removed from the end, the last remaining one is selected.
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -167,6 +168,8 @@ namespace Xamarin.CommunityToolkit.UI.Views
             layout.Children.Add(_tabStrip, 0, stripOnTop ? 0 : 1);
             layout.Children.Add(_tabContent, 0, stripOnTop ? 1 : 0);
 
+            if (SelectedIndex >= _items.Count && _items.Count > 0)
+                SelectedIndex = _items.Count - 1;
             ShowSelectedContent();
         }
 
