@@ -206,6 +206,11 @@ namespace DALSAFEN.StubDevice
                 case ItemsView itemsView:
                     WalkItemsView(itemsView, snapshot, sb, depth);
                     return;
+                case SwipeItem swipeItem:
+                    // A swipe action, with its text or else the code of its icon's glyph.
+                    if (swipeItem.IsVisible)
+                        Add(snapshot, sb, depth, "Swipe: " + (swipeItem.Text ?? ((swipeItem.IconImageSource as FontImageSource)?.Glyph is string glyph ? $"U+{(int)glyph[0]:X4}" : "")), swipeItem, swipeItem.OnInvoked);
+                    return;
                 case DALSAFEN.Mobile.Modules.HoursOfService.App.Controls.HOSGraphControl graph:
                     Line(sb, depth, "Graph: " + GraphText(graph));
                     return;
@@ -360,6 +365,9 @@ namespace DALSAFEN.StubDevice
         {
             if (element is ViewCell viewCell)
                 return viewCell.View == null ? Enumerable.Empty<Element>() : new Element[] { viewCell.View };
+            // An enabled swipe view's actions are there to be swiped open: listed after its content.
+            if (element is SwipeView swipeView && swipeView.IsEnabled)
+                return ((IElementController)element).LogicalChildren.Concat(new[] { swipeView.LeftItems, swipeView.RightItems, swipeView.TopItems, swipeView.BottomItems }.SelectMany(items => items).OfType<Element>()).ToList();
             return ((IElementController)element).LogicalChildren.ToList();
         }
 

@@ -3,8 +3,8 @@
 // back on download; each entry opens the operator's duty day of its UTC date ("hosDutyDays"), and a certification entry
 // certifies that day. Seeded (Seed/hos.json): rule sets by mobile group ("hosRules"), motor carriers with their assets
 // ("hosMotorCarriers"), licence types and states; office edit requests ("hosEditRequests"), unassigned drive time
-// ("hosUnassignedTimes") and drive-time assignments ("hosAssignments") are what the office side added. Enum values are
-// answered as numbers.
+// ("hosUnassignedTimes") and drive-time assignments ("hosAssignments") are what the office side added (posted to
+// /hoursofservice/office/{kind}). Enum values are answered as numbers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -154,6 +154,17 @@ namespace DALSAFEN.StubServer
                     foreach (var other in store.Where("hosLicenses", l => (int)l["operatorId"] == operatorId))
                         other["isCurrent"] = false;
                 return Json(store.Add("hosLicenses", license));
+            });
+            // The office adds an item for the Approvals tab, as the back office would on the web: one JSON item of
+            // "edit-requests", "drive-time-assignments" or "unassigned-drive-time", given an id when it has none.
+            app.MapPost("/hoursofservice/office/{kind}", async (HttpRequest request, string kind) =>
+            {
+                var collection = kind switch { "edit-requests" => "hosEditRequests", "drive-time-assignments" => "hosAssignments", "unassigned-drive-time" => "hosUnassignedTimes", _ => null };
+                if (collection == null)
+                    return Results.NotFound();
+                var item = await ReadJson(request);
+                item["id"] ??= store.NextId();
+                return Json(store.Add(collection, item));
             });
             app.MapGet("/core/driver-license-types", () => Json(new JArray(store.All("hosLicenseTypes"))));
             app.MapGet("/core/states", () => Json(new JArray(store.All("hosStates"))));

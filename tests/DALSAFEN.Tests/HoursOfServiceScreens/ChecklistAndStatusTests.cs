@@ -82,7 +82,8 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
 
             var screen = _phone.WaitUntil(s => s.Contains("=== Roadside Inspection ===") && s.Contains("] Today "), AppPhone.Timeout, "show the days on the inspection screen");
             var days = Enumerable.Range(0, 7).Select(day => DateTime.Today.AddDays(day - 7).ToString("MMM d")).Append("Today");
-            Assert.Equal(days, Regex.Matches(screen, @"^\[[1-8]\] (.+) \d+:\d\d$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value));
+            // A day may be marked "(reset)" where another phone test left a long rest in the shared driver's log.
+            Assert.Equal(days, Regex.Matches(screen, @"^\[[1-8]\] (.+?)(?: \(reset\))? \d+:\d\d$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value));
         }
     }
 }

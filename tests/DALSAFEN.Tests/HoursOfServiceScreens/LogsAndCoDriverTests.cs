@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
 using DALSAFEN.StubDevice;
 using DALSAFEN.Tests.Support;
 using Newtonsoft.Json.Linq;
@@ -50,6 +53,56 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         }
 
         [Fact]
+        public void EditLogs_OneEntryChangedAndAnotherDeleted_ReachTheServer()
+        {
+            // Five days back (rules in UTC), a day no other test logs: two events entered and certified, then the first
+            // made sleeper berth and the second deleted through their rows' swipe actions.
+            var day = DateTime.UtcNow.Date.AddDays(-5);
+            HosPhone.OpenMainTabs(_phone);
+            _phone.Tap("Logs");
+            _phone.WaitFor("Total on-duty time", Timeout);
+            _phone.Tap(day.ToString("MMM d "));
+            TapUntitled(2);   // the pencil, after the home button
+            _phone.WaitUntil(s => s.Contains(day.ToString("MMMM dd, yyyy")) && s.Contains("(Add Event)"), Timeout, "open the day's log for edits");
+            foreach (var (status, time, city) in new[] { ("On Duty", "01:00", "Columbus"), ("Off Duty", "02:00", "Dayton") })
+            {
+                _phone.Tap("Add Event");
+                _phone.WaitFor("Enter city", Timeout);
+                _phone.Tap(status);
+                _phone.Type("Time", time);
+                _phone.Type("Entry", city);
+                _phone.Pick("Picker", "OH");
+                _phone.Type("Editor", "Entered by hand");
+                _phone.Tap("Submit");
+                _phone.WaitFor(city + ", Ohio", Timeout);
+            }
+            SaveAndCertify();
+            TapUntitled(2);
+            _phone.WaitFor("Dayton, Ohio", Timeout);
+
+            TapSwipeOf("Dayton");
+            _phone.WaitFor("Delete Event", Timeout);
+            _phone.Tap("Delete Event");
+            _phone.WaitFor("Dialog", Timeout);
+            _phone.Tap("OK");
+            _phone.WaitUntil(s => s.Contains("=== Dialog") && s.Contains("Entry:"), Timeout, "ask for the reason");
+            _phone.Type("Entry", "Entered twice");
+            _phone.Tap("Delete");
+            _phone.WaitFor("Add Event", Timeout);
+            TapSwipeOf("Columbus");
+            _phone.WaitFor("Edit Event", Timeout);
+            _phone.Tap("Sleeper Berth");
+            _phone.Tap("Submit");
+            _phone.WaitFor("SB Columbus", Timeout);
+            SaveAndCertify();
+
+            bool Held(string city, int code, int recordStatus) => _store.Find("hosLogEntries", e => (int)e["operatorId"] == Driver
+                && ((DateTimeOffset)e["eventOccurredOn"]).UtcDateTime.Date == day && ((string)e["locationDescription"])?.StartsWith(city) == true
+                && (int)e["eventCode"] == code && (int)e["recordStatus"] == recordStatus) != null;
+            AppPhone.WaitUntil(() => Held("Columbus", 4, 2) && Held("Columbus", 2, 1) && Held("Dayton", 1, 2), "the server to hold the entry changed and the other deleted");
+        }
+
+        [Fact]
         public void YesterdayUncertified_IsCertifiedFromApprovals()
         {
             var yesterday = new DateTimeOffset(DateTime.UtcNow.Date.AddDays(-1), TimeSpan.Zero);
@@ -79,13 +132,17 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             HosPhone.OpenMainTabs(_phone);
             var at = new DateTimeOffset(DateTime.UtcNow.Date.AddDays(-2).AddHours(10), TimeSpan.Zero);
             var id = _store.NextId();
-            _store.Add("hosEditRequests", JObject.FromObject(new
+            // Posted as the office does (README).
+            var request = JObject.FromObject(new
             {
                 id, requestedOn = DateTimeOffset.UtcNow.AddMinutes(-30), requestedBy = "office", logStartedOn = at.UtcDateTime.Date,
                 @operator = new { id = Driver }, affectsLogDates = new[] { at.UtcDateTime.Date },
                 Entries = new[] { new { entryId = Guid.NewGuid().ToString(), eventOccurredOn = at, eventType = 1, eventCode = 4, recordStatus = 3,
                     recordOrigin = 3, motorCarrierId = 301, @operator = new { id = Driver }, annotation = "Fuel stop", changeType = "Create" } }
-            }));
+            }).ToString();
+            using (var client = new HttpClient())
+                client.PostAsync(AppPhone.Server.Url + "/hoursofservice/office/edit-requests", new StringContent(request, Encoding.UTF8, "application/json"))
+                    .GetAwaiter().GetResult().EnsureSuccessStatusCode();
 
             // The app tells of the new request when it has downloaded it.
             _phone.WaitFor("Review Edit Requests", Timeout);
@@ -132,6 +189,21 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             _phone.Show();
             var item = _phone.Snapshot().Items.Where(i => string.IsNullOrWhiteSpace(i.Text)).ElementAt(n - 1);
             _phone.OnMain(item.Tap);
+        }
+
+        /// <summary>Saves the day's edits, certifies the day and waits for the Logs tab.</summary>
+        private void SaveAndCertify()
+        {
+            _phone.Tap("Save");
+            _phone.WaitFor("Dialog", Timeout);
+            _phone.Tap("Certify");
+            _phone.WaitFor("Total on-duty time", Timeout);
+        }
+
+        /// <summary>Taps the swipe action listed under the row whose text holds the text.</summary>
+        private void TapSwipeOf(string text)
+        {
+            _phone.Tap(Regex.Match(_phone.Show(), @"\] .*" + text + @".*\n\s*\[(\d+)\] Swipe").Groups[1].Value);
         }
 
         /// <summary>Taps the last thing on the screen whose text holds the text (the innermost of nested taps).</summary>
