@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Text.RegularExpressions;
 using DALSAFEN.StubDevice;
 using DALSAFEN.Tests.Support;
@@ -153,9 +151,7 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
                 Entries = new[] { new { entryId = Guid.NewGuid().ToString(), eventOccurredOn = at, eventType = 1, eventCode = 4, recordStatus = 3,
                     recordOrigin = 3, motorCarrierId = 301, @operator = new { id = Driver }, annotation = "Fuel stop", changeType = "Create" } }
             }).ToString();
-            using (var client = new HttpClient())
-                client.PostAsync(AppPhone.Server.Url + "/hoursofservice/office/edit-requests", new StringContent(request, Encoding.UTF8, "application/json"))
-                    .GetAwaiter().GetResult().EnsureSuccessStatusCode();
+            AppPhone.Post("/hoursofservice/office/edit-requests", request);
 
             // The app tells of the new request when it has downloaded it.
             _phone.WaitFor("Review Edit Requests", Timeout);

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using DALSAFEN.StubDevice;
 using DALSAFEN.Tests.Support;
 using Newtonsoft.Json.Linq;
@@ -26,12 +24,7 @@ namespace DALSAFEN.Tests.Locate
             var code = Code(screen);
 
             // The fleet manager pairs the device by its code with an asset, then the user taps the status to refresh it.
-            using (var client = new HttpClient())
-            {
-                var body = new JObject { ["shortCode"] = code, ["assetId"] = 1 }.ToString();
-                client.PostAsync(AppPhone.Server.Url + "/field/device-enrollments", new StringContent(body, Encoding.UTF8, "application/json"))
-                    .GetAwaiter().GetResult().EnsureSuccessStatusCode();
-            }
+            AppPhone.Post("/field/device-enrollments", new JObject { ["shortCode"] = code, ["assetId"] = 1 }.ToString());
             _phone.Tap("Not Paired");
 
             screen = _phone.WaitUntil(s => s.Contains("Paired OK") && !s.Contains("Not Paired"), AppPhone.Timeout, "show the device paired");

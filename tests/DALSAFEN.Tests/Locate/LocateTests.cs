@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using DALSAFEN.Mobile.Modules.Locate.Common.Models;
 using DALSAFEN.Mobile.Modules.Locate.Common.Queries;
@@ -136,15 +134,6 @@ namespace DALSAFEN.Tests.Locate
         {
             var attempt = await _phone.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(101, "1234", endCurrentSession: true));
             Assert.True(attempt.IsLoginSuccessful);
-        }
-
-        /// <summary>What the fleet manager does on the web: links the device's code to an asset.</summary>
-        private async Task PairAsync(string shortCode, int assetId)
-        {
-            using var client = new HttpClient();
-            var body = new JObject { ["shortCode"] = shortCode, ["assetId"] = assetId }.ToString();
-            var response = await client.PostAsync(_server.Url + "/field/device-enrollments", new StringContent(body, Encoding.UTF8, "application/json"));
-            response.EnsureSuccessStatusCode();
         }
 
         /// <summary>The payloads this phone published on the topic, in the order the broker received them.</summary>

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using DALSAFEN.StubDevice;
 using DALSAFEN.StubServer;
 using Xunit;
@@ -81,6 +83,13 @@ namespace DALSAFEN.Tests.Support
                 phone.Tap("Agree");
             phone.WaitFor(Welcome, Timeout);
             return phone.Show();
+        }
+
+        /// <summary>Posts JSON to the phone's stub server, as the office or the fleet manager does on the web (README).</summary>
+        public static void Post(string path, string json)
+        {
+            using (var client = new HttpClient())
+                client.PostAsync(Server.Url + path, new StringContent(json, Encoding.UTF8, "application/json")).GetAwaiter().GetResult().EnsureSuccessStatusCode();
         }
 
         /// <summary>Waits until the condition holds (something the screen does not show, such as what the server holds).</summary>
