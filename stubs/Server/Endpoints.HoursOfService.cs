@@ -187,11 +187,12 @@ namespace DALSAFEN.StubServer
             var day = HosDutyDay(store, operatorId, ((DateTimeOffset)entry["eventOccurredOn"]).UtcDateTime.Date);
             if ((int)entry["eventType"] == 4 && (int)entry["recordStatus"] == 1)
             {
-                var certified = entry["certifiedDriverLogId"]?.Type == JTokenType.Integer
-                    ? store.Find("hosDutyDays", d => (int)d["id"] == (int)entry["certifiedDriverLogId"])
-                    : entry["certifiedDutyDayStartedOn"]?.Type == JTokenType.Date || entry["certifiedDutyDayStartedOn"]?.Type == JTokenType.String
+                // A day id of 0 or one the server does not know is as good as none: the day is found by its start.
+                var certified = (entry["certifiedDriverLogId"]?.Type == JTokenType.Integer
+                    ? store.Find("hosDutyDays", d => (int)d["id"] == (int)entry["certifiedDriverLogId"]) : null)
+                    ?? (entry["certifiedDutyDayStartedOn"]?.Type == JTokenType.Date || entry["certifiedDutyDayStartedOn"]?.Type == JTokenType.String
                         ? HosDutyDay(store, operatorId, ((DateTimeOffset)entry["certifiedDutyDayStartedOn"]).UtcDateTime.Date)
-                        : day;
+                        : day);
                 certified["certifiedOn"] = entry["eventOccurredOn"];
             }
             return entry;

@@ -56,9 +56,11 @@ namespace DALSAFEN.StubServer
                 if (op == null)
                     return Results.Text("[\"Invalid PIN\"]", "application/json", statusCode: 401);
                 var operatorId = (int)op["Id"];
-                if (store.Find("sessions", s => (int)s["OperatorId"] == operatorId) != null)
+                var open = store.Find("sessions", s => (int)s["OperatorId"] == operatorId);
+                if (open != null)
                 {
-                    if ((bool?)body["shouldEndPreviousSession"] != true)
+                    // Only a session on another device is refused; the device that holds it begins it again.
+                    if ((bool?)body["shouldEndPreviousSession"] != true && (string)open["DeviceId"] != (string)body["deviceId"])
                         return Results.Text(ActiveSessionMessage, "application/json", statusCode: 401);
                     store.Remove("sessions", s => (int)s["OperatorId"] == operatorId);
                 }

@@ -112,10 +112,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             // The logout checks run; they let a driver/co-driver swap through.
             if (await _loginService.LogoutAsync())   // logout the previous driver
             {
-                // The mobile group and the original motor carrier are put back after logout, so
-                // the co-driver logs in under the same group and carrier.
+                // The mobile group is put back after logout, so the co-driver logs in under the
+                // same group; the original carrier once the co-driver is the driver, so that the
+                // sign-in it records is the new driver's.
                 _securityContextAccessor.MobileGroup = MobileGroup;
-                await _driverContextService.SetCurrentMotorCarrierAsync(originalMotorCarrier);
 
                 var loginRequest = new LoginRequest
                 {
@@ -129,6 +129,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
 
                 if (loginResult2.IsLoginSuccessful)
                 {
+                    await _driverContextService.SetCurrentMotorCarrierAsync(originalMotorCarrier);
+
                     // The former driver becomes co-driver only after the new login succeeds. A
                     // failed login leaves no driver logged in.
                     await _driverContextService.SetCurrentCoDriverAsync(originalDriver, false);  //set the original driver as the codriver

@@ -448,9 +448,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             var rules = _hosRulesService.GetCurrentRuleSet();
 
             var cycles = await GetDriverLogCyclesAsync();
+            // Only a reset section that has lasted MinShiftResetHours counts. A log that opens in a
+            // rest status reads as a cycle reset from its first entry however short that rest is,
+            // and a rest just begun would otherwise reset the shift MinShiftResetHours from now.
             var lastShiftReset = cycles?.SelectMany(cycle => cycle.Shifts?.SelectMany(shift => shift.Sections))
-                                       ?.LastOrDefault(section => section.SectionType == HosDriverLogSectionType.CycleReset ||
-                                                                  section.SectionType == HosDriverLogSectionType.ShiftReset);
+                                       ?.LastOrDefault(section => (section.SectionType == HosDriverLogSectionType.CycleReset ||
+                                                                  section.SectionType == HosDriverLogSectionType.ShiftReset) &&
+                                                                  section.Duration >= TimeSpan.FromHours(rules.MinShiftResetHours));
 
             if (lastShiftReset != null && lastShiftReset.Start.HasValue)
             {

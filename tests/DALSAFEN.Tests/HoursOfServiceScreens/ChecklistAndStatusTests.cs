@@ -103,5 +103,23 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             // A day may be marked "(reset)" where another phone test left a long rest in the shared driver's log.
             Assert.Equal(days, Regex.Matches(screen, @"^\[[1-8]\] (.+?)(?: \(reset\))? \d+:\d\d$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value));
         }
+
+        [Fact]
+        public void InspectionMode_IsLeftWithTheDriversPin_NotWithAnother()
+        {
+            HosPhone.OpenMainTabs(_phone);
+            _phone.Tap("Roadside Inspection");
+            _phone.WaitFor("=== Roadside Inspection ===", AppPhone.Timeout);
+
+            _phone.Back();
+            _phone.WaitFor("=== SecondaryLoginPage ===", AppPhone.Timeout);
+            _phone.Type("Entry", "5678");
+            _phone.Tap("Continue");
+            _phone.WaitFor("Invalid PIN", AppPhone.Timeout);
+            // The driver's own PIN, on the phone that holds his session.
+            _phone.Type("Entry", "1234");
+            _phone.Tap("Continue");
+            _phone.WaitFor(HosPhone.MainTabs, AppPhone.Timeout);
+        }
     }
 }

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DALSAFEN.StubDevice;
 using DALSAFEN.Tests.Support;
 using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
 using Xunit;
 
 namespace DALSAFEN.Tests.HoursOfServiceScreens
@@ -57,24 +59,9 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             // Five days back (rules in UTC), a day no other test logs: two events entered and certified, then the first
             // made sleeper berth and the second deleted through their rows' swipe actions.
             var day = DateTime.UtcNow.Date.AddDays(-5);
-            HosPhone.OpenMainTabs(_phone);
-            _phone.Tap("Logs");
-            _phone.WaitFor("Total on-duty time", Timeout);
-            _phone.Tap(day.ToString("MMM d "));
-            TapUntitled(2);   // the pencil, after the home button
-            _phone.WaitUntil(s => s.Contains(day.ToString("MMMM dd, yyyy")) && s.Contains("(Add Event)"), Timeout, "open the day's log for edits");
-            foreach (var (status, time, city) in new[] { ("On Duty", "01:00", "Columbus"), ("Off Duty", "02:00", "Dayton") })
-            {
-                _phone.Tap("Add Event");
-                _phone.WaitFor("Enter city", Timeout);
-                _phone.Tap(status);
-                _phone.Type("Time", time);
-                _phone.Type("Entry", city);
-                _phone.Pick("Picker", "OH");
-                _phone.Type("Editor", "Entered by hand");
-                _phone.Tap("Submit");
-                _phone.WaitFor(city + ", Ohio", Timeout);
-            }
+            OpenForEdits(day);
+            AddEvent("On Duty", "01:00", "Columbus");
+            AddEvent("Off Duty", "02:00", "Dayton");
             SaveAndCertify();
             TapUntitled(2);
             _phone.WaitFor("Dayton, Ohio", Timeout);
@@ -99,6 +86,32 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
                 && ((DateTimeOffset)e["eventOccurredOn"]).UtcDateTime.Date == day && ((string)e["locationDescription"])?.StartsWith(city) == true
                 && (int)e["eventCode"] == code && (int)e["recordStatus"] == recordStatus) != null;
             AppPhone.WaitUntil(() => Held("Columbus", 4, 2) && Held("Columbus", 2, 1) && Held("Dayton", 1, 2), "the server to hold the entry changed and the other deleted");
+        }
+
+        [Fact]
+        public void DayCertifiedBeforeTheServerKnewIt_IsCertifiedOnTheServer()
+        {
+            // Six days back (rules in UTC), a day no other test logs: the server has it only once its first entry is
+            // uploaded. With the network off, the day is certified while the phone knows it by no server id.
+            var day = DateTime.UtcNow.Date.AddDays(-6);
+            OpenForEdits(day);
+            _phone.SetNetwork(false);
+            try
+            {
+                AddEvent("On Duty", "03:00", "Akron");
+                SaveAndCertify();
+            }
+            finally
+            {
+                _phone.SetNetwork(true);
+            }
+
+            // A pull on the uncertified logs downloads the days; the certification is uploaded once its day has an id.
+            _phone.Tap("Approvals");
+            _phone.Tap("Uncertified Logs");
+            _phone.WaitFor("Uncertified Logs ===", Timeout);
+            _phone.OnMain(() => Descendants(_phone.Snapshot().Page).OfType<ListView>().Single().RefreshCommand.Execute(null));
+            AppPhone.WaitUntil(() => _store.Find("hosDutyDays", d => (int)d["operatorId"] == Driver && (DateTimeOffset)d["logDate"] == new DateTimeOffset(day, TimeSpan.Zero))?["certifiedOn"]?.Type is JTokenType.Date or JTokenType.String, "the server to hold the day certified");
         }
 
         [Fact]
@@ -194,12 +207,61 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             AppPhone.WaitUntil(() => new[] { Driver, CoDriver }.All(id => _store.Find("hosLogEntries", e => (int)e["operatorId"] == id && (int)e["eventType"] == 100 && (int)e["eventCode"] == 1) != null), "the server to hold both removal entries");
         }
 
+        [Fact]
+        public void CoDriver_StaysWhenTheDriverRests()
+        {
+            // Operator 2468 (id 503), whose log no other test writes: his first duty status is the rest itself.
+            AppPhone.SignIn(_phone, "1111", "2468");
+            _phone.Tap("Hours of Service");
+            HosPhone.Checklist(_phone, screen => { });
+            _phone.Tap("Add Co-Driver");
+            _phone.WaitFor("PIN", Timeout);
+            _phone.Type("Entry", "5678");
+            _phone.Tap("Add Co-Driver");
+            _phone.WaitUntil(s => s.Contains(HosPhone.Licence) || s.Contains(HosPhone.MainTabs), Timeout, "leave the PIN page");
+            HosPhone.Checklist(_phone, screen => { });   // the co-driver's licence, when asked
+            _phone.WaitFor("] Co-Driver", Timeout);
+
+            _phone.Tap("Sleeper Berth");
+            AppPhone.WaitUntil(() => _store.Find("hosLogEntries", e => (int)e["operatorId"] == 503 && (int)e["eventType"] == 1 && (int)e["eventCode"] == 2) != null, "the server to hold the sleeper berth");
+            var syncs = AppPhone.SyncRuns(_phone);
+            AppPhone.WaitUntil(() => AppPhone.SyncRuns(_phone) > syncs + 1, "two more syncs");
+
+            Assert.Contains("] Co-Driver", _phone.Show());
+            Assert.Null(_store.Find("hosLogEntries", e => (int)e["operatorId"] == 503 && (int)e["eventType"] == 100 && (int)e["eventCode"] == 1));
+        }
+
         /// <summary>Taps the n-th thing on the screen that has no text (an icon).</summary>
         private void TapUntitled(int n)
         {
             _phone.Show();
             var item = _phone.Snapshot().Items.Where(i => string.IsNullOrWhiteSpace(i.Text)).ElementAt(n - 1);
             _phone.OnMain(item.Tap);
+        }
+
+        /// <summary>Opens the day on the Logs tab for edits.</summary>
+        private void OpenForEdits(DateTime day)
+        {
+            HosPhone.OpenMainTabs(_phone);
+            _phone.Tap("Logs");
+            _phone.WaitFor("Total on-duty time", Timeout);
+            _phone.Tap(day.ToString("MMM d "));
+            TapUntitled(2);   // the pencil, after the home button
+            _phone.WaitUntil(s => s.Contains(day.ToString("MMMM dd, yyyy")) && s.Contains("(Add Event)"), Timeout, "open the day's log for edits");
+        }
+
+        /// <summary>Adds an event, entered by hand in a city of Ohio, to the day's edits.</summary>
+        private void AddEvent(string status, string time, string city)
+        {
+            _phone.Tap("Add Event");
+            _phone.WaitFor("Enter city", Timeout);
+            _phone.Tap(status);
+            _phone.Type("Time", time);
+            _phone.Type("Entry", city);
+            _phone.Pick("Picker", "OH");
+            _phone.Type("Editor", "Entered by hand");
+            _phone.Tap("Submit");
+            _phone.WaitFor(city + ", Ohio", Timeout);
         }
 
         /// <summary>Saves the day's edits, certifies the day and waits for the Logs tab.</summary>
@@ -216,6 +278,9 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         {
             _phone.Tap(Regex.Match(_phone.Show(), @"\] .*" + text + @".*\n\s*\[(\d+)\] Swipe").Groups[1].Value);
         }
+
+        private static IEnumerable<Element> Descendants(Element element)
+            => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         /// <summary>Taps the last thing on the screen whose text holds the text (the innermost of nested taps).</summary>
         private void TapLast(string text)

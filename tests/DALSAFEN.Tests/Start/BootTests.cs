@@ -24,11 +24,14 @@ namespace DALSAFEN.Tests.Start
         [Fact]
         public void AfterAReboot_ASignedInPairedPhone_TracksAndPublishesPositions_WithoutItsActivity()
         {
-            // The office has paired this phone (every phone on this machine has the machine's id) with an asset.
-            var deviceId = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
+            var data = Path.Combine(Path.GetTempPath(), "dalsafen-boot-" + Guid.NewGuid().ToString("N"));
+            // A phone with a known id (the Android stand-in keeps it in the phone's data folder), which the office has
+            // paired with an asset.
+            const string deviceId = "b007b007b007b007";
+            Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, "android-id"), deviceId);
             _server.Store.Upsert("deviceEnrollments", e => (string)e["DeviceId"] == deviceId,
                 new JObject { ["DeviceId"] = deviceId, ["ShortCode"] = "BOOT01", ["AssetId"] = 1 });
-            var data = Path.Combine(Path.GetTempPath(), "dalsafen-boot-" + Guid.NewGuid().ToString("N"));
             try
             {
                 RunPhone(data, "", "type Entry 2222", "tap Continue", "type Entry 4321", "tap Login", "tap Ok", "tap Agree", "quit");

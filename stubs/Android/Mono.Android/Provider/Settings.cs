@@ -22,9 +22,15 @@ namespace Android.Provider
                 var value = resolver.Get(UriFor(name));
                 if (value == null && name == AndroidId)
                 {
-                    // A phone's id: 16 hex digits, the same on every start on this machine.
-                    value = global::System.Convert.ToHexString(global::System.Security.Cryptography.SHA256.HashData(
-                        global::System.Text.Encoding.UTF8.GetBytes(global::System.Environment.MachineName)), 0, 8).ToLowerInvariant();
+                    // A phone's id: 16 hex digits made on its first start and kept in its data folder ($HOME), so each
+                    // phone has its own, the same on every start.
+                    var file = global::System.IO.Path.Combine(global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.UserProfile), "android-id");
+                    lock (typeof(Secure))
+                    {
+                        if (!global::System.IO.File.Exists(file))
+                            global::System.IO.File.WriteAllText(file, global::System.Convert.ToHexString(global::System.Security.Cryptography.RandomNumberGenerator.GetBytes(8)).ToLowerInvariant());
+                        value = global::System.IO.File.ReadAllText(file);
+                    }
                 }
                 return value;
             }
