@@ -37,12 +37,12 @@ namespace DALSAFEN.Tests.InTheField
         public void Dispose() => _services.Dispose();
 
         [Fact]
-        public async Task SecondLogin_WhileASessionIsActive_GetsTheActiveSessionAnswer_AndSucceedsWhenEndingIt()
+        public async Task SecondLogin_FromAnotherDeviceWhileASessionIsActive_GetsTheActiveSessionAnswer_AndSucceedsWhenEndingIt()
         {
             await _login.TryLoginAsync(new PinLogin(101, "5678", endCurrentSession: true));
 
-            var second = await _login.TryLoginAsync(new PinLogin(101, "5678"));
-            var ending = await _login.TryLoginAsync(new PinLogin(101, "5678", endCurrentSession: true));
+            var second = await _login.TryLoginAsync(new PinLogin(101, "5678", deviceId: "another-phone"));
+            var ending = await _login.TryLoginAsync(new PinLogin(101, "5678", endCurrentSession: true, deviceId: "another-phone"));
 
             Assert.True(second.IsUnauthorized);
             Assert.False(second.IsLoginSuccessful);
