@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DALSAFEN.StubDevice;
@@ -110,7 +109,7 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             _phone.Tap("Approvals");
             _phone.Tap("Uncertified Logs");
             _phone.WaitFor("Uncertified Logs ===", Timeout);
-            _phone.OnMain(() => Descendants(_phone.Snapshot().Page).OfType<ListView>().Single().RefreshCommand.Execute(null));
+            _phone.OnMain(() => HeadlessForms.Descendants(_phone.Snapshot().Page).OfType<ListView>().Single().RefreshCommand.Execute(null));
             AppPhone.WaitUntil(() => _store.Find("hosDutyDays", d => (int)d["operatorId"] == Driver && (DateTimeOffset)d["logDate"] == new DateTimeOffset(day, TimeSpan.Zero))?["certifiedOn"]?.Type is JTokenType.Date or JTokenType.String, "the server to hold the day certified");
         }
 
@@ -278,9 +277,6 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         {
             _phone.Tap(Regex.Match(_phone.Show(), @"\] .*" + text + @".*\n\s*\[(\d+)\] Swipe").Groups[1].Value);
         }
-
-        private static IEnumerable<Element> Descendants(Element element)
-            => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         /// <summary>Taps the last thing on the screen whose text holds the text (the innermost of nested taps).</summary>
         private void TapLast(string text)

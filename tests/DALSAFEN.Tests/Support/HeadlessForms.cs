@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -45,6 +46,17 @@ namespace DALSAFEN.Tests.Support
         {
             Init();
             return Device.InvokeOnMainThreadAsync(work);
+        }
+
+        /// <summary>The elements under the element, depth first.</summary>
+        public static IEnumerable<Element> Descendants(Element element)
+        {
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                yield return child;
+                foreach (var descendant in Descendants(child))
+                    yield return descendant;
+            }
         }
     }
 }

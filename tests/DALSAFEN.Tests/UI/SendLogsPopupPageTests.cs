@@ -44,13 +44,13 @@ namespace DALSAFEN.Tests.UI
 
             // Resources resolved: page colour from the app, frame and title styles from the shared library.
             Assert.Equal((Color)Application.Current.Resources["BackgroundTransparent"], page.BackgroundColor);
-            Assert.Same(Application.Current.Resources["InnerFrame"], Assert.Single(Descendants(page).OfType<Frame>()).Style);
-            var title = Descendants(page).OfType<Label>().First();
+            Assert.Same(Application.Current.Resources["InnerFrame"], Assert.Single(HeadlessForms.Descendants(page).OfType<Frame>()).Style);
+            var title = HeadlessForms.Descendants(page).OfType<Label>().First();
             Assert.Equal(Title, title.Text);
             Assert.Same(Application.Current.Resources["HeaderLarge"], title.Style);
 
             Assert.Equal(new[] { Title, SentSuccessfully }, ShownTexts(page));
-            var ok = Assert.Single(Descendants(page).OfType<Button>());
+            var ok = Assert.Single(HeadlessForms.Descendants(page).OfType<Button>());
             Assert.Equal("OK", ok.Text);
             Assert.True(IsShown(ok));
             Assert.Same(viewModel.CloseCommand, ok.Command);
@@ -117,16 +117,6 @@ namespace DALSAFEN.Tests.UI
             return (navigator, viewModel);
         }
 
-        private static IEnumerable<Element> Descendants(Element element)
-        {
-            foreach (var child in ((IElementController)element).LogicalChildren)
-            {
-                yield return child;
-                foreach (var descendant in Descendants(child))
-                    yield return descendant;
-            }
-        }
-
         private static bool IsShown(Element element)
         {
             for (var e = element; e != null; e = e.Parent)
@@ -138,7 +128,7 @@ namespace DALSAFEN.Tests.UI
         }
 
         private static string[] ShownTexts(Page page) =>
-            Descendants(page).OfType<Label>().Where(IsShown).Select(label => label.Text).ToArray();
+            HeadlessForms.Descendants(page).OfType<Label>().Where(IsShown).Select(label => label.Text).ToArray();
 
         private class FakeLogUploader : ILogUploader
         {

@@ -21,6 +21,7 @@ namespace Android.Content
         public const string InputMethodService = "input_method";
 
         private static readonly object Lock = new object();
+        private static readonly object PhoneValueLock = new object();
         private static readonly Dictionary<Type, Service> RunningServices = new Dictionary<Type, Service>();
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> Receivers = new List<(BroadcastReceiver, IntentFilter)>();
         private static readonly ContentResolver SharedContentResolver = new ContentResolver();
@@ -37,6 +38,21 @@ namespace Android.Content
         public static List<Intent> StartedActivities { get; } = new List<Intent>();
 
         public virtual string PackageName => HostPackageName;
+
+        /// <summary>
+        /// A value the phone keeps in its data folder ($HOME), made by <paramref name="make"/> the first time it is asked
+        /// for and the same on every later start of that phone.
+        /// </summary>
+        internal static string PhoneValue(string name, Func<string> make)
+        {
+            var file = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), name);
+            lock (PhoneValueLock)
+            {
+                if (!System.IO.File.Exists(file))
+                    System.IO.File.WriteAllText(file, make());
+                return System.IO.File.ReadAllText(file);
+            }
+        }
 
         public virtual ContentResolver ContentResolver => SharedContentResolver;
 

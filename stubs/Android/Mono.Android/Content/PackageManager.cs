@@ -1,7 +1,6 @@
 // Stand-in for Android.Content.PM.PackageManager and PackageInfo (Mono.Android): only the app's first install time,
 // which is the phone's first start (the time the first call asked for it, kept in the phone's data folder, $HOME).
 using System;
-using System.IO;
 
 namespace Android.Content.PM
 {
@@ -18,19 +17,9 @@ namespace Android.Content.PM
 
     public class PackageManager
     {
-        private static readonly object Lock = new object();
-
         internal static PackageManager Instance { get; } = new PackageManager();
 
         public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
-        {
-            var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "first-install-time");
-            lock (Lock)
-            {
-                if (!File.Exists(file))
-                    File.WriteAllText(file, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString());
-                return new PackageInfo { FirstInstallTime = long.Parse(File.ReadAllText(file)) };
-            }
-        }
+            => new PackageInfo { FirstInstallTime = long.Parse(Context.PhoneValue("first-install-time", () => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString())) };
     }
 }

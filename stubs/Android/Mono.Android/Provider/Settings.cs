@@ -24,13 +24,8 @@ namespace Android.Provider
                 {
                     // A phone's id: 16 hex digits made on its first start and kept in its data folder ($HOME), so each
                     // phone has its own, the same on every start.
-                    var file = global::System.IO.Path.Combine(global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.UserProfile), "android-id");
-                    lock (typeof(Secure))
-                    {
-                        if (!global::System.IO.File.Exists(file))
-                            global::System.IO.File.WriteAllText(file, global::System.Convert.ToHexString(global::System.Security.Cryptography.RandomNumberGenerator.GetBytes(8)).ToLowerInvariant());
-                        value = global::System.IO.File.ReadAllText(file);
-                    }
+                    value = Android.Content.Context.PhoneValue("android-id",
+                        () => global::System.Convert.ToHexString(global::System.Security.Cryptography.RandomNumberGenerator.GetBytes(8)).ToLowerInvariant());
                 }
                 return value;
             }
