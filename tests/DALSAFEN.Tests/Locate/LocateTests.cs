@@ -54,6 +54,8 @@ namespace DALSAFEN.Tests.Locate
                 recording.Stop();
             }
 
+            // The broker keeps a message once it has taken it in, which may be just after the upload returns.
+            await WaitUntilAsync(() => Task.FromResult(Published("raw/device-status/v1/in-the-field/android").Count >= 2));
             var messages = Published("raw/device-status/v1/in-the-field/android");
             Assert.Equal(new[] { 45.5, 45.51 }, messages.Select(m => (double)m["Data"]["Latitude"]));
             Assert.All(messages, m => Assert.Equal((int)MovingState.Moving, (int)m["Data"]["EventCode"]));
