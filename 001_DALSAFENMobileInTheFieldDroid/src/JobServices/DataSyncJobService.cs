@@ -29,13 +29,22 @@ namespace DALSAFEN.Mobile.InTheField.Droid.JobServices
 
             // The work runs off the main thread, and returning true tells the scheduler it is
             // still in progress until JobFinished.
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 LocationTrackingService.Update(this);
-                // Not awaited, so JobFinished is called before the sync completes; passing true
+                // Awaited, so JobFinished is called only after the sync completes; passing true
                 // requests a reschedule.
-                _dataSyncCoordinator?.RunOnceAsync();
-                JobFinished(jobParams, true);
+                try
+                {
+                    if (_dataSyncCoordinator != null)
+                    {
+                        await _dataSyncCoordinator.RunOnceAsync();
+                    }
+                }
+                finally
+                {
+                    JobFinished(jobParams, true);
+                }
                 
             });
 
