@@ -161,7 +161,7 @@ namespace DALSAFEN.Mobile.InTheField.Droid.JobServices
                     {
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'StartForeground(int, Notification, ForegroundService)' is unsupported on: 'android' 23.0 and later
                         StartForeground(notificationID, Notification, ForegroundService.TypeLocation);
-                        StartForeground(notificationID, Notification, ForegroundService.TypeDataSync);
+                        StartForeground(notificationID, Notification, ForegroundService.TypeLocation | ForegroundService.TypeDataSync);
 #pragma warning restore CA1416 // This call site is reachable on all platforms. 'int.Number' is unsupported on: 'android' 23.0 and later
                     }
                     else
@@ -213,10 +213,13 @@ namespace DALSAFEN.Mobile.InTheField.Droid.JobServices
             {
                 Log.Verbose("Acquiring wake lock");
                 var wakeLockManager = GetSystemService(PowerService) as PowerManager;
-                // A new partial wake lock is acquired on every start command, but only the latest
-                // is kept and released in OnDestroy.
-                _gpsWakelock = wakeLockManager.NewWakeLock(WakeLockFlags.Partial, _channelName);
-                _gpsWakelock.Acquire();
+                // A partial wake lock is acquired once per service instance and released in
+                // OnDestroy.
+                if (_gpsWakelock == null)
+                {
+                    _gpsWakelock = wakeLockManager.NewWakeLock(WakeLockFlags.Partial, _channelName);
+                    _gpsWakelock.Acquire();
+                }
                 Log.Verbose("Wake lock acquired");
             }
             catch(Exception ex)
