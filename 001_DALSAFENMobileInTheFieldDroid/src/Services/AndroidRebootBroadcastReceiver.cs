@@ -57,10 +57,9 @@ namespace DALSAFEN.Mobile.InTheField.Droid.Services
                 Rg.Plugins.Popup.Popup.Init(context);
             }
 
-            // Tolerate a host name mismatch only, because the server certificate doesn't carry a proper FQDN
+            // Accept only server certificates that validate without any policy errors
             System.Net.ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) =>
-                sslPolicyErrors == System.Net.Security.SslPolicyErrors.None ||
-                sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch;
+                sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
 
             var app = new DALSAFEN.Mobile.InTheField.App.App();
             app.SetBackgroundHolder(this);
