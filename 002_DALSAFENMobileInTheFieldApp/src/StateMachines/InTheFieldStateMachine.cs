@@ -67,7 +67,17 @@ namespace DALSAFEN.Mobile.InTheField.App.StateMachines
             // Checks the version on a background timer, first after one interval and then every
             // interval, two hours by default.
             _repeatingVersionCheck = new System.Threading.Timer(
-                async state => await CheckApplicationVersionAsync(),
+                async state =>
+                {
+                    try
+                    {
+                        await CheckApplicationVersionAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Info($"Version check failed: {ex.Message}");
+                    }
+                },
                 null,
                 _versionCheckInterval,
                 _versionCheckInterval);
