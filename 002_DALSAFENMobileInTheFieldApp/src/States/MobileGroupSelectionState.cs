@@ -34,11 +34,12 @@ namespace DALSAFEN.Mobile.InTheField.App.States
         public override async Task StateEnteredAsync()
         {
             await base.StateEnteredAsync();
-            // With a group already chosen, this goes to login, but execution does not return here,
-            // so the rest of the method still runs after the transition.
+            // With a group already chosen, this goes to login and the rest of the method
+            // is skipped.
             if (_securityContextAccessor.MobileGroup != null)
             {
                 await StateContext.TransitionToAsync<LoginState>();
+                return;
             }
 
             var mobileGroups = await _mobileGroupService.GetCachedMobileGroupsAsync();
