@@ -182,7 +182,7 @@ namespace DALSAFEN.Mobile.InTheField.App.ViewModels
 
         /// <summary>
         /// Whatever the outcome, the busy flag is cleared before the alert. A non-empty uploader
-        /// result replaces the success text, but an exception still shows "Logs sent successfully".
+        /// result replaces the success text, and an exception shows a failure message.
         /// </summary>
         async private void SendLogs()
         {
@@ -199,6 +199,7 @@ namespace DALSAFEN.Mobile.InTheField.App.ViewModels
             catch (Exception e)
             {
                 Log.Error(e);
+                message = "Failed to send logs";
             }
             IsSendingLogs = false;
             await _popUpService.DisplayAlert("Sending Logs", message, "OK");
@@ -351,6 +352,7 @@ namespace DALSAFEN.Mobile.InTheField.App.ViewModels
             catch (Exception e)
             {
                 Log.Error(e);
+                message = "Failed to send logs";
             }
             finally
             {
