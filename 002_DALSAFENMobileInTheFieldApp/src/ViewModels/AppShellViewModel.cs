@@ -240,8 +240,15 @@ namespace DALSAFEN.Mobile.InTheField.App.ViewModels
 
         private async void OpenPrivacyPolicy()
         {
-            // An exception from this async void method is not caught here.
-            await Browser.OpenAsync(await _privacyPolicyService.GetPrivacyPolicyUrl(), BrowserLaunchMode.SystemPreferred);
+            // An exception from this async void method is caught and logged here.
+            try
+            {
+                await Browser.OpenAsync(await _privacyPolicyService.GetPrivacyPolicyUrl(), BrowserLaunchMode.SystemPreferred);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "Error opening privacy policy");
+            }
         }
     }
 }
