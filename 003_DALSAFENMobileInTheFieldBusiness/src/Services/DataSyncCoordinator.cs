@@ -20,6 +20,7 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
         private readonly IEnumerable<IModuleDataSyncService> _moduleDataSyncServices;
         object _isRunningLock = new object();
         bool _isRunning;
+        bool _isStopped;
         TimeSpan _interval;
 
         public bool IsRunning 
@@ -83,8 +84,12 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
         public Task StopAsync()
         {
             // Passing -1 for both due time and period disables the timer; a callback that is
-            // already running can still reschedule it afterwards.
-            _syncTimer.Change(-1, -1);
+            // already running does not reschedule it afterwards.
+            lock (_isRunningLock)
+            {
+                _isStopped = true;
+                _syncTimer.Change(-1, -1);
+            }
             return Task.CompletedTask;
         }
 
@@ -93,7 +98,11 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
             await PerformDataSyncOnceAsync();
             // The next run is scheduled only after this sync finishes and with no period, so runs
             // never overlap and the one-minute gap counts from the end of a sync.
-            _syncTimer.Change(_interval, _timeoutInfinite);
+            lock (_isRunningLock)
+            {
+                if (!_isStopped)
+                    _syncTimer.Change(_interval, _timeoutInfinite);
+            }
         }
 
         public Task RunOnceAsync()
@@ -107,7 +116,11 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
             Log.Info("=== Triggering Timer ===");
             // A due time of 0 fires the callback at once; the period of -1 makes it one-shot, and
             // PerformSyncAsync schedules the next run.
-            _syncTimer.Change(0, -1);
+            lock (_isRunningLock)
+            {
+                _isStopped = false;
+                _syncTimer.Change(0, -1);
+            }
         }
 
         async Task PerformDataSyncOnceAsync()
