@@ -191,9 +191,8 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
 		public async Task<IUserLoginAttempt> ValidatePinLogin(int mobileGroupId, string operatorPin, bool endSession = false)
 		{
 			var deviceInformation = await _appInfoService.GetInstallationInfo();
-			// If the installation info is null, the null-conditional gives a null task, and
-			// awaiting it throws.
-			var deviceId = await deviceInformation?.GetDeviceIdAsync();
+			// If the installation info is null, the device id is left null.
+			var deviceId = deviceInformation is null ? null : await deviceInformation.GetDeviceIdAsync();
 
 			return await _runner.HandleOnlineThenLocalQuery<IBeginSessionQuery, IUserLoginAttempt>(new UserQuery()
 			{
