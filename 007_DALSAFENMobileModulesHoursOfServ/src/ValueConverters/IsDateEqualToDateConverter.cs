@@ -9,8 +9,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ValueConverters
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            // A null value yields false. Every other value must be a DateTime, or Cast throws.
-            if (values.Any(n => n == null))
+            // A null or unset value yields false. Every other value must be a DateTime, or Cast throws.
+            if (values.Any(n => n == null || n == BindableProperty.UnsetValue))
                 return false;
 
             // Only the calendar date is compared, so 08:00 and 23:59 on the same day match.
