@@ -110,6 +110,14 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                     {
                         // call again and end this session
                         loginAttempt = await _loginService.ValidatePinLogin(_securityContextAccessor.MobileGroup.Id, Pin, true);
+                        if (!loginAttempt.IsLoginSuccessful || loginAttempt.User == null)
+                        {
+                            LoginMessage = _networkAccessAccessor.NetworkAccess == NetworkAccess.Internet
+                                ? Strings.SecondaryLogin_Error_CouldNotFindOperator
+                                : Strings.SecondaryLogin_No_Internet;
+                            Log.Info("User tried to add codriver but ending the other session did not log them in");
+                            return;
+                        }
                     }
                     else
                     {
@@ -119,8 +127,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                     }
                 }
 
-                // Past this point the second attempt's result is used as is, without checking it
-                // for success again.
+                // Past this point the login result has been checked for success.
                 Log.Info($"Operator added codriver {loginAttempt.User?.Name} ({loginAttempt.User?.Id})");
 
                 await _driverContextService.SetCurrentCoDriverAsync(loginAttempt.User, shouldRecordToLog: true);
