@@ -71,12 +71,14 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
 
         /// <summary>
         /// async void, so exceptions from the service are not observed by any caller. If a call
-        /// throws, _refreshInProgress and IsLoading stay true and later refreshes return early.
+        /// throws, _refreshInProgress and IsLoading are still cleared so later refreshes can run.
         /// </summary>
         private async void Refresh()
         {
             if (_refreshInProgress) return;
             _refreshInProgress = true; 
+            try
+            {
 
             IsLoading = true;
 
@@ -95,8 +97,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                     await _editRequestService.MarkAsAcknowledged(outstandingRequest);
                 }
             }
-            IsLoading = false;
-            _refreshInProgress = false;
+            }
+            finally
+            {
+                IsLoading = false;
+                _refreshInProgress = false;
+            }
         }
 
         private void UpdateSegmentLabels()
