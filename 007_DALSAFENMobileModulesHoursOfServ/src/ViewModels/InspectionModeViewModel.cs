@@ -123,6 +123,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
         private TimeSpan MaxLocationAge = TimeSpan.FromMinutes(5);
         private bool _hasAppeared;
         private bool _isLoadingDetails;
+        private bool _refreshPending;
 
         private readonly IHosRulesService _hosRulesService;
         private readonly IDriversLicenseService _driversLicenseService;
@@ -252,10 +253,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
         public async System.Threading.Tasks.Task RefreshDataAsync()
         {
             // Reentry guard. A date change raises both OnPropertyChanged and OnDateChanged, so a
-            // refresh can start while another is still running. The later call is dropped, not
-            // queued.
+            // refresh can start while another is still running. The later call is queued and
+            // runs once the current refresh finishes.
             if (_isLoadingDetails)
+            {
+                _refreshPending = true;
                 return;
+            }
 
             try
             {
@@ -343,6 +347,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             {
                 _isLoadingDetails = false;
                 IsLoading = false;
+                if (_refreshPending)
+                {
+                    _refreshPending = false;
+                    await RefreshDataAsync();
+                }
             }
         }
 
