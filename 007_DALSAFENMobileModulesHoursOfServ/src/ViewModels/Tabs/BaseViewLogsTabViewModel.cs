@@ -133,8 +133,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         {
             IsLoading = true;
             
-            // Only localZone tolerates a null ruleset. The WeekDurationDays read below still
-            // dereferences ruleset.
+            // Both localZone and the WeekDurationDays read below tolerate a null ruleset.
             var ruleset = _hosRulesService.GetCurrentRuleSet();
             var localZone = ruleset?.TimeZoneInfo ?? TimeZoneInfo.Local;
 
@@ -148,7 +147,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
             // lets an exemption claimed on an earlier day still match entries on this day. For
             // example, with WeekDurationDays = 7 and a start of the 10th, the range is the 3rd to
             // the 11th.
-            var logStart = CurrentDateStartTime.AddDays(-ruleset.WeekDurationDays);
+            var logStart = CurrentDateStartTime.AddDays(-(ruleset?.WeekDurationDays ?? 0));
             var logEnd = CurrentDateStartTime.AddDays(1);
             
             // ClaimedExemptions must be set before the entries are mapped, because PostMapConvert
