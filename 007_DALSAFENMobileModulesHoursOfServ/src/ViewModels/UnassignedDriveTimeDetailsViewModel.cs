@@ -101,9 +101,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                     var lastAffectedDateOfPending = await _hosRulesService.GetDutyDayStartForEvent(pendingEntry.Source.EventEndedOn);
                     if (firstAffectedDateOfPending != lastAffectedDateOfPending)
                     {
-                        // InitAsync adds to _pendingDriveTimes without clearing it, so the entries
-                        // still pending here are loaded a second time.
-                        await InitAsync(_pendingDriveTimes.Select(pending => pending.Source).ToArray(), CurrentDate);
+                        // InitAsync adds to _pendingDriveTimes without clearing it, so the list is
+                        // cleared here before the entries still pending are loaded again.
+                        var remaining = _pendingDriveTimes.Select(pending => pending.Source).ToArray();
+                        _pendingDriveTimes.Clear();
+                        await InitAsync(remaining, CurrentDate);
                     }
                 }
             }
@@ -138,7 +140,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             // ConfirmCertify runs ClaimBeforeCertifyCallback before certifying; a false result can
             // mean the driver declined or the claim failed, and _lastClaimAttempt being set tells
             // these apart.
-            var isDoneClaiming = await _certificationService.ConfirmCertify(CurrentDate.Date, ClaimBeforeCertifyCallback);
+            var isDoneClaiming = await CertifyAffectedDatesAsync(ClaimBeforeCertifyCallback);
             if (!isDoneClaiming)
             {
                 if (_lastClaimAttempt != null)
@@ -359,13 +361,13 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
         }
 
         /// <summary>
-        /// Only the duty days of the first and last affected day are passed for certification; both
-        /// are the same day when the range is a single day.
+        /// Only the duty days of the first and last affected day are passed for certification; a
+        /// single-day range passes its one day twice as the same instance, so it is certified once.
         /// </summary>
         protected override async Task<bool> CertifyAffectedDatesAsync(Func<Task<bool>>? beforeCertifying)
         {
             var start = await _dutyDayService.GetDutyDayAsync(_firstAffectedDay);
-            var end = await _dutyDayService.GetDutyDayAsync(_lastAffectedDay);
+            var end = _lastAffectedDay == _firstAffectedDay ? start : await _dutyDayService.GetDutyDayAsync(_lastAffectedDay);
 
             return await _certificationService.ConfirmCertify(new[] { start, end }, beforeCertifying);
         }
