@@ -162,12 +162,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
                     summary.DriveTimes.Add(driveTime);
                 }
 
-                // On an empty or null result DriveTimeDays is not reset, so the list keeps
-                // whatever the last non-empty refresh showed.
+                // DriveTimeDays is replaced with the groups built by this refresh.
                 DriveTimeDays = groupedTimes;
             }
             else
             {
+                DriveTimeDays = groupedTimes;
                 ClaimedSegmentText = string.Format(Strings.UnassignedDriveTime_Claimed, 0);
                 UnclaimedSegmentText = string.Format(Strings.UnassignedDriveTime_Unclaimed, 0);
             }
