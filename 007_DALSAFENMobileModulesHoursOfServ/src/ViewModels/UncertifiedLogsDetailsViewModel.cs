@@ -10,6 +10,7 @@ using DALSAFEN.Mobile.Modules.HoursOfService.App.Views;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Models;
 using DALSAFEN.Mobile.Modules.HoursOfService.Common.Services;
 using DALSAFEN.Shared.Mobile.Framework.Logging;
+using DALSAFEN.Shared.Mobile.Framework.Services;
 using DALSAFEN.Shared.Mobile.Framework.ViewModels;
 
 namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
@@ -65,14 +66,23 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
         {
             IsLoading = true;
 
-            // Only a true result leaves the screen; otherwise the driver stays on the day.
-            var certifyResult = await _certificationService.ConfirmCertify(_selectedDutyDay);
-            if (certifyResult)
+            try
             {
-                await Navigator.PopAsync(this);
+                // Only a true result leaves the screen; otherwise the driver stays on the day.
+                var certifyResult = await _certificationService.ConfirmCertify(_selectedDutyDay);
+                if (certifyResult)
+                {
+                    await Navigator.PopAsync(this);
+                }
             }
-
-            IsLoading = false;
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         }
 
         protected override void NavigateBack(object args)
