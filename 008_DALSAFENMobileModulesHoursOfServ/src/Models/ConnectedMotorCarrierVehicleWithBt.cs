@@ -226,6 +226,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.BLE.Models
         /// </summary>
         private async void DeviceConnectedCallback(object sender, DeviceEventArgs e)
         {
+            // The adapter is shared, so connections of other devices are ignored.
+            if (e.Device.Id != BluetoothDevice.Id)
+            {
+                return;
+            }
             Log.Info("ConnectedMotorCarrierVehicleWithBt | Reconnected after disconnect");
             // Adopts the device instance reported by the adapter after reconnecting.
             BluetoothDevice = e.Device;
