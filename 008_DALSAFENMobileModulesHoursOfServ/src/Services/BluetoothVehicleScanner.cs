@@ -99,6 +99,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.BLE.Services
 		{
 			try
 			{
+				_isConnectingToDevice = null;
+
 				// Connect to the adapter ONLY IF the asset is actually a bluetooth device
 				if (vehicle is ConnectedMotorCarrierVehicleWithBt btVehicle)
 				{
@@ -145,8 +147,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.BLE.Services
 
 				if (_isConnectingToDevice?.Task != null)
 				{
-					// This task exists only after a connect event has fired at least once; a
-					// result left from an earlier connection can still be returned here.
+					// This task exists only after a connect event has fired during this call.
 					return await _isConnectingToDevice.Task;
 				}
 
