@@ -76,7 +76,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.DomainModels
             // An interruption lying inside or touching the edges splits the block into two pieces,
             // either of which may be zero length when an edge matches.
             if (interruptionStart >= Start && interruptionEnd <= End) return new[] { new DomainDutyTimeBlock(Start, interruptionStart, EffectiveStatus), new DomainDutyTimeBlock(interruptionEnd, End, EffectiveStatus) };
-            if ((interruptionStart >= Start && interruptionStart < End) || (interruptionEnd > Start && interruptionEnd <= End))
+            if ((interruptionStart >= Start && interruptionStart < End) || (interruptionEnd > Start && interruptionEnd <= End) || (interruptionStart <= Start && interruptionEnd >= End))
             {
                 // Only reachable when the interruption covers the whole block, which returns no
                 // pieces.
