@@ -209,7 +209,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                         // reflects them.
                         await _dutyStatusMonitoringService.RefreshCurrentStatus();
 
-                        await DoubleCheckLocalEntriesMatchRemoteList(onlineResult?.Result?.Select(entry => entry.EntryId), query);
+                        if (operatorId == _driverContextService.CurrentDriver?.Id)
+                        {
+                            await DoubleCheckLocalEntriesMatchRemoteList(onlineResult?.Result?.Select(entry => entry.EntryId), query);
+                        }
 
 
                         // Keeps one entry per distinct non-zero co-operator id so that each name
