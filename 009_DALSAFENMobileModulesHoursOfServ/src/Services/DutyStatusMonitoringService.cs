@@ -29,6 +29,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         private TaskCompletionSource<bool> _vehicleOrDriverChanged;
         private TaskCompletionSource<bool> _processingNewMovement;
         private Task _reconnectLoopTask;
+        private int _reconnectAttemptLoopActive;
         private readonly ManualResetEvent _statusOrMovementChanged = new ManualResetEvent(false);
 
         private readonly IVehicleContextService _vehicleContextService;
@@ -254,9 +255,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 else
                     Log.Warning($"{nameof(DutyStatusMonitoringService)} | Could not generate notification about lost connection, as user denied permission");
             }
-            // Every disconnect report from a connectable asset starts another reconnect loop. This
-            // does not depend on whether a notification was shown.
-            if (!isConnected && connectedAsset != null)
+            // A disconnect report from a connectable asset starts a reconnect loop unless one is
+            // already running. This does not depend on whether a notification was shown.
+            if (!isConnected && connectedAsset != null && Interlocked.CompareExchange(ref _reconnectAttemptLoopActive, 1, 0) == 0)
             {
                 Log.Verbose($"IS-33953 DutyStatusMonitoringService | Starting reconnect loop task for " +
                     $"{connectedAsset?.Name} [{connectedAsset?.Id}] ");
@@ -463,6 +464,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
 
         private async void StartReconnectAttemptLoopAsync(IConnectedMotorCarrierVehicle asset)
         {
+            try
+            {
             var originalDriver = _driverContextService.CurrentDriver;
             // This replaces any earlier completion source, so a change event completes only the
             // most recently started loop's source.
@@ -510,6 +513,15 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 Log.Info("IS-33953 Auto reconnected to " + asset.Name);
             else
                 Log.Info("IS-33953 Aborted reconnect loop for " + asset.Name);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref _reconnectAttemptLoopActive, 0);
+            }
         }
 
         private async void ReconnectLoop()
