@@ -210,11 +210,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         public async Task<DateTimeOffset> GetDutyDayStartForEvent(DateTimeOffset timestamp)
         {
             DateTime eventDate = await GetDutyDateAsync(timestamp);
+            eventDate = eventDate.Add(await GetDayStartTimeAsync(eventDate));
 
             //The offset is calculated from the rule's time zone, so DST is reflected
             var currentRuleSet = GetCurrentRuleSet();
-            // The offset is looked up at the duty date itself, so the start carries the offset in
-            // force on that date in the rule zone.
+            // The offset is looked up at the duty day start itself, so the start carries the offset in
+            // force at that time in the rule zone.
             var dutyDayStartOffset = currentRuleSet.TimeZoneInfo.GetUtcOffset(eventDate);
 
             return new DateTimeOffset(eventDate, dutyDayStartOffset);
