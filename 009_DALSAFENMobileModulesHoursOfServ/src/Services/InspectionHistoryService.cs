@@ -116,7 +116,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 }
 
                 //If we have a download in progress for the vehicle, wait for it to complete before checking for a recent inspection
-                var downloadTask = GetOrCreateDownloadTask(coreAssetId.Value);
+                TaskCompletionSource<bool> downloadTask;
+                lock (_inspectionDownloadsInProgress)
+                {
+                    _inspectionDownloadsInProgress.TryGetValue(coreAssetId.Value, out downloadTask);
+                }
                 // A source that is already completed means no download is pending, so the method
                 // goes straight to the second check without waiting.
                 if (downloadTask?.Task?.IsCompleted == false)
