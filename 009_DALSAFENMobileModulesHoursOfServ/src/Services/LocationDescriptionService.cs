@@ -78,7 +78,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             var placemark = placemarks?.Where(res => !string.IsNullOrEmpty(res.Locality)).FirstOrDefault();
             var description = placemark?.Locality + ", " + placemark?.AdminArea;
             // ", " alone is 2 characters, so a length over 3 means at least one of Locality or
-            // AdminArea came back; an empty-handed lookup is returned but never cached.
+            // AdminArea came back; an empty-handed lookup gives null and is never cached.
             if (description.Length > 3)
             {
                 lock (_geocodeCache)
@@ -86,7 +86,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     _geocodeCache.Add(new CachedDescription(description, latitude, longitude));
                 }
             }
-            return description;
+            return placemark == null ? null : description;
         }
 
         public string? CheckCache(double latitude, double longitude)
