@@ -150,11 +150,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     usedLocationSource = $"Asset [{car.Id}]";
                 }
 
-                // Without LocationAlways, even a valid vehicle fix is not checked, because the
-                // distance check lies inside this branch.
+                // Without LocationAlways, device locations are not queried, but a valid vehicle
+                // fix is still checked against the distance limit.
                 var locationStatus = await _permissionManager.CheckStatusAsync<Xamarin.Essentials.Permissions.LocationAlways>();
 
-                if (locationStatus == Xamarin.Essentials.PermissionStatus.Granted)
+                if (locationStatus == Xamarin.Essentials.PermissionStatus.Granted || lastOperatorLatitude.HasValue)
                 {
                     if (!lastOperatorLatitude.HasValue)
                     {
@@ -244,6 +244,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // A random tag from 1 to 9999 correlates the log lines of one run. It is not unique,
             // and two runs can get the same tag.
             var runInstance = new Random(Environment.TickCount).Next(1, 10000);
+            var enteredSection = false;
 
             try
             {
@@ -261,7 +262,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                 LogVerbose("ExitExemption - About to enter critical section", runInstance);
                 // The exemption check and exit still run when entry fails. The section is released
                 // only if it was entered.
-                var enteredSection = await _criticalSectionManager.TryEnterSectionAsync(CriticalSectionName);
+                enteredSection = await _criticalSectionManager.TryEnterSectionAsync(CriticalSectionName);
                 if (enteredSection)
                 {
                     LogVerbose("ExitExemption - Entered critical section", runInstance);
@@ -308,17 +309,19 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     LogVerbose("ExitExemption - Current shift was not currently in a logging exemption, skipping", runInstance);
                 }
 
-                // This release is skipped when an exception is thrown above, so a failed exit
-                // leaves the section held by this call.
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, $"LoggingExemptionViolationService | {runInstance} | ExitExemption - While exiting logging exemption");
+            }
+            finally
+            {
+                // The section is released whenever it was entered, even after an exception.
                 if (enteredSection)
                 {
                     _criticalSectionManager.ExitSection(CriticalSectionName);
                     LogVerbose("ExitExemption - Exited critical section", runInstance);
                 }
-            }
-            catch (Exception ex)
-            {
-                Log.Error(ex, $"LoggingExemptionViolationService | {runInstance} | ExitExemption - While exiting logging exemption");
             }
         }
 
