@@ -155,12 +155,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                         var driverLogEntries = (await _driverLogService.GetDriverLogEntries(previousShift.Start ?? DateTimeOffset.MinValue, previousShift.End?.AddMilliseconds(-1) ?? DateTimeOffset.MaxValue))
                             ?.Where(entry => entry.EventType == HosEventType.OperatorDutyStatusChange);
 
-                        var lastActiveDuty = driverLogEntries.LastOrDefault(entry => rulesSet.OnDutyStatuses.Contains((HosOperatorDutyStatus)entry.EventCode));
-                        // lastActiveDuty is dereferenced without a null check, so a previous shift
-                        // with no on-duty DriverLog entry throws here; driverLogEntries is also
-                        // used without the null guard applied at its source. The shift end is
-                        // taken as the first entry strictly after the last on-duty one.
-                        var shiftEndEntry = driverLogEntries.FirstOrDefault(entry => entry.EventOccurredOn > lastActiveDuty.EventOccurredOn);
+                        var lastActiveDuty = driverLogEntries?.LastOrDefault(entry => rulesSet.OnDutyStatuses.Contains((HosOperatorDutyStatus)entry.EventCode));
+                        // A previous shift with no on-duty DriverLog entry yields no shift end
+                        // entry. The shift end is taken as the first entry strictly after the
+                        // last on-duty one.
+                        var shiftEndEntry = lastActiveDuty == null ? null : driverLogEntries.FirstOrDefault(entry => entry.EventOccurredOn > lastActiveDuty.EventOccurredOn);
 
                         // A 0,0 coordinate is read as "no location recorded", not as a real
                         // position. In that case the last shift is assumed to have ended at the
