@@ -32,7 +32,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             return dutyDay?.ShippingNumber?.Split(new []{','}, StringSplitOptions.RemoveEmptyEntries)?.Select(n => new DomainShippingDocument
             {
                 Documents = n.Trim(),
-                DriverLogDutyDate = dutyDay.DayStart.DateTime,
+                DriverLogDutyDate = dutyDay.DayStart.LocalDateTime,
                 OperatorId = _driverContextService?.CurrentDriver?.Id ?? default(int)
             })?.ToList();
         }
