@@ -65,7 +65,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.QueryHandlers
                 return OnlineResult<IEnumerable<IClaimedShiftDutyException>>.Success(exceptions);
             }
 
-            return OnlineResult<IEnumerable<IClaimedShiftDutyException>>.Success(null);
+            if (result.IsSuccessful)
+            {
+                return OnlineResult<IEnumerable<IClaimedShiftDutyException>>.Success(null);
+            }
+
+            return OnlineResult<IEnumerable<IClaimedShiftDutyException>>.Failed;
         }
     }
 }
