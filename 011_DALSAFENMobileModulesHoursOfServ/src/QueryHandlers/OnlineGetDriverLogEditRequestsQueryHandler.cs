@@ -50,6 +50,7 @@ internal class OnlineGetDriverLogEditRequestsQueryHandler : OnlineBaseGetPaginat
                     Variables = new QueryVariables
                     {
                         LogStartingOn = query.Start,
+                        LogEndingOn = query.Stop,
                         PageInfo =  new PageInfoInputDto
                         {
                             PageNumber = page,
