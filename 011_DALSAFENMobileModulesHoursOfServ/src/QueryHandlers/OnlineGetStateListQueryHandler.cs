@@ -51,9 +51,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.QueryHandlers
             }
             else
             {
-                // A response that is neither offline nor successful still returns Success, with
-                // null, so callers see null rather than Failed.
-                return OnlineResult<IEnumerable<IHasDisplayNameAndId>>.Success(null);
+                // A response that is neither offline nor successful is reported as Failed.
+                return OnlineResult<IEnumerable<IHasDisplayNameAndId>>.Failed;
             }
         }
 
