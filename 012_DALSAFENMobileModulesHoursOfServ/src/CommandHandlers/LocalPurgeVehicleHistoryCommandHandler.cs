@@ -10,8 +10,7 @@ using DALSAFEN.Shared.Mobile.Framework.Services;
 namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
 {
     /// <summary>
-    /// Deletes vehicle history that started before the cutoff and either ended before it or has no
-    /// end.
+    /// Deletes vehicle history that started before the cutoff and ended before it.
     /// </summary>
     internal class LocalPurgeVehicleHistoryCommandHandler
         : ILocalCommandHandler<PurgeVehicleHistoryCommand>
@@ -36,10 +35,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
                         ?.ToListAsync();
                 
                 // The end-date test runs in memory. With a 1 March cutoff, a record from 20
-                // February to 5 March is kept. A record from 20 February with no end is removed.
+                // February to 5 March is kept. A record from 20 February with no end is kept.
                 var oldRecords =
                     allRecords.Where(
-                        record => !record.EndDateTime.HasValue || 
+                        record => record.EndDateTime.HasValue && 
                                   record.EndDateTime.Value < command.PurgeHistoryOlderThan);
                 
                 // Rows are deleted by id because the end-date filter cannot be repeated in the
