@@ -24,6 +24,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
 
         public async Task HandleAsync(SaveDatedHosRuleByVehicleCommand command)
         {
+            var locked = false;
             try
             {
                 // Both the rule set and the vehicle are required. If either is null, a warning is
@@ -42,6 +43,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
                     // The table lock is released in the finally block, so it is freed even when
                     // mapping or the insert throws.
                     await _dbConnectionProvider.LockTable<HosRuleSetRecord>();
+                    locked = true;
 
                     await dbConnection.InsertAsync(record);
                 }
@@ -56,7 +58,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
                 Log.Error(ex);
             } finally
             {
-                _dbConnectionProvider.UnlockTable<HosRuleSetRecord>();
+                if (locked)
+                {
+                    _dbConnectionProvider.UnlockTable<HosRuleSetRecord>();
+                }
             }
         }
     }
