@@ -53,7 +53,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App
         {
             // Each command sets _navigationInProgress before awaiting and clears it after, and its
             // can-execute delegate returns false while it is set, so one tap's transition cannot
-            // be started again by a second tap; if a transition throws, the flag is never cleared.
+            // be started again by a second tap; the flag is cleared even if a transition throws.
             return new List<MenuItem>
             {
                 new MenuItem()
@@ -64,6 +64,8 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App
                         new LoggingCommand(async () =>
                         {
                             _navigationInProgress = true;
+                            try
+                            {
                             // An asset counts as discoverable only when it carries a non-empty
                             // serial number; without one, the plain asset list is shown instead of
                             // nearby-device discovery.
@@ -78,7 +80,11 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App
                             {
                                 await _stateMachine.TransitionToAsync<SelectAssetState>();
                             }
-                            _navigationInProgress = false;
+                            }
+                            finally
+                            {
+                                _navigationInProgress = false;
+                            }
                         }, () => { return !_navigationInProgress; }, "User tapped Select Asset sub menu item", this)
                 },
                 new MenuItem()
@@ -89,6 +95,8 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App
                         new LoggingCommand(async () =>
                         {
                             _navigationInProgress = true;
+                            try
+                            {
                             // With an asset already selected the user goes straight to choosing a
                             // form template; otherwise the same discovery-or-list choice as Select
                             // Asset is made first.
@@ -110,7 +118,11 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App
                                     await _stateMachine.TransitionToAsync<SelectAssetState>();
                                 }
                             }
-                            _navigationInProgress = false;
+                            }
+                            finally
+                            {
+                                _navigationInProgress = false;
+                            }
                         }, () => { return !_navigationInProgress; }, "User tapped New Inspection sub menu item", this)
                 },
                 new MenuItem()
@@ -121,8 +133,14 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App
                         new LoggingCommand(async () =>
                         {
                             _navigationInProgress = true;
-                            await _stateMachine.TransitionToAsync<ViewInspectionHistoryState>();
-                            _navigationInProgress = false;
+                            try
+                            {
+                                await _stateMachine.TransitionToAsync<ViewInspectionHistoryState>();
+                            }
+                            finally
+                            {
+                                _navigationInProgress = false;
+                            }
                         }, () => { return !_navigationInProgress; }, "User tapped Device Inspection History sub menu item", this)
                 }
             };
@@ -143,7 +161,14 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App
                 {
                     // The result is discarded; the call is made for its effect inside the asset
                     // service before the menu asks for assets.
-                    await _assetService.GetAllAssetsAsync();
+                    try
+                    {
+                        await _assetService.GetAllAssetsAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Verbose($"InspectionModule - asset fetch on session change failed: {ex.Message}");
+                    }
                 }
             };
 
