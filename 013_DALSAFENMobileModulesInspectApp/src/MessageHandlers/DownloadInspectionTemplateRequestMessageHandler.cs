@@ -36,7 +36,14 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.MessageHandlers
 				// Zero is treated as "no template", so no download is attempted.
 				if (downloadTemplateRequest.InspectionTemplateId != 0)
 				{
-					await _formTemplateService.GetFormTemplateAsync(downloadTemplateRequest.InspectionTemplateId);
+					try
+					{
+						await _formTemplateService.GetFormTemplateAsync(downloadTemplateRequest.InspectionTemplateId);
+					}
+					catch (Exception)
+					{
+						// Nothing is reported back, so a failed download is ignored here.
+					}
 				}
 
 			}
