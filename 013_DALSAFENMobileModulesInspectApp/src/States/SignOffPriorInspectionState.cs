@@ -108,10 +108,15 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.States
             {
                 signOffViewModel.IsLoading = true;
                 
-                //verify inspection
-                await _priorInspectionService.VerifyInspectionAsync(_priorInspection, e.GetInfo() as byte[]);
-
-                signOffViewModel.IsLoading = false;
+                try
+                {
+                    //verify inspection
+                    await _priorInspectionService.VerifyInspectionAsync(_priorInspection, e.GetInfo() as byte[]);
+                }
+                finally
+                {
+                    signOffViewModel.IsLoading = false;
+                }
             }
             //transition back to start of inspection flow
             await this.StateContext.TransitionToAsync<BeginNewInspectionState>(null, false);
