@@ -144,9 +144,11 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.ViewModels
         /// </summary>
         public virtual async Task LoadData(bool downloadFirst = false)
         {
-            // IsLoading is cleared only on normal completion. If either service call throws, it
-            // stays true.
+            // IsLoading is cleared when loading ends, whether it completes or either service call
+            // throws.
             IsLoading = true;
+            try
+            {
 
             if (_contextAccessor?.SelectedAsset != null)
             {
@@ -173,8 +175,11 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.ViewModels
             {
                 Log.Warning($"{nameof(BaseAssetInspectionHistoryViewModel)} - Attempted to load inspection history without a selected asset");
             }
-
+            }
+            finally
+            {
             IsLoading = false;
+            }
         }
 
         /// <summary>
