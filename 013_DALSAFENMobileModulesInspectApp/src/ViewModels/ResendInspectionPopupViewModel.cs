@@ -47,8 +47,16 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.ViewModels
             if (_inspection?.Id > 0)
             {
                 IsLoading = true;
-                // If the upload throws, the loading flag stays set and the popup is not closed.
-                await _inspectionUploader.UploadInspectionById(_inspection.Id);
+                // If the upload throws, the loading flag is cleared and the popup is not closed.
+                try
+                {
+                    await _inspectionUploader.UploadInspectionById(_inspection.Id);
+                }
+                catch
+                {
+                    IsLoading = false;
+                    return;
+                }
                 IsLoading = false;
 
                 await Navigator.PopAsync(true);
