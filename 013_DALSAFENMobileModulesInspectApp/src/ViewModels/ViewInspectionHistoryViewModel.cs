@@ -96,9 +96,15 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.ViewModels
             }
 
             IsRefreshing = true;
-            // With no subscriber this awaits null and throws, and IsRefreshing then stays true.
-            await OnRefreshRequested?.InvokeAsync(this, new ViewModelEventArgs(arg));
-            IsRefreshing = false;
+            // With no subscriber a completed task is awaited; IsRefreshing is always reset afterwards.
+            try
+            {
+                await (OnRefreshRequested?.InvokeAsync(this, new ViewModelEventArgs(arg)) ?? Task.CompletedTask);
+            }
+            finally
+            {
+                IsRefreshing = false;
+            }
         }
 
     }
