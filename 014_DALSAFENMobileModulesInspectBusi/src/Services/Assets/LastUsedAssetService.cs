@@ -51,9 +51,9 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Assets
             else
             {
                 Log.Warning($"Tried to get last selected asset when {nameof(_securityContextAccessor)}.{nameof(_securityContextAccessor.User)} is null");
-                // Returns a null Task rather than a completed one, so a caller that awaits this
-                // with no user gets a NullReferenceException.
-                return null;
+                // Returns a completed Task with a null id, so a caller that awaits this
+                // with no user gets null.
+                return Task.FromResult<int?>(null);
             }
         }
 
@@ -67,7 +67,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Assets
                 var currentId = await GetLastUsedAssetIdAsync();
                 bool changed = currentId != asset?.Id;
 
-                await SaveAsync(KEY_PREFIX + _securityContextAccessor.User.Id, asset.Id);
+                await SaveAsync(KEY_PREFIX + _securityContextAccessor.User.Id, asset?.Id);
 
                 try
                 {
