@@ -93,14 +93,23 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Images
                     // Store file in local dir, if it doesn't already exist there
                     if (!File.Exists(localPath))
                     {
-                        // A file that already exists is reused without checking it, so a partial
-                        // earlier download stays.
+                        // A file that already exists is reused without checking it; a download that
+                        // fails part way removes its partial file.
                         using var httpClient = new HttpClient();
                         using Stream httpStream = await httpClient.GetStreamAsync(url);
                         // CreateNew throws if another download created the file in the meantime;
                         // that is caught and reported as null.
                         using var fileStream = new FileStream(localPath, FileMode.CreateNew);
-                        httpStream.CopyTo(fileStream);
+                        try
+                        {
+                            httpStream.CopyTo(fileStream);
+                        }
+                        catch
+                        {
+                            fileStream.Dispose();
+                            File.Delete(localPath);
+                            throw;
+                        }
                     }
                 }
                 catch (Exception e)
