@@ -236,10 +236,9 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Inspections
                 if (templateCheckpoint is IFormTemplateCheckpointWithDependencies vdcp)
                 {
                     DependencyResponse = vdcp.DependencyResponse;
-                    // Select is lazy, so child checkpoints are rebuilt on every enumeration;
-                    // values set on one enumeration's children are not kept on the next. A null
-                    // source leaves Dependencies null.
-                    Dependencies = vdcp.Dependencies?.Select(childCheckpoint => new FactoryInspectionCheckpoint(childCheckpoint));
+                    // Child checkpoints are built once, so values set on them are kept across
+                    // enumerations. A null source leaves Dependencies null.
+                    Dependencies = vdcp.Dependencies?.Select(childCheckpoint => new FactoryInspectionCheckpoint(childCheckpoint)).ToList();
                 }
             }
         }
