@@ -17,9 +17,9 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.CommandHandlers
     internal class LocalPurgeExpiredInspectionsCommandHandler : ILocalCommandHandler<IPurgeExpiredInspectionsCommand>
     {
         /// <summary>
-        /// The LEFT JOIN matches only checkpoints that still have an image; requiring chkpt.Id IS
-        /// NULL keeps component rows with none. An inspection with no components never matches the
-        /// inner JOIN and is never purged.
+        /// The LEFT JOIN matches only checkpoints that still have an image; requiring a zero count
+        /// of chkpt.Id per inspection keeps only inspections with none. An inspection with no
+        /// components never matches the inner JOIN and is never purged.
         /// </summary>
         private const string InspectionsToPurgeQuery =
         @"SELECT insp.*
@@ -27,8 +27,9 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.CommandHandlers
     JOIN CompletedComponent comp ON comp.CompletedInspectionId = insp.Id
     LEFT JOIN CompletedCheckpoint chkpt 
 		ON chkpt.CompletedComponentId = comp.Id AND chkpt.LocalImageFile IS NOT NULL
-    WHERE insp.ExpiredOn IS NOT NULL AND chkpt.Id IS NULL
+    WHERE insp.ExpiredOn IS NOT NULL
 	GROUP BY insp.Id
+	HAVING COUNT(chkpt.Id) = 0
     ";
 
         private readonly IDbConnectionProvider _connectionProvider;
