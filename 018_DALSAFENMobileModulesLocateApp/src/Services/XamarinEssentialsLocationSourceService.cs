@@ -125,7 +125,7 @@ namespace DALSAFEN.Mobile.Modules.Locate.App.Services
                     {
                         // A fix that is not newer is not reprocessed, so listeners are not
                         // notified twice for it.
-                        if (loc?.Timestamp > _lastPosition?.Timestamp)
+                        if (_lastPosition == null || loc?.Timestamp > _lastPosition?.Timestamp)
                             ProcessNewLocation(loc);
                         else Log.Info($"Geolocation.GetLocationAsync() returned old data from {loc?.Timestamp}");
 
@@ -157,7 +157,7 @@ namespace DALSAFEN.Mobile.Modules.Locate.App.Services
 			{
 				if (_refreshLoopTask == null)
 				{
-					_abortRefreshLoop.Reset();
+					_abortRefreshLoop = new ManualResetEvent(false);
 					// IsRunning reflects this field, not the state of the task.
 					_refreshLoopTask = Task.Factory.StartNew(RefreshLocationLoop, TaskCreationOptions.LongRunning);
 					Log.Debug($"{nameof(XamarinEssentialsLocationSourceService)}.StartAsync() started refresh loop");
@@ -207,12 +207,15 @@ namespace DALSAFEN.Mobile.Modules.Locate.App.Services
 
 		async void RefreshLocationLoop()
 		{
+			ManualResetEvent abortRefreshLoop;
+			lock (_threadLock)
+				abortRefreshLoop = _abortRefreshLoop;
 			var waitDuration = MaximumExpectedLocationAge;
 			try
 			{
 				// The first refresh happens only after a full wait. WaitOne returns true once
 				// StopAsync sets the event, ending the loop.
-				while (!_abortRefreshLoop.WaitOne(waitDuration))
+				while (!abortRefreshLoop.WaitOne(waitDuration))
 				{
 					try
 					{
