@@ -63,8 +63,8 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Api.DTOs
             // A null source or a null Moving value falls back to the ACQUIRING state code.
             EventCode = (int?)source?.Moving ?? (int)MovingState.ACQUIRING;
 
-            // Unlike the line above, this dereferences source without a null check.
-            BatteryLevel = source.BatteryPercent;
+            // Like the line above, a null source is allowed; BatteryLevel then stays null.
+            BatteryLevel = source?.BatteryPercent;
         }
     }
 }
