@@ -29,6 +29,7 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.Connections
         private const SQLiteOpenFlags DatabaseCreateFlags = SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.ReadWrite;
 
         private SQLiteAsyncConnection _dbConnection;
+        private readonly SemaphoreSlim _connectionLock = new SemaphoreSlim(1, 1);
         private static object _threadLock = new object();
 
         private object ThreadLock
@@ -44,6 +45,7 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.Connections
         public Task LockTable<T>()
         {
             Type t = typeof(T);
+            SemaphoreSlim semaphore;
             try
             {
                 lock (ThreadLock)
@@ -54,11 +56,12 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.Connections
                     {
                         tableLocks[t] = new SemaphoreSlim(1,1);
                     }
+                    semaphore = tableLocks[t];
                 }
 
                 // Waiting happens outside ThreadLock so one waiting caller does not block lock
                 // creation for other types.
-                return tableLocks[t].WaitAsync();
+                return semaphore.WaitAsync();
 
             }
             catch (Exception e)
@@ -95,11 +98,21 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.Connections
 
         public async Task<SQLiteAsyncConnection> GetConnectionAsync()
         {
-            // Two callers arriving before the first connection is ready can each run
-            // CreateConnectionAsync.
+            // Only one caller at a time may run CreateConnectionAsync.
             if(_dbConnection == null)
             {
-                _dbConnection = await CreateConnectionAsync();
+                await _connectionLock.WaitAsync();
+                try
+                {
+                    if (_dbConnection == null)
+                    {
+                        _dbConnection = await CreateConnectionAsync();
+                    }
+                }
+                finally
+                {
+                    _connectionLock.Release();
+                }
             }
             return _dbConnection;
         }
