@@ -51,7 +51,7 @@ namespace DALSAFEN.Mobile.Modules.Safety.App.States
                 vm.OnSelectedDateChanged += SelectedDateChanged;
             }
             // Not awaited, so StateEnteredAsync returns before the first load finishes.
-            RefreshViewModel();
+            _ = RefreshViewModel().ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted);
         }
         public override Task StateExitedAsync() 
         {
@@ -72,20 +72,26 @@ namespace DALSAFEN.Mobile.Modules.Safety.App.States
             if (CurrentViewModel is SafetyScoreViewModel viewModel)
             {
                 viewModel.IsLoading = true;
-                // When no scorecard exists, both fetches are skipped and the previous values stay
-                // on the view model. Only ScoreCardExists is updated.
-                var anyScoreCardExists = await _scorecardService.CheckIfScoreCardExists();
-                if(anyScoreCardExists)
+                try
                 {
-                    // The scoreboard and the tables load concurrently. Both read SelectedDateRange
-                    // separately, so a change in selection between the two reads can mix ranges.
-                    var refreshScoreboard = RefreshScoreboardAsync();
-                    var refreshSafetyScore = RefreshSafetyScoresAsync();
-                    await Task.WhenAll(refreshScoreboard, refreshSafetyScore);
+                    // When no scorecard exists, both fetches are skipped and the previous values stay
+                    // on the view model. Only ScoreCardExists is updated.
+                    var anyScoreCardExists = await _scorecardService.CheckIfScoreCardExists();
+                    if(anyScoreCardExists)
+                    {
+                        // The scoreboard and the tables load concurrently. Both read SelectedDateRange
+                        // separately, so a change in selection between the two reads can mix ranges.
+                        var refreshScoreboard = RefreshScoreboardAsync();
+                        var refreshSafetyScore = RefreshSafetyScoresAsync();
+                        await Task.WhenAll(refreshScoreboard, refreshSafetyScore);
+                    }
+                    if (viewModel != null)
+                        viewModel.ScoreCardExists = anyScoreCardExists;
                 }
-                if (viewModel != null)
-                    viewModel.ScoreCardExists = anyScoreCardExists;
-                viewModel.IsLoading = false;
+                finally
+                {
+                    viewModel.IsLoading = false;
+                }
             }
         }
 
