@@ -84,6 +84,25 @@ namespace DALSAFEN.Tests.Safety
             Assert.False(await Service().CheckIfScoreCardExists());
         }
 
+        [Fact]
+        public async Task AnotherOperatorsCard_KeepsTheFirstOperatorsCachedCard()
+        {
+            var first = await LoginAsNewOperatorAsync();
+            Trip(first, Sunday.AddHours(8), 100);
+            Event(first, Sunday.AddHours(10), "Speeding");
+            Event(first, Sunday.AddHours(11), "Hard Braking");
+            var card = await Service().GetScoreCardAsync(DateRange.ThisWeek);
+            await LoginAsNewOperatorAsync();
+            await Service().GetScoreCardAsync(DateRange.ThisWeek);
+            _server.Store.Remove("safetyEvents", e => (int)e["OperatorId"] == first);
+
+            var groupId = (int)_server.Store.Find("operators", o => (int)o["Id"] == first)["MobileGroupId"];
+            Assert.True((await _phone.GetInstance<ILoginService>().TryLoginAsync(new PinLogin(groupId, "1234", endCurrentSession: true))).IsLoginSuccessful);
+            var cached = await Service().GetScoreCardAsync(DateRange.ThisWeek);
+
+            Assert.Equal(card.OperatorScore, cached.OperatorScore);
+        }
+
         /// <summary>A new score-card service (the app resolves one per use) on the fixed clock.</summary>
         private IScoreCardService Service()
         {

@@ -22,12 +22,14 @@ namespace DALSAFEN.Mobile.Modules.Safety.Data.AppProperties.CommandHandlers
             {
                 // When nothing is stored or the stored text fails to parse, LoadData returns null
                 // and an empty array stands in.
-                var existingData = CombinedScoreCard_AppProperty
+                var allData = CombinedScoreCard_AppProperty
                     .LoadData()?
+                    .AsEnumerable()
+                    ?? new DomainCombinedScoreCard[0];
+                var existingData = allData
                     .Where(card =>
                         card.OperatorId == originalQuery.UserID
-                    )
-                    ?? new DomainCombinedScoreCard[0];
+                    );
 
                 // LastUpdated_UTC falls back to the current local offset time only when no
                 // response value is given.
@@ -56,7 +58,8 @@ namespace DALSAFEN.Mobile.Modules.Safety.Data.AppProperties.CommandHandlers
                 // them.
                 existingData = existingData.Concat(new[] { newCopy });
 
-                await CombinedScoreCard_AppProperty.SaveDataAsync(existingData);
+                await CombinedScoreCard_AppProperty.SaveDataAsync(
+                    allData.Where(card => card.OperatorId != originalQuery.UserID).Concat(existingData));
             }
         }
     }
