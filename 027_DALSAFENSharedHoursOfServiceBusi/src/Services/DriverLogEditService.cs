@@ -281,6 +281,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             IDriverLogEntry extraEntry = logEntries?.LastOrDefault(entry => entry.EventOccurredOn <= editEnd && entry.EventType == HosEventType.OperatorDutyStatusChange);
 
             Guid? originalEntryGuid = extraEntry?.EntryId;
+            bool isCopy = false;
 
             // When the same entry is in effect at both the start and the end, it is split. The
             // original is wiped or kept before the edit, and a copy resumes the status after the
@@ -288,6 +289,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
             if (entryToModify == extraEntry)
             {
                 extraEntry = Duplicate(entryToModify);
+                isCopy = true;
             }
             
             // Clear the overwritten log entries first so the insertion of the new entries can be performed after.
@@ -306,14 +308,28 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 // driver was at that moment.
                 if (extraEntry?.EventOccurredOn != (editEnd ?? extraEntry.EventOccurredOn))
                 {
-                    // Entries that aren't DomainDriverLogEntry are copied before being changed, so
-                    // the caller's object is never mutated. The copy keeps the original's id in
-                    // OriginalEntryUniqueId.
+                    // Entries are copied before being changed, so the caller's object is never
+                    // mutated. A copy of an entry that isn't DomainDriverLogEntry keeps the
+                    // original's id in OriginalEntryUniqueId.
                     if (!(extraEntry is DomainDriverLogEntry))
                     {
                         // We must have a way of tracking where we cloned the original extra entry from.
                         extraEntry = Duplicate(extraEntry);
                         extraEntry.OriginalEntryUniqueId = originalEntryGuid;
+                    }
+                    else if (!isCopy)
+                    {
+                        var copy = Duplicate(extraEntry);
+                        foreach (var name in _excludedPropertyNames)
+                        {
+                            var prop = typeof(DomainDriverLogEntry).GetProperty(name);
+                            if (prop != null && prop.CanRead && prop.CanWrite)
+                            {
+                                prop.SetValue(copy, prop.GetValue(extraEntry));
+                            }
+                        }
+
+                        extraEntry = copy;
                     }
 
                     extraEntry.EventOccurredOn = editEnd ?? extraEntry.EventOccurredOn;

@@ -79,5 +79,27 @@ namespace DALSAFEN.Tests.HoursOfServiceRules
             Assert.Equal(HosRecordOrigin.AutomaticallyRecorded, entries[3].RecordOrigin);
             Assert.Equal(9, entries[3].AssetId);
         }
+
+        [Fact]
+        public void RefusedEditLeavesTheCallersEntriesAsTheyWere()
+        {
+            var log = new[]
+            {
+                Entry(HosOperatorDutyStatus.OffDuty, 6, HosRecordOrigin.EnteredByOperator),
+                Entry(HosOperatorDutyStatus.Driving, 8, HosRecordOrigin.AutomaticallyRecorded, 7),
+            };
+            // The first claim ends inside the Off Duty entry, which it moves; the second runs over
+            // the other vehicle's recorded driving and refuses the whole edit.
+            var claims = new[]
+            {
+                new RecordedDriving { AssetId = 9, EventOccurredOn = Day.AddHours(5), EventEndedOn = Day.AddHours(7) },
+                new RecordedDriving { AssetId = 9, EventOccurredOn = Day.AddHours(7.5), EventEndedOn = Day.AddHours(9) },
+            };
+
+            var result = new DriverLogEditService().Overwrite(log, claims);
+
+            Assert.False(result.EditSuccessful);
+            Assert.Equal(new[] { 6d, 8 }, result.Results.Select(e => (e.EventOccurredOn - Day).TotalHours));
+        }
     }
 }
