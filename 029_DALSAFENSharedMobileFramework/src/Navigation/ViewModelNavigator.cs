@@ -91,8 +91,6 @@ namespace DALSAFEN.Shared.Mobile.Framework.Navigation
         public async Task PushAsync(Type viewModelType, Action<Object> initialize = null, bool animated = true)
         {
             var page = GetPage(viewModelType, initialize);
-            // The current top view is told it is disappearing before the new page covers it.
-            InvokeOnDisappearing();
 
             var popupPage = page as PopupPage;
             if (popupPage != null)
@@ -105,6 +103,8 @@ namespace DALSAFEN.Shared.Mobile.Framework.Navigation
                     return;
                 }
 
+                // The current top view is told it is disappearing before the new page covers it.
+                InvokeOnDisappearing();
                 await _popUpNavigation.PushAsync(popupPage, animated);
 
                 // Tracked so that RG_Popped or PopAsync, whichever comes first, raises
@@ -113,6 +113,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Navigation
             }
             else
             {
+                InvokeOnDisappearing();
                 await _navigation_PushAsync(page, animated);
             }
 
@@ -233,8 +234,11 @@ namespace DALSAFEN.Shared.Mobile.Framework.Navigation
                 await _navigation.PopAsync(animated);
             }
 
-            InvokeOnDisappearing(page);
-            InvokeOnReappearing();
+            if (page != null)
+            {
+                InvokeOnDisappearing(page);
+                InvokeOnReappearing();
+            }
         }
 
         public Task PopAsync(IViewModel viewModel, bool animated = true)
