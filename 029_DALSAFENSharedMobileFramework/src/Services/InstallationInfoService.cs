@@ -45,6 +45,8 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
 			// WaitAsync returns false after a minute and the method goes on anyway, so two uploads
 			// can overlap after a long wait.
 			var enteredSemaphore = await _installDataIsQueueing.WaitAsync(_queueTimeout);
+			try
+			{
 			
 			var savedResult = await _localQueryHandler.HandleAsync(new InstallationQuery(info?.ProductName));
 			string token = await _tokenAccessor.GetPushMessageToken();
@@ -78,8 +80,11 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
 				}
 			}
 
+			}
+			finally
+			{
 			// Releases only if the wait succeeded, so a timed-out caller cannot raise the count
-			// above one. An exception above skips this and keeps the gate held.
+			// above one. An exception above still runs this release.
 			if (enteredSemaphore)
 			{
 				try
@@ -90,6 +95,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
 				{
 					Log.Error(err);
 				}
+			}
 			}
 		}
 
