@@ -34,17 +34,18 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
 
             try
             {
+                SemaphoreSlim semaphore;
                 lock(ThreadLock)
                 {
-                    if(!_tableLocks.ContainsKey(t))
+                    if(!_tableLocks.TryGetValue(t, out semaphore))
                     {
-                        _tableLocks[t] = new SemaphoreSlim(1,1);
+                        semaphore = new SemaphoreSlim(1,1);
+                        _tableLocks[t] = semaphore;
                     }
                 }
 
-                // The dictionary is read outside the lock; this relies on the entry having been
-                // added just above and entries never being removed.
-                return _tableLocks[t].WaitAsync();
+                // The semaphore is looked up under the lock; entries are never removed.
+                return semaphore.WaitAsync();
             }
             catch (Exception ex)
             {
@@ -65,15 +66,17 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
 
             try
             {
+                SemaphoreSlim semaphore;
                 lock(ThreadLock)
                 {
-                    if(!_tableLocks.ContainsKey(t))
+                    if(!_tableLocks.TryGetValue(t, out semaphore))
                     {
-                        _tableLocks[t] = new SemaphoreSlim(1,1);
+                        semaphore = new SemaphoreSlim(1,1);
+                        _tableLocks[t] = semaphore;
                     }
                 }
 
-                _tableLocks[t].Release();
+                semaphore.Release();
             }
             catch (Exception ex)
             {
