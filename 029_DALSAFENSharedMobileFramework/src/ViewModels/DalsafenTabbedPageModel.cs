@@ -76,6 +76,13 @@ namespace DALSAFEN.Shared.Mobile.Framework.ViewModels
             (CurrentView?.BindingContext as IViewModel)?.OnAppearing();
         }
 
+        public override void OnDisappearing()
+        {
+            (CurrentView?.BindingContext as IViewModel)?.OnDisappearing();
+
+            base.OnDisappearing();
+        }
+
         /// <summary>
         /// The old tab gets OnDisappearing before the selection changes, and the new tab gets
         /// OnAppearing after it.
