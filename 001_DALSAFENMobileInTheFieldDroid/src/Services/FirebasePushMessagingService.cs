@@ -10,8 +10,10 @@ namespace DALSAFEN.Mobile.InTheField.Droid.Services
     // (although, interestingly, Android may auto-display non-data messages on our behalf if the app is in the background)
     // https://firebase.google.com/docs/cloud-messaging/android/receive#foreground
     [Service(Exported = true)]
+    // New tokens also arrive through the messaging event, which only this service takes, so it
+    // handles them with FirebaseTokenUpdateService's OnNewToken.
     [IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
-    public class FirebasePushMessagingService : FirebaseMessagingService
+    public class FirebasePushMessagingService : FirebaseTokenUpdateService
     {
         // Static because Android creates the service itself, so the dispatcher has to be set from
         // outside before messages arrive.
