@@ -158,9 +158,8 @@ namespace DALSAFEN.Mobile.InTheField.App.ViewModels
             Log.Debug("LoginViewModel | User attempting login...");
 
             var appInfoService = await _appInfoService.GetInstallationInfo();
-            // The null-conditional guards only the call on a null installation info. Awaiting the
-            // resulting null Task would still throw.
-            var deviceId = await appInfoService?.GetDeviceIdAsync();
+            // If the installation info is null, the device id is left null.
+            var deviceId = appInfoService is null ? null : await appInfoService.GetDeviceIdAsync();
 
             // MobileGroup is dereferenced here without a null check, so a group must be selected
             // before the login command runs.
