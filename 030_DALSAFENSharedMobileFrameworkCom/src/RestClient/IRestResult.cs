@@ -11,4 +11,12 @@ namespace DALSAFEN.Shared.Mobile.Framework.Common.RestClient
         bool IsSuccessful { get; }
         HttpStatusCode? HttpStatusCode { get; }
     }
+
+    /// <summary>
+    /// Result holds the parsed body.
+    /// </summary>
+    public interface IRestResult<T> : IRestResult
+    {
+        T Result { get; }
+    }
 }
