@@ -17,7 +17,7 @@ namespace DALSAFEN.Tests.Framework
 {
     /// <summary>
     /// The container scans every loaded DALSAFEN assembly, so the test composes it in its own
-    /// load context holding only the framework (029, 030, 031) and this test assembly: the other
+    /// load context holding only the framework (Shared.Mobile.Framework, its Common and Shared.MQTT) and this test assembly: the other
     /// modules other tests load stay out of the scan.
     /// </summary>
     public class DependencyContainerTests

@@ -15,7 +15,7 @@ using Xunit;
 namespace DALSAFEN.Tests.HoursOfService
 {
     /// <summary>
-    /// The device's log store (012's SQLite handlers as its package registers them).
+    /// The device's log store (HoursOfService.Data.Sqlite's handlers as its package registers them).
     /// </summary>
     [Collection(StubServerCollection.Name)] // one device database for the hours-of-service tests: they run one after another
     public sealed class DriverLogStoreTests : IDisposable

@@ -21,8 +21,8 @@ using Xunit;
 namespace DALSAFEN.Tests.HoursOfService
 {
     /// <summary>
-    /// Automatic duty status from the vehicle: the gateway (Plugin.BLE stand-in's simulated vehicle) reports speed; 008's
-    /// scanner connects it and its monitor dispatches the readings; 009's duty-status monitor switches the status.
+    /// Automatic duty status from the vehicle: the gateway (Plugin.BLE stand-in's simulated vehicle) reports speed; HoursOfService.BLE's
+    /// scanner connects it and its monitor dispatches the readings; HoursOfService.Business's duty-status monitor switches the status.
     /// </summary>
     [Collection(StubServerCollection.Name)] // one device database for the hours-of-service tests: they run one after another
     public sealed class DutyStatusMonitoringTests : IDisposable

@@ -17,7 +17,7 @@ namespace DALSAFEN.Tests.HoursOfService
 {
     internal static class HosPhone
     {
-        /// <summary>What the app's container gathers by scanning and the phone's own project (001) supplies: radio on, permissions granted, notifications, no geocoder.</summary>
+        /// <summary>What the app's container gathers by scanning and the phone's own project (Droid) supplies: radio on, permissions granted, notifications, no geocoder.</summary>
         public static void Register(IDependencyRegistration container)
         {
             var services = (PhoneContainer)container;
@@ -32,7 +32,7 @@ namespace DALSAFEN.Tests.HoursOfService
         }
 
         /// <summary>
-        /// The hours-of-service module as the app lists it (007's module: its scope is what the services check), made at
+        /// The hours-of-service module as the app lists it (HoursOfService.App's module: its scope is what the services check), made at
         /// run time so that the framework container test, which scans this assembly for modules, finds none.
         /// </summary>
         private class HoursOfServiceScope : System.Reflection.DispatchProxy
@@ -77,7 +77,7 @@ namespace DALSAFEN.Tests.HoursOfService
                 : Task.FromResult(Enumerable.Empty<Xamarin.Essentials.Location>());
         }
 
-        /// <summary>018 registers the device's position service in the app; no position here.</summary>
+        /// <summary>Locate.App registers the device's position service in the app; no position here.</summary>
         private sealed class NoPosition : Shared.Mobile.Framework.Services.IXamarinEssentialsGeolocationService
         {
             public Task<Xamarin.Essentials.Location> GetLastKnownLocationAsync() => Task.FromResult<Xamarin.Essentials.Location>(null);

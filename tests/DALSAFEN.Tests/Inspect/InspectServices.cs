@@ -5,8 +5,8 @@ namespace DALSAFEN.Tests.Inspect
 {
     /// <summary>
     /// The inspection services joined as the app's container joins them: the in-the-field packages
-    /// for sign-in and the server addresses (017 among them), inspect 015/014/016 and the AutoMapper of 017's
-    /// profile, on a phone set to the stub server. The databases and photo folder it creates are
+    /// for sign-in and the server addresses (Inspect.Data.Sqlite among them), Inspect.Common, .Business
+    /// and .Data.Api and the AutoMapper of Inspect.Data.Sqlite's profile, on a phone set to the stub server. The databases and photo folder it creates are
     /// removed on Dispose.
     /// </summary>
     internal static class InspectServices

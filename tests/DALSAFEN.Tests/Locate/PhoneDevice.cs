@@ -7,13 +7,13 @@ using DALSAFEN.Shared.Mobile.Framework.Services;
 
 namespace DALSAFEN.Tests.Locate
 {
-    /// <summary>The phone's battery (018's BatteryInfo reads it on the device).</summary>
+    /// <summary>The phone's battery (Locate.App's BatteryInfo reads it on the device).</summary>
     internal sealed class PhoneBattery : IBatteryInfo
     {
         public double ChargePercent { get; set; } = 0.8;
     }
 
-    /// <summary>The phone's location-mode listener (001 on Android): location services on.</summary>
+    /// <summary>The phone's location-mode listener (the Droid project on Android): location services on.</summary>
     internal sealed class PhoneLocationMode : ILocationModeChangeListener
     {
         public event EventHandler LocationModeChanged;
@@ -30,7 +30,7 @@ namespace DALSAFEN.Tests.Locate
     }
 
     /// <summary>
-    /// The phone's GPS as the locate location source hands it on (018 on the device): each fix the
+    /// The phone's GPS as the locate location source hands it on (Locate.App on the device): each fix the
     /// host gives gets its movement state inferred and is raised as a new location.
     /// </summary>
     internal sealed class PhoneGps : ILocationSourceService

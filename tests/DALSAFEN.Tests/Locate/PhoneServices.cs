@@ -13,8 +13,9 @@ namespace DALSAFEN.Tests.Locate
 {
     /// <summary>
     /// The locate and safety services joined as the app's container joins them: the in-the-field
-    /// packages for sign-in, server addresses and the MQTT settings, locate 019/021/022, safety
-    /// 024/025/026 and the AutoMapper of 022's and 017's profiles, plus what the phone puts beside them
+    /// packages for sign-in, server addresses and the MQTT settings, Locate.Business, .Data.Api and
+    /// .Data.Sqlite, Safety.Business, .Data.Api and .Data.AppProperties and the AutoMapper of
+    /// Locate.Data.Sqlite's and Inspect.Data.Sqlite's profiles, plus what the phone puts beside them
     /// (device id, battery, location mode, GPS), on a phone set to the stub
     /// server and its broker. Each instance is a new phone (its own device id); the databases it
     /// creates and the locate/safety app properties are removed on Dispose.

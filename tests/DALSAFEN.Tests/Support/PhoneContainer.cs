@@ -18,8 +18,8 @@ using Lifestyle = DALSAFEN.Shared.Mobile.Framework.Common.Models.Lifestyle;
 namespace DALSAFEN.Tests.Support
 {
     /// <summary>
-    /// A phone running the app's services as the app's container joins them: what the app (002)
-    /// and the phone (001) put beside the packages (app properties, MQTT client, app info, platform,
+    /// A phone running the app's services as the app's container joins them: what the app (InTheField.App)
+    /// and the phone (Droid) put beside the packages (app properties, MQTT client, app info, platform,
     /// push token, sign-in client factory), then the given packages' own RegisterDependencies (the
     /// area's own phone parts among them may take the place of the phone's), set to the Local environment
     /// (the stub server), on the headless Xamarin.Forms platform with a data folder of its own.
@@ -62,13 +62,13 @@ namespace DALSAFEN.Tests.Support
             _container.Collection.Register<IAfterLogoutBeforeSessionEnd>(Type.EmptyTypes);
             if (!scannedCollections.Contains(typeof(IBlockLogoutWhenService)))
                 _container.Collection.Register<IBlockLogoutWhenService>(Type.EmptyTypes);
-            // As the app registers them (002 PackageDependencies).
+            // As the app registers them (InTheField.App's PackageDependencies).
             RegisterSingleton<IApplicationPropertiesManager<DalsafenEnvironmentSettings>, ApplicationPropertiesManager<DalsafenEnvironmentSettings>>();
             RegisterSingleton<IApplicationPropertiesManager<bool>, ApplicationPropertiesManager<bool>>();
             RegisterTransient<IMqttClientFactory, Shared.MQTT.MqttClientFactory>();
             RegisterTransient<IMqttMessageBuilder, Shared.MQTT.MqttMessageBuilder>();
             RegisterTransient<IMqttCredentialsManager, MqttCredentialsManager>();
-            // As the phone registers them (001 PackageDependencies).
+            // As the phone registers them (Droid's PackageDependencies).
             RegisterSingleton<IAppInfoService, Framework.TestAppInfoService>();
             RegisterSingleton<IPlatformServices, Framework.TestPlatformServices>();
             RegisterSingleton<ITokenAccessor, Framework.TestTokenAccessor>();
@@ -80,7 +80,8 @@ namespace DALSAFEN.Tests.Support
         }
 
         /// <summary>
-        /// The packages every signed-in phone has (framework 029, in-the-field 003/005/006, and 017
+        /// The packages every signed-in phone has (Shared.Mobile.Framework, InTheField.Business,
+        /// .Data.Api and .Data.Sqlite, and Inspect.Data.Sqlite
         /// for the signed-in user's local copy, which the app registers with the inspect module),
         /// followed by the given ones.
         /// </summary>
@@ -94,7 +95,7 @@ namespace DALSAFEN.Tests.Support
                 Mobile.Modules.Inspect.Data.Sqlite.PackageDependencies.RegisterDependencies,
             }.Concat(modulePackages).ToArray();
 
-        /// <summary>One AutoMapper of the profiles in the given assemblies, configured as 009's PackageDependencies configures the app's.</summary>
+        /// <summary>One AutoMapper of the profiles in the given assemblies, configured as HoursOfService.Business's PackageDependencies configures the app's.</summary>
         public static Action<IDependencyRegistration> MapperOf(params Assembly[] profileAssemblies) => container =>
         {
             var configuration = new MapperConfiguration(cfg =>
@@ -186,7 +187,7 @@ namespace DALSAFEN.Tests.Support
         }
 
         /// <summary>
-        /// The phone's sign-in client factory (001 provides it in the app), made at run time so that
+        /// The phone's sign-in client factory (the Droid project provides it in the app), made at run time so that
         /// no type of this assembly names the sign-in package in its members (the framework container
         /// test loads this assembly in a framework-only load context, without it).
         /// </summary>

@@ -19,13 +19,13 @@ using Xunit;
 namespace DALSAFEN.Tests.UI
 {
     /// <summary>
-    /// The send-logs popup (029) as a module opens it: pushed by the view model navigator onto the popup stack,
-    /// drawn from its XAML with the shared styles (032) and the app's resources, bound to its view model.
+    /// The send-logs popup (Shared.Mobile.Framework) as a module opens it: pushed by the view model navigator onto the popup stack,
+    /// drawn from its XAML with the shared styles (Shared.XamarinForms) and the app's resources, bound to its view model.
     /// </summary>
     [Collection(DeviceGlobals.Name)]
     public class SendLogsPopupPageTests
     {
-        // 029 Strings.resx (the Strings class is internal to 029).
+        // Shared.Mobile.Framework's Strings.resx (the Strings class is internal to it).
         private const string Title = "Send Logs";
         private const string SentSuccessfully = "The logs were sent.";
         private const string NoInternet = "No internet connection. Please try again when you are online.";
@@ -94,7 +94,7 @@ namespace DALSAFEN.Tests.UI
 
         /// <summary>
         /// An application holding the resources the popup looks up (the shared Colors/Styles dictionaries and
-        /// the keys 002's App.xaml adds), with a plain page below, and a navigator built as ViewFactory builds them.
+        /// the keys InTheField.App's App.xaml adds), with a plain page below, and a navigator built as ViewFactory builds them.
         /// </summary>
         private static (IViewModelNavigator, SendLogsPopupViewModel) StartApp(ILogUploader uploader, NetworkAccess networkAccess)
         {
