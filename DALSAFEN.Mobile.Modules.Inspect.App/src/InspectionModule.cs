@@ -66,20 +66,20 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App
                             _navigationInProgress = true;
                             try
                             {
-                            // An asset counts as discoverable only when it carries a non-empty
-                            // serial number; without one, the plain asset list is shown instead of
-                            // nearby-device discovery.
-                            bool hasBluetoothAssets = await HasBluetoothAssetsAsync();
+                                // An asset counts as discoverable only when it carries a non-empty
+                                // serial number; without one, the plain asset list is shown instead of
+                                // nearby-device discovery.
+                                bool hasBluetoothAssets = await HasBluetoothAssetsAsync();
 
-                            if (hasBluetoothAssets)
-                            {
-                                Log.Verbose("InspectionModule - navigating to asset discovery");
-                                await _stateMachine.TransitionToAsync<AssetDiscoveryState>();
-                            }
-                            else
-                            {
-                                await _stateMachine.TransitionToAsync<SelectAssetState>();
-                            }
+                                if (hasBluetoothAssets)
+                                {
+                                    Log.Verbose("InspectionModule - navigating to asset discovery");
+                                    await _stateMachine.TransitionToAsync<AssetDiscoveryState>();
+                                }
+                                else
+                                {
+                                    await _stateMachine.TransitionToAsync<SelectAssetState>();
+                                }
                             }
                             finally
                             {
@@ -97,27 +97,27 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App
                             _navigationInProgress = true;
                             try
                             {
-                            // With an asset already selected the user goes straight to choosing a
-                            // form template; otherwise the same discovery-or-list choice as Select
-                            // Asset is made first.
-                            if (_inspectContextAccessor.SelectedAsset != null)
-                            {
-                                await _stateMachine.TransitionToAsync<SelectFormTemplateState>();
-                            }
-                            else
-                            {
-                                bool hasBluetoothAssets = await HasBluetoothAssetsAsync();
-
-                                if (hasBluetoothAssets)
+                                // With an asset already selected the user goes straight to choosing a
+                                // form template; otherwise the same discovery-or-list choice as Select
+                                // Asset is made first.
+                                if (_inspectContextAccessor.SelectedAsset != null)
                                 {
-                                    Log.Verbose("InspectionModule - navigating to asset discovery");
-                                    await _stateMachine.TransitionToAsync<AssetDiscoveryState>();
+                                    await _stateMachine.TransitionToAsync<SelectFormTemplateState>();
                                 }
                                 else
                                 {
-                                    await _stateMachine.TransitionToAsync<SelectAssetState>();
+                                    bool hasBluetoothAssets = await HasBluetoothAssetsAsync();
+
+                                    if (hasBluetoothAssets)
+                                    {
+                                        Log.Verbose("InspectionModule - navigating to asset discovery");
+                                        await _stateMachine.TransitionToAsync<AssetDiscoveryState>();
+                                    }
+                                    else
+                                    {
+                                        await _stateMachine.TransitionToAsync<SelectAssetState>();
+                                    }
                                 }
-                            }
                             }
                             finally
                             {

@@ -79,24 +79,23 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             _refreshInProgress = true; 
             try
             {
+                IsLoading = true;
 
-            IsLoading = true;
+                // The filter is applied after the await, so a filter change during the load is picked
+                // up by this call.
+                UnfilteredRequests = await _editRequestService.GetAllEditRequestsAsync(true);
+                RefreshFilteredRequests();
 
-            // The filter is applied after the await, so a filter change during the load is picked
-            // up by this call.
-            UnfilteredRequests = await _editRequestService.GetAllEditRequestsAsync(true);
-            RefreshFilteredRequests();
+                UpdateSegmentLabels();
 
-            UpdateSegmentLabels();
-
-            // Mark "read" those requests that haven't been acknowledged
-            foreach (var outstandingRequest in FilteredRequests ?? Enumerable.Empty<IDriverLogEditRequestGroup>())
-            {
-                if (outstandingRequest.AcknowledgedOn == null)
+                // Mark "read" those requests that haven't been acknowledged
+                foreach (var outstandingRequest in FilteredRequests ?? Enumerable.Empty<IDriverLogEditRequestGroup>())
                 {
-                    await _editRequestService.MarkAsAcknowledged(outstandingRequest);
+                    if (outstandingRequest.AcknowledgedOn == null)
+                    {
+                        await _editRequestService.MarkAsAcknowledged(outstandingRequest);
+                    }
                 }
-            }
             }
             finally
             {

@@ -466,53 +466,53 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
         {
             try
             {
-            var originalDriver = _driverContextService.CurrentDriver;
-            // This replaces any earlier completion source, so a change event completes only the
-            // most recently started loop's source.
-            _vehicleOrDriverChanged = new TaskCompletionSource<bool>();
-            var loopStarted = DateTimeOffset.Now;
-            Log.Verbose($"IS-33953 DutyStatusMonitoringService - Starting reconnect for asset {asset?.Name} [{asset?.Id}]");
-            //while still in the middle of a lost connection (which can happen after starting a monitor e.g. after changing asset types),
-            //then don't catch whatever else we set the connected state to (only works for a loop, not a do/while)
-            while (_driverContextService.CurrentDriver?.Id == originalDriver?.Id && _vehicleContextService?.CurrentVehicle?.Id == asset.Id && !asset.IsConnected)
-            {
-                // After MaxReconnectionTime (3 hours by default) the loop gives up. It offers an
-                // asset search only when the operator is not Driving.
-                if (DateTime.Now >= loopStarted + MaxReconnectionTime)
+                var originalDriver = _driverContextService.CurrentDriver;
+                // This replaces any earlier completion source, so a change event completes only the
+                // most recently started loop's source.
+                _vehicleOrDriverChanged = new TaskCompletionSource<bool>();
+                var loopStarted = DateTimeOffset.Now;
+                Log.Verbose($"IS-33953 DutyStatusMonitoringService - Starting reconnect for asset {asset?.Name} [{asset?.Id}]");
+                //while still in the middle of a lost connection (which can happen after starting a monitor e.g. after changing asset types),
+                //then don't catch whatever else we set the connected state to (only works for a loop, not a do/while)
+                while (_driverContextService.CurrentDriver?.Id == originalDriver?.Id && _vehicleContextService?.CurrentVehicle?.Id == asset.Id && !asset.IsConnected)
                 {
-                    if (CurrentOperatorStatus != HosOperatorDutyStatus.Driving)
+                    // After MaxReconnectionTime (3 hours by default) the loop gives up. It offers an
+                    // asset search only when the operator is not Driving.
+                    if (DateTime.Now >= loopStarted + MaxReconnectionTime)
                     {
-                        if (await _popUpService.DisplayAlert(String.Format(Strings.DutyStatusMonitor_PopUp_ReconnectFailed_Title, asset.Name),
-                            String.Format(Strings.DutyStatusMonitor_PopUp_ReconnectFailed_Message, asset.Name),
-                            Strings.DutyStatusMonitor_PopUp_ReconnectFailed_SearchButton,
-                            Strings.DutyStatusMonitor_PopUp_ReconnectFailed_CancelButton))
+                        if (CurrentOperatorStatus != HosOperatorDutyStatus.Driving)
                         {
-                            RequestAssetSearch?.Invoke();
+                            if (await _popUpService.DisplayAlert(String.Format(Strings.DutyStatusMonitor_PopUp_ReconnectFailed_Title, asset.Name),
+                                String.Format(Strings.DutyStatusMonitor_PopUp_ReconnectFailed_Message, asset.Name),
+                                Strings.DutyStatusMonitor_PopUp_ReconnectFailed_SearchButton,
+                                Strings.DutyStatusMonitor_PopUp_ReconnectFailed_CancelButton))
+                            {
+                                RequestAssetSearch?.Invoke();
+                            }
                         }
+                        else
+                            Log.Info("IS-33953 Operator was in Driving status when BT reconnect time limit was reached. Skipped showing pop up message.");
+                        break;
                     }
-                    else
-                        Log.Info("IS-33953 Operator was in Driving status when BT reconnect time limit was reached. Skipped showing pop up message.");
-                    break;
+                    Log.Verbose($"IS-33953 {nameof(DutyStatusMonitoringService)} " +
+                        $"reconnect loop about to call reconnect again on {asset.Name} ... trying since {loopStarted}");
+                    await asset.TryReconnect();
+                    if (_vehicleOrDriverChanged?.Task != null && !asset.IsConnected)
+                    {
+                        var reconnectDelay = GetReconnectInterval(loopStarted);
+                        Log.Verbose($"{nameof(DutyStatusMonitoringService)} " +
+                            $"waiting {reconnectDelay} before attempting BT reconnect");
+                        // Blocks this thread until the interval passes or a vehicle or driver change
+                        // completes _vehicleOrDriverChanged, which wakes the loop early so it can
+                        // re-check its exit condition.
+                        Task.WaitAny(Task.Delay(reconnectDelay), _vehicleOrDriverChanged.Task);
+                    }
                 }
-                Log.Verbose($"IS-33953 {nameof(DutyStatusMonitoringService)} " +
-                    $"reconnect loop about to call reconnect again on {asset.Name} ... trying since {loopStarted}");
-                await asset.TryReconnect();
-                if (_vehicleOrDriverChanged?.Task != null && !asset.IsConnected)
-                {
-                    var reconnectDelay = GetReconnectInterval(loopStarted);
-                    Log.Verbose($"{nameof(DutyStatusMonitoringService)} " +
-                        $"waiting {reconnectDelay} before attempting BT reconnect");
-                    // Blocks this thread until the interval passes or a vehicle or driver change
-                    // completes _vehicleOrDriverChanged, which wakes the loop early so it can
-                    // re-check its exit condition.
-                    Task.WaitAny(Task.Delay(reconnectDelay), _vehicleOrDriverChanged.Task);
-                }
-            }
 
-            if (asset.IsConnected)
-                Log.Info("IS-33953 Auto reconnected to " + asset.Name);
-            else
-                Log.Info("IS-33953 Aborted reconnect loop for " + asset.Name);
+                if (asset.IsConnected)
+                    Log.Info("IS-33953 Auto reconnected to " + asset.Name);
+                else
+                    Log.Info("IS-33953 Aborted reconnect loop for " + asset.Name);
             }
             catch (Exception ex)
             {

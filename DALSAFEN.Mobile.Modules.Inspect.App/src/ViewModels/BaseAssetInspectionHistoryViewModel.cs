@@ -149,36 +149,35 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.ViewModels
             IsLoading = true;
             try
             {
-
-            if (_contextAccessor?.SelectedAsset != null)
-            {
-                // The null check above means the fallback of 0 is reached only if the selected
-                // asset changes between the two reads.
-                var selectedAssetId = _contextAccessor?.SelectedAsset?.Id ?? 0;
-
-                if (downloadFirst)
+                if (_contextAccessor?.SelectedAsset != null)
                 {
-                    await _assetInspectionHistoryService.DownloadInspections(selectedAssetId);
-                }
+                    // The null check above means the fallback of 0 is reached only if the selected
+                    // asset changes between the two reads.
+                    var selectedAssetId = _contextAccessor?.SelectedAsset?.Id ?? 0;
 
-                var inspections = await _assetInspectionHistoryService.GetInspections(selectedAssetId);
-                CompanyName = _securityContextAccessor?.MobileGroup?.Name;
-                Asset = _contextAccessor.SelectedAsset;
-                // Newest first. Inspections with a null entry sort by a null date, which
-                // descending order places last.
-                AssetHistoryInspections = inspections.OrderByDescending(insp => insp?.InspectedOn).Select(insp => new AssetHistoryInspection(insp)).AsObservable();
-                // The view uses HasInspections to choose between the list and the empty state, so
-                // it must be set after the list.
-                HasInspections = AssetHistoryInspections?.Any() ?? false;
-            }
-            else
-            {
-                Log.Warning($"{nameof(BaseAssetInspectionHistoryViewModel)} - Attempted to load inspection history without a selected asset");
-            }
+                    if (downloadFirst)
+                    {
+                        await _assetInspectionHistoryService.DownloadInspections(selectedAssetId);
+                    }
+
+                    var inspections = await _assetInspectionHistoryService.GetInspections(selectedAssetId);
+                    CompanyName = _securityContextAccessor?.MobileGroup?.Name;
+                    Asset = _contextAccessor.SelectedAsset;
+                    // Newest first. Inspections with a null entry sort by a null date, which
+                    // descending order places last.
+                    AssetHistoryInspections = inspections.OrderByDescending(insp => insp?.InspectedOn).Select(insp => new AssetHistoryInspection(insp)).AsObservable();
+                    // The view uses HasInspections to choose between the list and the empty state, so
+                    // it must be set after the list.
+                    HasInspections = AssetHistoryInspections?.Any() ?? false;
+                }
+                else
+                {
+                    Log.Warning($"{nameof(BaseAssetInspectionHistoryViewModel)} - Attempted to load inspection history without a selected asset");
+                }
             }
             finally
             {
-            IsLoading = false;
+                IsLoading = false;
             }
         }
 

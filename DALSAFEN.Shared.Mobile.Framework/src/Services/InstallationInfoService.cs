@@ -47,55 +47,53 @@ namespace DALSAFEN.Shared.Mobile.Framework.Services
 			var enteredSemaphore = await _installDataIsQueueing.WaitAsync(_queueTimeout);
 			try
 			{
-			
-			var savedResult = await _localQueryHandler.HandleAsync(new InstallationQuery(info?.ProductName));
-			string token = await _tokenAccessor.GetPushMessageToken();
+				var savedResult = await _localQueryHandler.HandleAsync(new InstallationQuery(info?.ProductName));
+				string token = await _tokenAccessor.GetPushMessageToken();
 
-			// Uploads only when nothing is saved yet or version, OS, token or environment differs
-			// from the saved copy.
-			if (savedResult == null ||
-				savedResult.ApplicationVersion != info.ApplicationVersion ||
-				savedResult.DeviceOsVersion != info.DeviceOsVersion ||
-				savedResult.PushMessagingToken != token ||
-				savedResult.TargetEnvironment != info.TargetEnvironment)
-			{
-
-				DomainInstallationInfo updatedInfo = new DomainInstallationInfo(info);
-				updatedInfo.DeviceId = await info.GetDeviceIdAsync();
-				// An empty token never replaces the token copied from info.
-				if (!String.IsNullOrEmpty(token))
+				// Uploads only when nothing is saved yet or version, OS, token or environment differs
+				// from the saved copy.
+				if (savedResult == null ||
+					savedResult.ApplicationVersion != info.ApplicationVersion ||
+					savedResult.DeviceOsVersion != info.DeviceOsVersion ||
+					savedResult.PushMessagingToken != token ||
+					savedResult.TargetEnvironment != info.TargetEnvironment)
 				{
-					updatedInfo.PushMessagingToken = token;
+
+					DomainInstallationInfo updatedInfo = new DomainInstallationInfo(info);
+					updatedInfo.DeviceId = await info.GetDeviceIdAsync();
+					// An empty token never replaces the token copied from info.
+					if (!String.IsNullOrEmpty(token))
+					{
+						updatedInfo.PushMessagingToken = token;
+					}
+
+					Log.Info($"Installed version {info.ApplicationVersion} on {info.InstallationDate}");
+
+					var onlineSaveResult = await _onlineSaveInstallationInfo.HandleAsync(new SaveCommand(updatedInfo));
+					// The local copy is written only after the server accepts it, so a failed upload
+					// is retried on the next call.
+					if (onlineSaveResult.IsSuccessful)
+					{
+						//update the local database after successful update
+						await _localSaveInstallationInfo.HandleAsync(new SaveCommand(updatedInfo));
+					}
 				}
-
-				Log.Info($"Installed version {info.ApplicationVersion} on {info.InstallationDate}");
-
-				var onlineSaveResult = await _onlineSaveInstallationInfo.HandleAsync(new SaveCommand(updatedInfo));
-				// The local copy is written only after the server accepts it, so a failed upload
-				// is retried on the next call.
-				if (onlineSaveResult.IsSuccessful)
-				{
-					//update the local database after successful update
-					await _localSaveInstallationInfo.HandleAsync(new SaveCommand(updatedInfo));
-				}
-			}
-
 			}
 			finally
 			{
-			// Releases only if the wait succeeded, so a timed-out caller cannot raise the count
-			// above one. An exception above still runs this release.
-			if (enteredSemaphore)
-			{
-				try
+				// Releases only if the wait succeeded, so a timed-out caller cannot raise the count
+				// above one. An exception above still runs this release.
+				if (enteredSemaphore)
 				{
-					_installDataIsQueueing.Release();
+					try
+					{
+						_installDataIsQueueing.Release();
+					}
+					catch (Exception err)
+					{
+						Log.Error(err);
+					}
 				}
-				catch (Exception err)
-				{
-					Log.Error(err);
-				}
-			}
 			}
 		}
 
