@@ -5,11 +5,7 @@ using System.Threading.Tasks;
 
 using DALSAFEN.Shared.Mobile.Framework.Services;
 
-using LoccAcc = Xamarin.Essentials.GeolocationAccuracy;
-using LocReq = Xamarin.Essentials.GeolocationRequest;
-using LocDistUnit = Xamarin.Essentials.DistanceUnits;
-using LocTuple = Xamarin.Essentials.Location;
-using LocGeo = Xamarin.Essentials.Geolocation;
+using Xamarin.Essentials;
 
 #endregion
 
@@ -23,30 +19,30 @@ namespace DALSAFEN.Mobile.Modules.Locate.App.Services
     {
         public double GetDistanceInMiles(double location1_Latitude, double location1_Longitude, double location2_Latitude, double location2_Longitude)
         {
-            var l1 = new LocTuple(location1_Latitude, location1_Longitude);
-            var l2 = new LocTuple(location2_Latitude, location2_Longitude);
+            var l1 = new Location(location1_Latitude, location1_Longitude);
+            var l2 = new Location(location2_Latitude, location2_Longitude);
 
             // Xamarin.Essentials computes great-circle distance; inputs are decimal degrees and
             // the result is in miles.
-            return LocTuple.CalculateDistance(l1, l2, LocDistUnit.Miles);
+            return Location.CalculateDistance(l1, l2, DistanceUnits.Miles);
         }
 
-        public Task<LocTuple> GetLastKnownLocationAsync()
+        public Task<Location> GetLastKnownLocationAsync()
         {
             // May complete with null when the device has no cached position.
-            return LocGeo.GetLastKnownLocationAsync();
+            return Geolocation.GetLastKnownLocationAsync();
         }
 
-        public Task<LocTuple> GetLocationAsync(LocReq request)
+        public Task<Location> GetLocationAsync(GeolocationRequest request)
         {
-            return LocGeo.GetLocationAsync(request);
+            return Geolocation.GetLocationAsync(request);
         }
 
-        public Task<LocTuple> GetLocationAsync(TimeSpan requestTimeout)
+        public Task<Location> GetLocationAsync(TimeSpan requestTimeout)
         {
             // Uses default accuracy; the timeout bounds how long the platform waits for a fix.
-            var request = new LocReq(LoccAcc.Default, requestTimeout);
-            return LocGeo.GetLocationAsync(request);
+            var request = new GeolocationRequest(GeolocationAccuracy.Default, requestTimeout);
+            return Geolocation.GetLocationAsync(request);
         }
     }
 }
