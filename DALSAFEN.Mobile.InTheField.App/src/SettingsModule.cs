@@ -19,14 +19,13 @@ namespace DALSAFEN.Mobile.InTheField.App
         internal const int MOBILE_GROUP_DALSAFEN_AUTOMATION_ID = 5407;
 
         /// <summary>
-        /// Holds the same ids as the three constants above; a new group needs adding in both
-        /// places.
+        /// Holds the three ids above.
         /// </summary>
         internal static readonly int[] DALSAFEN_MOBILE_GROUPS = new int[]
         {
-            1, // DALSAFEN Corp
-            137, // DALSAFEN Test
-            5407
+            MOBILE_GROUP_DALSAFEN_CORP_ID,
+            MOBILE_GROUP_DALSAFEN_TEST_ID,
+            MOBILE_GROUP_DALSAFEN_AUTOMATION_ID
         };
 
         public string DisplayName => Strings.Settings;

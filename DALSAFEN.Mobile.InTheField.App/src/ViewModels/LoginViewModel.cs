@@ -157,9 +157,9 @@ namespace DALSAFEN.Mobile.InTheField.App.ViewModels
 
             Log.Debug("LoginViewModel | User attempting login...");
 
-            var appInfoService = await _appInfoService.GetInstallationInfo();
+            var installationInfo = await _appInfoService.GetInstallationInfo();
             // If the installation info is null, the device id is left null.
-            var deviceId = appInfoService is null ? null : await appInfoService.GetDeviceIdAsync();
+            var deviceId = installationInfo is null ? null : await installationInfo.GetDeviceIdAsync();
 
             // MobileGroup is dereferenced here without a null check, so a group must be selected
             // before the login command runs.

@@ -72,7 +72,7 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
             else
             {
                 Log.Verbose(nameof(EmailLoginService) + ".LoginAsync() - refresh token found");
-                var loginWasSuccessful = await AquireTokenSilent();
+                var loginWasSuccessful = await AcquireTokenSilent();
                 if (loginWasSuccessful)
                 {
                     Log.Verbose(nameof(EmailLoginService) + ".LoginAsync() - refresh token found, auto login successful");
@@ -88,10 +88,10 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
             //Perform custom on login functionality if login was successful
             if (response == EmailLoginResponse.Success)
             {
-                // The security context is handed AquireTokenSilent so it can renew the session
+                // The security context is handed AcquireTokenSilent so it can renew the session
                 // later with the stored refresh token; this is registered only after a successful
                 // login, whichever path produced it.
-                _securityContextAccessor.SetRefreshTokenDelegate(AquireTokenSilent);
+                _securityContextAccessor.SetRefreshTokenDelegate(AcquireTokenSilent);
 
                 _onLoginEventManager?.HandleEvent(this, EventArgs.Empty, nameof(OnLogin));
             }
@@ -190,7 +190,7 @@ namespace DALSAFEN.Mobile.InTheField.Business.Services
 
             return EmailLoginResponse.Failure;
 }
-        private async Task<bool> AquireTokenSilent()
+        private async Task<bool> AcquireTokenSilent()
         {
             string refreshToken = await Xamarin.Essentials.SecureStorage.GetAsync(REFRESH_TOKEN_SECURE_STORE_KEY);
             // Without a stored token the refresh request is never sent and the caller falls back

@@ -184,7 +184,7 @@ namespace DALSAFEN.Mobile.InTheField.Droid.JobServices
             // is not awaited.
             if (_locationService != null && !MainActivity.Exists)
             {
-                ((IBackgroundService)_locationService).StartAsync();
+                _locationService.StartAsync();
             }
 
             // OnStartCommand can run many times, so the receiver and the loop are only created

@@ -142,10 +142,10 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Models
                 {
                     // Takes the first entry later than this one, which assumes time order. If none
                     // exists, the period runs to CurrentTime.
-                    var nextEntryEventOccuredTime = allEntries
+                    var nextEntryEventOccurredTime = allEntries
                         .FirstOrDefault(entry => entry.EventOccurredOn > sleeperBerthEntry.EventOccurredOn)?.EventOccurredOn ?? CurrentTime;
 
-                    var sleeperBerthTime = nextEntryEventOccuredTime - sleeperBerthEntry.EventOccurredOn;
+                    var sleeperBerthTime = nextEntryEventOccurredTime - sleeperBerthEntry.EventOccurredOn;
 
                     // Only a single unbroken stretch counts, and then it counts in full. Example:
                     // 8h00 is excluded, but 7h59 is not, and two 4h stretches are not excluded

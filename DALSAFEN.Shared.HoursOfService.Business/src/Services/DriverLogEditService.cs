@@ -360,7 +360,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
         {
             // Only an automatic duty status change with event code 3 counts. Null entries return
             // false.
-            if (entry?.EventType == HosEventType.OperatorDutyStatusChange && entry?.EventCode == 3)
+            if (entry?.EventType == HosEventType.OperatorDutyStatusChange && entry?.EventCode == (int)HosOperatorDutyStatus.Driving)
             {
                 return entry?.RecordOrigin == HosRecordOrigin.AutomaticallyRecorded;
             }

@@ -414,9 +414,9 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                             // break statuses and a 0-minute break threshold. Every off-duty run
                             // then becomes its own section, and only the sections of the last
                             // non-empty shift produced are kept.
-                            var subShfitClone = ParseEntries(exemptionLogShift.AllEntries, hosRules, true, 0)?.SelectMany(cycle => cycle.Shifts).LastOrDefault(s => s.Sections?.Any() ?? false)?.Sections?.Cast<DomainDriverLogSection>()?.ToList();
+                            var subShiftSections = ParseEntries(exemptionLogShift.AllEntries, hosRules, true, 0)?.SelectMany(cycle => cycle.Shifts).LastOrDefault(s => s.Sections?.Any() ?? false)?.Sections?.Cast<DomainDriverLogSection>()?.ToList();
 
-                            exemptionLogShift.SectionList = subShfitClone;
+                            exemptionLogShift.SectionList = subShiftSections;
 
                             // Re-parsing produces new section objects. Both neighbouring shifts
                             // are relinked to them so the chain stays continuous across this
@@ -436,7 +436,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                         {
                             // Claimed exceptions with type id 4 are kept only on shifts using the
                             // AirMile150 exemption.
-                            var excludedExceptions = exemptionLogShift.ClaimedExceptions?.Where(ex => ex.Exception?.ExceptionTypeId == 4);
+                            var excludedExceptions = exemptionLogShift.ClaimedExceptions?.Where(ex => ex.Exception?.ExceptionTypeId == (int)HosDutyException.Local_150_AirMile_Exemption_Reference);
                             if (excludedExceptions != null && excludedExceptions.Any())
                             {
                                 exemptionLogShift.ClaimedExceptions = exemptionLogShift.ClaimedExceptions?.Except(excludedExceptions);
@@ -878,12 +878,11 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
 
                 if (cycle != null)
                 {
-                    var baseCycle = cycle as DomainDriverLogCycle;
-                    baseCycle.ShiftList.Remove(shift);
-                    baseCycle.ShiftList.Add(firstShift);
-                    baseCycle.ShiftList.Add(secondShift);
+                    cycle.ShiftList.Remove(shift);
+                    cycle.ShiftList.Add(firstShift);
+                    cycle.ShiftList.Add(secondShift);
                     // A shift with no start sorts first.
-                    baseCycle.ShiftList.Sort((a, b) => DateTimeOffset.Compare(a.Start ?? DateTimeOffset.MinValue, b.Start ?? DateTimeOffset.MinValue));
+                    cycle.ShiftList.Sort((a, b) => DateTimeOffset.Compare(a.Start ?? DateTimeOffset.MinValue, b.Start ?? DateTimeOffset.MinValue));
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.GraphQL
 
         class GraphQLLoggingHandler : DelegatingHandler
         {
-            private const string UKNOWN_COMMAND = "-Uknown-";
+            private const string UNKNOWN_COMMAND = "-Uknown-";
             public GraphQLLoggingHandler(HttpMessageHandler innerHandler) : base(innerHandler)
             {
             }
@@ -58,12 +58,12 @@ namespace DALSAFEN.Shared.Mobile.Framework.GraphQL
                 // content.
                 Log.Debug("[GraphQL] " + CleanUpOutput(await request.Content.ReadAsStringAsync()));
 
-                HttpResponseMessage reponse = await base.SendAsync(request, cancellationToken);
+                HttpResponseMessage response = await base.SendAsync(request, cancellationToken);
 
-                Log.Info($"[GraphQL] Response to {graphCommandName}: {reponse.StatusCode}");
-                Log.Debug($"{CleanUpOutput(await reponse.Content.ReadAsStringAsync()) ?? ""}");
+                Log.Info($"[GraphQL] Response to {graphCommandName}: {response.StatusCode}");
+                Log.Debug($"{CleanUpOutput(await response.Content.ReadAsStringAsync()) ?? ""}");
 
-                return reponse;
+                return response;
             }
 
             private string CleanUpOutput(string s)
@@ -77,7 +77,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.GraphQL
             {
                 var body = await request.Content.ReadAsStringAsync();
                 var match = ReadGraphCommandNameRegex.Match(body);
-                string graphCommandName = match.Success ? match.Groups[1].Value : UKNOWN_COMMAND;
+                string graphCommandName = match.Success ? match.Groups[1].Value : UNKNOWN_COMMAND;
                 // Group 1 is empty when the mutation alternative matched, so the name is taken
                 // from group 2.
                 if (String.IsNullOrEmpty(graphCommandName) && match.Groups.Count > 2)
@@ -86,7 +86,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.GraphQL
                 }
                 if (String.IsNullOrEmpty(graphCommandName))
                 {
-                    graphCommandName = UKNOWN_COMMAND;
+                    graphCommandName = UNKNOWN_COMMAND;
                 }
 
                 return graphCommandName;

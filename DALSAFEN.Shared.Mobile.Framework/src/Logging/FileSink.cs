@@ -62,11 +62,11 @@ namespace DALSAFEN.Shared.Mobile.Framework.Logging
         private void DeleteOldLogs()
         {
             var today = DateTime.Now.Date;
-            var monthAgo = today.Subtract(MaxLogAge);
+            var cutoffDate = today.Subtract(MaxLogAge);
 
             // Names are compared as strings against this prefix; with a 7-day MaxLogAge, a file
             // from eight days ago sorts lower and is deleted.
-            var monthAgoPrefix = monthAgo.ToString(_logNamePrefixFormat);
+            var cutoffPrefix = cutoffDate.ToString(_logNamePrefixFormat);
 
             foreach (var filepath in Directory.GetFiles(LogFolder)) {
                 try {
@@ -74,7 +74,7 @@ namespace DALSAFEN.Shared.Mobile.Framework.Logging
 
                     //filter rolling log files, but not current one
                     if (Regex.IsMatch(filename, _oldLogSearchRegex)
-                        && String.Compare(filename, monthAgoPrefix) < 0) {
+                        && String.Compare(filename, cutoffPrefix) < 0) {
                         File.Delete(filepath);
                         Emit(LogEvent.Create("Deleted log file: " + Path.GetFileName(filepath), LogEventLevel.Information));
                     }
