@@ -710,7 +710,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
                     var correspondingEntry = Entries?
                         .Where(entry => entry.EventType == HosEventType.OperatorDutyStatusChange)
                         .OrderBy(entry => entry.EventOccurredOn)
-                        .LastOrDefault(entry => (DateTimeOffset)entry.EventOccurredOn <= violation.Timestamp);
+                        .LastOrDefault(entry => entry.EventOccurredOn <= violation.Timestamp);
 
                     // calculates the violation y position
                     float violationYPosition = statusVerticalPositions[((HosOperatorDutyStatus?)correspondingEntry?.EventCode) ?? HosOperatorDutyStatus.OnDuty];

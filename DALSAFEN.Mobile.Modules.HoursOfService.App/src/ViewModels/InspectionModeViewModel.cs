@@ -404,33 +404,33 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             // Both lookups scan the same sequence for the last vehicle's AssetId. The entry found
             // by LastOrDefault supplies the closing odometer and engine hours; the entry found by
             // FirstOrDefault supplies the opening ones.
-            var firstVehicleLog = selectedDayLogEntries.LastOrDefault(log => log.AssetId == lastVehicleId);
+            var closingVehicleLog = selectedDayLogEntries.LastOrDefault(log => log.AssetId == lastVehicleId);
             // An entry with both an odometer and engine hours is preferred for the opening
             // reading. Any entry for the vehicle is the fallback.
-            var lastVehicleLog = selectedDayLogEntries.FirstOrDefault(log => log.AssetId == lastVehicleId && HasOdometerAndEngineHours(log));
-            if(lastVehicleLog == null)
+            var openingVehicleLog = selectedDayLogEntries.FirstOrDefault(log => log.AssetId == lastVehicleId && HasOdometerAndEngineHours(log));
+            if(openingVehicleLog == null)
             {
-                lastVehicleLog = selectedDayLogEntries.FirstOrDefault(log => log.AssetId == lastVehicleId);
+                openingVehicleLog = selectedDayLogEntries.FirstOrDefault(log => log.AssetId == lastVehicleId);
             }
 
             // GetOdometer turns a missing entry into 0, so the range and miles below always get a
             // number, never a gap.
-            decimal? firstOdometer = GetOdometer(lastVehicleLog);
-            decimal? lastOdometer = GetOdometer(firstVehicleLog);
+            decimal? firstOdometer = GetOdometer(openingVehicleLog);
+            decimal? lastOdometer = GetOdometer(closingVehicleLog);
             // A closing reading of null or zero falls back to the last entry for the vehicle that
             // has both an odometer and engine hours.
             if (lastOdometer == null || lastOdometer == 0m)
             {
-                firstVehicleLog = selectedDayLogEntries.LastOrDefault(log => log.AssetId == lastVehicleId && HasOdometerAndEngineHours(log));
-                lastOdometer = GetOdometer(firstVehicleLog);
+                closingVehicleLog = selectedDayLogEntries.LastOrDefault(log => log.AssetId == lastVehicleId && HasOdometerAndEngineHours(log));
+                lastOdometer = GetOdometer(closingVehicleLog);
             }
             OdometerRange = $"{firstOdometer} - {lastOdometer}";
             // For example, a closing 120450 and an opening 120200 give 250 miles. When the opening
             // log is missing it counts as 0, so the difference equals the closing reading.
             MilesToday = lastOdometer - firstOdometer;
 
-            var firstEngineHours = GetEngineHours(lastVehicleLog);
-            var lastEngineHours = GetEngineHours(firstVehicleLog);
+            var firstEngineHours = GetEngineHours(openingVehicleLog);
+            var lastEngineHours = GetEngineHours(closingVehicleLog);
             EngineHours = $"{firstEngineHours} - {lastEngineHours}";
         }
 

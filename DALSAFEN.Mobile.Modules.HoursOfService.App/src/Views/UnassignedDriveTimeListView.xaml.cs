@@ -125,7 +125,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Views
                 Converter = allTrueConverter,
                 Bindings =
                 {
-                    new Binding("SelectedSegment", converter: equalConverter, converterParameter: 1),
+                    new Binding("SelectedSegment", converter: equalConverter, converterParameter: UnassignedDriveTimeListViewModel.SEGMENT_CLAIMED),
                     new Binding("IsAssetSelected")
                 }
             });
@@ -141,7 +141,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Views
                 Converter = allTrueConverter,
                 Bindings =
                 {
-                    new Binding("SelectedSegment", converter: equalConverter, converterParameter: 0),
+                    new Binding("SelectedSegment", converter: equalConverter, converterParameter: UnassignedDriveTimeListViewModel.SEGMENT_UNCLAIMED),
                     new Binding("IsAssetSelected")
                 }
             });

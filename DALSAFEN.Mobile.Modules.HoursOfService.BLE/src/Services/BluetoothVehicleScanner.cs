@@ -172,7 +172,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.BLE.Services
 		{
 			_bleManager.DeviceDiscovered += OnDeviceDiscovered;
 
-			// CPSP-3035 - The motor carrier vehicle list refresh can time out.
+			// The motor carrier vehicle list refresh can time out.
 			// So we need to let the scanner service continue to populate from system memory
 			// And not prevent the user from getting logs.
 			var refreshVehicleListTask = Task.Run(async () =>

@@ -178,23 +178,23 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.BLE.Services
             try
             {
                 string vehicleDescription = $"{_vehicle?.Name} [{_vehicle?.Id}] {_vehicle?.BluetoothDevice?.Name}";
-                var charateristic = await service.GetCharacteristicAsync(Guid.Parse(characteristicGuid));
-                if (charateristic != null)
+                var characteristic = await service.GetCharacteristicAsync(Guid.Parse(characteristicGuid));
+                if (characteristic != null)
                 {
                     // Removing the handler before adding it guarantees one subscription even if
                     // this characteristic was already hooked.
-                    charateristic.ValueUpdated -= handler;
-                    charateristic.ValueUpdated += handler;
+                    characteristic.ValueUpdated -= handler;
+                    characteristic.ValueUpdated += handler;
                     // Dictionary.Add throws if the same characteristic object is already a key.
                     // The catch below then reports this characteristic as failed.
-                    _existingListeners.Add(charateristic, handler);
+                    _existingListeners.Add(characteristic, handler);
                     Log.Verbose($"BtVehicleMonitor | Added listener for characteristic {characteristicGuid}");
-                    await charateristic.StartUpdatesAsync();
+                    await characteristic.StartUpdatesAsync();
                     listeningOk = true;
                 }
                 else
                 {
-                    Log.Warning($"Failed to find {friendlyName} charateristic on {vehicleDescription}");
+                    Log.Warning($"Failed to find {friendlyName} characteristic on {vehicleDescription}");
                 }
             }
             catch (Exception e)

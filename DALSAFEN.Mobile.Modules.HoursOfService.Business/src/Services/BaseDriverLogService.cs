@@ -336,7 +336,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                             entry.DistanceSinceLastCoordinate = 0; // No bracketing odometer readings to compare
                         }
 
-                        // CE-8780 -- we're setting location description here because geocodes can come in later if the gateway
+                        // we're setting location description here because geocodes can come in later if the gateway
                         //            connection is interrupted, so the lookup is retried until the geocoding happens.
                         if (!entry.IsSynced && string.IsNullOrEmpty(entry.LocationDescription)) // For performance - we don't need to bother if we aren't actually retrieving and the description was set.
                         {
@@ -533,7 +533,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             else if (assetId == null)
             {
                 var history = await _vehicleHistoryService.GetCurrentAsync();
-                if (history != null && history.StartDateTime < timestamp) // CE-1064 -- there can be a small amount of lag there, so live context isn't robust enough
+                if (history != null && history.StartDateTime < timestamp) // there can be a small amount of lag there, so live context isn't robust enough
                 {
                     assetId = history.AssetId;
                 }
@@ -844,11 +844,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // Reads the full history, starting from the earliest duty status event, so cycle
             // parsing sees every entry.
             var dutyStatusEvents = await GetDriverDutyStatusEventsAsync(DateTimeOffset.MinValue, DateTimeOffset.MaxValue);
-            var earliesDutyStatusEvent = dutyStatusEvents?.OrderBy(x => x.EventOccurredOn)?.FirstOrDefault();
+            var earliestDutyStatusEvent = dutyStatusEvents?.OrderBy(x => x.EventOccurredOn)?.FirstOrDefault();
             // The loaded entries and the claimed exceptions are both bounded from the earliest
             // duty status event.
-            var logEntries = await GetDriverLogEntries(earliesDutyStatusEvent?.EventOccurredOn ?? DateTimeOffset.MinValue, DateTimeOffset.MaxValue);
-            var claimedExceptions = await _dutyExceptionHistoryService.GetClaimedShiftDutyExceptions(earliesDutyStatusEvent?.EventOccurredOn ?? DateTimeOffset.MinValue, DateTimeOffset.MaxValue);
+            var logEntries = await GetDriverLogEntries(earliestDutyStatusEvent?.EventOccurredOn ?? DateTimeOffset.MinValue, DateTimeOffset.MaxValue);
+            var claimedExceptions = await _dutyExceptionHistoryService.GetClaimedShiftDutyExceptions(earliestDutyStatusEvent?.EventOccurredOn ?? DateTimeOffset.MinValue, DateTimeOffset.MaxValue);
 
             return _hosCalculationService.ParseDriverLogIntoCycles(logEntries, _hosRulesService.GetCurrentRuleSet(), _exceptionDefinitionService.GetAllDefinedDutyExemptionTypes(), claimedExceptions, PendingLoggingExemptionService?.PendingExemption);
         }

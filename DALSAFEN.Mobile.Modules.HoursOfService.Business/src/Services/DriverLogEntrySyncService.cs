@@ -262,7 +262,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             {
                 return;
             }
-            bool kownOperatorIsSet = forCoDriver ? _driverContextService.CurrentCoDriver != null || coDriverId > 0 : _driverContextService.CurrentDriver != null;
+            bool knownOperatorIsSet = forCoDriver ? _driverContextService.CurrentCoDriver != null || coDriverId > 0 : _driverContextService.CurrentDriver != null;
             IBaseDriverLogService logService = forCoDriver ? _coDriverLogService : _driverLogService;
 
             bool anonymousUserCanUploadDriverLogs = false;
@@ -270,14 +270,14 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // With no current driver and no active session, a signed-in user may still upload the
             // primary log. The query below is then limited to that user's id. This never applies
             // to co-driver logs.
-            if (!kownOperatorIsSet && !forCoDriver && !_securityContextAccessor.IsActiveSession())
+            if (!knownOperatorIsSet && !forCoDriver && !_securityContextAccessor.IsActiveSession())
             {
                 if (_securityContextAccessor?.User != null)
                 {
                     anonymousUserCanUploadDriverLogs = true;
                 }
             }
-            if (kownOperatorIsSet || anonymousUserCanUploadDriverLogs)
+            if (knownOperatorIsSet || anonymousUserCanUploadDriverLogs)
             {
                 IEnumerable<ILocalDriverLogEntry> localLogEntries = await logService.GetDriverLogEntries(DateTimeOffset.MinValue, DateTimeOffset.MaxValue, true, true, anonymousUserCanUploadDriverLogs ? (int?)_securityContextAccessor.User.Id : coDriverId > 0 ? coDriverId : null);
 

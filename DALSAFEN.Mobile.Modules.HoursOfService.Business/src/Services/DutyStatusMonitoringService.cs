@@ -426,15 +426,15 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             // Returns the first key, in dictionary enumeration order, that is greater than the
             // elapsed minutes. With the default table and 45 minutes that is 60, so the wait is
             // 60000 ms.
-            int intervalMilliseconds =
+            int thresholdMinutes =
                     BluetoothDisconnectMinuesToIntervalMilliseconds.
                             Keys.
                             FirstOrDefault(key => key > disconnectedMinutes);
             // A result of 0 means no key matched, so a key of 0 in the table could never be
             // selected.
-            if (intervalMilliseconds != default(int))
+            if (thresholdMinutes != default(int))
             {
-                return TimeSpan.FromMilliseconds(BluetoothDisconnectMinuesToIntervalMilliseconds[intervalMilliseconds]);
+                return TimeSpan.FromMilliseconds(BluetoothDisconnectMinuesToIntervalMilliseconds[thresholdMinutes]);
             }
             else
             {

@@ -110,9 +110,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                         if (!driveTime?.AffectsLogDates?.Any() ?? true)
                         {
                             var affectedStartDate = await _hosRulesService.GetDutyDayStartForEvent(driveTime.EventOccurredOn);
-                            var eventEndedOn = await _hosRulesService.GetDutyDayStartForEvent(driveTime.EventEndedOn);
+                            var affectedEndDate = await _hosRulesService.GetDutyDayStartForEvent(driveTime.EventEndedOn);
 
-                            driveTime.AffectsLogDates = new DateTimeOffset?[] { affectedStartDate, eventEndedOn }.Distinct();
+                            driveTime.AffectsLogDates = new DateTimeOffset?[] { affectedStartDate, affectedEndDate }.Distinct();
                         }
                     }
 

@@ -50,19 +50,19 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.QueryHandlers
                     Variables = getDutyDaysQuery,
                 };
 
-                var graphlResult = await client.SendQueryAsync<DriverLogPages>(request);
+                var graphQLResult = await client.SendQueryAsync<DriverLogPages>(request);
 
                 // Errors on the response count as failure even when partial data came back, so a
                 // page is never half-used.
-                if (graphlResult.Errors?.Any() ?? false)
+                if (graphQLResult.Errors?.Any() ?? false)
                 {
-                    graphlResult.LogGraphErrors();
+                    graphQLResult.LogGraphErrors();
                     return OnlineResult<IPaginatedQueryResponseDto<DutyDayDto>>.Failed;
                 }
 
                 // A missing data object yields Success with null rather than Failed; callers must
                 // handle a null page.
-                return OnlineResult<IPaginatedQueryResponseDto<DutyDayDto>>.Success(graphlResult?.Data?.DutyDayCollection);
+                return OnlineResult<IPaginatedQueryResponseDto<DutyDayDto>>.Success(graphQLResult?.Data?.DutyDayCollection);
             }
             catch (Exception e)
             {

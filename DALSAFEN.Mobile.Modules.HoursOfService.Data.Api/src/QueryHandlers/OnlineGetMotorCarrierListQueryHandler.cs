@@ -46,18 +46,18 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.QueryHandlers
                     Variables = new PageInfoInputDto { PageNumber = pageIndex, PageSize = 100 }
                 };
 
-                var graphlResult = await client.SendQueryAsync<Response>(request);
+                var graphQLResult = await client.SendQueryAsync<Response>(request);
 
                 // Any GraphQL error fails the page before the carriers are touched.
-                if (graphlResult.Errors?.Any() ?? false)
+                if (graphQLResult.Errors?.Any() ?? false)
                 {
-                    graphlResult.LogGraphErrors();
+                    graphQLResult.LogGraphErrors();
                     return OnlineResult<IPaginatedQueryResponseDto<MotorCarrierDto>>.Failed;
                 }
 
                 // A missing page or collection falls back to an empty sequence so the loop below
                 // can run safely.
-                var carriers = graphlResult?.Data?.MotorCarriersPage?.Collection ?? Enumerable.Empty<MotorCarrierDto>();
+                var carriers = graphQLResult?.Data?.MotorCarriersPage?.Collection ?? Enumerable.Empty<MotorCarrierDto>();
 
                 foreach (var carrier in carriers)
                 {
@@ -78,7 +78,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.QueryHandlers
 
                 // This returns the page object rather than the patched list; the edits still
                 // appear because the loop changed the same DTO instances.
-                return OnlineResult<IPaginatedQueryResponseDto<MotorCarrierDto>>.Success(graphlResult?.Data?.MotorCarriersPage);
+                return OnlineResult<IPaginatedQueryResponseDto<MotorCarrierDto>>.Success(graphQLResult?.Data?.MotorCarriersPage);
             }
             catch (Exception e)
             {

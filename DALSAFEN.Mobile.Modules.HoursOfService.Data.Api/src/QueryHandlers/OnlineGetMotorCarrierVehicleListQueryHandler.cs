@@ -45,18 +45,18 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Api.QueryHandlers
                     Variables = query
                 };
 
-                var graphlResult = await client.SendQueryAsync<Response>(request);
+                var graphQLResult = await client.SendQueryAsync<Response>(request);
 
                 // Any GraphQL error fails the request before vehicles are processed.
-                if (graphlResult.Errors?.Any() ?? false)
+                if (graphQLResult.Errors?.Any() ?? false)
                 {
-                    graphlResult.LogGraphErrors();
+                    graphQLResult.LogGraphErrors();
                     return OnlineResult<IEnumerable<IMotorCarrierVehicleWithRules>>.Failed;
                 }
 
                 // A missing carrier or asset list becomes an empty sequence, so an unknown carrier
                 // returns Success with no vehicles.
-                var vehicles = graphlResult?.Data?.MotorCarrier?.Assets ?? Enumerable.Empty<MotorCarrierVehicleDto>();
+                var vehicles = graphQLResult?.Data?.MotorCarrier?.Assets ?? Enumerable.Empty<MotorCarrierVehicleDto>();
 
                 foreach (var item in vehicles)
                 {

@@ -100,9 +100,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Data.Sqlite.CommandHandlers
                         var newCertification = correspondingDuty?.CertifiedOn;
                         // True when exactly one side is null, or both are set and differ. It only
                         // drives the log below.
-                        var isCertificatationUpdated =
+                        var isCertificationUpdated =
                             !(oldCertification.HasValue == newCertification.HasValue && (!oldCertification.HasValue || oldCertification.GetValueOrDefault() == newCertification.GetValueOrDefault()));
-                        if (isCertificatationUpdated)
+                        if (isCertificationUpdated)
                         {
                             if (existingRecord != null && correspondingDuty != null)
                             {

@@ -291,8 +291,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Popups
                 
                 // This is only so we can have a readable time setting, we
                 //  still save the original event time
-                var currentTime = _hosRulesService.GetCurrentRuleSet();
-                var convertedTime = TimeZoneInfo.ConvertTime(ExistingEntry.EventOccurredOn, currentTime.TimeZoneInfo);
+                var currentRuleSet = _hosRulesService.GetCurrentRuleSet();
+                var convertedTime = TimeZoneInfo.ConvertTime(ExistingEntry.EventOccurredOn, currentRuleSet.TimeZoneInfo);
                 SelectedDate = convertedTime.Date;
                 SelectedTime = convertedTime.TimeOfDay;
 
@@ -394,11 +394,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Popups
             // A save is refused when another duty change lies within one minute and shares the
             // same minute-of-hour; the entry being edited is excluded by its id so it cannot
             // conflict with itself.
-            var vm = _existingEntries?.FirstOrDefault(history =>
+            var conflictingEntry = _existingEntries?.FirstOrDefault(history =>
                 history.EventType == HosEventType.OperatorDutyStatusChange && history.EntryId != ExistingEntry?.EntryId && 
                 Math.Abs((editedEntry.EventOccurredOn - history.EventOccurredOn).TotalMinutes) < 1 && history.EventOccurredOn.Minute == editedEntry.EventOccurredOn.Minute);
 
-            if (vm != null)
+            if (conflictingEntry != null)
             {
                 await _popUpService.DisplayAlert(Strings.AddEvent_Popup_TimeConflict_Title,
                     Strings.AddEvent_Popup_TimeConflict_Text, Strings.AddEvent_Popup_TimeConflict_OK);

@@ -380,7 +380,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                     // Update/Replace Existing Claims
                     var existingClaim = ClaimedExemptions.FirstOrDefault(
                         claim => claim.ExemptionMode == (HosDutyExemption)associatedExemptionClaim.EventCode
-                        && Math.Abs((associatedExemptionClaim.EventOccurredOn - claim.StartTimestampUtc).TotalSeconds) < 15.0);
+                        && Math.Abs((associatedExemptionClaim.EventOccurredOn - claim.StartTimestampUtc).TotalSeconds) < MatchExemptionClaimWithInSeconds);
                     if (existingClaim is { })
                     {
                         var editedClaim = _mapper.Map<EditedDutyExemption>(existingClaim);
@@ -468,7 +468,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                                 searchEntries = searchEntries.Where(record => record.EventOccurredOn < nextStatusEvent.EventOccurredOn);
                             }
                             associatedExemptionClaim = searchEntries?.FirstOrDefault(record =>
-                                            record.EventOccurredOn > entry.EventOccurredOn.AddSeconds(-15)
+                                            record.EventOccurredOn > entry.EventOccurredOn.AddSeconds(-MatchExemptionClaimWithInSeconds)
                                             && record.EventType == HosEventType.DutyExemptionChange
                                             && record.EventCode != 0);
                         }
@@ -788,7 +788,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
             var possibleClaims = Entries.Where(
                 record => record.EventType == HosEventType.DutyExemptionChange
                 && record.EventCode != 0
-                && Math.Abs((entry.EventOccurredOn - record.EventOccurredOn).TotalSeconds) < 15);
+                && Math.Abs((entry.EventOccurredOn - record.EventOccurredOn).TotalSeconds) < MatchExemptionClaimWithInSeconds);
             IDriverLogEntry associatedExemptionClaim = possibleClaims?.FirstOrDefault();
             // Among several stored candidates the nearest in time wins; pending claims are
             // searched only when none is stored.
@@ -805,7 +805,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                 possibleClaims = AddedEntries.Where(
                     record => record.EventType == HosEventType.DutyExemptionChange
                     && record.EventCode != 0
-                    && Math.Abs((entry.EventOccurredOn - record.EventOccurredOn).TotalSeconds) < 15);
+                    && Math.Abs((entry.EventOccurredOn - record.EventOccurredOn).TotalSeconds) < MatchExemptionClaimWithInSeconds);
                 associatedExemptionClaim = possibleClaims?.FirstOrDefault();
             }
 

@@ -406,7 +406,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                 {
                     // An event code of 1 marks the exemption as claimed; any other code shows the
                     // violation message with a false status.
-                    var has150 = (int)entry.EventCode == 1;
+                    var has150 = entry.EventCode == (int)HosLoggingExemption.AirMile150;
                     appendExemptionMessage(entry.EventOccurredOn, true, has150 
                         ? Strings.Event_150AirMileLoggingExemption_Claimed
                         : Strings.Event_150AirMileLoggingExemption_Violation, has150);
