@@ -84,7 +84,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.MessageHandlers
                                               inspection.InspectionType ==
                                               DvirInspectionType.PostTripTrailer);
                             // Any trailer type counts as a trailer inspection.
-                            var isOn = inspection.InspectionType ==
+                            var isTrailer = inspection.InspectionType ==
                                        DvirInspectionType.PreTripTrailer ||
                                        inspection.InspectionType ==
                                        DvirInspectionType.PostTripTrailer;
@@ -99,7 +99,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.MessageHandlers
                                 InspectionCompletedTimestamp = inspection.InspectedOn,
                                 InspectionTemplateId = inspection.FormTemplateId,
                                 IsPostTrip = isPostTrip,
-                                IsTrailer = isOn,
+                                IsTrailer = isTrailer,
                                 OperatorId = inspection.OperatorId,
                                 TrailerNumber = inspection.TrailerNumber
                             };

@@ -203,9 +203,9 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.States
         }
         bool IssueIsUnresolved(IIssueWithActivity issue)
         {
-            // Status ids 1 and 2 count as unresolved, and any other id counts as resolved. A null
+            // New and in-progress issues count as unresolved, any other status as resolved. A null
             // issue compares false against both, so it never blocks.
-            if(issue?.StatusId == 2 || issue?.StatusId == 1)
+            if(issue?.StatusId == Models.KnownIssueStatus.InProgress || issue?.StatusId == Models.KnownIssueStatus.New)
             {
                 return true;
             }

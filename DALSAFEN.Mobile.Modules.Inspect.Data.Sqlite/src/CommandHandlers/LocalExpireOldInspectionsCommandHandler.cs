@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
+using DALSAFEN.Mobile.Modules.Inspect.Common;
 using DALSAFEN.Mobile.Modules.Inspect.Common.Commands;
 using DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.Connections;
 using DALSAFEN.Shared.Mobile.Framework.Common.Commands;
@@ -25,7 +26,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.CommandHandlers
         {
             var dbConnection = await _connectionProvider.GetConnectionAsync();
             // Both values are in UTC ticks, as UploadedOn is stored.
-            long cutoffDateTicks = DateTimeOffset.UtcNow.AddDays(-15).Ticks;
+            long cutoffDateTicks = DateTimeOffset.UtcNow.AddDays(-Constants.DaysToKeepInspectionHistory).Ticks;
             long currentTimeTicks = DateTimeOffset.UtcNow.Ticks;
 
             // Only rows with a server id, that are not expired yet and uploaded before the cutoff

@@ -75,7 +75,7 @@ namespace DALSAFEN.Mobile.Modules.Locate.Business.Services
             var command = new SaveCommand(status);
 
             await _localStatusSaveHandler.HandleAsync(command);
-            Log.Debug($"Queued status for {((ILocationBase)status)?.Timestamp} into database");
+            Log.Debug($"Queued status for {status?.Timestamp} into database");
         }
 
         public Task<IEnumerable<IDeviceStatus>> GetQueuedStatusList()
@@ -123,7 +123,7 @@ namespace DALSAFEN.Mobile.Modules.Locate.Business.Services
                     {
                         var oldestStatus = statusList.FirstOrDefault();
 
-                        Log.Verbose($"About to upload location data for {((ILocationBase)oldestStatus).Timestamp:MM/dd HH:mm:ss.fff} UTC");
+                        Log.Verbose($"About to upload location data for {oldestStatus.Timestamp:MM/dd HH:mm:ss.fff} UTC");
 
                         // A null oldestStatus, which the sort allows, throws a
                         // NullReferenceException when the log lines cast it. The catch below ends
@@ -132,14 +132,14 @@ namespace DALSAFEN.Mobile.Modules.Locate.Business.Services
 
                         if (upload.IsSuccessful)
                         {
-                            Log.Verbose($"Uploaded status for {((ILocationBase)oldestStatus).Timestamp:MM/dd HH:mm:ss.fff} UTC {((ILocation)oldestStatus).Moving}");
+                            Log.Verbose($"Uploaded status for {oldestStatus.Timestamp:MM/dd HH:mm:ss.fff} UTC {oldestStatus.Moving}");
                             // Removed locally only after the server accepts it. If removal fails,
                             // the record can be uploaded again next time.
                             await _localRemoveCommandHandler.HandleAsync(new RemoveCommand(oldestStatus));
 
                             // A status is saved as the last uploaded movement status only when its
                             // state is not Moving.
-                            if (((ILocation)oldestStatus).Moving != MovingState.Moving) // if tracked by activity recognition api, torn down in ActivityReceiver.cs (Android) or ActivityManagerUtility.cs (iOS)
+                            if (oldestStatus.Moving != MovingState.Moving) // if tracked by activity recognition api, torn down in ActivityReceiver.cs (Android) or ActivityManagerUtility.cs (iOS)
                             {
                                 await _localSaveLastUploadedMovementDeviceStatus.HandleAsync(new SaveUploadHistoryCommand(oldestStatus));
                             }
@@ -150,7 +150,7 @@ namespace DALSAFEN.Mobile.Modules.Locate.Business.Services
                         }
                         else
                         {
-                            Log.Verbose($"Failed to upload status for {((ILocationBase)oldestStatus).Timestamp:MM/dd HH:mm:ss.fff} UTC {((ILocation)oldestStatus).Moving}");
+                            Log.Verbose($"Failed to upload status for {oldestStatus.Timestamp:MM/dd HH:mm:ss.fff} UTC {oldestStatus.Moving}");
                         }
                     }
                 }

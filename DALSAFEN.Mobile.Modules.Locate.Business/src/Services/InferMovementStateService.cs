@@ -99,9 +99,8 @@ namespace DALSAFEN.Mobile.Modules.Locate.Business.Services
             double lat1 = DegreesToRadians(aLatitude);
             double lng1 = DegreesToRadians(aLongitude);
             double lat2 = DegreesToRadians(b.Latitude);
-            // Holds the longitude difference.
-            double lng2 = DegreesToRadians(b.Longitude) - lng1;
-            double a_component = Math.Pow(Math.Sin((lat2 - lat1) / 2), 2) + (Math.Cos(lat1) * Math.Cos(lat2) * Math.Pow(Math.Sin(lng2 / 2),2));
+            double deltaLongitude = DegreesToRadians(b.Longitude) - lng1;
+            double a_component = Math.Pow(Math.Sin((lat2 - lat1) / 2), 2) + (Math.Cos(lat1) * Math.Cos(lat2) * Math.Pow(Math.Sin(deltaLongitude / 2),2));
             // Haversine central angle times radius: one degree of latitude is about 364,800 feet.
             return earthRadiusFeet * (2 * Math.Atan2(Math.Sqrt(a_component), Math.Sqrt(1 - a_component)));
         }

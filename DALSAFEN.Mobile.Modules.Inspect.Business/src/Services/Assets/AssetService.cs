@@ -63,13 +63,13 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Assets
                 IEnumerable<IAsset> assets = await _runner.HandleLocalQuery<IGetAssetsQuery, IEnumerable<IAsset>>(new AssetQuery());
                 IEnumerable<int> assetIds = Enumerable.Empty<int>();
 
-                var attMetaData = _refreshRepository.Load(ASSET_REFRESH_KEY);
+                var lastAssetRefresh = _refreshRepository.Load(ASSET_REFRESH_KEY);
                 // Known ids are sent only if the stored refresh belongs to the current user and is
                 // recent; a user switch or a stale record leaves the list empty, which asks for a
                 // full refresh.
-                if (attMetaData?.OperatorId == _securityContextAccessor?.User?.Id)
+                if (lastAssetRefresh?.OperatorId == _securityContextAccessor?.User?.Id)
                 {
-                    if (attMetaData?.LastRefresh > DateTimeOffset.Now.Subtract(MaxAssetAge))
+                    if (lastAssetRefresh?.LastRefresh > DateTimeOffset.Now.Subtract(MaxAssetAge))
                         assetIds = assets.Select(x => x.Id);
                 }
 

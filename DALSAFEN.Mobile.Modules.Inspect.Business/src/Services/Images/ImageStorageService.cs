@@ -41,8 +41,8 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Images
             {
                 // A stored path may no longer be valid, so the bare file name is looked up in the
                 // photo folder first, then the signature folder.
-                string superFn = Path.GetFileName(filename); // strip out prefix path
-                string photoPath = Path.Combine(PhotoFolder, superFn);
+                string bareFileName = Path.GetFileName(filename); // strip out prefix path
+                string photoPath = Path.Combine(PhotoFolder, bareFileName);
                 if (File.Exists(photoPath))
                 {
                     Log.Info("Use image file [" + photoPath + "] for [" + filename + "]");
@@ -50,7 +50,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Images
                 }
                 else
                 {
-                    string signaturePath = Path.Combine(SignatureFolder, superFn);
+                    string signaturePath = Path.Combine(SignatureFolder, bareFileName);
                     if (File.Exists(signaturePath))
                     {
                         Log.Info("Use image file [" + signaturePath + "] for [" + filename + "]");

@@ -18,7 +18,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Inspections
     internal class AssetInspectionHistoryService : IAssetInspectionHistoryService
     {
         private ILocalQueryHandler<IGetMostRecentAssetInspectionQuery, DateTime> _mostRecentInspectionQueryHandler;
-        private ILocalQueryHandler<IGetAssetInspectionHistoryQuery, IEnumerable<IInspection>> _localQueryHandlery;
+        private ILocalQueryHandler<IGetAssetInspectionHistoryQuery, IEnumerable<IInspection>> _localQueryHandler;
         private IOnlineQueryHandler<IGetAssetInspectionHistoryQuery, IEnumerable<IInspection>> _onlineQueryHandler;
         private ILocalCommandHandler<SaveEntityCommand<IEnumerable<IInspection>>> _localSaveHandler;
 
@@ -28,7 +28,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Inspections
             ILocalCommandHandler<SaveEntityCommand<IEnumerable<IInspection>>> localSaveHandler)
         {
             _mostRecentInspectionQueryHandler = mostRecentInspectionQueryHandler;
-            _localQueryHandlery = localQueryHandler;
+            _localQueryHandler = localQueryHandler;
             _onlineQueryHandler = onlineQueryHandler;
             _localSaveHandler = localSaveHandler;
         }
@@ -89,7 +89,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Inspections
                 AssetId = assetId,
                 CoreAssetId = coreAssetId
             };
-            var inspections = await _localQueryHandlery.HandleAsync(query);
+            var inspections = await _localQueryHandler.HandleAsync(query);
 
             foreach (var inspection in inspections ?? Enumerable.Empty<IInspection>())
             {

@@ -22,7 +22,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Inspections
     {
         private readonly ILocalQueryHandler<IGetInspectionHistoryQuery, IEnumerable<IInspection>> _localQueryHandler;
         private readonly IOnlineQueryHandler<IGetInspectionDetailsQuery, IInspection> _onlineGetInspectionDetailsHandler;
-        private readonly ILocalCommandHandler<SaveEntityCommand<IEnumerable<IInspection>>> _localSaveInpectionHandler;
+        private readonly ILocalCommandHandler<SaveEntityCommand<IEnumerable<IInspection>>> _localSaveInspectionHandler;
         private readonly ILocalCommandHandler<SaveEntityCommand<IInspection>> _localSaveInspectionDetailsCommandHandler;
         private readonly ILocalQueryHandler<IGetInspectionByIdQuery, IInspection> _localGetInspectionByIdHandler;
         private readonly ILocalQueryHandler<GetAllInspectionHistoryForAssetAndTemplateQuery, IEnumerable<IInspection>> _localGetAllInspectionHistoryForAssetAndTemplateHandler;
@@ -31,7 +31,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Inspections
         public InspectionHistoryService(ILocalQueryHandler<IGetInspectionHistoryQuery, IEnumerable<IInspection>> localQueryHandler,
             IOnlineQueryHandler<IGetInspectionDetailsQuery, IInspection> onlineGetInspectionDetailsHandler,
             ILocalCommandHandler<SaveEntityCommand<IInspection>> localSaveInspectionDetailsCommandHandler,
-            ILocalCommandHandler<SaveEntityCommand<IEnumerable<IInspection>>> localSaveInpectionHandler,
+            ILocalCommandHandler<SaveEntityCommand<IEnumerable<IInspection>>> localSaveInspectionHandler,
             ILocalQueryHandler<IGetInspectionByIdQuery, IInspection> localGetInspectionByIdHandler,
             ILocalQueryHandler<GetAllInspectionHistoryForAssetAndTemplateQuery, IEnumerable<IInspection>> localGetAllInspectionHistoryForAssetHandler,
             IImageStorageService imageStorageService)
@@ -39,7 +39,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Inspections
             _localQueryHandler = localQueryHandler;
             _onlineGetInspectionDetailsHandler = onlineGetInspectionDetailsHandler;
             _localSaveInspectionDetailsCommandHandler = localSaveInspectionDetailsCommandHandler;
-            _localSaveInpectionHandler = localSaveInpectionHandler;
+            _localSaveInspectionHandler = localSaveInspectionHandler;
             _localGetInspectionByIdHandler = localGetInspectionByIdHandler;
             _localGetAllInspectionHistoryForAssetAndTemplateHandler = localGetAllInspectionHistoryForAssetHandler;
             _imageStorageService = imageStorageService;
@@ -95,7 +95,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Inspections
                 // Saved twice: once through the list handler and once through the single-details
                 // handler, both keyed by the same query.
                 var saveListCommand = new SaveEntityCommand<IEnumerable<IInspection>>(new[] { details.Result }, query);
-                await _localSaveInpectionHandler.HandleAsync(saveListCommand);
+                await _localSaveInspectionHandler.HandleAsync(saveListCommand);
 
                 var saveOneCommand = new SaveEntityCommand<IInspection>(details.Result, query);
                 await _localSaveInspectionDetailsCommandHandler.HandleAsync(saveOneCommand);

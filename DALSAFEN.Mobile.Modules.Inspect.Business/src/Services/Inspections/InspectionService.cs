@@ -104,11 +104,11 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Inspections
             // The save handler is expected to fill in the inspection's Id, which the uploads below
             // rely on.
             await _localSaveHandler.HandleAsync(saveInspectionCommand);
-            int oid = saveInspectionCommand.Inspection.Id;
+            int inspectionId = saveInspectionCommand.Inspection.Id;
             // The inspection is uploaded before its images; if it throws, the images are not
             // uploaded.
-            await _inspectionUploader.UploadInspectionById(oid);
-            await _inspectionUploader.UploadImagesByInspectionId(oid);
+            await _inspectionUploader.UploadInspectionById(inspectionId);
+            await _inspectionUploader.UploadImagesByInspectionId(inspectionId);
         }
 
         /// <summary>

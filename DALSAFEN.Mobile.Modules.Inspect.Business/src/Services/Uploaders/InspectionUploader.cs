@@ -35,7 +35,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Uploaders
         IOnlineCommandHandler<ISaveInspectionCommand> saveHandler,
         ILocalCommandHandler<IUpdateInspectionServerIdCommand> updateHandler,
         ICheckpointImageUploader checkpointImageUploader,
-        IOnlineQueryHandler<IGetInspectionDetailsQuery, IInspection> onlineDetailssQueryHandler,
+        IOnlineQueryHandler<IGetInspectionDetailsQuery, IInspection> onlineDetailsQueryHandler,
         ILocalCommandHandler<SaveEntityCommand<IInspection>> localSaveEntityHandler,
         ILocalCommandHandler<MarkInspectionWithUploadErrorCommand> localMarkInspectionWithUploadErrorHandler,
         ILocalCommandHandler<ClearInspectionUploadErrorCommand> localClearInspectionUploadErrorCommandHandler)
@@ -45,7 +45,7 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Business.Services.Uploaders
             _saveHandler = saveHandler;
             _updateHandler = updateHandler;
             _checkpointImageUploader = checkpointImageUploader;
-            _onlineDetailsQueryHandler = onlineDetailssQueryHandler;
+            _onlineDetailsQueryHandler = onlineDetailsQueryHandler;
             _localSaveEntityHandler = localSaveEntityHandler;
             _localMarkInspectionWithUploadErrorHandler = localMarkInspectionWithUploadErrorHandler;
             _localClearInspectionUploadErrorCommandHandler = localClearInspectionUploadErrorCommandHandler;

@@ -17,7 +17,7 @@ namespace DALSAFEN.Mobile.Modules.Common.Messages
         /// <summary>
         /// The constant name differs from its stored key, and only the key value travels in Data.
         /// </summary>
-        const string TRAILER_NUMER = "TRAILER_NUMBER";
+        const string TRAILER_NUMBER = "TRAILER_NUMBER";
         const string IS_TRAILER = "IS_TRAILER";
         const string IS_POST_TRIP = "IS_POST_TRIP";
         const string BRANCH_NAME = "BRANCH_NAME";
@@ -55,8 +55,8 @@ namespace DALSAFEN.Mobile.Modules.Common.Messages
 
         public string TrailerNumber
         {
-            get { return GetValue<string>(TRAILER_NUMER); }
-            set { SetValue(TRAILER_NUMER, value); }
+            get { return GetValue<string>(TRAILER_NUMBER); }
+            set { SetValue(TRAILER_NUMBER, value); }
         }
 
         /// <summary>

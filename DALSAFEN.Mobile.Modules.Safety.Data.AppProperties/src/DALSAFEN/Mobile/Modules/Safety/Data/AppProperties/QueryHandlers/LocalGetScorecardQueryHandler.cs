@@ -20,7 +20,7 @@ namespace DALSAFEN.Mobile.Modules.Safety.Data.AppProperties.QueryHandlers
             //Filter the stored values for one with a user ID and date range that match the values in the query
             var data = CombinedScoreCard_AppProperty.LoadData()?
                 .FirstOrDefault(card => 
-                    card.OperatorId == ((IHaveUserIdQuery)query).UserID
+                    card.OperatorId == query.UserID
                     && card.DateRange == query.DateRange
                 );
 
