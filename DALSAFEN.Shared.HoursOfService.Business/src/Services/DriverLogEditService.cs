@@ -310,7 +310,8 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 {
                     // Entries are copied before being changed, so the caller's object is never
                     // mutated. A copy of an entry that isn't DomainDriverLogEntry keeps the
-                    // original's id in OriginalEntryUniqueId.
+                    // original's id in OriginalEntryUniqueId; a DomainDriverLogEntry's copy keeps
+                    // its EntryId and SequenceId.
                     if (!(extraEntry is DomainDriverLogEntry))
                     {
                         // We must have a way of tracking where we cloned the original extra entry from.
@@ -320,15 +321,8 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                     else if (!isCopy)
                     {
                         var copy = Duplicate(extraEntry);
-                        foreach (var name in _excludedPropertyNames)
-                        {
-                            var prop = typeof(DomainDriverLogEntry).GetProperty(name);
-                            if (prop != null && prop.CanRead && prop.CanWrite)
-                            {
-                                prop.SetValue(copy, prop.GetValue(extraEntry));
-                            }
-                        }
-
+                        copy.EntryId = extraEntry.EntryId;
+                        copy.SequenceId = extraEntry.SequenceId;
                         extraEntry = copy;
                     }
 
