@@ -49,6 +49,7 @@ namespace DALSAFEN.Mobile.InTheField.Data.Sqlite.Connections
         public Task LockTable<T>()
         {
             var table = typeof(T);
+            SemaphoreSlim semaphore;
             try
             {
                 lock(ThreadLock)
@@ -57,8 +58,9 @@ namespace DALSAFEN.Mobile.InTheField.Data.Sqlite.Connections
                     {
                         tableLocks[table] = new SemaphoreSlim(1, 1);
                     }
+                    semaphore = tableLocks[table];
                 }
-                return tableLocks[table].WaitAsync();
+                return semaphore.WaitAsync();
             }
             catch(Exception ex)
             {
@@ -74,6 +76,7 @@ namespace DALSAFEN.Mobile.InTheField.Data.Sqlite.Connections
         public void UnlockTable<T>()
         {
             var table = typeof(T);
+            SemaphoreSlim semaphore;
             try
             {
                 lock (ThreadLock)
@@ -82,8 +85,9 @@ namespace DALSAFEN.Mobile.InTheField.Data.Sqlite.Connections
                     {
                         tableLocks[table] = new SemaphoreSlim(1, 1);
                     }
+                    semaphore = tableLocks[table];
                 }
-                tableLocks[table].Release();
+                semaphore.Release();
             }
             catch (Exception ex)
             {

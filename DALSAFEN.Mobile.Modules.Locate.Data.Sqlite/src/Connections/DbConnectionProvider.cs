@@ -76,6 +76,7 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.Connections
         public void UnlockTable<T>()
         {
             Type t = typeof(T);
+            SemaphoreSlim semaphore;
             try
             {
                 lock (ThreadLock)
@@ -86,9 +87,10 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Sqlite.Connections
                         // unseen type, letting two callers in later.
                         tableLocks[t] = new SemaphoreSlim(1, 1);
                     }
+                    semaphore = tableLocks[t];
                 }
 
-                tableLocks[t].Release();
+                semaphore.Release();
             }
             catch (Exception e)
             {
