@@ -157,9 +157,11 @@ namespace DALSAFEN.Mobile.Modules.Locate.App.Services
 			{
 				if (_refreshLoopTask == null)
 				{
-					_abortRefreshLoop = new ManualResetEvent(false);
+					// Each loop gets its own event, so a Stop and Start before an old loop wakes
+					// cannot leave that loop running beside the new one.
+					var abortRefreshLoop = _abortRefreshLoop = new ManualResetEvent(false);
 					// IsRunning reflects this field, not the state of the task.
-					_refreshLoopTask = Task.Factory.StartNew(RefreshLocationLoop, TaskCreationOptions.LongRunning);
+					_refreshLoopTask = Task.Factory.StartNew(() => RefreshLocationLoop(abortRefreshLoop), TaskCreationOptions.LongRunning);
 					Log.Debug($"{nameof(XamarinEssentialsLocationSourceService)}.StartAsync() started refresh loop");
 				}
 				else Log.Debug($"{nameof(XamarinEssentialsLocationSourceService)}.StartAsync() was called, but already running");
@@ -205,11 +207,8 @@ namespace DALSAFEN.Mobile.Modules.Locate.App.Services
             NewLocationAvailable?.Invoke(_lastPosition);
         }
 
-		async void RefreshLocationLoop()
+		async void RefreshLocationLoop(ManualResetEvent abortRefreshLoop)
 		{
-			ManualResetEvent abortRefreshLoop;
-			lock (_threadLock)
-				abortRefreshLoop = _abortRefreshLoop;
 			var waitDuration = MaximumExpectedLocationAge;
 			try
 			{
