@@ -32,10 +32,10 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Sqlite.QueryHandlers
             var connection = await _connectionProvider.GetConnectionAsync();
 
             // Only live, locally created inspections are read: expired rows and rows that came
-            // from the remote are skipped, and at most 50 rows are loaded. No order is given, so
-            // which 50 are returned is up to SQLite.
+            // from the remote are skipped, and at most the 50 most recently inspected rows are
+            // loaded.
             var dbInspections = await connection.Table<CompletedInspection>().Where(inspection => inspection.ExpiredOn == null)
-                .Where(inspection => !inspection.FromRemote).Take(50).ToListAsync();
+                .Where(inspection => !inspection.FromRemote).OrderByDescending(inspection => inspection.InspectedOn).Take(50).ToListAsync();
 
             //If I wrote this in the db query, it would be timing out on most real world devices!
             return await dbInspections.PopulateInpections(connection, _mapper); 

@@ -160,6 +160,23 @@ namespace DALSAFEN.Tests.Inspect
         }
 
         [Fact]
+        public async Task InspectionHistory_WithMoreThanFiftyOnThePhone_HoldsTheNewest()
+        {
+            var user = await LoginAsync();
+            var history = _services.GetInstance<IInspectionHistoryService>();
+            await history.GetInspectionHistoryAsync();
+            var database = new SQLite.SQLiteAsyncConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "dalsafen.inspect.db3"));
+            for (var day = 1; day <= 50; day++)
+                await database.ExecuteAsync("INSERT INTO CompletedInspection (InspectedOn, AssetId, FormTemplateId, OperatorId, FromRemote) VALUES (?, 1, 11, ?, 0)",
+                    DateTime.UtcNow.AddDays(-day).Ticks, user.Id);
+            var newest = await PerformAsync(user, assetId: 1, failTyres: false);
+
+            var shown = await history.GetInspectionHistoryAsync();
+
+            Assert.Contains(shown, i => i.MobileInspectionId == newest.MobileInspectionId);
+        }
+
+        [Fact]
         public async Task OperatorLogin_Offline_FallsBackToTheOperatorCachedAtTheLastOnlineLogin()
         {
             var login = _services.GetInstance<ILoginService>();
