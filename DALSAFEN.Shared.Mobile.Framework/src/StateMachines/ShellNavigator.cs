@@ -65,8 +65,6 @@ namespace DALSAFEN.Shared.Mobile.Framework.StateMachines
 
         public virtual async Task Back(bool animate = true)
         {
-           // Set before popping, because the Navigating event fires during PopAsync.
-           _initiatedBackNavigation = true;
             // An open popup is closed first; the Shell stack is popped only when no popup is
             // showing.
             if (PopupNavigation.Instance.PopupStack?.Count > 0)
@@ -75,6 +73,9 @@ namespace DALSAFEN.Shared.Mobile.Framework.StateMachines
             }
             else
             {
+                // Set before popping, because the Navigating event fires during PopAsync; closing
+                // a popup raises no Navigating event, so the flag is set for the Shell pop only.
+                _initiatedBackNavigation = true;
                 await Shell.Navigation.PopAsync(animate);
             }
         }

@@ -1,10 +1,12 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using DALSAFEN.Shared.Mobile.Framework.ApplicationStates;
 using DALSAFEN.Shared.Mobile.Framework.Common.DependencyInjector;
 using DALSAFEN.Shared.Mobile.Framework.StateMachines;
 using DALSAFEN.Shared.Mobile.Framework.ViewModels;
 using DALSAFEN.Tests.Support;
+using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using SimpleInjector;
 using Xamarin.Forms;
@@ -64,6 +66,28 @@ namespace DALSAFEN.Tests.Framework
                 Assert.IsType<StateA>(stateMachine.CurrentState);
                 Assert.Same(pageA, navigationPage.CurrentPage);
                 Assert.IsType<PageA>(pageA);
+            });
+        }
+
+        [Fact]
+        public async Task AfterBackClosesAPopup_TheUsersNextBackGoesToTheStateMachine()
+        {
+            await HeadlessForms.OnMainThread(async () =>
+            {
+                var resolver = new Resolver();
+                var viewModelFactory = new ViewModelFactory(resolver);
+                var stateMachine = new TwoStateMachine(resolver, viewModelFactory,
+                    new ViewFactory(viewModelFactory, PopupNavigation.Instance, new TestPlatformServices()));
+                var shell = new Shell { Items = { new ShellContent { Content = new ContentPage() } } };
+                var navigator = new ShellNavigator(shell, stateMachine);
+                await shell.Navigation.PushAsync(new PageB());
+                await PopupNavigation.Instance.PushAsync(new PopupPage());
+
+                await navigator.Back();
+                // The user's back: with no state to go back to, the state machine keeps the page.
+                await shell.Navigation.PopAsync();
+
+                Assert.IsType<PageB>(shell.Navigation.NavigationStack.Last());
             });
         }
     }
