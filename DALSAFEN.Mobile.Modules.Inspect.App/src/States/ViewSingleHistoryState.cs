@@ -48,11 +48,16 @@ namespace DALSAFEN.Mobile.Modules.Inspect.App.States
             if (currentViewModel is ViewSingleHistoryViewModel viewModel)
             {
                 viewModel.IsLoading = true;
-                // Images come from the server only; local files are not loaded here. An exception
-                // here leaves IsLoading true.
-                _inspection = await _inspectionHistoryService.RefreshInpectionAsync(_inspection, downloadImages: false);
-                viewModel.CurrentInspection = _inspection;
-                viewModel.IsLoading = false;
+                try
+                {
+                    // Images come from the server only; local files are not loaded here.
+                    _inspection = await _inspectionHistoryService.RefreshInpectionAsync(_inspection, downloadImages: false);
+                    viewModel.CurrentInspection = _inspection;
+                }
+                finally
+                {
+                    viewModel.IsLoading = false;
+                }
             }
         }
 
