@@ -39,8 +39,10 @@ namespace DALSAFEN.Mobile.Modules.Inspect.Data.Api.CommandHandlers
 			var result = await restClient.SendRequestAsync(request);
 			if (result.IsOffine)
 				return OnlineResult.Offline;
-			else
+			else if (result.IsSuccessful)
 				return OnlineResult.Success(null);
+			else
+				return OnlineResult.Failed;
 		}
 
 		private class InspectionVerifyApiRequest
