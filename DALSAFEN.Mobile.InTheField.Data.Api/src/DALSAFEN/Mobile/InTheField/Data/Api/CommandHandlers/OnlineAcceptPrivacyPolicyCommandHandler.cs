@@ -36,9 +36,8 @@ namespace DALSAFEN.Mobile.InTheField.Data.Api.CommandHandlers
 
             var result = await client.SendRequestAsync(request);
 
-            // Only offline is distinguished; any other outcome, including a server error, is
-            // reported as Success.
-            return result.IsOffine ? OnlineResult.Offline : OnlineResult.Success();
+            // Offline is distinguished first; a server error is reported as Failed.
+            return result.IsOffine ? OnlineResult.Offline : result.IsSuccessful ? OnlineResult.Success() : OnlineResult.Failed;
         }
     }
 }
