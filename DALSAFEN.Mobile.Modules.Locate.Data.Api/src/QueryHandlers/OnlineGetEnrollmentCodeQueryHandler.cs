@@ -48,13 +48,16 @@ namespace DALSAFEN.Mobile.Modules.Locate.Data.Api.QueryHandlers
                 Uri = new Uri($"{_uriProvider.ApiServer}/field/device-provisioning"),
                 Body = JsonConvert.SerializeObject(body),
             });
-            // Only the offline case is handled on its own; any other outcome, including a failed
-            // request, still goes on to report success.
             if (result.IsOffine)
             {
                 return OnlineResult<IEnrollmentCode>.Offline;
             }
-            
+
+            if (!result.IsSuccessful)
+            {
+                return OnlineResult<IEnrollmentCode>.Failed;
+            }
+
             Log.Info("Received locate enrollment code");
 
             // A missing result gives an enrollment code whose ShortCode is null.
