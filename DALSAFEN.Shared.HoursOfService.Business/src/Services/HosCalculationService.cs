@@ -716,7 +716,7 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                                 SplitShift(cycle as DomainDriverLogCycle, combinedBreakBaseSection as DomainDriverLogSection, sleeper as DomainDriverLogSection);
                                 SplitShift(cycle as DomainDriverLogCycle, sleeper as DomainDriverLogSection, combinedBreakTrailingSection as DomainDriverLogSection);
 
-                                combineBreakGroups.Add(combinedBreakBaseSection ?? combinedBreakTrailingSection);
+                                combineBreakGroups.AddRange(new[] { combinedBreakBaseSection, combinedBreakTrailingSection });
                             }
 
                             // Qualifying breaks that were not paired are set back to plain off

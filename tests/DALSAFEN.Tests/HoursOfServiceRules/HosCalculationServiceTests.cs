@@ -135,5 +135,19 @@ namespace DALSAFEN.Tests.HoursOfServiceRules
             Assert.Equal(TimeSpan.FromHours(13), service.CalculateOperatorStatus(cycle, noSplit).DrivingTimer.UsedTime);
             Assert.Contains(service.GetViolations(cycle, noSplit, null, 0.9), v => v.ViolationType == HosViolationType.Driving && !v.IsWarning);
         }
+
+        [Fact]
+        public void SleeperBerthPairedWithBreaksBeforeAndAfterLeavesTheLaterBreakOutOfTheShift()
+        {
+            // As above with a 2 h break at 09:00 too: the sleeper pairs with both 2 h breaks, and
+            // the later one stays out of the shift as before.
+            var rules = new UsRules();
+            var (service, cycle) = Parse(At(1, 5), rules,
+                Status(Off, 0, 0), Status(Drive, 0, 6), Status(Off, 0, 9), Status(Drive, 0, 11), Status(Sleeper, 0, 14),
+                Status(Drive, 0, 22), Status(Off, 1, 1), Status(Drive, 1, 3));
+
+            Assert.Equal(At(0, 22), cycle.Shifts.Last().Start);
+            Assert.Equal(TimeSpan.FromHours(5), service.CalculateOperatorStatus(cycle, rules).ShiftTimer.UsedTime);
+        }
     }
 }
