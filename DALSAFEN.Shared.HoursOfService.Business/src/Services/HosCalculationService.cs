@@ -871,10 +871,9 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                 var secondShift = new DomainDriverLogShift { CurrentTime = CurrentTime };
                 secondShift.SectionList.AddRange(shift.Sections.Where(section => section.Start > section1.Start).Cast<DomainDriverLogSection>());
                 secondShift.ClaimedExceptions = shift.ClaimedExceptions?.Where(ex => ex.Timestamp > section1.Start);
-                // An exemption that starts before the split and ends after it goes to both shifts.
-                // One with no end goes only to the first shift, because a null end does not
-                // compare greater than the split point.
-                secondShift.DutyExemptions = shift.DutyExemptions?.Where(ex => ex.EndTimestampUtc > section1.Start);
+                // An exemption that starts before the split and ends after it, or has no end yet,
+                // goes to both shifts.
+                secondShift.DutyExemptions = shift.DutyExemptions?.Where(ex => ex.EndTimestampUtc == null || ex.EndTimestampUtc > section1.Start);
 
                 if (cycle != null)
                 {

@@ -149,5 +149,19 @@ namespace DALSAFEN.Tests.HoursOfServiceRules
             Assert.Equal(At(0, 22), cycle.Shifts.Last().Start);
             Assert.Equal(TimeSpan.FromHours(5), service.CalculateOperatorStatus(cycle, rules).ShiftTimer.UsedTime);
         }
+
+        [Fact]
+        public void SleeperBerthSplitKeepsAnOpenDutyExemptionOnTheCurrentShift()
+        {
+            // The log of SleeperBerthSplitStartsTheShiftAtTheSleeperEnd, with yard move claimed at
+            // 07:00 and not yet cleared.
+            var yardMove = new DomainStatusEvent { EventType = HosEventType.DutyExemptionChange, EventCode = (int)HosDutyExemption.YardMove, EventOccurredOn = At(0, 7) };
+            var rules = new UsRules();
+            var (service, cycle) = Parse(At(1, 5), rules,
+                Status(Off, 0, 0), Status(Drive, 0, 6), yardMove, Status(Sleeper, 0, 14), Status(Drive, 0, 22), Status(Off, 1, 1), Status(Drive, 1, 3));
+
+            Assert.Equal(At(0, 22), cycle.Shifts.Last().Start);
+            Assert.Equal(At(0, 7), service.CalculateOperatorStatus(cycle, rules).ActiveDutyExemption?.StartTimestampUtc);
+        }
     }
 }
