@@ -284,10 +284,10 @@ namespace DALSAFEN.Shared.HoursOfService.Business.Services
                                 {
                                     if (result.Timestamp != null)
                                     {
-                                        var endTime = restOnlySection.End ?? CurrentTime;
+                                        var endTime = violationsAsOf < restOnlySection.End ? violationsAsOf.Value : restOnlySection.End ?? CurrentTime;
                                         // The violation runs from the moment the limit was passed
-                                        // to the end of the section, or to now if the section is
-                                        // still open.
+                                        // to the end of the section (now, if it is still open), or
+                                        // to the caller's time if that comes first.
                                         violation.Duration = endTime - violation.Timestamp;
                                     }
                                 }

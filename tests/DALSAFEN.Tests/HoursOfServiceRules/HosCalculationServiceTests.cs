@@ -99,6 +99,20 @@ namespace DALSAFEN.Tests.HoursOfServiceRules
         }
 
         [Fact]
+        public void RestBreakViolationAsOfAPastTimeRunsToThatTime()
+        {
+            var rules = new UsRules();
+            // Driving since 06:00 with no break, still driving at 18:00; violations as of 16:00.
+            var (service, cycle) = Parse(At(0, 18), rules, Status(Off, 0, 0), Status(Drive, 0, 6));
+
+            var violation = Assert.Single(service.GetViolations(cycle, rules, At(0, 16)));
+
+            Assert.Equal(HosViolationType.Rest, violation.ViolationType);
+            Assert.Equal(At(0, 14), violation.Timestamp);
+            Assert.Equal(TimeSpan.FromHours(2), violation.Duration);
+        }
+
+        [Fact]
         public void ThirtyFourHoursOffRestartsTheCycleAndThirtyThreeDoNot()
         {
             var rules = new UsRules();
