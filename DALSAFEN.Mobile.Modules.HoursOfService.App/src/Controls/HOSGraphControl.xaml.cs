@@ -442,9 +442,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
                 .Where(x =>
                 {
                     var convertedTime = TryConvertTime(x.EventOccurredOn, ruleSetTimezone);
-                    // Both bounds are inclusive, so an entry exactly at the next day's start is
-                    // kept in this day's list too.
-                    return convertedTime >= currentDayStartDateTimeOffset && convertedTime <= currentDayEndDateTimeOffset;
+                    // The end bound is exclusive, so an entry exactly at the next day's start
+                    // belongs to the next day only.
+                    return convertedTime >= currentDayStartDateTimeOffset && convertedTime < currentDayEndDateTimeOffset;
                 }).OrderBy(x => x.EventOccurredOn).ToList() ?? new List<IDriverLogEntry>();
 
             var currentDayOriginalEntries = OriginalEntries?
@@ -452,7 +452,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
                 .Where(x =>
                 {
                     var convertedTime = TryConvertTime(x.EventOccurredOn, ruleSetTimezone);
-                    return convertedTime >= currentDayStartDateTimeOffset && convertedTime <= currentDayEndDateTimeOffset;
+                    return convertedTime >= currentDayStartDateTimeOffset && convertedTime < currentDayEndDateTimeOffset;
                 }).OrderBy(x => x.EventOccurredOn).ToList() ?? new List<IDriverLogEntry>();
 
             // gets the last entry before/on the start of the current day
