@@ -424,7 +424,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
             DateTime currentDayEnd = currentDayStart.AddDays(1);
 
             // An unset CurrentDate falls back to today's logbook day.
-            if (CurrentDate.Date == DateTimeOffset.MinValue)
+            if (CurrentDate.Date == DateTime.MinValue)
             {
                 currentDayStart = DateTimeOffset.Now.Date.Add(DayStartTime);
                 currentDayEnd = currentDayStart.AddDays(1);
