@@ -477,7 +477,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
             else if (PrecedingDutyStatus.HasValue)
             {
                 // The synthetic entry uses MinValue for its time. In PaintStatusEntries that time
-                // is earlier than CurrentDate, so its bar is pinned to the left edge of the day.
+                // is earlier than the day start, so its bar is pinned to the left edge of the day.
                 var precedingDutyEntry = new CreatedDriverLogEntry()
                 {
                     EventOccurredOn = DateTimeOffset.MinValue,
@@ -621,9 +621,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
                     float xStart = TimeSpanToPosition(convertedStatusDateTime.TimeOfDay, width);
                     float xEnd = 0;
 
-                    // if the date of the status entry is less than the current date then the duty status entry
+                    // if the status entry is earlier than the current day's start then the duty status entry
                     // has carried over from the previous day's entries
-                    if (convertedStatusDateTime < CurrentDate)
+                    if (convertedStatusDateTime.DateTime < CurrentDate.Date.Add(DayStartTime))
                     {
                         xStart = TimeSpanToPosition(DayStartTime, width);
                     }
