@@ -353,8 +353,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.BLE.Services
 
 
         /// <summary>
-        /// Only detaches this object's subscribers. BLE characteristic handlers stay attached until
-        /// the next InitAsync.
+        /// Detaches this object's subscribers and its BLE characteristic handlers; a later
+        /// InitAsync attaches the handlers again.
         /// </summary>
         public void Dispose()
         {
@@ -364,6 +364,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.BLE.Services
             VinUpdated = null;
             PhoneNumberUpdated = null;
             PhoneNetworkIdUpdated = null;
+            foreach (var existingListener in _existingListeners)
+            {
+                existingListener.Key.ValueUpdated -= existingListener.Value;
+            }
+            _existingListeners.Clear();
+            IsActive = false;
 
             Log.Info($"BtVehicleMonitor [{this.InstanceId}] - Removed listeners for data from {_vehicle?.Name} [{_vehicle?.Id}]");
         }

@@ -77,6 +77,37 @@ namespace DALSAFEN.Tests.HoursOfService
             Assert.Equal(HosOperatorDutyStatus.OnDuty, second);
             Assert.Equal(HosOperatorDutyStatus.OnDuty, monitor.CurrentOperatorStatus);
         }
+
+        [Fact]
+        public async Task DisposedMonitor_NoLongerRecordsTheGatewaysReadings()
+        {
+            ((Adapter)CrossBluetoothLE.Current.Adapter).Offer(_gateway);
+            var scanner = _services.GetInstance<IVehicleScanner>();
+            IMotorCarrierVehicle discovered = null;
+            scanner.VehicleDiscovered += vehicle => discovered = vehicle;
+            ((IAssetScanService)scanner).SetAssetList(new IAsset[] { new Truck { Id = 7001, Name = "Truck 12", SerialNumber = "123456789012" } });
+            await scanner.ScanForAssets();
+            Assert.True(await scanner.ConnectToVehicle(discovered));
+            var vehicleMonitor = ((IConnectedMotorCarrierVehicle)scanner.ConnectedVehicle).Monitor;
+            Assert.True(await vehicleMonitor.InitAsync());
+            var ecmLog = new CountingEcmLog();
+            vehicleMonitor.GetType().GetProperty("ECM_LogService").SetValue(vehicleMonitor, ecmLog);
+            _gateway.SetSpeed(50);
+            Assert.Equal(1, ecmLog.Readings);
+
+            vehicleMonitor.Dispose();
+            _gateway.SetSpeed(60);
+
+            Assert.Equal(1, ecmLog.Readings);
+        }
+
+        private sealed class CountingEcmLog : IECM_LogService
+        {
+            public int Readings { get; private set; }
+            public void RecordData(IMotorCarrierVehicle vehicle, IEngineControlModuleReading data) => Readings++;
+            public void RecordData(IMotorCarrierVehicle vehicle, IIgnitionStateChangeMessage data) { }
+        }
+
         private sealed class Truck : IAsset
         {
             public int Id { get; set; }
