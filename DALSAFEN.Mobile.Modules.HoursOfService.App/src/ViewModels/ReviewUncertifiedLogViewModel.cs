@@ -59,16 +59,15 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels
             {
                 // The result is set before popping so the awaiting caller sees true as soon as
                 // navigation begins.
-                _tcs.SetResult(true);
+                _tcs.TrySetResult(true);
                 await Navigator.PopAsync(this);
             }
         }
 
         protected override void NavigateBack(object args)
         {
-            // SetResult throws if the result is already set, so this path must not run after a
-            // successful certify.
-            _tcs.SetResult(false);
+            // After a successful certify the result is already set and stays true.
+            _tcs.TrySetResult(false);
             Navigator?.PopAsync(this);
         }
     }
