@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 using DALSAFEN.Mobile.Modules.HoursOfService.Common;
@@ -131,17 +132,15 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
             if (allExceptions == null) return;
             if (allExceptions.Any(ex => !ex.IsSynced))
             {
-                // The check and set are not atomic, so two callers can both start an upload at
-                // once.
-                if (_uploadInProgress == null || (_uploadInProgress?.Task?.IsCompleted ?? false))
+                // Each call swaps in its own gate at once, so callers queue behind one another
+                // and each waits only for the upload before it.
+                var uploadInProgress = new TaskCompletionSource<bool>();
+                var previousUpload = Interlocked.Exchange(ref _uploadInProgress, uploadInProgress);
+                if (previousUpload != null && !previousUpload.Task.IsCompleted)
                 {
-                    _uploadInProgress = new TaskCompletionSource<bool>();
-                }
-                else
-                {
-                    // Whichever finishes first lets this call go on: the running upload or the
+                    // Whichever finishes first lets this call go on: the previous upload or the
                     // timeout.
-                    await Task.WhenAny(_uploadInProgress.Task, Task.Delay(MAX_UPLOAD_LOCK_DURATION));
+                    await Task.WhenAny(previousUpload.Task, Task.Delay(MAX_UPLOAD_LOCK_DURATION));
                     // Reloaded after the wait so claims the other upload already synced are not
                     // sent again.
                     allExceptions = await _dutyExceptionService.GetClaimedShiftDutyExceptions(DateTimeOffset.MinValue, DateTimeOffset.MaxValue);
@@ -176,8 +175,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.Business.Services
                     }
                 }
 
-                // Runs even if every item failed, which releases any callers that are waiting.
-                _uploadInProgress?.TrySetResult(true);
+                // Runs even if every item failed, which releases the caller waiting on this one.
+                uploadInProgress.TrySetResult(true);
             }
         }
 

@@ -113,6 +113,38 @@ namespace DALSAFEN.Tests.HoursOfService
             Assert.NotEqual(Newtonsoft.Json.Linq.JTokenType.Null, _server.Store.Find("hosEditRequests", r => (int)r["id"] == 8001)["approvedOn"]?.Type ?? Newtonsoft.Json.Linq.JTokenType.Null);
         }
 
+        [Fact]
+        public async Task ExceptionClaimedWhileAnUploadRuns_IsUploadedOnce_ByTheUploadsWaiting()
+        {
+            await SignInWithCarrierAsync();
+            var exceptions = _services.GetInstance<IDutyExceptionService>();
+            var sync = _services.GetInstance<IDutyExceptionSyncService>();
+            var type = _services.GetInstance<Shared.HoursOfService.Common.Services.IDutyExceptionDefinitionService>().GetAllDefinedExceptionTypes().First();
+            var annotation = "Claimed while uploading " + Guid.NewGuid();
+            await exceptions.ClaimAsync(type, "Claimed first");
+            Task first, second, third;
+            // A slow server: it holds its store while the first claim is posted, so that upload still runs when the
+            // second claim is made and two more uploads start.
+            using (var held = new System.Threading.ManualResetEventSlim())
+            using (var release = new System.Threading.ManualResetEventSlim())
+            {
+                _server.Store.Add("slowServer", new Newtonsoft.Json.Linq.JObject());
+                var holding = Task.Run(() => _server.Store.Where("slowServer", _ => { held.Set(); return release.Wait(10_000); }));
+                held.Wait(10_000);
+                first = sync.UploadAsync();
+                await Task.Delay(500);
+                await exceptions.ClaimAsync(type, annotation);
+                second = sync.UploadAsync();
+                third = sync.UploadAsync();
+                await Task.Delay(500);
+                release.Set();
+                await holding;
+            }
+            await Task.WhenAll(first, second, third);
+
+            Assert.Single(_server.Store.Where("hosDutyExceptions", e => (string)e["Annotation"] == annotation));
+        }
+
         private async Task SignInWithCarrierAsync()
         {
             var driverContext = _services.GetInstance<IDriverContextService>();
