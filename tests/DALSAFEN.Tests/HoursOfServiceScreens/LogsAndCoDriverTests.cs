@@ -88,6 +88,40 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         }
 
         [Fact]
+        public void EditLogs_EntryAfterAnEndedExemptionChanged_KeepsThatExemptionsClear()
+        {
+            // Four days back (rules in UTC), a day no other test logs, as the server holds it: personal conveyance
+            // driven from Akron and cleared on going off duty in Canton, then on duty in Toledo, which is made
+            // sleeper berth.
+            var day = DateTime.UtcNow.Date.AddDays(-4);
+            JObject Entry(string at, int type, int code, string city = null) => _store.Add("hosLogEntries", JObject.FromObject(new
+            {
+                entryId = Guid.NewGuid().ToString(), eventOccurredOn = new DateTimeOffset(day.Add(TimeSpan.Parse(at)), TimeSpan.Zero), eventType = type,
+                eventCode = code, recordStatus = 1, recordOrigin = 2, motorCarrierId = 301, operatorId = Driver, @operator = new { id = Driver },
+                locationDescription = city, locationDescriptionSource = 1
+            }));
+            Entry("01:00:00", 1, 3, "Akron, Ohio");
+            Entry("01:00:05", 3, 1);
+            var clear = Entry("02:00:00", 3, 0);
+            Entry("02:00:05", 1, 1, "Canton, Ohio");
+            Entry("05:00:00", 1, 4, "Toledo, Ohio");
+            OpenForEdits(day);
+            _phone.WaitFor("Toledo", Timeout);
+
+            TapSwipeOf("Toledo");
+            _phone.WaitFor("Edit Event", Timeout);
+            _phone.Tap("Sleeper Berth");
+            _phone.Type("Editor", "Slept");
+            _phone.Tap("Submit");
+            _phone.WaitFor("SB Toledo", Timeout);
+            SaveAndCertify();
+
+            AppPhone.WaitUntil(() => _store.Find("hosLogEntries", e => (int)e["operatorId"] == Driver && (int)e["eventCode"] == 2
+                && ((string)e["locationDescription"])?.StartsWith("Toledo") == true) != null, "the server to hold the entry changed");
+            Assert.Equal(1, (int)_store.Find("hosLogEntries", e => (string)e["entryId"] == (string)clear["entryId"])["recordStatus"]);
+        }
+
+        [Fact]
         public void DayCertifiedBeforeTheServerKnewIt_IsCertifiedOnTheServer()
         {
             // Six days back (rules in UTC), a day no other test logs: the server has it only once its first entry is

@@ -395,10 +395,11 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
 
                 var prevEvent = GraphEntries.LastOrDefault(record => record.EventOccurredOn < entry.EventOccurredOn
                                                                      && record.EventType == HosEventType.OperatorDutyStatusChange);
-                // An exemption clear is a limitation change with code zero; the latest one before
-                // the old time is removed.
+                // An exemption clear is a limitation change with code zero; the latest one after the
+                // previous status (if any) and before the old time is removed.
                 var nextOffDutyEvent = GraphEntries.LastOrDefault(record => record.EventType == HosEventType.DutyExemptionChange
                                                                             && record.EventCode == 0
+                                                                            && record.EventOccurredOn > (prevEvent?.EventOccurredOn ?? DateTimeOffset.MinValue)
                                                                             && record.EventOccurredOn < entry.EventOccurredOn);
 
                 // A preceding exemption ending inside the old status span and after the new time
