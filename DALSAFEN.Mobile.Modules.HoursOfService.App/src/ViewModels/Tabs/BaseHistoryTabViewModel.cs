@@ -386,8 +386,9 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
                     {
                         // With no matching row, the last row at or before the timestamp is copied
                         // and the copy is inserted right after it to carry the message, which
-                        // keeps the list in time order.
+                        // keeps the list in time order. With no such row the message is not shown.
                         var beforeEntry = output.LastOrDefault(entry => entry.EventOccurredOn <= timestamp);
+                        if (beforeEntry == null) return;
                         existing = _mapper.Map<DriverLogEntryDisplay>(beforeEntry);
                         output.Insert(output.IndexOf(beforeEntry)+1, existing);
                     }
