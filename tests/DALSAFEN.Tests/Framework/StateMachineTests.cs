@@ -41,15 +41,20 @@ namespace DALSAFEN.Tests.Framework
             public TService GetInstance<TService>() where TService : class => _container.GetInstance<TService>();
         }
 
+        private static TwoStateMachine NewStateMachine()
+        {
+            var resolver = new Resolver();
+            var viewModelFactory = new ViewModelFactory(resolver);
+            return new TwoStateMachine(resolver, viewModelFactory,
+                new ViewFactory(viewModelFactory, PopupNavigation.Instance, new TestPlatformServices()));
+        }
+
         [Fact]
         public async Task MovesToAStateShowingItsPageAndBackToThePreviousOne()
         {
             await HeadlessForms.OnMainThread(async () =>
             {
-                var resolver = new Resolver();
-                var viewModelFactory = new ViewModelFactory(resolver);
-                var stateMachine = new TwoStateMachine(resolver, viewModelFactory,
-                    new ViewFactory(viewModelFactory, PopupNavigation.Instance, new TestPlatformServices()));
+                var stateMachine = NewStateMachine();
                 var navigationPage = new NavigationPage(new ContentPage());
                 stateMachine.SetNavigator(new NavigationPageNavigator(navigationPage));
 
@@ -74,10 +79,7 @@ namespace DALSAFEN.Tests.Framework
         {
             await HeadlessForms.OnMainThread(async () =>
             {
-                var resolver = new Resolver();
-                var viewModelFactory = new ViewModelFactory(resolver);
-                var stateMachine = new TwoStateMachine(resolver, viewModelFactory,
-                    new ViewFactory(viewModelFactory, PopupNavigation.Instance, new TestPlatformServices()));
+                var stateMachine = NewStateMachine();
                 var shell = new Shell { Items = { new ShellContent { Content = new ContentPage() } } };
                 var navigator = new ShellNavigator(shell, stateMachine);
                 await shell.Navigation.PushAsync(new PageB());

@@ -52,14 +52,7 @@ namespace DALSAFEN.Tests.HoursOfService
         [Fact]
         public async Task SpeedAboveTheLimit_SwitchesToDriving_AndStoppingSwitchesBackToOnDuty()
         {
-            ((Adapter)CrossBluetoothLE.Current.Adapter).Offer(_gateway);
-            var scanner = _services.GetInstance<IVehicleScanner>();
-            var truck = new Truck { Id = 7001, Name = "Truck 12", SerialNumber = "123456789012" };
-            IMotorCarrierVehicle discovered = null;
-            scanner.VehicleDiscovered += vehicle => discovered = vehicle;
-            ((IAssetScanService)scanner).SetAssetList(new IAsset[] { truck });
-            await scanner.ScanForAssets();
-            Assert.True(await scanner.ConnectToVehicle(discovered));
+            var scanner = await ConnectToTheTruckAsync();
             var monitor = _services.GetInstance<IDutyStatusMonitoringService>();
             monitor.GetType().GetProperty("AutoStopDelay").SetValue(monitor, TimeSpan.FromMilliseconds(200));
             var statuses = new BlockingCollection<HosOperatorDutyStatus>();
@@ -81,13 +74,7 @@ namespace DALSAFEN.Tests.HoursOfService
         [Fact]
         public async Task DisposedMonitor_NoLongerRecordsTheGatewaysReadings()
         {
-            ((Adapter)CrossBluetoothLE.Current.Adapter).Offer(_gateway);
-            var scanner = _services.GetInstance<IVehicleScanner>();
-            IMotorCarrierVehicle discovered = null;
-            scanner.VehicleDiscovered += vehicle => discovered = vehicle;
-            ((IAssetScanService)scanner).SetAssetList(new IAsset[] { new Truck { Id = 7001, Name = "Truck 12", SerialNumber = "123456789012" } });
-            await scanner.ScanForAssets();
-            Assert.True(await scanner.ConnectToVehicle(discovered));
+            var scanner = await ConnectToTheTruckAsync();
             var vehicleMonitor = ((IConnectedMotorCarrierVehicle)scanner.ConnectedVehicle).Monitor;
             Assert.True(await vehicleMonitor.InitAsync());
             var ecmLog = new CountingEcmLog();
@@ -99,6 +86,19 @@ namespace DALSAFEN.Tests.HoursOfService
             _gateway.SetSpeed(60);
 
             Assert.Equal(1, ecmLog.Readings);
+        }
+
+        /// <summary>Offers the gateway, scans for Truck 12 and connects to it, as the vehicle scan page does.</summary>
+        private async Task<IVehicleScanner> ConnectToTheTruckAsync()
+        {
+            ((Adapter)CrossBluetoothLE.Current.Adapter).Offer(_gateway);
+            var scanner = _services.GetInstance<IVehicleScanner>();
+            IMotorCarrierVehicle discovered = null;
+            scanner.VehicleDiscovered += vehicle => discovered = vehicle;
+            ((IAssetScanService)scanner).SetAssetList(new IAsset[] { new Truck { Id = 7001, Name = "Truck 12", SerialNumber = "123456789012" } });
+            await scanner.ScanForAssets();
+            Assert.True(await scanner.ConnectToVehicle(discovered));
+            return scanner;
         }
 
         private sealed class CountingEcmLog : IECM_LogService
