@@ -105,6 +105,34 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         }
 
         [Fact]
+        public void InspectionMode_ShowsDrivingLoggedWhileItIsOpen()
+        {
+            int Logged(string entry) => Regex.Matches(_phone.ReadLog(), "Recorded Driver Log Entry: .* " + entry).Count;
+            var gateway = _phone.SetVehicle("GENX_123456789012");
+            try
+            {
+                HosPhone.OpenMainTabs(_phone);
+                // The ignition is logged before the screen opens, so driving is the first entry logged while it is open.
+                var ignitions = Logged("Engine Ignition On");
+                gateway.SetIgnition(true);
+                AppPhone.WaitUntil(() => Logged("Engine Ignition On") > ignitions, "the ignition to be logged");
+                _phone.Tap("Roadside Inspection");
+                _phone.WaitUntil(s => s.Contains("=== Roadside Inspection ===") && s.Contains("] Today "), AppPhone.Timeout, "show the inspection screen");
+
+                gateway.SetSpeed(80);
+                _phone.WaitUntil(s => s.Contains("=== Roadside Inspection ===") && Regex.IsMatch(s, @"^Graph: .*Driving [^,\n]+$", RegexOptions.Multiline), TimeSpan.FromSeconds(30), "show the driving on the inspection screen");
+            }
+            finally
+            {
+                var onDuty = Logged("OperatorDutyStatusChange OnDuty");
+                gateway.SetSpeed(0);
+                gateway.SetIgnition(false);
+                AppPhone.WaitUntil(() => Logged("OperatorDutyStatusChange OnDuty") > onDuty, "leave Driving");
+                _phone.SetVehicle(null);
+            }
+        }
+
+        [Fact]
         public void InspectionMode_IsLeftWithTheDriversPin_NotWithAnother()
         {
             HosPhone.OpenMainTabs(_phone);

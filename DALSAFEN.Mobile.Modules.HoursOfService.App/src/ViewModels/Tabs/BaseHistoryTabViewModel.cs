@@ -165,8 +165,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         /// </summary>
         public void ResetCacheData()
         {
-            // The first call only clears the first-run flag, so the entries loaded at start stay
-            // bound and cached.
+            // The first call, unless a new entry came first, only clears the first-run flag, so
+            // the entries loaded at start stay bound and cached.
             if (!_isFirstRun)
             {
                 _datesLoadedInBackground = false;
@@ -219,8 +219,10 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.ViewModels.Tabs
         private void OnEntryAdded(object sender, IDriverLogEntry e)
         {
             // Unsubscribes before resetting; OnAppearing subscribes again, so at most one reset
-            // happens per visible period.
+            // happens per visible period. A new entry always resets: the first-run skip is only
+            // for a reset on first launch, so it is cleared first.
             _driverLogService.EntryAdded -= OnEntryAdded;
+            _isFirstRun = false;
             ResetCacheData();
         }
 
