@@ -514,7 +514,7 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
                     float xStart;
                     // An exemption that began before this day is clipped to the left edge of the
                     // grid.
-                    if (startDateTime >= currentDayStart)
+                    if (startDateTime >= currentDayStartDateTimeOffset)
                     {
                         xStart = TimeSpanToPosition(startDateTime.TimeOfDay, width);
                     }
@@ -544,12 +544,12 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
                         // A closed exemption is skipped unless its span overlaps this day, with
                         // touching ends counted as overlapping. Open-ended exemptions are not
                         // filtered here.
-                        if (!(startDateTime <= currentDayEnd && currentDayStart <= endDateTime))
+                        if (!(startDateTime <= currentDayEndDateTimeOffset && currentDayStartDateTimeOffset <= endDateTime))
                         {
                             continue;
                         }
 
-                        if (endDateTime <= currentDayEnd)
+                        if (endDateTime <= currentDayEndDateTimeOffset)
                         {
                             xEnd = TimeSpanToPosition(endDateTime.TimeOfDay, width);
                         }
