@@ -679,7 +679,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
             var rules = RulesService.GetCurrentRuleSet();
             var ruleSetTimezone = rules.TimeZoneInfo;
 
-            // gets the DateTimeOffsets for the start and end of the current graph date
+            // gets the start and end of the current graph date as clock times in the rule zone,
+            // compared with the violations' clock times in that zone
             var statusVerticalPositions = GetStatusVerticalPositions(height);
             var currentDateTime = TryConvertTime(DateTimeOffset.UtcNow, ruleSetTimezone);
 
@@ -693,8 +694,8 @@ namespace DALSAFEN.Mobile.Modules.HoursOfService.App.Controls
                     // A violation with no timestamp is treated as MinValue and falls outside every
                     // day.
                     var convertedTimestamp = TryConvertTime(x.Timestamp ?? DateTimeOffset.MinValue, ruleSetTimezone);
-                    return convertedTimestamp >= startDateTime
-                        && convertedTimestamp <= endDateTime;
+                    return convertedTimestamp.DateTime >= startDateTime
+                        && convertedTimestamp.DateTime <= endDateTime;
                 }).OrderBy(x => x.Timestamp).ToList()
                 ?? new List<IViolationWarningBase>();
 
