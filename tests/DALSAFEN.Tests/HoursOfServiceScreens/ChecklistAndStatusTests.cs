@@ -41,10 +41,11 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         [Fact]
         public void StatusTab_WhileDriving_ShowsTheRemainingDrivingTimeFalling()
         {
-            var gateway = _phone.SetVehicle("GENX_123456789012");
+            Plugin.BLE.SimulatedVehicle gateway = null;
             try
             {
-                var main = HosPhone.OpenMainTabs(_phone);
+                var main = HosPhone.OpenMainTabs(_phone, "GENX_123456789012");
+                gateway = _phone.Vehicle;
                 var before = DrivingTimeLeft(main);
                 Assert.True(before != null, main);
 
@@ -59,8 +60,8 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             finally
             {
                 // Stopped with the ignition off, the driver is on duty again (the next test signs in afresh).
-                gateway.SetSpeed(0);
-                gateway.SetIgnition(false);
+                gateway?.SetSpeed(0);
+                gateway?.SetIgnition(false);
                 _phone.WaitUntil(s => !s.Contains("\nStatus\nDriving\n"), AppPhone.Timeout, "leave Driving");
                 _phone.SetVehicle(null);
             }
@@ -108,16 +109,20 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         public void InspectionMode_ShowsDrivingLoggedWhileItIsOpen()
         {
             int Logged(string entry) => Regex.Matches(_phone.ReadLog(), "Recorded Driver Log Entry: .* " + entry).Count;
-            var gateway = _phone.SetVehicle("GENX_123456789012");
+            var drivings = Logged("OperatorDutyStatusChange Driving");
+            Plugin.BLE.SimulatedVehicle gateway = null;
             try
             {
-                HosPhone.OpenMainTabs(_phone);
+                HosPhone.OpenMainTabs(_phone, "GENX_123456789012");
+                gateway = _phone.Vehicle;
                 // The ignition is logged before the screen opens, so driving is the first entry logged while it is open.
                 var ignitions = Logged("Engine Ignition On");
                 gateway.SetIgnition(true);
                 AppPhone.WaitUntil(() => Logged("Engine Ignition On") > ignitions, "the ignition to be logged");
                 _phone.Tap("Roadside Inspection");
                 _phone.WaitUntil(s => s.Contains("=== Roadside Inspection ===") && s.Contains("] Today "), AppPhone.Timeout, "show the inspection screen");
+                // The screen's own first load of the days, which began before the driving, is let finish.
+                System.Threading.Thread.Sleep(3000);
 
                 gateway.SetSpeed(80);
                 _phone.WaitUntil(s => s.Contains("=== Roadside Inspection ===") && Regex.IsMatch(s, @"^Graph: .*Driving [^,\n]+$", RegexOptions.Multiline), TimeSpan.FromSeconds(30), "show the driving on the inspection screen");
@@ -125,9 +130,10 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
             finally
             {
                 var onDuty = Logged("OperatorDutyStatusChange OnDuty");
-                gateway.SetSpeed(0);
-                gateway.SetIgnition(false);
-                AppPhone.WaitUntil(() => Logged("OperatorDutyStatusChange OnDuty") > onDuty, "leave Driving");
+                gateway?.SetSpeed(0);
+                gateway?.SetIgnition(false);
+                if (Logged("OperatorDutyStatusChange Driving") > drivings)
+                    AppPhone.WaitUntil(() => Logged("OperatorDutyStatusChange OnDuty") > onDuty, "leave Driving");
                 _phone.SetVehicle(null);
             }
         }

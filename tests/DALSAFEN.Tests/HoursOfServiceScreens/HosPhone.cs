@@ -21,10 +21,15 @@ namespace DALSAFEN.Tests.HoursOfServiceScreens
         public const string MainTabs = "=== HOSMainTabbedPage ===";
         public const string Truck = "Truck 12";
 
-        /// <summary>Signs in, taps Hours of Service and goes through the checklist; returns the main tabs screen.</summary>
-        public static string OpenMainTabs(Phone phone)
+        /// <summary>
+        /// Signs in, taps Hours of Service and goes through the checklist; returns the main tabs screen. A gateway named
+        /// comes on once the last session is signed out, so that session does not connect to it and ask about it.
+        /// </summary>
+        public static string OpenMainTabs(Phone phone, string gateway = null)
         {
             AppPhone.SignIn(phone, "1111", "1234");
+            if (gateway != null)
+                phone.SetVehicle(gateway);
             phone.Tap("Hours of Service");
             return Checklist(phone, screen => { });
         }
